@@ -1,0 +1,31 @@
+using UnityEngine;
+
+using Dalvodor.Siege.SharedDataDefinitions;
+using Dalvodor.Lockstep.Math;
+
+using Newtonsoft.Json;
+using GameConstants = Dalvodor.Siege.SharedDataDefinitions.GameConstants;
+
+namespace Dalvodor.Siege.Game
+{
+	public class MockUnitVisualizerFactory : MonoBehaviour, IUnitVisualizerFactory
+	{
+		public MockUnitVisualizer[] mockVisualizers;
+		public MockUnitEffectVisualizer[] mockEffectVisualizers;
+	
+		public IUnitVisualizer CreateVisualizer(UnitId unitIdentifier, Unit unit, int playerIndex)
+		{
+			MockUnitVisualizer visualizer = Instantiate(mockVisualizers[(int)unitIdentifier], unit.Position.ToVector3(), Quaternion.identity) as MockUnitVisualizer;
+			visualizer.Init(unit);
+			return visualizer;
+		}
+		
+		public IUnitEffectVisualizer CreateEffectVisualizer(GameConstants.UnitEffectId effectIdentifier, Unit unit)
+		{
+			if(unit.unitVisualizer == null) { return null; }
+			MockUnitEffectVisualizer visualizer = Instantiate(mockEffectVisualizers[(int)effectIdentifier], unit.Position.ToVector3(), Quaternion.identity) as MockUnitEffectVisualizer;
+			visualizer.Init(unit);
+			return visualizer;
+		}
+	}
+}
