@@ -215,11 +215,11 @@ namespace Dalvodor.Siege.Game {
             }
             
             // Only the first card award is shown. Its quantity comes from the matching slot of
-            // CardAwardQuantities, so both arrays have to line up index by index.
+            // CardAwardQuantites, so both arrays have to line up index by index.
             if (message.CardAwards.Length > 0) {
                 var cardRule = metaRules.GetCardRule(message.CardAwards[0]);
                 if (cardRule != null) {
-                    reward.Quantity = message.CardAwardQuantities[0];
+                    reward.Quantity = message.CardAwardQuantites[0];
                     reward.CardId = message.CardAwards[0];
                     if (cardRule.CardType == CardType.Universal) {
                         reward.DealType = DailyDealType.UniversalCard;

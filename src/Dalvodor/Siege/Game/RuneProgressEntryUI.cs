@@ -80,7 +80,7 @@ namespace Dalvodor.Siege.Game {
       }
 
       bool runeMaxLevel = playerRune != null && playerRune.Level == battleRules.MatchRuleset.RuneLevels - 1;
-      if(runeInfo.Rank == RuneRank.Common && playerClan != null && !runeMaxLevel) {
+      if(runeInfo.Rank == RuneRank.Clan && playerClan != null && !runeMaxLevel) {
         ClanRuneStat pmcRune = null;
         for (int i = 0; i < playerClan.Season.Runes.Count; i++) {
           if(playerClan.Season.Runes[i].RuneId == runeInfo.RuneId) {
@@ -114,9 +114,9 @@ namespace Dalvodor.Siege.Game {
           }
         }
       }
-      // The bar is shown only for common ranks below max level when the player has a team. Without
+      // The bar is shown only for clan runes below max level when the player has a team. Without
       // it the content moves up 10 units to fill the gap.
-      if(runeInfo.Rank == RuneRank.Common && !runeMaxLevel && playerClan != null) {
+      if(runeInfo.Rank == RuneRank.Clan && !runeMaxLevel && playerClan != null) {
         progressBar.gameObject.SetActive(true);
         contentParent.anchoredPosition = Vector2.zero;
       } else {

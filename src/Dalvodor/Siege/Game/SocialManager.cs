@@ -40,4 +40,43 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         public string id;
     }
+
+    /// <summary>
+    /// The player's social sign-in: the friends it brings for the friend leaderboard, and linking
+    /// the social account to the player on the server.
+    /// </summary>
+    public class SocialManager : MonoBehaviour
+    {
+        public static SocialManager instance;
+
+        public List<FBUser> friends = new List<FBUser>();
+        public string lastAssociationResult;
+        public bool tutorialFinished;
+
+        void Awake()
+        {
+            instance = this;
+        }
+
+        public List<string> GetFriendIDs()
+        {
+            return friends.ConvertAll(friend => friend.id);
+        }
+
+        /// <summary>
+        /// The server's return code for linking a social id: "OK" or the reason it refused.
+        /// </summary>
+        public void SocialAssociationComplete(string platform, string returnCode)
+        {
+            lastAssociationResult = returnCode;
+        }
+
+        /// <summary>
+        /// The player may be asked to sign in only once the tutorial is over.
+        /// </summary>
+        public void TutorialFinished()
+        {
+            tutorialFinished = true;
+        }
+    }
 }

@@ -50,7 +50,7 @@ namespace Dalvodor.Siege.Game
 
             // Only the first season rune whose id matches is used; with no match the rune view and
             // background keep their previous values.
-            for (int i = 0; i < ruleset.SeasonRule.RuneInfo.Count; i++)
+            for (int i = 0; i < ruleset.SeasonRule.RuneInfo.Length; i++)
             {
                 // Computed for every rune but not read in this loop.
                 bool rankUnlocked = player.IsRuneRankUnlocked(ruleset, ruleset.SeasonRule.RuneInfo[i].Rank);

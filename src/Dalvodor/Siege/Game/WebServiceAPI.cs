@@ -17,6 +17,10 @@ namespace Dalvodor.Siege.Game
 		public static WebServiceAPI instance;
 
 		public bool useLocalServer;
+		/// <summary>
+		/// The port of the server on this machine that useLocalServer points the game at.
+		/// </summary>
+		public int localServerPort = 5080;
 
 		public float webRequestTimeTolerance = 2000f;
 
@@ -36,6 +40,7 @@ namespace Dalvodor.Siege.Game
 		private HTTPRequest[] wwwRequests = new HTTPRequest[100];
 
 		ServerPaths serverPaths;
+		public ServerPaths ServerPaths { get { return serverPaths; } }
 
 		Dalvodor.Siege.SharedDataDefinitions.PlayerProfile lastPlayerProfile;
 
@@ -131,6 +136,11 @@ namespace Dalvodor.Siege.Game
 				statusUrl = "https://cdn.game-server.example/game-chest/status.json",
 				newsUrl = "https://cdn.game-server.example/game-chest/news.json"
 			};
+			if (useLocalServer)
+			{
+				var localUrl = "http://127.0.0.1:" + localServerPort + "/";
+				serverPaths = new ServerPaths() { APIUrl = localUrl + "api/", statusUrl = localUrl + "status.json", newsUrl = localUrl + "news.json" };
+			}
 
 			instance = this;
 
@@ -784,7 +794,7 @@ namespace Dalvodor.Siege.Game
 					pmc.mainMenu.prevXP = pmc.player.PlayerProgress.Experience;
 				}
 
-				var carRule = GameMaster.instance.Ruleset.GetCardRule(cardId);
+				var carRule = GameMaster.instance.MetaRuleset.GetCardRule((int)cardId);
 
 				#region CUSTOM_REWARD_DATA
 
@@ -796,7 +806,7 @@ namespace Dalvodor.Siege.Game
 					{ "card_name", I2.Loc.ScriptLocalization.Get(cardId.ToString() + "_Name") },
 					{ "card_id", ((int)cardId).ToString() },
 					{ "card_type", (carRule.CardType == Dalvodor.Siege.SharedDataDefinitions.CardType.Troop ? "Warrior" : (carRule.Rarity == Dalvodor.Siege.SharedDataDefinitions.Rarity.Titan ? "Titan" : "Spell")) },
-					{ "card_level", pmc.player.GetCardById(cardId).DisplayLevel().ToString() },
+					{ "card_level", pmc.player.GetCardById((int)cardId, false).DisplayLevel().ToString() },
 					{ "hc_spend", upgradePayload.gemsSpent.ToString() },
 					{ "sc_spend", upgradePayload.goldSpent.ToString() }
 				};

@@ -20,6 +20,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions {
     //This payload is returned after a player sends payload of type AssociateSocialIDPayload.
     public class AssociateSocialIDPayload : APIPlayerPayload {
         public string ReturnCode { get; set; }
+        public string OtherPlayerName { get; set; }
         public int OtherPlayerLevel { get; set; }
         public int OtherPlayerTier { get; set; }
     }

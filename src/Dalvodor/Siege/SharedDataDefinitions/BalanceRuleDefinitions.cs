@@ -57,6 +57,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
     {
         public SeasonRule() { }
         public int SeasonId { get; set; }
+        public System.DateTime ActiveSeasonEndDate { get; set; }
+        public System.DateTime PreviousSeasonEndDate { get; set; }
         /// <summary>
         /// Indexed by tier; a tier past the list end has no starting points defined here.
         /// </summary>
@@ -78,6 +80,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         public int GoldAward { get; set; }
         public int GemAward { get; set; }
         public int DustAward { get; set; }
+        public int RuneAward { get; set; }
         public int CardAward { get; set; }
         public int CardQuantity { get; set; }
         public int ChestAward { get; set; }

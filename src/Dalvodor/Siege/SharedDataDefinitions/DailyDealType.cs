@@ -17,6 +17,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         /// <summary>
         /// Append new deal types here so earlier numeric values stay unchanged.
         /// </summary>
-        CardOfTheDay
+        CardOfTheDay,
+        Runes
     }
 }

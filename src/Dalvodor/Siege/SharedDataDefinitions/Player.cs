@@ -697,7 +697,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 				return false;
 			}
 
-			if(runeInfo.Rank == RuneRank.Rank1)
+			if(runeInfo.Rank == RuneRank.Clan)
 			{
 				return false;
 			}
@@ -748,9 +748,9 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 				return payload;
 			}
 
-			// Runes of Rank1 can never be bought or upgraded here. This check comes after the
+			// Clan runes can never be bought or upgraded here. This check comes after the
 			// rank-unlock check, so either failure returns the same unsucceeded payload.
-			if(runeInfo.Rank == RuneRank.Rank1)
+			if(runeInfo.Rank == RuneRank.Clan)
 			{
 				return payload;
 			}
@@ -1201,7 +1201,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			var rank = clan.Members[PublicProfileID];
 			// Only the leader, moderators and veterans may invite, and only while the clan is
 			// below its member cap.
-			if(rank != ClanRank.Clan_Leader && rank != ClanRank.Moderator && rank != ClanRank.Veteran)
+			if(rank != ClanRank.Leader && rank != ClanRank.Moderator && rank != ClanRank.Veteran)
 			{
 				return false;
 			}

@@ -1,0 +1,49 @@
+// The host's part, as Unity's first scene does it: it starts the game server stand-in on this
+// machine, creates the game's root object pointed at it, drives frames until the login chain is
+// done (or a set number of frames has passed) and prints what the player sees.
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.Server;
+using UnityEngine;
+
+const int Port = 5080;
+const int MaxFrames = 1800;
+
+var server = new GameServer(Path.Combine(AppContext.BaseDirectory, "data"));
+server.Start(Port);
+
+var root = new GameObject("GameMaster");
+root.SetActive(false);
+var api = root.AddComponent<WebServiceAPI>();
+api.useLocalServer = true;
+api.localServerPort = Port;
+root.AddComponent<PlayerModelCoordinator>();
+root.AddComponent<GameMaster>();
+root.SetActive(true);
+
+var game = GameMaster.instance;
+for (int frame = 0; frame < MaxFrames && (game.pmc.player == null || game.MetaRuleset == null); frame++)
+{
+	EngineLoop.Run(1, 1f / 30f);
+	Thread.Sleep(5);
+}
+
+var player = game.pmc.player;
+if (player == null || game.MetaRuleset == null)
+{
+	Console.WriteLine("Not logged in after " + MaxFrames + " frames.");
+	server.Stop();
+	return 1;
+}
+var deck = player.Decks[player.CurrentDeck];
+string CardNames(int[] cards) => string.Join(", ", cards.Select(id => I2.Loc.ScriptLocalization.Get(id + "_Name")));
+Console.WriteLine("Player: " + player.DisplayName);
+Console.WriteLine("Level: " + player.DisplayLevel());
+Console.WriteLine("Gold: " + player.PlayerProgress.Gold + "  Gems: " + player.PlayerProgress.Gems);
+Console.WriteLine("Deck " + (player.CurrentDeck + 1) + " troops: " + CardNames(deck.TroopCards));
+Console.WriteLine("Deck " + (player.CurrentDeck + 1) + " spells: " + CardNames(deck.SpellCards));
+server.Stop();
+return 0;

@@ -1,0 +1,53 @@
+using System.Collections;
+using TMPro;
+using UnityEngine;
+
+namespace Dalvodor.Siege.Game
+{
+	/// <summary>
+	/// Counts the header's gold or gem total up from the old total when a purchase lands, starting
+	/// from the store item that was bought.
+	/// </summary>
+	public class HeaderStatAnimationUI : MonoBehaviour
+	{
+		public static HeaderStatAnimationUI instance;
+
+		public TextMeshProUGUI goldText;
+		public TextMeshProUGUI gemText;
+		public float countSeconds = 1f;
+
+		public int playerGoldAmount;
+		public int playerOldGoldTotal;
+		public int playerGemAmount;
+		public int playerOldGemTotal;
+		public Vector3 goldButtonOrigin;
+		public Vector3 gemButtonOrigin;
+
+		void Awake()
+		{
+			instance = this;
+		}
+
+		public void AnimateGoldAmount(int amount, int oldTotal, Vector3 origin)
+		{
+			goldButtonOrigin = origin;
+			StartCoroutine(CountUp(goldText, oldTotal, oldTotal + amount));
+		}
+
+		public void AnimateGemAmount(int amount, int oldTotal, Vector3 origin)
+		{
+			gemButtonOrigin = origin;
+			StartCoroutine(CountUp(gemText, oldTotal, oldTotal + amount));
+		}
+
+		IEnumerator CountUp(TextMeshProUGUI text, int from, int to)
+		{
+			for (float t = 0f; t < countSeconds; t += Time.deltaTime)
+			{
+				text.text = Mathf.RoundToInt(Mathf.Lerp(from, to, t / countSeconds)).ToString();
+				yield return null;
+			}
+			text.text = to.ToString();
+		}
+	}
+}

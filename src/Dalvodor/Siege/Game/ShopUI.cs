@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Dalvodor.Siege.Game
+{
+	/// <summary>
+	/// The store page of the main menu: the gold and gem packages and the colours its prices use.
+	/// </summary>
+	public class ShopUI : MonoBehaviour
+	{
+		public static ShopUI instance;
+
+		public Color canAffordColor = Color.white;
+		public Color cantAffordColor = Color.red;
+
+		/// <summary>
+		/// One entry per gold package, in GoldStoreItemId order starting at the first package.
+		/// </summary>
+		public ShopGoldItemUI[] goldUIItems = new ShopGoldItemUI[0];
+		/// <summary>
+		/// One entry per gem package, indexed by GemId.
+		/// </summary>
+		public ShopGemItemUI[] gemUIItems = new ShopGemItemUI[0];
+
+		void Awake()
+		{
+			instance = this;
+		}
+	}
+
+	public class ShopGoldItemUI : MonoBehaviour
+	{
+		public Image goldImage;
+	}
+
+	public class ShopGemItemUI : MonoBehaviour
+	{
+		public Image gemImage;
+	}
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using BestHTTP;
+using UnityEngine;
+
+namespace Dalvodor.Siege.Game
+{
+	/// <summary>
+	/// One call to the game server outside WebServiceAPI. It builds its request against the same
+	/// serverPaths as WebServiceAPI and applies errorBehavior when the call fails.
+	/// </summary>
+	public class WebAPIRequest
+	{
+		/// <summary>
+		/// How often a timed-out request goes out again under the retrying behaviours.
+		/// </summary>
+		const int MaxTimeoutRetries = 3;
+
+		protected ServerPaths serverPaths;
+		protected HTTPRequest request;
+		protected WebRequestErrorHandling errorBehavior = WebRequestErrorHandling.FireAndForget;
+
+		OnRequestFinishedDelegate finishedCallback;
+		int timeoutRetries;
+		// What a retry needs to build the same request again.
+		Uri requestUri;
+		HTTPMethods requestMethod;
+		TimeSpan connectTimeout, timeout;
+		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+		public WebAPIRequest()
+		{
+			serverPaths = WebServiceAPI.instance.ServerPaths;
+		}
+
+		protected HTTPRequest CreateNewRequest(string url, HTTPMethods method, OnRequestFinishedDelegate callback, double connectTimeoutSeconds = 10d, double timeoutSeconds = 60d)
+		{
+			finishedCallback = callback;
+			requestUri = new Uri(url);
+			requestMethod = method;
+			connectTimeout = TimeSpan.FromSeconds(connectTimeoutSeconds);
+			timeout = TimeSpan.FromSeconds(timeoutSeconds);
+			fields.Clear();
+			return BuildRequest();
+		}
+
+		HTTPRequest BuildRequest()
+		{
+			var newRequest = new HTTPRequest(requestUri, requestMethod, OnRequestFinished);
+			newRequest.ConnectTimeout = connectTimeout;
+			newRequest.Timeout = timeout;
+			foreach (var field in fields)
+			{
+				newRequest.AddField(field.Key, field.Value);
+			}
+			return newRequest;
+		}
+
+		/// <summary>
+		/// Adds a form field; GET requests carry them too (draftselection).
+		/// </summary>
+		protected void AddPostData(HTTPRequest httpRequest, string field, string value)
+		{
+			fields.Add(new KeyValuePair<string, string>(field, value));
+			httpRequest.AddField(field, value);
+		}
+
+		protected virtual void SendRequest()
+		{
+			ButtonLimiter.DisableServerButtons();
+			request.Send();
+		}
+
+		void OnRequestFinished(HTTPRequest req, HTTPResponse resp)
+		{
+			bool timedOut = resp == null;
+			bool retriesTimeouts = errorBehavior == WebRequestErrorHandling.TimeoutRetry || errorBehavior == WebRequestErrorHandling.TimeoutRetryErrorRestart || errorBehavior == WebRequestErrorHandling.ClanChatRetry;
+			if (timedOut)
+			{
+				NetworkIssueDisplay.instance.ShowIssueDisplay();
+				Debug.LogWarning("Request Timed Out!  Web server not responsive: " + req.CurrentUri);
+				if (retriesTimeouts && timeoutRetries < MaxTimeoutRetries)
+				{
+					timeoutRetries++;
+					request = BuildRequest();
+					request.Send();
+					return;
+				}
+			}
+
+			if (timedOut || !resp.IsSuccess)
+			{
+				// The restarting behaviours never hand a failure on: the player is offered a restart,
+				// as WebServiceAPI does, and the queue waits for it.
+				if (errorBehavior == WebRequestErrorHandling.ErrorRestart || errorBehavior == WebRequestErrorHandling.TimeoutRetryErrorRestart)
+				{
+					DravaRio.DravaRioSDK.Instance.ShowNativeAlert(
+						I2.Loc.ScriptLocalization.Get("ServerStatus"),
+						I2.Loc.ScriptLocalization.Get("DefaultServerUnavailable"),
+						I2.Loc.ScriptLocalization.Get("ServerStatusButton"),
+						GameMaster.instance.TryARestart);
+					return;
+				}
+			}
+			else
+			{
+				NetworkIssueDisplay.instance.HideIssueDisplay();
+				ButtonLimiter.EnableServerButtons();
+			}
+
+			finishedCallback(req, resp);
+			RequestDone();
+		}
+
+		protected virtual void RequestDone()
+		{
+		}
+
+		#region TRACKING
+
+		public void PurchaseTracking(string itemName, string itemCategory, int itemId, int hcCost, int scCost, int scGain = 0, int quantity = 1)
+		{
+			WebServiceAPI.instance.PurchaseTracking(itemName, itemCategory, itemId, hcCost, scCost, scGain, quantity);
+		}
+
+		#endregion
+	}
+
+	/// <summary>
+	/// A request that waits for the ones queued before it: the queue sends one at a time, in order,
+	/// which the login chain relies on.
+	/// </summary>
+	public class QueuedWebAPIRequest : WebAPIRequest
+	{
+		static readonly Queue<QueuedWebAPIRequest> queue = new Queue<QueuedWebAPIRequest>();
+
+		public QueuedWebAPIRequest() : base()
+		{
+		}
+
+		protected override void SendRequest()
+		{
+			queue.Enqueue(this);
+			if (queue.Count == 1)
+			{
+				base.SendRequest();
+			}
+		}
+
+		protected override void RequestDone()
+		{
+			if (queue.Count > 0 && queue.Peek() == this)
+			{
+				queue.Dequeue();
+			}
+			if (queue.Count > 0)
+			{
+				queue.Peek().SendQueued();
+			}
+		}
+
+		void SendQueued()
+		{
+			base.SendRequest();
+		}
+
+		/// <summary>
+		/// Drops what is still waiting; a restart begins with an empty queue.
+		/// </summary>
+		public static void ClearQueue()
+		{
+			queue.Clear();
+		}
+	}
+}

@@ -1,0 +1,93 @@
+// Stand-in for the Facebook SDK for Unity: no Facebook here, so a payment answers cancelled
+// (unpaid) and the app-link lookups answer that the app was not opened from a link. Also the SDK
+// example scenes' MenuBase, whose IMGUI menu draws nothing: the host presses its buttons by label.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Facebook.Unity
+{
+	public delegate void FacebookDelegate<T>(T result) where T : IResult;
+
+	public interface IResult
+	{
+		string Error { get; }
+		bool Cancelled { get; }
+		string RawResult { get; }
+	}
+
+	public interface IAppLinkResult : IResult
+	{
+		string Url { get; }
+	}
+
+	public interface IPayResult : IResult { }
+
+	internal class StandInResult : IAppLinkResult, IPayResult
+	{
+		public string Error { get; set; }
+		public bool Cancelled { get; set; }
+		public string RawResult { get; set; }
+		public string Url { get; set; }
+	}
+
+	public static class FB
+	{
+		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback) {
+			callback(new StandInResult { Url = "", RawResult = "{}" });
+		}
+
+		public static class Mobile
+		{
+			public static void FetchDeferredAppLinkData(FacebookDelegate<IAppLinkResult> callback) {
+				callback(new StandInResult { Url = "", RawResult = "{}" });
+			}
+		}
+
+		public static class Canvas
+		{
+			public static void Pay(string product, string action = "purchaseitem", int quantity = 1, int? quantityMin = null, int? quantityMax = null,
+				string requestId = null, string pricepointId = null, string testCurrency = null, FacebookDelegate<IPayResult> callback = null) {
+				callback?.Invoke(new StandInResult { Cancelled = true, RawResult = "{\"cancelled\":true}" });
+			}
+		}
+	}
+
+	internal static class Constants
+	{
+		public static bool IsMobile { get { return Application.isMobilePlatform; } }
+	}
+}
+
+namespace Facebook.Unity.Example
+{
+	public abstract class MenuBase : MonoBehaviour
+	{
+		// The button the host presses in the next GUI pass, and the text typed into labelled fields.
+		public string pressedButton;
+		public readonly Dictionary<string, string> typedText = new Dictionary<string, string>();
+		public string LastResponse = "";
+
+		protected abstract void GetGui();
+
+		// Unity runs IMGUI once a frame; here that pass rides on Update.
+		void Update() {
+			GetGui();
+			pressedButton = null;
+		}
+
+		protected bool Button(string label) { return label == pressedButton; }
+
+		protected void LabelAndTextField(string label, ref string text) {
+			string typed;
+			if (typedText.TryGetValue(label, out typed)) text = typed;
+		}
+
+		protected void HandleResult(IResult result) {
+			if (result == null) LastResponse = "Null Response";
+			else if (!string.IsNullOrEmpty(result.Error)) LastResponse = "Error Response: " + result.Error;
+			else if (result.Cancelled) LastResponse = "Cancelled Response: " + result.RawResult;
+			else LastResponse = "Success Response: " + result.RawResult;
+			Debug.Log(LastResponse);
+		}
+	}
+}

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.Server;
+using UnityEngine;
+
+namespace Siege.Tests.Game
+{
+	/// <summary>
+	/// The game started as the example starts it: the server stand-in on this machine, the root
+	/// object pointed at it, frames driven until a condition holds.
+	/// </summary>
+	public sealed class GameRun : IDisposable
+	{
+		public readonly GameServer Server;
+		public GameMaster Game { get { return GameMaster.instance; } }
+		public PlayerModelCoordinator Pmc { get { return GameMaster.instance.pmc; } }
+
+		public GameRun(bool serverUp = true)
+		{
+			EngineLoop.Reset();
+			QueuedWebAPIRequest.ClearQueue();
+			Server = new GameServer(Path.Combine(AppContext.BaseDirectory, "data"));
+			int port = FreePort();
+			if (serverUp)
+			{
+				Server.Start(port);
+			}
+			var root = new GameObject("GameMaster");
+			root.SetActive(false);
+			var api = root.AddComponent<WebServiceAPI>();
+			api.useLocalServer = true;
+			api.localServerPort = port;
+			root.AddComponent<PlayerModelCoordinator>();
+			root.AddComponent<GameMaster>();
+			root.SetActive(true);
+		}
+
+		public bool LoggedIn { get { return Pmc.player != null && Game.MetaRuleset != null; } }
+
+		/// <summary>
+		/// Drives frames, letting the server answer between them, until done holds.
+		/// </summary>
+		public bool RunUntil(Func<bool> done, int maxFrames = 1500)
+		{
+			for (int frame = 0; frame < maxFrames; frame++)
+			{
+				if (done())
+				{
+					return true;
+				}
+				EngineLoop.Run(1, 1f / 30f);
+				Thread.Sleep(2);
+			}
+			return done();
+		}
+
+		public void Login()
+		{
+			if (!RunUntil(() => LoggedIn))
+			{
+				throw new TimeoutException("not logged in");
+			}
+		}
+
+		static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public void Dispose()
+		{
+			Server.Stop();
+			EngineLoop.Reset();
+		}
+	}
+}

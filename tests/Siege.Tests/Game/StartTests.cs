@@ -1,0 +1,52 @@
+using System.Linq;
+using Dalvodor.Siege.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Siege.Tests.Game
+{
+	public class StartTests
+	{
+		[Fact]
+		public void StartLogsInTheServersPlayerAndLoadsTheRules()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				var stored = run.Server.Players.Single();
+				Assert.Equal(stored.Key, run.Pmc.sessionToken);
+				Assert.Equal(stored.Value.PublicProfileID, run.Pmc.player.PublicProfileID);
+				Assert.Equal(stored.Value.PlayerProgress.Gold, run.Pmc.player.PlayerProgress.Gold);
+				Assert.NotNull(run.Game.Ruleset);
+				Assert.NotNull(run.Game.BattleRuleset);
+				Assert.NotNull(run.Game.CurrentChallenges);
+				Assert.Equal(LoginState.LoggedIn, WebServiceAPI.instance.loginState);
+			}
+		}
+
+		[Fact]
+		public void UnreachableServerShowsTheNetworkIssueAndKeepsRetrying()
+		{
+			using (var run = new GameRun(serverUp: false))
+			{
+				Assert.True(run.RunUntil(() => NetworkIssueDisplay.instance.issueDisplay.activeSelf, 300));
+				run.RunUntil(() => false, 30);
+				Assert.Null(run.Pmc.player);
+				Assert.False(Dalvodor.Siege.Game.ButtonLimiter.ServerButtonsEnabled);
+			}
+		}
+
+		[Fact]
+		public void ServerDownForMaintenanceStopsTheStartWithAnAlert()
+		{
+			using (var run = new GameRun())
+			{
+				run.Server.Status = new Newtonsoft.Json.Linq.JObject() { ["status"] = "maintenance", ["message"] = "Back soon" };
+				DravaRio.DravaRioSDK.Instance.AlertMessage = null;
+				Assert.True(run.RunUntil(() => DravaRio.DravaRioSDK.Instance.AlertMessage == "Back soon", 300));
+				run.RunUntil(() => false, 30);
+				Assert.Null(run.Pmc.player);
+			}
+		}
+	}
+}
