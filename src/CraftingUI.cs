@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Dalvodor.Siege;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using I2.Loc;
@@ -776,8 +777,8 @@ public class CraftingUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// On failure the animation is killed. Its OnComplete never runs, so the InProgress flag stays
-	/// set and the pending flag is never cleared, which keeps DisableUI blocked.
+	/// On failure the animation is killed and the action's flags are cleared, so the screen can
+	/// close again.
 	/// </summary>
 	public void OnWebRequestFailed()
 	{
@@ -786,6 +787,7 @@ public class CraftingUI : MonoBehaviour
 			craftingSequence.Kill();
 			craftingSequence = null;
 		}
+		craftingInProgress = craftingRequestPending = salvageInProgress = salvageRequestPending = false;
 		craftingProcessEffects.SetActive(false);
 		RefreshUI();
 	}

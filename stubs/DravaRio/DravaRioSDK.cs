@@ -1,6 +1,7 @@
-// Stand-in for the DravaRio native/analytics SDK: no device services or analytics back end here,
-// so it keeps the player profile, tracked events, alerts and local notifications in memory and
-// sends nothing. Device registration never completes (no back end to register with).
+// Stand-in for the DravaRio native/analytics SDK: no device services here, so it keeps the player
+// profile, tracked events, alerts and local notifications in memory. Tracked events go on to the
+// game's analytics tracker once it is launched, which it is when the game names its player.
+// Device registration never completes (no back end to register with).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -44,7 +45,16 @@ namespace DravaRio
 		public string Tpdid = SystemInfo.deviceUniqueIdentifier;
 		public byte[] IosPushToken;
 		public string GcmRegistrationId;
-		public string PlayerID;
+		public readonly IAnalyticsTracker Tracker = new OmniataTracker();
+		string playerID;
+
+		public string PlayerID {
+			get { return playerID; }
+			set {
+				playerID = value;
+				if (!Tracker.TrackerStarted) Tracker.AppDidLaunch(value);
+			}
+		}
 		public readonly Config AppConfig = new Config();
 		public readonly PlayerProfile Profile = new PlayerProfile();
 		public readonly List<KeyValuePair<string, Dictionary<string, string>>> TrackedEvents = new List<KeyValuePair<string, Dictionary<string, string>>>();
@@ -67,6 +77,8 @@ namespace DravaRio
 
 		public void TrackCustomEvent(string eventName, Dictionary<string, string> data) {
 			TrackedEvents.Add(new KeyValuePair<string, Dictionary<string, string>>(eventName, new Dictionary<string, string>(data)));
+			// A tracker not launched yet has no session to send to.
+			if (Tracker.TrackerStarted) Tracker.TrackCustomEvent(eventName, new Dictionary<string, string>(data));
 		}
 
 		public void ShowNativeAlert(string title, string message, string button, Action onClose) {

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK for Unity: no Facebook here, so a payment answers cancelled
-// (unpaid) and the app-link lookups answer that the app was not opened from a link. Also the SDK
-// example scenes' MenuBase, whose IMGUI menu draws nothing: the host presses its buttons by label.
+// (unpaid), a sign-in answers cancelled (not signed in) and the app-link lookups answer that the
+// app was not opened from a link. Also the SDK example scenes' MenuBase, whose IMGUI menu draws
+// nothing: the host presses its buttons by label.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,8 +23,19 @@ namespace Facebook.Unity
 
 	public interface IPayResult : IResult { }
 
-	internal class StandInResult : IAppLinkResult, IPayResult
+	public interface ILoginResult : IResult
 	{
+		AccessToken AccessToken { get; }
+	}
+
+	public class AccessToken
+	{
+		public string UserId { get; set; }
+	}
+
+	internal class StandInResult : IAppLinkResult, IPayResult, ILoginResult
+	{
+		public AccessToken AccessToken { get; set; }
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
 		public string RawResult { get; set; }
@@ -32,6 +44,14 @@ namespace Facebook.Unity
 
 	public static class FB
 	{
+		// The account a sign-in grants: none, so it is cancelled; only a test's own call sets one.
+		public static string SignInUserId;
+
+		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) {
+			bool signedIn = SignInUserId != null;
+			callback(new StandInResult { Cancelled = !signedIn, AccessToken = signedIn ? new AccessToken { UserId = SignInUserId } : null, RawResult = signedIn ? "{}" : "{\"cancelled\":true}" });
+		}
+
 		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback) {
 			callback(new StandInResult { Url = "", RawResult = "{}" });
 		}

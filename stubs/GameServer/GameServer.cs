@@ -68,6 +68,8 @@ namespace Dalvodor.Siege.Server
 		public readonly BattleRuleset BattleRuleset;
 		public readonly MetaRuleset MetaRuleset;
 		public readonly CurrentChallengesPayload Challenges;
+		// The clan chat's open card requests by message id, as members post them.
+		public readonly Dictionary<string, ClanMessage> DonationRequests = new Dictionary<string, ClanMessage>();
 
 		/// <summary>
 		/// Judges a store receipt (store item id, verification data). Nothing here can ask the store,
@@ -83,6 +85,12 @@ namespace Dalvodor.Siege.Server
 		/// What status.json says; a test may take the server down for maintenance.
 		/// </summary>
 		public JObject Status = new JObject() { ["status"] = "up" };
+
+		/// <summary>
+		/// What clients reported for the server's logs (trace messages, device events, battle
+		/// experiences), as (kind, body) in the order they came.
+		/// </summary>
+		public readonly System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<string, string>> Reports = new System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<string, string>>();
 
 		public string BaseUrl { get; private set; }
 		public string ApiUrl { get { return BaseUrl + "api/"; } }
@@ -127,7 +135,9 @@ namespace Dalvodor.Siege.Server
 		{
 			if (listener == null) return;
 			listener.Close();
-			loop.Join();
+			// On Linux a GetContext begun as the listener closes may never return; the thread is a
+			// background one, so it is left behind rather than waited for.
+			loop.Join(TimeSpan.FromSeconds(2));
 			listener = null;
 		}
 
@@ -194,15 +204,17 @@ namespace Dalvodor.Siege.Server
 			}
 			var bytes = Encoding.UTF8.GetBytes(body);
 			var response = context.Response;
-			response.StatusCode = status;
-			response.ContentType = body.StartsWith("{") || body.StartsWith("[") ? "application/json" : "text/plain";
-			response.ContentLength64 = bytes.Length;
 			try {
+				// Each call on its own connection, so none outlives Stop.
+				response.KeepAlive = false;
+				response.StatusCode = status;
+				response.ContentType = body.StartsWith("{") || body.StartsWith("[") ? "application/json" : "text/plain";
+				response.ContentLength64 = bytes.Length;
 				response.OutputStream.Write(bytes, 0, bytes.Length);
 				response.Close();
 			}
 			catch (Exception) {
-				// The client gave up waiting.
+				// The client gave up waiting, or the server stopped.
 			}
 		}
 
@@ -325,9 +337,9 @@ namespace Dalvodor.Siege.Server
 				foreach (var link in socialIds.Where(pair => pair.Value == c.Player).ToList()) socialIds.Remove(link.Key);
 				return "Cleared";
 			});
-			Add("maintenance/trace/{t}/{header}", c => "");
-			Add("recorddeviceevent", c => "");
-			Add("player/{t}/battleexperience", c => "");
+			Add("maintenance/trace/{t}/{header}", c => Report("trace/" + c["header"], c.Form["message"]));
+			Add("recorddeviceevent", c => Report("deviceevent", c.Form["deviceEvent"]));
+			Add("player/{t}/battleexperience", c => Report("battleexperience", c.Form["experience"]));
 
 			// Chests.
 			Add("player/{t}/startopenchest/{slot}", c => { c.Player.StartUnlockChest(c.Int("slot"), MetaRuleset); return c.Player; });
@@ -354,6 +366,7 @@ namespace Dalvodor.Siege.Server
 			Add("player/{t}/boostrune/{rune}", c => c.Player.BoostRuneCooldown(MetaRuleset, c.Int("rune"), DateTime.UtcNow));
 			Add("player/{t}/collectrunerankaward/{rank}", c => CollectRuneRankAward(c.Player, Enum.Parse<RuneRank>(c["rank"])));
 			Add("player/{t}/spendrunepoints/{rune}/{points}", c => SpendRunePoints(c.Player, c.Int("points")));
+			Add("player/{t}/donatecard/{request}", c => DonateCard(c.Player, c["request"]));
 
 			// Battles.
 			Add("player/{t}/joinbattle", c => JoinBattle(c.Player, Ladder));
@@ -404,11 +417,14 @@ namespace Dalvodor.Siege.Server
 				devices[c.Form["deviceID"]] = linked;
 				return "OK";
 			});
+			// An account that another character holds names that character (tier counted from 1).
 			Add("player/{t}/associatesocialid/{platform}/{socialId}", c => {
 				Player owner;
-				if (socialIds.TryGetValue(c["platform"] + "/" + c["socialId"], out owner) && owner != c.Player) return "AlreadyAssociated";
+				if (socialIds.TryGetValue(c["platform"] + "/" + c["socialId"], out owner) && owner != c.Player) {
+					return new AssociateSocialIDPayload() { ReturnCode = "AlreadyAssociated", OtherPlayerName = owner.DisplayName, OtherPlayerLevel = owner.DisplayLevel(), OtherPlayerTier = owner.PlayerProgress.Tier + 1 };
+				}
 				AssociateSocialId(c.Player, c["platform"], c["socialId"]);
-				return "OK";
+				return new AssociateSocialIDPayload() { ReturnCode = "OK" };
 			});
 			Add("player/{t}/movesocialidtoplayer/{platform}", c => {
 				AssociateSocialId(c.Player, c["platform"], c.Form["socialID"]);
@@ -432,6 +448,12 @@ namespace Dalvodor.Siege.Server
 				if (index >= 0 && index < 3 && givenOnce.Add(c.Player.id + "/vote/" + today.ToString("yyyy-MM-dd"))) VotesFor(today)[index]++;
 				return CardOfTheDay(DateTime.UtcNow);
 			});
+		}
+
+		string Report(string kind, string body)
+		{
+			Reports.Enqueue(new KeyValuePair<string, string>(kind, body));
+			return "";
 		}
 
 		// Login: the device's player, or a new one from the rules' starting hand. The first login of
@@ -956,6 +978,38 @@ namespace Dalvodor.Siege.Server
 			return player;
 		}
 
+		// One copy given to a clan mate's open request; the giver earns the rarity's gold, within
+		// the day's limit for the giver's tier.
+		object DonateCard(Player player, string requestId)
+		{
+			var payload = new ProcessActionQueuePayload() { Player = player, ProcessedActions = new List<ProcessedAction>() };
+			ClanMessage request;
+			if (!DonationRequests.TryGetValue(requestId, out request) || request.ClanId != player.ClanID || request.InitiatingPlayer == player.PublicProfileID || request.TotalDonated >= request.TotalAllowed) return payload;
+			var card = player.GetCardById(request.CardRequest, false);
+			var rarity = MetaRuleset.GetCardRule(request.CardRequest).Rarity;
+			if (card == null || card.Quantity < 1 || !player.CanDonateCard(MetaRuleset, rarity)) return payload;
+			var clanRules = MetaRuleset.clanRuleset;
+			int gold = new Dictionary<Rarity, int>() {
+				{ Rarity.Common, clanRules.commonCardDonationGoldReward }, { Rarity.Uncommon, clanRules.uncommonCardDonationGoldReward }, { Rarity.Rare, clanRules.rareCardDonationGoldReward },
+				{ Rarity.Heroic, clanRules.heroicCardDonationGoldReward }, { Rarity.Titan, clanRules.titanCardDonationGoldReward }
+			}[rarity];
+			card.Quantity--;
+			var requester = players.Find(check => check.PublicProfileID == request.InitiatingPlayer);
+			if (requester != null) {
+				requester.GetCardById(request.CardRequest, true).Quantity++;
+				requester.Stats.TotalDonationsRecieved++;
+			}
+			request.TotalDonated++;
+			player.PlayerProgress.Gold += gold;
+			player.Stats.DonationGoldEarnedToday += gold;
+			player.Stats.CardsDonatedToday++;
+			player.Stats.TotalDonated++;
+			player.Stats.WeeklyDonated++;
+			player.Season.CardsDonated++;
+			payload.ProcessedActions.Add(new ProcessedAction() { donationGoldReward = gold, donationRequestID = requestId });
+			return payload;
+		}
+
 		#endregion
 
 		#region BATTLES
@@ -1154,7 +1208,10 @@ namespace Dalvodor.Siege.Server
 			}
 		}
 
-		int[] VotesFor(DateTime day)
+		/// <summary>
+		/// The votes cast on a day for each of its three options, in the server's order.
+		/// </summary>
+		public int[] VotesFor(DateTime day)
 		{
 			int[] votes;
 			if (!cardOfDayVotes.TryGetValue(day, out votes)) cardOfDayVotes[day] = votes = new int[3];

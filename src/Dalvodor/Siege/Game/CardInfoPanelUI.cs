@@ -1,3 +1,5 @@
+using Dalvodor.Siege.SharedDataDefinitions;
+using TMPro;
 using UnityEngine;
 
 namespace Dalvodor.Siege.Game
@@ -8,10 +10,26 @@ namespace Dalvodor.Siege.Game
 	public class CardInfoPanelUI : MonoBehaviour
 	{
 		public GameObject upgradeEffect;
+		public TextMeshProUGUI cardNameText;
+		public TextMeshProUGUI levelText;
+		public GameObject upgradeButton;
+		public PublicCard card;
 
 		public void ShowUpgrade()
 		{
 			upgradeEffect.SetActive(true);
+		}
+
+		/// <summary>
+		/// Opens the panel on a card; a preview (a reward's card) shows no upgrade button.
+		/// </summary>
+		public void InitializeCardUI(PublicCard shownCard, bool upgradeable)
+		{
+			card = shownCard;
+			cardNameText.text = I2.Loc.ScriptLocalization.Get(((CardId)shownCard.CardId).ToString() + "_Name");
+			levelText.text = (shownCard.Level + 1).ToString();
+			upgradeButton.SetActive(upgradeable);
+			gameObject.SetActive(true);
 		}
 	}
 }

@@ -70,7 +70,7 @@ namespace Dalvodor.Siege.Game
             if (payload.Challenges.Count > 0)
             {
                 cachedChallenges = payload;
-                PlayerPrefs.SetString("CachedChallengeRules", payload.ToString());
+                PlayerPrefs.SetString("CachedChallengeRules", JsonConvert.SerializeObject(payload));
             }
             GameMaster.instance.GotCurrentChallengeRules(cachedChallenges);
             // When built with a login payload, the battle ruleset request is only started after

@@ -263,7 +263,7 @@ namespace Dalvodor.Siege.Game {
                     if (prestigePrize) {
                         reward.ChestPrestigeTier = message.ChestAwardTiers[0];
                     }
-                    SpriteManager.instance.ReplaceChestUI(chestRule.ChestId, prestigePrize ? message.ChestAwardTiers[0] : 0, multiRewardChestUI);
+                    multiRewardChestUI = SpriteManager.instance.ReplaceChestUI(chestRule.ChestId, prestigePrize ? message.ChestAwardTiers[0] : 0, multiRewardChestUI);
                     multiChestAmt.text = String.Format("x{0}", reward.Quantity.ToString("N0"));
                     multiRewardChest.SetActive(true);
                     numRewards++;
@@ -372,7 +372,7 @@ namespace Dalvodor.Siege.Game {
                     if (prestigePrize) {
                         reward.ChestPrestigeTier = message.ChestAwardTiers[0];
                     }
-                    SpriteManager.instance.ReplaceChestUI(chestRule.ChestId, 
+                    nextMultiRewardChestUI = SpriteManager.instance.ReplaceChestUI(chestRule.ChestId, 
                         prestigePrize ? message.ChestAwardTiers[0] : 0, nextMultiRewardChestUI);
                     nextMultiChestAmt.text = String.Format("x{0}", reward.Quantity.ToString("N0"));
                     nextMultiRewardChest.SetActive(true);

@@ -38,6 +38,10 @@ namespace Dalvodor.Siege.Game
 		public CurrentChallengesPayload CurrentChallenges;
 
 		public IAPManager iapManager;
+		/// <summary>
+		/// The store's localized price text of each product (SKU) it has priced.
+		/// </summary>
+		public Dictionary<string, string> gemStorePrices = new Dictionary<string, string>();
 		public bool offlineMode;
 		public bool hideHealthBars;
 
@@ -62,6 +66,8 @@ namespace Dalvodor.Siege.Game
 
 		void Start()
 		{
+			// From here on, leaving the app schedules the player's notifications.
+			notificationManager.Initialize();
 			StartCoroutine(StartGame());
 		}
 
@@ -92,6 +98,22 @@ namespace Dalvodor.Siege.Game
 
 			splashLoadingUI.ShowInitialLoad(0.25f, "logging in");
 			webServiceAPI.Login(pmc);
+		}
+
+		/// <summary>
+		/// Goes to the place in the game that an in-app link (an offer's button) names.
+		/// </summary>
+		public void DoAppNavigation(string link)
+		{
+			switch (link)
+			{
+				case "store":
+					pmc.mainMenu.ScrollToShopPage();
+					break;
+				default:
+					Debug.LogWarning("No app navigation for " + link);
+					break;
+			}
 		}
 
 		/// <summary>

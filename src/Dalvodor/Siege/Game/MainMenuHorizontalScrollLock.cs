@@ -9,7 +9,8 @@ namespace Dalvodor.Siege.Game
     /// </summary>
     public class MainMenuHorizontalScrollLock : MonoBehaviour, IBeginDragHandler, IEndDragHandler
     {
-        public bool CanLock { get; set; }
+        // Nothing else turns the lock on, so it starts on.
+        public bool CanLock { get; set; } = true;
 
         public void OnBeginDrag(PointerEventData eventData)
         {

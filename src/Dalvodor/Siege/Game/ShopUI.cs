@@ -10,8 +10,19 @@ namespace Dalvodor.Siege.Game
 	{
 		public static ShopUI instance;
 
+		/// <summary>
+		/// The last offer whose GoStore promotion jumped to the shop, so each offer does it once.
+		/// </summary>
+		public static string GoStoreLastOffer;
+
 		public Color canAffordColor = Color.white;
 		public Color cantAffordColor = Color.red;
+		public Color normalDealColor = Color.white;
+		public Color freeDealColor = Color.green;
+
+		/// <summary>The shop page's vertical scroll, and where in it the daily deals sit.</summary>
+		public ScrollRect shopScroll;
+		public float dealsScrollPosition = 1f;
 
 		/// <summary>
 		/// One entry per gold package, in GoldStoreItemId order starting at the first package.

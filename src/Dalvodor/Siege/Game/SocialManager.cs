@@ -6,6 +6,8 @@ using System.Collections.Generic;
 using Dalvodor.Siege.SharedDataDefinitions;
 using DravaRio.Social;
 using Dalvodor.Siege.Requests.Model.Api;
+using Facebook.Unity;
+using Newtonsoft.Json;
 
 namespace Dalvodor.Siege.Game
 {
@@ -48,10 +50,14 @@ namespace Dalvodor.Siege.Game
     public class SocialManager : MonoBehaviour
     {
         public static SocialManager instance;
+        public const string FacebookPlatform = "Facebook";
 
         public List<FBUser> friends = new List<FBUser>();
         public string lastAssociationResult;
         public bool tutorialFinished;
+
+        // The social accounts signed in on this device, by platform: the ids the server links.
+        private readonly Dictionary<string, string> socialIDs = new Dictionary<string, string>();
 
         void Awake()
         {
@@ -64,11 +70,50 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// The server's return code for linking a social id: "OK" or the reason it refused.
+        /// Signs in to Facebook and links the account to the player; a cancelled sign-in links
+        /// nothing.
+        /// </summary>
+        public void FacebookLogin()
+        {
+            FB.LogInWithReadPermissions(new List<string>() { "public_profile", "user_friends" }, result => {
+                if (result.Cancelled || !string.IsNullOrEmpty(result.Error) || result.AccessToken == null)
+                {
+                    return;
+                }
+                socialIDs[FacebookPlatform] = result.AccessToken.UserId;
+                WebServiceAPI.instance.AsscoiateSocialID(result.AccessToken.UserId, FacebookPlatform);
+            });
+        }
+
+        /// <summary>
+        /// The server answers the link with an AssociateSocialIDPayload: its ReturnCode is "OK" or
+        /// the reason it refused. An account another character holds lets the player pick one.
         /// </summary>
         public void SocialAssociationComplete(string platform, string returnCode)
         {
-            lastAssociationResult = returnCode;
+            AssociateSocialIDPayload payload = JsonConvert.DeserializeObject<AssociateSocialIDPayload>(returnCode);
+            lastAssociationResult = payload.ReturnCode;
+            if (payload.ReturnCode == "AlreadyAssociated")
+            {
+                AssociateDeviceUI.instance.Show(payload, platform);
+            }
+        }
+
+        /// <summary>
+        /// Keeps this device's character: the social account moves over to it.
+        /// </summary>
+        public void MoveSocialIDToPlayer(string platform)
+        {
+            new MoveSocialIDToPlayerWebRequest().Send(platform, socialIDs[platform]);
+        }
+
+        /// <summary>
+        /// Takes the other character: this device joins the one holding the account, and the game
+        /// restarts into it.
+        /// </summary>
+        public void AssociateDeviceUsingSocialID(string platform)
+        {
+            WebServiceAPI.instance.LinkDeviceToPlayerSocial(platform, socialIDs[platform]);
         }
 
         /// <summary>

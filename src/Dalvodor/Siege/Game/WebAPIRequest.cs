@@ -123,6 +123,103 @@ namespace Dalvodor.Siege.Game
 			WebServiceAPI.instance.PurchaseTracking(itemName, itemCategory, itemId, hcCost, scCost, scGain, quantity);
 		}
 
+		/// <summary>
+		/// Counts the opened chest towards the chest achievements and reports it, as WebServiceAPI
+		/// does for the chests it opens.
+		/// </summary>
+		public void OpenChestTracking(string source, int chestId, int tier, Dalvodor.Siege.SharedDataDefinitions.ChestReward reward)
+		{
+			WebServiceAPI.instance.OpenChestTracking(source, new Dalvodor.Siege.SharedDataDefinitions.ChestOpenPayload() { Rarity = (Dalvodor.Siege.SharedDataDefinitions.ChestRarity)chestId, ChestId = chestId, Tier = tier, Reward = reward });
+		}
+
+		#endregion
+
+		#region IMAGE CACHE
+
+		/// <summary>
+		/// Downloaded images (special offer art) kept on the device, one file per address; a file's
+		/// write time is when it was last used.
+		/// </summary>
+		public static string ImageCacheFolder = System.IO.Path.Combine(Application.persistentDataPath, "ImageCache");
+		public static TimeSpan ImageCacheMaxAge = TimeSpan.FromDays(14);
+		public static long ImageCacheMaxBytes = 20L * 1024 * 1024;
+
+		static string ImageCachePath(string url)
+		{
+			using (var sha = System.Security.Cryptography.SHA1.Create())
+			{
+				byte[] hash = sha.ComputeHash(System.Text.Encoding.UTF8.GetBytes(url));
+				return System.IO.Path.Combine(ImageCacheFolder, BitConverter.ToString(hash).Replace("-", "") + ".img");
+			}
+		}
+
+		static List<System.IO.FileInfo> ImageRecords()
+		{
+			var records = new List<System.IO.FileInfo>();
+			if (System.IO.Directory.Exists(ImageCacheFolder))
+			{
+				foreach (string file in System.IO.Directory.GetFiles(ImageCacheFolder, "*.img"))
+				{
+					records.Add(new System.IO.FileInfo(file));
+				}
+			}
+			return records;
+		}
+
+		/// <summary>
+		/// Drops the images not used for longer than ImageCacheMaxAge.
+		/// </summary>
+		public static void ClearOldImageRecords()
+		{
+			foreach (var record in ImageRecords())
+			{
+				if (DateTime.UtcNow - record.LastWriteTimeUtc > ImageCacheMaxAge)
+				{
+					record.Delete();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Drops the least recently used images until the cache fits in ImageCacheMaxBytes.
+		/// </summary>
+		public static void ClearOversizedImageRecords()
+		{
+			var records = ImageRecords();
+			records.Sort((a, b) => a.LastWriteTimeUtc.CompareTo(b.LastWriteTimeUtc));
+			long total = 0;
+			foreach (var record in records)
+			{
+				total += record.Length;
+			}
+			for (int i = 0; i < records.Count && total > ImageCacheMaxBytes; i++)
+			{
+				total -= records[i].Length;
+				records[i].Delete();
+			}
+		}
+
+		/// <summary>
+		/// The cached image of the address, or null when there is none or it does not decode.
+		/// </summary>
+		public static Texture2D LoadImageFromCache(string url)
+		{
+			string path = ImageCachePath(url);
+			if (!System.IO.File.Exists(path))
+			{
+				return null;
+			}
+			System.IO.File.SetLastWriteTimeUtc(path, DateTime.UtcNow);
+			var texture = new Texture2D(2, 2);
+			return texture.LoadImage(System.IO.File.ReadAllBytes(path)) ? texture : null;
+		}
+
+		public static void SaveImageToCache(string url, byte[] bytes)
+		{
+			System.IO.Directory.CreateDirectory(ImageCacheFolder);
+			System.IO.File.WriteAllBytes(ImageCachePath(url), bytes);
+		}
+
 		#endregion
 	}
 

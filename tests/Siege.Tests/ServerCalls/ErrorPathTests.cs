@@ -1,0 +1,133 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Siege.Tests.Game;
+using Xunit;
+
+namespace Siege.Tests.ServerCalls
+{
+	public class ErrorPathTests
+	{
+		/// <summary>
+		/// Takes the server's place on its port and hangs up on every call before it is answered, as
+		/// a server that does not answer, counting the calls.
+		/// </summary>
+		sealed class NoAnswer : IDisposable
+		{
+			readonly TcpListener listener;
+			public int Calls;
+
+			public NoAnswer(GameRun run)
+			{
+				int port = new Uri(run.Server.BaseUrl).Port;
+				run.Server.Stop();
+				listener = new TcpListener(IPAddress.Loopback, port);
+				listener.Start();
+				HangUp();
+			}
+
+			async void HangUp()
+			{
+				try
+				{
+					while (true)
+					{
+						var client = await listener.AcceptTcpClientAsync();
+						var stream = client.GetStream();
+						if (await stream.ReadAsync(new byte[4096], 0, 4096) > 0)
+						{
+							Interlocked.Increment(ref Calls);
+							// The answer breaks off after its first line, so the caller does not
+							// send the call again on its own.
+							await stream.WriteAsync(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\n"));
+						}
+						client.Close();
+					}
+				}
+				catch (Exception)
+				{
+					// Stopped.
+				}
+			}
+
+			public void Dispose()
+			{
+				listener.Stop();
+			}
+		}
+
+		static string Alert { get { return DravaRio.DravaRioSDK.Instance.AlertMessage; } set { DravaRio.DravaRioSDK.Instance.AlertMessage = value; } }
+
+		const string Unavailable = "The server can't be reached right now. Please try again later.";
+
+		[Fact]
+		public void UnansweredQueuedRequestsHandOnRetryOrOfferARestartByTheirBehaviour()
+		{
+			using (var run = Scene.LoggedIn())
+			using (var server = new NoAnswer(run))
+			{
+				Alert = null;
+				// FireAndForget: one call, the failure is handed on.
+				new ReportBattleExperience().Send(new BattleExperience());
+				run.Until(() => server.Calls == 1 && NetworkIssueDisplay.instance.issueDisplay.activeSelf);
+				// TimeoutRetry: three more tries, then the empty answer is handed on and the queue goes on.
+				new LeaveChallengeWebRequest().Send();
+				// TimeoutRetryErrorRestart: three more tries, then a restart is offered.
+				new CheckNewOffersRequest().Send();
+				run.Until(() => Alert != null);
+				Assert.Equal(9, server.Calls);
+				Assert.Equal(Unavailable, Alert);
+			}
+		}
+
+		[Fact]
+		public void UnansweredServiceCallsRetryUntilTheServerIsBackOrOfferARestart()
+		{
+			using (var run = Scene.LoggedIn())
+			{
+				run.Stored().PlayerProgress.AddCard(31);
+				var server = new NoAnswer(run);
+				Alert = null;
+				WebServiceAPI.instance.SwitchDeck(run.Pmc, 1);
+				run.Until(() => Alert == Unavailable);
+				Assert.Equal(1, server.Calls);
+				// ErrorRestart.
+				Alert = null;
+				new ClearPersonalInformationWebRequest().Send("", "", "", "", 0);
+				run.Until(() => Alert == Unavailable);
+				Assert.Equal(2, server.Calls);
+
+				WebServiceAPI.instance.SwapSpellCard(run.Pmc, 0, CardId.Fireball, (CardId)31);
+				run.Until(() => server.Calls > 5);
+				Assert.False(ButtonLimiter.ServerButtonsEnabled);
+				server.Dispose();
+				run.Server.Start(new Uri(run.Server.BaseUrl).Port);
+				run.Until(() => Array.IndexOf(run.Pmc.player.Decks[0].SpellCards, 31) >= 0);
+				Assert.False(NetworkIssueDisplay.instance.issueDisplay.activeSelf);
+				Assert.True(ButtonLimiter.ServerButtonsEnabled);
+			}
+		}
+
+		[Fact]
+		public void AFailedStatusOffersARestartInsteadOfAnAnswer()
+		{
+			using (var run = Scene.LoggedIn())
+			{
+				Alert = null;
+				BattleTokenPayload token = null;
+				new JoinChallengeBattleWebRequest().Send(payload => token = payload, 0);
+				run.Until(() => Alert == Unavailable);
+				Assert.Null(token);
+
+				Alert = null;
+				PlayerProfile profile = null;
+				WebServiceAPI.instance.GetPublicPlayerProfile("nobody", found => profile = found);
+				run.Until(() => Alert == Unavailable);
+				Assert.Null(profile);
+			}
+		}
+	}
+}

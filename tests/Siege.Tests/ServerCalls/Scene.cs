@@ -1,0 +1,57 @@
+using System;
+using System.Linq;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Siege.Tests.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Siege.Tests.ServerCalls
+{
+	/// <summary>
+	/// The host's part of the main menu scene: the popups and pages that server replies land on,
+	/// beside the logged-in game.
+	/// </summary>
+	static class Scene
+	{
+		public static GameRun LoggedIn()
+		{
+			var run = new GameRun();
+			run.Login();
+			var popups = new GameObject("Popups");
+			popups.AddComponent<InfoPopupUI>();
+			popups.AddComponent<NotEnoughGemsPopup>();
+			popups.AddComponent<TutorialUI>();
+			popups.AddComponent<LeaderboardUI>();
+			popups.AddComponent<SocialManager>();
+			var sprites = popups.AddComponent<SpriteManager>();
+			sprites.cardSprites = new Sprite[100];
+			sprites.cardRarityColor = new Color[5];
+			var shop = popups.AddComponent<ShopUI>();
+			shop.goldUIItems = Enumerable.Range(0, 3).Select(i => new GameObject("gold" + i).AddComponent<ShopGoldItemUI>()).ToArray();
+			shop.gemUIItems = Enumerable.Range(0, 6).Select(i => new GameObject("gems" + i).AddComponent<ShopGemItemUI>()).ToArray();
+			return run;
+		}
+
+		/// <summary>
+		/// The server's copy of the logged-in player.
+		/// </summary>
+		public static Player Stored(this GameRun run)
+		{
+			return run.Server.Players[run.Pmc.sessionToken];
+		}
+
+		public static void Until(this GameRun run, Func<bool> done)
+		{
+			Assert.True(run.RunUntil(done), "the awaited state never came");
+		}
+
+		/// <summary>
+		/// Drives frames until the player model holds a newer copy of the player than before.
+		/// </summary>
+		public static void UntilRefreshed(this GameRun run, Player before)
+		{
+			run.Until(() => run.Pmc.player != before);
+		}
+	}
+}

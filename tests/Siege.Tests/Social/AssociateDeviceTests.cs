@@ -1,0 +1,129 @@
+using System;
+using System.Linq;
+using Dalvodor.Siege.Game;
+using Facebook.Unity;
+using Siege.Tests.Game;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Siege.Tests.Social
+{
+	public class AssociateDeviceTests
+	{
+		static T[] Two<T>() where T : Component
+		{
+			return new[] { new GameObject().AddComponent<T>(), new GameObject().AddComponent<T>() };
+		}
+
+		/// <summary>
+		/// The player of the first device links a Facebook account; a second device's new player
+		/// signs in to the same account and is asked which player to keep.
+		/// </summary>
+		static AssociateDeviceUI SecondDeviceAsksWhichPlayer(GameRun run, SocialManager social, out string firstPlayer)
+		{
+			var ui = new GameObject("AssociateDevice").AddComponent<AssociateDeviceUI>();
+			ui.Name = Two<ui.EmojiText>();
+			ui.TierImage = Two<Image>();
+			ui.Arrow = Two<Image>();
+			ui.CharBackground = Two<Image>();
+			ui.LevelText = Two<TMPro.TextMeshProUGUI>();
+			ui.SelectButton = new[] { new GameObject(), new GameObject() };
+			ui.BGColors = new[] { Color.green, Color.gray };
+			new GameObject("Sprites").AddComponent<SpriteManager>().tierIcons = Enumerable.Range(0, 10).Select(i => new Sprite()).ToArray();
+
+			// No Facebook here: the sign-in is cancelled and nothing is linked.
+			social.FacebookLogin();
+			run.RunUntil(() => false, 20);
+			Assert.Empty(social.lastAssociationResult);
+
+			FB.SignInUserId = "fb-1";
+			firstPlayer = run.Pmc.player.PublicProfileID;
+			run.Server.Players[run.Pmc.sessionToken].DisplayName = "Ayla";
+			social.FacebookLogin();
+			Assert.True(run.RunUntil(() => social.lastAssociationResult == "OK"));
+
+			SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
+			run.Game.TryARestart();
+			string first = firstPlayer;
+			Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID != first));
+			social.FacebookLogin();
+			Assert.True(run.RunUntil(() => ui.disabler.IsDisplayed));
+			Assert.Equal("AlreadyAssociated", social.lastAssociationResult);
+			Assert.Equal("Ayla", ui.Name[1].text);
+			Assert.Equal("1", ui.LevelText[1].text);
+			return ui;
+		}
+
+		[Fact]
+		public void TakingTheOtherPlayerRestartsThisDeviceIntoIt()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				var social = new GameObject("Social").AddComponent<SocialManager>();
+				try
+				{
+					string firstPlayer;
+					var ui = SecondDeviceAsksWhichPlayer(run, social, out firstPlayer);
+					ui.OtherCharButtonClick();
+					Assert.True(ui.ConfirmButton.activeSelf);
+					ui.ConfirmButtonClick();
+					Assert.False(ui.disabler.IsDisplayed);
+					Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID == firstPlayer));
+				}
+				finally
+				{
+					FB.SignInUserId = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void KeepingThisPlayerMovesTheAccountToIt()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				var social = new GameObject("Social").AddComponent<SocialManager>();
+				try
+				{
+					string firstPlayer;
+					var ui = SecondDeviceAsksWhichPlayer(run, social, out firstPlayer);
+					// Backing out keeps the player of this device.
+					ui.BackButton();
+					var stored = run.Server.Players[run.Pmc.sessionToken];
+					Assert.True(run.RunUntil(() => stored.Identities.FacebookHash == "fb-1"));
+					Assert.NotEqual(firstPlayer, run.Pmc.player.PublicProfileID);
+				}
+				finally
+				{
+					FB.SignInUserId = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void TheDeviceLinkCodeTakesAnotherDeviceToThisPlayerAndAWrongCodeIsReported()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				var popup = new GameObject("Info").AddComponent<InfoPopupUI>();
+				string firstPlayer = run.Pmc.player.PublicProfileID;
+				WebServiceAPI.instance.GenerateDeviceLink(run.Pmc);
+				Assert.True(run.RunUntil(() => !string.IsNullOrEmpty(run.Pmc.deviceLinkString)));
+				string code = run.Pmc.deviceLinkString;
+
+				SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
+				run.Game.TryARestart();
+				Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID != firstPlayer));
+				WebServiceAPI.instance.LinkDeviceToPlayer("000");
+				Assert.True(run.RunUntil(() => popup.infoText.text == "This device could not be linked."));
+
+				WebServiceAPI.instance.LinkDeviceToPlayer(code);
+				Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID == firstPlayer));
+			}
+		}
+	}
+}
