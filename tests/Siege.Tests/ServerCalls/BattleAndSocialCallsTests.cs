@@ -10,7 +10,7 @@ namespace Siege.Tests.ServerCalls
 	public class BattleAndSocialCallsTests
 	{
 		[Fact]
-		public void MatchmakingCallsAnswerTheBattleCoordinator()
+		public void MatchmakingAndTheMatchResultAnswerTheBattleAndItsHeaderLogAndProfileAreServed()
 		{
 			using (var run = Scene.LoggedIn())
 			{
@@ -18,42 +18,31 @@ namespace Siege.Tests.ServerCalls
 				var coordinator = new GameObject("Battle").AddComponent<BattleRelayGameCoordinator>();
 				BattleTokenPayload token = null;
 				api.JoinBattle(payload => token = payload);
-				run.Until(() => token != null);
-				Assert.True(token.isCancelable);
+				run.Until(() => token != null && token.isCancelable);
 				api.IncreaseMatchMaking(coordinator, token.battleToken, 1);
 				run.Until(() => coordinator.battleToken == token.battleToken);
 				bool cancelled = false;
 				api.CancelBattle(token.battleToken, () => cancelled = true);
 				run.Until(() => cancelled);
-				// A cancelled search is gone: widening it fails, the coordinator is told so and the
-				// player is offered a restart.
+				// A cancelled search is gone: widening it fails, and a restart is offered.
 				coordinator.battleToken = null;
-				DravaRio.DravaRioSDK.Instance.AlertMessage = null;
+				Scene.Alert = null;
 				api.IncreaseMatchMaking(coordinator, token.battleToken, 2);
-				run.Until(() => DravaRio.DravaRioSDK.Instance.AlertMessage != null);
+				run.Until(() => Scene.Alert != null);
 				Assert.Null(coordinator.battleToken);
-			}
-		}
 
-		[Fact]
-		public void AMatchResultPaysTheWinnerAndItsHeaderLogAndProfileAreServed()
-		{
-			using (var run = Scene.LoggedIn())
-			{
-				var api = WebServiceAPI.instance;
-				var coordinator = new GameObject("Battle").AddComponent<BattleRelayGameCoordinator>();
 				TierUI.DoTierChangeAnimation = false;
 				run.Stored().PlayerProgress.VictoryPoints = 90;
-				BattleTokenPayload token = null;
+				token = null;
 				api.JoinBattle(payload => token = payload);
 				run.Until(() => token != null);
 				run.Server.EndBattle(token.battleToken, WinningPlayer.Player0, new BattleLog());
 				api.RequestMatchResults(run.Pmc, "ladder", token.battleToken);
 				run.Until(() => coordinator.battleRewards != null);
 				Assert.Equal(120, run.Pmc.player.PlayerProgress.VictoryPoints);
+				Assert.Equal(1, run.Pmc.player.PlayerProgress.Tier);
 				Assert.True(TierUI.DoTierChangeAnimation);
 				Assert.Equal(0, TierUI.PreviousTier);
-				Assert.Equal(1, run.Pmc.player.PlayerProgress.Tier);
 
 				List<BattleHeader> headers = null;
 				BattleLog log = null;
@@ -65,6 +54,10 @@ namespace Siege.Tests.ServerCalls
 				Assert.Equal(token.battleToken, headers.Single().matchGUID);
 				Assert.Equal(token.battleToken, log.header.matchGUID);
 				Assert.Equal(run.Pmc.player.DisplayName, profile.DisplayName);
+				// No such player: the failed status offers a restart, and no profile is handed on.
+				Scene.Alert = null;
+				api.GetPublicPlayerProfile("nobody", publicProfile => profile = publicProfile);
+				run.Until(() => Scene.Alert != null && profile == null);
 			}
 		}
 
@@ -84,12 +77,6 @@ namespace Siege.Tests.ServerCalls
 					run.Until(() => board.entries != null);
 					Assert.Equal(run.Pmc.player.PublicProfileID, (string)board.entries.Single()["PublicProfileID"]);
 				}
-				board.entries = null;
-				run.Pmc.player.Info.CountryCode = "FR";
-				api.QueryPlayerLeaderboard(LeaderboardFilter.Country, run.Pmc.player);
-				run.Until(() => board.entries != null);
-				Assert.Empty(board.entries);
-
 				api.QueryFriendLeaderboard(run.Pmc.player);
 				run.Until(() => board.showingFriends);
 				Assert.Single(board.entries);

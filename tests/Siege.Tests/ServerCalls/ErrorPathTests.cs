@@ -59,8 +59,6 @@ namespace Siege.Tests.ServerCalls
 			}
 		}
 
-		static string Alert { get { return DravaRio.DravaRioSDK.Instance.AlertMessage; } set { DravaRio.DravaRioSDK.Instance.AlertMessage = value; } }
-
 		const string Unavailable = "The server can't be reached right now. Please try again later.";
 
 		[Fact]
@@ -69,7 +67,7 @@ namespace Siege.Tests.ServerCalls
 			using (var run = Scene.LoggedIn())
 			using (var server = new NoAnswer(run))
 			{
-				Alert = null;
+				Scene.Alert = null;
 				// FireAndForget: one call, the failure is handed on.
 				new ReportBattleExperience().Send(new BattleExperience());
 				run.Until(() => server.Calls == 1 && NetworkIssueDisplay.instance.issueDisplay.activeSelf);
@@ -77,9 +75,9 @@ namespace Siege.Tests.ServerCalls
 				new LeaveChallengeWebRequest().Send();
 				// TimeoutRetryErrorRestart: three more tries, then a restart is offered.
 				new CheckNewOffersRequest().Send();
-				run.Until(() => Alert != null);
+				run.Until(() => Scene.Alert != null);
 				Assert.Equal(9, server.Calls);
-				Assert.Equal(Unavailable, Alert);
+				Assert.Equal(Unavailable, Scene.Alert);
 			}
 		}
 
@@ -90,14 +88,14 @@ namespace Siege.Tests.ServerCalls
 			{
 				run.Stored().PlayerProgress.AddCard(31);
 				var server = new NoAnswer(run);
-				Alert = null;
+				Scene.Alert = null;
 				WebServiceAPI.instance.SwitchDeck(run.Pmc, 1);
-				run.Until(() => Alert == Unavailable);
+				run.Until(() => Scene.Alert == Unavailable);
 				Assert.Equal(1, server.Calls);
 				// ErrorRestart.
-				Alert = null;
+				Scene.Alert = null;
 				new ClearPersonalInformationWebRequest().Send("", "", "", "", 0);
-				run.Until(() => Alert == Unavailable);
+				run.Until(() => Scene.Alert == Unavailable);
 				Assert.Equal(2, server.Calls);
 
 				WebServiceAPI.instance.SwapSpellCard(run.Pmc, 0, CardId.Fireball, (CardId)31);
@@ -108,25 +106,6 @@ namespace Siege.Tests.ServerCalls
 				run.Until(() => Array.IndexOf(run.Pmc.player.Decks[0].SpellCards, 31) >= 0);
 				Assert.False(NetworkIssueDisplay.instance.issueDisplay.activeSelf);
 				Assert.True(ButtonLimiter.ServerButtonsEnabled);
-			}
-		}
-
-		[Fact]
-		public void AFailedStatusOffersARestartInsteadOfAnAnswer()
-		{
-			using (var run = Scene.LoggedIn())
-			{
-				Alert = null;
-				BattleTokenPayload token = null;
-				new JoinChallengeBattleWebRequest().Send(payload => token = payload, 0);
-				run.Until(() => Alert == Unavailable);
-				Assert.Null(token);
-
-				Alert = null;
-				PlayerProfile profile = null;
-				WebServiceAPI.instance.GetPublicPlayerProfile("nobody", found => profile = found);
-				run.Until(() => Alert == Unavailable);
-				Assert.Null(profile);
 			}
 		}
 	}

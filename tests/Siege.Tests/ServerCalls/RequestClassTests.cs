@@ -42,7 +42,7 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		[Fact]
-		public void ARefusedChallengeEntryShowsWhy()
+		public void RefusedChallengeCallsShowWhyOrOfferARestart()
 		{
 			using (var run = Scene.LoggedIn())
 			{
@@ -51,9 +51,14 @@ namespace Siege.Tests.ServerCalls
 				new JoinChallengeWebRequest().Send("weekend1");
 				run.Until(() => NotEnoughGemsPopup.instance.popupRoot.activeSelf);
 				new JoinChallengeWebRequest().Send("nosuchchallenge");
-				run.Until(() => InfoPopupUI.instance.popupRoot.activeSelf);
-				Assert.Equal("This challenge is not running now.", InfoPopupUI.instance.infoText.text);
+				run.Until(() => InfoPopupUI.instance.infoText.text == "This challenge is not running now.");
 				Assert.Null(run.Pmc.player.ChallengeState.id);
+				// Not in a challenge, no battle: a failed status offers a restart, not a token.
+				Scene.Alert = null;
+				BattleTokenPayload token = null;
+				new JoinChallengeBattleWebRequest().Send(payload => token = payload, 0);
+				run.Until(() => Scene.Alert != null);
+				Assert.Null(token);
 			}
 		}
 

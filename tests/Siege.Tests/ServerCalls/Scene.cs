@@ -53,5 +53,14 @@ namespace Siege.Tests.ServerCalls
 		{
 			run.Until(() => run.Pmc.player != before);
 		}
+
+		/// <summary>
+		/// The last native alert, as the restart offers show.
+		/// </summary>
+		public static string Alert
+		{
+			get { return DravaRio.DravaRioSDK.Instance.AlertMessage; }
+			set { DravaRio.DravaRioSDK.Instance.AlertMessage = value; }
+		}
 	}
 }

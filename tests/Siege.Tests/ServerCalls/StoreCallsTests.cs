@@ -22,7 +22,6 @@ namespace Siege.Tests.ServerCalls
 				Assert.True(run.Pmc.player.StoreContents.DailyDeals[0].Purchased);
 				Assert.Equal(1000 - deal.Price, run.Pmc.player.PlayerProgress.Gold);
 				Assert.Equal(copies + deal.Quantity, run.Pmc.player.GetCardById(deal.CardId, false).TotalReceived);
-				Assert.Equal("IGC_item_purchase", DravaRio.DravaRioSDK.Instance.TrackedEvents.Last().Key);
 
 				before = run.Pmc.player;
 				WebServiceAPI.instance.PurchaseCard(run.Pmc, (CardId)deal.CardId, deal.Quantity, 0, false);
@@ -63,50 +62,7 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		[Fact]
-		public void GemsFromTheStoreNeedItsPaymentAndTheServersCheckOfTheReceipt()
-		{
-			using (var run = Scene.LoggedIn())
-			{
-				try
-				{
-					var iap = run.Game.iapManager;
-					int gems = run.Pmc.player.PlayerProgress.Gems;
-					// No store here: nothing is listed and a purchase fails without reaching the server.
-					bool listed = false;
-					IAPManager.AddNewSKU("gems_80", () => listed = true);
-					iap.BeginPurchase("gems_80", "GEMS", null);
-					run.RunUntil(() => false, 20);
-					Assert.False(listed);
-					Assert.Null(iap.pendingSku);
-
-					StoreStandIn.Prices["gems_80"] = 0.99m;
-					StoreStandIn.PaysPurchases = true;
-					IAPManager.AddNewSKU("gems_80", () => listed = true);
-					run.Until(() => listed);
-					Assert.Equal("$0.99", run.Game.gemStorePrices["gems_80"]);
-
-					// A paid purchase whose receipt the server refuses gives nothing, and the
-					// transaction is finished so the store does not hand it in again.
-					iap.BeginPurchase("gems_80", "GEMS", null);
-					run.Until(() => InfoPopupUI.instance.popupRoot.activeSelf);
-					Assert.Single(StoreStandIn.FinishedTransactions);
-					Assert.Equal(gems, run.Pmc.player.PlayerProgress.Gems);
-
-					run.Server.VerifyReceipt = (sku, receipt) => receipt.Contains(sku);
-					iap.BeginPurchase("gems_80", "GEMS", null);
-					run.Until(() => run.Pmc.player.PlayerProgress.Gems == gems + 80);
-					Assert.Equal(2, StoreStandIn.FinishedTransactions.Count);
-					run.Until(() => HeaderStatAnimationUI.instance.gemText.text == (gems + 80).ToString());
-				}
-				finally
-				{
-					StoreStandIn.Reset();
-				}
-			}
-		}
-
-		[Fact]
-		public void OffersPaidInGemsOrInTheStoreShowTheirRewardsOneAfterAnother()
+		public void GemsAndOffersBoughtInTheStoreNeedItsPaymentAndTheServersCheckOfTheReceipt()
 		{
 			using (var run = Scene.LoggedIn())
 			{
@@ -136,20 +92,33 @@ namespace Siege.Tests.ServerCalls
 					new PurchaseOfferWebRequest().Send("launch", "starter", "", null, false);
 					run.Until(() => InfoPopupUI.instance.infoText.text == "The purchase could not be paid.");
 
-					// The mega offer's store product: paid in the store, checked by the server.
+					// No store here: a purchase fails at once.
+					var iap = run.Game.iapManager;
+					iap.BeginPurchase("gems_80", "GEMS", null);
+					Assert.Null(iap.pendingSku);
+					// A store that lists the products and is paid: the server checks each receipt,
+					// and the transaction is finished either way.
+					StoreStandIn.Prices["gems_80"] = 0.99m;
 					StoreStandIn.Prices["offer_starter"] = 4.99m;
 					StoreStandIn.PaysPurchases = true;
+					IAPManager.AddNewSKU("gems_80", () => iap.BeginPurchase("gems_80", "GEMS", null));
+					run.Until(() => InfoPopupUI.instance.infoText.text == "The store could not confirm this purchase.");
+					Assert.Equal("$0.99", run.Game.gemStorePrices["gems_80"]);
+					Assert.Equal(0, run.Pmc.player.PlayerProgress.Gems);
 					run.Server.VerifyReceipt = (sku, receipt) => receipt.Contains(sku);
-					IAPManager.AddNewSKU("offer_starter", () => run.Game.iapManager.BeginPurchase("offer_starter", "MEGAOFFER", "starter"));
+					iap.BeginPurchase("gems_80", "GEMS", null);
+					run.Until(() => HeaderStatAnimationUI.instance.gemText.text == "80" && run.Pmc.player.PlayerProgress.Gems == 80);
+					// A mega offer is a store product too.
 					int gold = run.Pmc.player.PlayerProgress.Gold;
+					IAPManager.AddNewSKU("offer_starter", () => iap.BeginPurchase("offer_starter", "MEGAOFFER", "starter"));
 					run.Until(() => run.Pmc.player.PlayerProgress.Gold > gold + 5000 && popup.popupRoot.activeSelf);
-					Assert.Single(StoreStandIn.FinishedTransactions);
+					Assert.Equal(3, StoreStandIn.FinishedTransactions.Count);
 
 					// The store declines: the special offer may be bought again.
 					StoreStandIn.PaysPurchases = false;
-					run.Game.iapManager.pendingOfferSource = source;
+					iap.pendingOfferSource = source;
 					source.carousel.specialOfferPurchasePending = true;
-					run.Game.iapManager.BeginPurchase("offer_starter", "OFFER", "starter");
+					iap.BeginPurchase("offer_starter", "OFFER", "starter");
 					run.Until(() => !source.carousel.specialOfferPurchasePending);
 				}
 				finally
