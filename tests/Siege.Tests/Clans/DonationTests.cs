@@ -40,9 +40,9 @@ namespace Siege.Tests.Clans
 				button.OnPointerDown(null);
 				Assert.True(run.RunUntil(() => row.donatedLabel.text == "3/3"));
 				Assert.False(row.donateButton.activeSelf);
-				run.RunUntil(() => false, 60);
+				run.RunFrames(60);
 				button.OnPointerUp(null);
-				run.RunUntil(() => false, 30);
+				run.RunFrames(30);
 				Assert.Equal(3, request.TotalDonated);
 				Assert.Equal(gold + 10, stored.PlayerProgress.Gold);
 				Assert.Equal(3, run.Pmc.player.GetCardById(1, false).Quantity);

@@ -42,20 +42,30 @@ namespace Siege.Tests.Game
 		public bool LoggedIn { get { return Pmc.player != null && Game.MetaRuleset != null; } }
 
 		/// <summary>
-		/// Drives frames, letting the server answer between them, until done holds.
+		/// Drives frames, letting the server answer between them, until done holds: at least
+		/// maxFrames frames and ten seconds, since a busy machine answers slower than frames run.
 		/// </summary>
 		public bool RunUntil(Func<bool> done, int maxFrames = 1500)
 		{
-			for (int frame = 0; frame < maxFrames; frame++)
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			for (int frame = 0; frame < maxFrames || clock.Elapsed.TotalSeconds < 10; frame++)
 			{
 				if (done())
 				{
 					return true;
 				}
+				RunFrames(1);
+			}
+			return done();
+		}
+
+		public void RunFrames(int frames)
+		{
+			for (int frame = 0; frame < frames; frame++)
+			{
 				EngineLoop.Run(1, 1f / 30f);
 				Thread.Sleep(2);
 			}
-			return done();
 		}
 
 		public void Login()

@@ -29,8 +29,8 @@ namespace Siege.Tests.Game
 		{
 			using (var run = new GameRun(serverUp: false))
 			{
-				Assert.True(run.RunUntil(() => NetworkIssueDisplay.instance.issueDisplay.activeSelf, 300));
-				run.RunUntil(() => false, 30);
+				Assert.True(run.RunUntil(() => NetworkIssueDisplay.instance.issueDisplay.activeSelf));
+				run.RunFrames(30);
 				Assert.Null(run.Pmc.player);
 				Assert.False(Dalvodor.Siege.Game.ButtonLimiter.ServerButtonsEnabled);
 			}
@@ -43,8 +43,8 @@ namespace Siege.Tests.Game
 			{
 				run.Server.Status = new Newtonsoft.Json.Linq.JObject() { ["status"] = "maintenance", ["message"] = "Back soon" };
 				DravaRio.DravaRioSDK.Instance.AlertMessage = null;
-				Assert.True(run.RunUntil(() => DravaRio.DravaRioSDK.Instance.AlertMessage == "Back soon", 300));
-				run.RunUntil(() => false, 30);
+				Assert.True(run.RunUntil(() => DravaRio.DravaRioSDK.Instance.AlertMessage == "Back soon"));
+				run.RunFrames(30);
 				Assert.Null(run.Pmc.player);
 			}
 		}

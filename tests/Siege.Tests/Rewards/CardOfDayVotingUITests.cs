@@ -79,7 +79,7 @@ namespace Siege.Tests.Rewards
 				ui.ShowVotingUI(options);
 				run.Server.Stop();
 				ui.Vote(0);
-				run.RunUntil(() => false, 120);
+				run.RunFrames(120);
 				Assert.False(ui.VotedToday());
 
 				// Skipping marks the day without asking the server.

@@ -119,7 +119,7 @@ namespace Siege.Tests.Rewards
 
 				// Shown twice (as each new day does), the chest art stays swapped in.
 				ui.DisplayDailyLoginBonusMessage(entry);
-				run.RunUntil(() => false, 2);
+				run.RunFrames(2);
 				ui.DisplayDailyLoginBonusMessage(entry);
 				Assert.Equal(3, ui.multiRewardChestUI.chestId);
 				Assert.True(ui.multiRewardContainer.activeSelf);

@@ -34,7 +34,7 @@ namespace Siege.Tests.Social
 
 			// No Facebook here: the sign-in is cancelled and nothing is linked.
 			social.FacebookLogin();
-			run.RunUntil(() => false, 20);
+			run.RunFrames(20);
 			Assert.Empty(social.lastAssociationResult);
 
 			FB.SignInUserId = "fb-1";

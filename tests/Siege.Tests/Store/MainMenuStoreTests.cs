@@ -16,7 +16,7 @@ namespace Siege.Tests.Store
 				menu.ScrollToShopPage(false);
 				menu.scrollToDeals = true;
 				menu.SetScrollLock(true, -100);
-				run.RunUntil(() => false, 2);
+				run.RunFrames(2);
 				Assert.Equal(MainMenuUI.MainMenuTiers.SHOP, menu.currentTierPage);
 				Assert.Equal(0f, menu.pageScroll.horizontalNormalizedPosition);
 				Assert.Equal(menu.Shop.dealsScrollPosition, menu.Shop.shopScroll.verticalNormalizedPosition);
@@ -28,7 +28,7 @@ namespace Siege.Tests.Store
 				Assert.True(run.RunUntil(() => done, 100));
 				Assert.Equal((run.Pmc.player.PlayerProgress.Gold + 100).ToString(), menu.headerStatAnimation.goldText.text);
 				menu.SetScrollLock(false, -100);
-				run.RunUntil(() => false, 1);
+				run.RunFrames(1);
 				Assert.True(menu.pageScroll.horizontal);
 			}
 		}
