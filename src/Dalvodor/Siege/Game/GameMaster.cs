@@ -24,8 +24,9 @@ namespace Dalvodor.Siege.Game
 		public static bool sessionTimingInvalid;
 
 		public string GameVersion = "1.15.193";
-		public string versionPasscode = "siege";
+		public string versionPasscode = "release";
 
+		// The scene's objects the start uses; the scene stand-in gives each a blank object.
 		public PlayerModelCoordinator pmc;
 		public MockRulesetProvider rulesetProvider;
 		public NetworkIssueDisplay networkIssueDisplay;
@@ -42,8 +43,6 @@ namespace Dalvodor.Siege.Game
 		/// The store's localized price text of each product (SKU) it has priced.
 		/// </summary>
 		public Dictionary<string, string> gemStorePrices = new Dictionary<string, string>();
-		public bool offlineMode;
-		public bool hideHealthBars;
 
 		public VersionCeckStatus versionStatus { get; private set; }
 		public bool serverAvailable { get; private set; }
