@@ -21,7 +21,7 @@ namespace BestHTTP
 	{
 		public int StatusCode { get; internal set; }
 		public string Message { get; internal set; }
-		public byte[] Data { get; internal set; }
+		internal byte[] Data { get; set; }
 		public bool IsSuccess { get { return (StatusCode >= 200 && StatusCode < 300) || StatusCode == 304; } }
 		public string DataAsText { get { return Data == null ? null : Encoding.UTF8.GetString(Data); } }
 	}
@@ -38,12 +38,11 @@ namespace BestHTTP
 		bool callbackDone;
 
 		public Uri CurrentUri { get; private set; }
-		public HTTPMethods MethodType { get; set; }
+		readonly HTTPMethods MethodType;
 		public OnRequestFinishedDelegate Callback { get; set; }
 		public TimeSpan ConnectTimeout { get; set; } = TimeSpan.FromSeconds(20);
 		public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
 		public HTTPResponse Response { get; private set; }
-		public bool IsDone { get { return callbackDone; } }
 
 		public HTTPRequest(Uri uri) : this(uri, HTTPMethods.Get, null) { }
 		public HTTPRequest(Uri uri, HTTPMethods method) : this(uri, method, null) { }

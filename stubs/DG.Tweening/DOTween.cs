@@ -1,7 +1,7 @@
 // Stand-in for DOTween: tweens and sequences run in the frame loop, driven from a hidden
 // "[DOTween]" object (made on first use, made again if destroyed). A tween takes its start value
-// when it starts (after its delay) and moves it to the end over its duration, calling OnStart,
-// OnPlay, OnUpdate and OnComplete; a sequence runs its tweens and callbacks at their places on its
+// when it starts (after its delay) and moves it to the end over its duration, calling OnPlay,
+// OnUpdate and OnComplete; a sequence runs its tweens and callbacks at their places on its
 // timeline, in order. Eases are linear; an AnimationCurve ease is followed.
 using System;
 using System.Collections.Generic;
@@ -23,7 +23,7 @@ namespace DG.Tweening
 		internal AnimationCurve easeCurve;
 		internal bool isRelative, isSequenced, started;
 		internal bool active = true;
-		internal TweenCallback onStart, onPlay, onUpdate, onComplete;
+		internal TweenCallback onPlay, onUpdate, onComplete;
 
 		internal float FullLength { get { return delay + duration; } }
 
@@ -36,7 +36,6 @@ namespace DG.Tweening
 			if (!started) {
 				started = true;
 				Startup();
-				onStart?.Invoke();
 				onPlay?.Invoke();
 				if (!active) return;
 			}
@@ -158,7 +157,6 @@ namespace DG.Tweening
 		public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tween { t.easeCurve = animCurve; return t; }
 		public static T SetDelay<T>(this T t, float delay) where T : Tween { t.delay = delay; return t; }
 		public static T SetRelative<T>(this T t, bool isRelative = true) where T : Tween { t.isRelative = isRelative; return t; }
-		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
 		public static T OnPlay<T>(this T t, TweenCallback action) where T : Tween { t.onPlay = action; return t; }
 		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }

@@ -1,5 +1,5 @@
 // Stand-in for the DravaRio native/analytics SDK: no device services here, so it keeps the player
-// profile, tracked events, alerts and local notifications in memory. Tracked events go on to the
+// profile, tracked events, the last alert and local notifications in memory. Tracked events go on to the
 // game's analytics tracker once it is launched, which it is when the game names its player.
 // Device registration never completes (no back end to register with).
 using System;
@@ -34,11 +34,8 @@ namespace DravaRio
 
 		public static event Action<RegistrationResponse> OnDeviceRegistrationComplete;
 
-		public static readonly Dictionary<string, string> PlayerMetadata = new Dictionary<string, string>();
-
-		public static void AddPlayerMetadata(Dictionary<string, string> metadata) {
-			foreach (var pair in metadata) PlayerMetadata[pair.Key] = pair.Value;
-		}
+		// Nothing here reads the player metadata back.
+		public static void AddPlayerMetadata(Dictionary<string, string> metadata) { }
 
 		public bool SandboxMode = true;
 		public bool IsTestDevice = true;
@@ -56,12 +53,13 @@ namespace DravaRio
 			}
 		}
 		public readonly Config AppConfig = new Config();
-		public readonly PlayerProfile Profile = new PlayerProfile();
+		readonly PlayerProfile Profile = new PlayerProfile();
 		public readonly List<KeyValuePair<string, Dictionary<string, string>>> TrackedEvents = new List<KeyValuePair<string, Dictionary<string, string>>>();
 
-		// The alert shown last; a native dialog waits for its button, which calls AlertClosed.
-		public string AlertTitle, AlertMessage, AlertButton;
-		public Action AlertClosed;
+		// The alert shown last: its message, and its button, which runs what the game asked for
+		// when the player (here a test) presses it.
+		public string AlertMessage;
+		public Action AlertButtonPressed;
 
 		public void SetPlayerProfileProperty(PlayerProfile.Properties property, string value) {
 			if (property == PlayerProfile.Properties.Country) Profile.Country = value;
@@ -82,10 +80,8 @@ namespace DravaRio
 		}
 
 		public void ShowNativeAlert(string title, string message, string button, Action onClose) {
-			AlertTitle = title;
 			AlertMessage = message;
-			AlertButton = button;
-			AlertClosed = onClose;
+			AlertButtonPressed = onClose;
 			Debug.Log("[Alert] " + title + ": " + message + " [" + button + "]");
 		}
 

@@ -16,10 +16,7 @@ namespace Facebook.Unity
 		string RawResult { get; }
 	}
 
-	public interface IAppLinkResult : IResult
-	{
-		string Url { get; }
-	}
+	public interface IAppLinkResult : IResult { }
 
 	public interface IPayResult : IResult { }
 
@@ -39,7 +36,6 @@ namespace Facebook.Unity
 		public string Error { get; set; }
 		public bool Cancelled { get; set; }
 		public string RawResult { get; set; }
-		public string Url { get; set; }
 	}
 
 	public static class FB
@@ -53,13 +49,13 @@ namespace Facebook.Unity
 		}
 
 		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback) {
-			callback(new StandInResult { Url = "", RawResult = "{}" });
+			callback(new StandInResult { RawResult = "{}" });
 		}
 
 		public static class Mobile
 		{
 			public static void FetchDeferredAppLinkData(FacebookDelegate<IAppLinkResult> callback) {
-				callback(new StandInResult { Url = "", RawResult = "{}" });
+				callback(new StandInResult { RawResult = "{}" });
 			}
 		}
 

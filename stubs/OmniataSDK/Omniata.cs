@@ -10,8 +10,7 @@ namespace OmniataSDK
 
 		public static readonly Omniata Instance = new Omniata();
 
-		public string ApiKey, UserId, Org, PushSenderId;
-		public byte[] PushToken;
+		public string ApiKey, UserId, Org;
 		public readonly List<KeyValuePair<string, Dictionary<string, string>>> TrackedEvents = new List<KeyValuePair<string, Dictionary<string, string>>>();
 
 		public void appDidLaunch(string apiKey, string userId, string org, LogLevel logLevel) {
@@ -31,8 +30,9 @@ namespace OmniataSDK
 			TrackOm("om_revenue", revenue);
 		}
 
-		public void EnablePushNotificationsFromTokenBytes(byte[] token) { PushToken = token; }
+		// No push service here.
+		public void EnablePushNotificationsFromTokenBytes(byte[] token) { }
 
-		public void AutoEnableOmPushNotifications(string senderId) { PushSenderId = senderId; }
+		public void AutoEnableOmPushNotifications(string senderId) { }
 	}
 }

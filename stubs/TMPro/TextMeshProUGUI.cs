@@ -15,16 +15,16 @@ namespace TMPro
 	public struct TMP_LinkInfo
 	{
 		internal string linkId;
-		public int linkTextfirstCharacterIndex;
-		public int linkTextLength;
+		internal int linkTextfirstCharacterIndex;
+		internal int linkTextLength;
 
 		public string GetLinkID() { return linkId; }
 	}
 
 	public class TMP_TextInfo
 	{
-		public int characterCount;
-		public int linkCount;
+		internal int characterCount;
+		internal int linkCount;
 		public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
 	}
 

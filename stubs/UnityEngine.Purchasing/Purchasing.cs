@@ -44,8 +44,6 @@ namespace UnityEngine.Purchasing
 	public class ProductMetadata
 	{
 		public string localizedPriceString { get; internal set; }
-		public decimal localizedPrice { get; internal set; }
-		public string isoCurrencyCode { get; internal set; }
 	}
 
 	public class Product
@@ -55,14 +53,13 @@ namespace UnityEngine.Purchasing
 		public bool availableToPurchase { get; internal set; }
 		public string transactionID { get; internal set; }
 		public string receipt { get; internal set; }
-		public bool hasReceipt { get { return !string.IsNullOrEmpty(receipt); } }
 	}
 
 	public class ProductCollection
 	{
 		internal readonly List<Product> list = new List<Product>();
 		public Product[] all { get { return list.ToArray(); } }
-		public Product WithID(string id) { return list.Find(product => product.definition.id == id); }
+		internal Product WithID(string id) { return list.Find(product => product.definition.id == id); }
 	}
 
 	public class PurchaseEventArgs
@@ -137,9 +134,7 @@ namespace UnityEngine.Purchasing
 					definition = definition,
 					availableToPurchase = listed,
 					metadata = new ProductMetadata() {
-						localizedPrice = price,
-						localizedPriceString = listed ? "$" + price.ToString("0.00", CultureInfo.InvariantCulture) : "",
-						isoCurrencyCode = "USD"
+						localizedPriceString = listed ? "$" + price.ToString("0.00", CultureInfo.InvariantCulture) : ""
 					}
 				});
 			}

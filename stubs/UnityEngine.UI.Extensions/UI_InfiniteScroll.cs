@@ -1,13 +1,13 @@
 // Stand-in for UI Extensions' UI_InfiniteScroll: a looping row of pages (the active children of
-// the ScrollRect's content, or of this object). Moving to a page takes scrollDuration seconds of
-// unscaled time; the page then centred hears OnScrollCentered (IInfiniteScrollChild, in src).
+// the ScrollRect's content, or of this object). Moving to a page takes half a second of unscaled
+// time; the page then centred hears OnScrollCentered (IInfiniteScrollChild, in src).
 using System.Collections.Generic;
 
 namespace UnityEngine.UI.Extensions
 {
 	public class UI_InfiniteScroll : MonoBehaviour
 	{
-		public float scrollDuration = 0.5f;
+		const float scrollDuration = 0.5f;
 		public int _itemCount;
 		public bool isMoving;
 		public float lastMove;

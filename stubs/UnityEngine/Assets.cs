@@ -26,12 +26,9 @@ namespace UnityEngine
 		public virtual int height { get { return heightValue; } set { heightValue = value; } }
 	}
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
 	public class Texture2D : Texture
 	{
 		public Texture2D(int width, int height) { widthValue = width; heightValue = height; }
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		internal Texture2D() { }
 
 		public byte[] encodedData { get; private set; }
@@ -102,7 +99,6 @@ namespace UnityEngine
 	{
 		readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
 		readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-		readonly Dictionary<int, Texture> textures = new Dictionary<int, Texture>();
 
 		public Shader shader { get; set; }
 
@@ -113,11 +109,9 @@ namespace UnityEngine
 			name = source.name;
 			foreach (var p in source.colors) colors[p.Key] = p.Value;
 			foreach (var p in source.floats) floats[p.Key] = p.Value;
-			foreach (var p in source.textures) textures[p.Key] = p.Value;
 		}
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 		public void SetColor(int nameID, Color value) { colors[nameID] = value; }
@@ -127,24 +121,11 @@ namespace UnityEngine
 		public void SetFloat(int nameID, float value) { floats[nameID] = value; }
 		public float GetFloat(string name) { return GetFloat(Shader.PropertyToID(name)); }
 		public float GetFloat(int nameID) { return floats.TryGetValue(nameID, out var f) ? f : 0f; }
-		public void SetTexture(string name, Texture value) { textures[Shader.PropertyToID(name)] = value; }
-		public Texture GetTexture(string name) { return textures.TryGetValue(Shader.PropertyToID(name), out var t) ? t : null; }
-		public bool HasProperty(string name) {
-			int id = Shader.PropertyToID(name);
-			return colors.ContainsKey(id) || floats.ContainsKey(id) || textures.ContainsKey(id);
-		}
 	}
 
 	public class AudioClip : Object
 	{
 		public float length { get; internal set; }
-		public int frequency { get; internal set; } = 44100;
-		public int channels { get; internal set; } = 1;
-		public int samples { get { return (int)(length * frequency); } }
-
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
-			return new AudioClip { name = name, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
-		}
 	}
 
 	public class TextAsset : Object

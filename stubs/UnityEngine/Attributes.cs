@@ -20,8 +20,7 @@ namespace UnityEngine
 
 	public sealed class TooltipAttribute : PropertyAttribute
 	{
-		public readonly string tooltip;
-		public TooltipAttribute(string tooltip) { this.tooltip = tooltip; }
+		public TooltipAttribute(string tooltip) { }
 	}
 
 	public sealed class RangeAttribute : PropertyAttribute
@@ -60,7 +59,6 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class CreateAssetMenuAttribute : Attribute
 	{
-		public string fileName { get; set; }
 		public string menuName { get; set; }
 		public int order { get; set; }
 	}

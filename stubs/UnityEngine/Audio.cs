@@ -12,9 +12,7 @@ namespace UnityEngine
 		public float volume { get { return volumeValue; } set { volumeValue = Mathf.Clamp01(value); } }
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public float spatialBlend { get; set; }
 		public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 		public AudioClip lastOneShot { get; private set; }
 

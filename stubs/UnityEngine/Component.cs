@@ -128,6 +128,5 @@ namespace UnityEngine
 			foreach (var c in coroutines.ToArray()) c.Stop();
 		}
 
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

@@ -137,16 +137,12 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get { return time; } }
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1f;
-		public static int frameCount { get; private set; }
+		internal static int frameCount { get; private set; }
 
 		internal static void Advance(float frameSeconds) {
 			frameCount++;
-			unscaledDeltaTime = frameSeconds;
 			deltaTime = frameSeconds * timeScale;
 			time += deltaTime;
 			unscaledTime += frameSeconds;
@@ -154,7 +150,7 @@ namespace UnityEngine
 		}
 
 		internal static void ResetClock() {
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
+			time = deltaTime = unscaledTime = realtimeSinceStartup = 0f;
 			timeScale = 1f;
 			frameCount = 0;
 		}
@@ -188,16 +184,14 @@ namespace UnityEngine
 		}
 	}
 
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
+	public sealed class WaitForFixedUpdate { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -209,7 +203,7 @@ namespace UnityEngine
 
 	public sealed class WaitForSecondsRealtime : CustomYieldInstruction
 	{
-		public float waitTime;
+		readonly float waitTime;
 		float waitUntil = -1f;
 		public WaitForSecondsRealtime(float time) { waitTime = time; }
 		public override bool keepWaiting {
@@ -237,7 +231,7 @@ namespace UnityEngine
 	}
 
 	// A scene load or other background work; EngineLoop moves it on once a frame.
-	public class AsyncOperation : YieldInstruction
+	public class AsyncOperation
 	{
 		readonly Action finish;
 		int framesRun;
@@ -265,7 +259,7 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		readonly MonoBehaviour owner;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();

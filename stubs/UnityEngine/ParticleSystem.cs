@@ -5,7 +5,6 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
-	public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
 	public sealed class ParticleSystem : Component
 	{
@@ -18,8 +17,8 @@ namespace UnityEngine
 		internal sealed class Settings
 		{
 			public MinMaxGradient startColor = Color.white;
-			public MinMaxCurve startSize = 1f, startSpeed = 5f, startLifetime = 5f, rateOverTime = 10f;
-			public float duration = 5f;
+			public MinMaxCurve startSize = 1f, startSpeed = 5f;
+			public float startLifetime = 5f, duration = 5f;
 			public bool loop = true, playOnAwake = true, emissionEnabled = true;
 			public List<Burst> bursts = new List<Burst>();
 		}
@@ -27,8 +26,7 @@ namespace UnityEngine
 		public MainModule main { get { return new MainModule(settings); } }
 		public EmissionModule emission { get { return new EmissionModule(settings); } }
 
-		public bool isPlaying { get { return playing && (settings.loop || Time.time - playStartTime < settings.duration + settings.startLifetime.constantMax); } }
-		public bool isStopped { get { return !isPlaying; } }
+		public bool isPlaying { get { return playing && (settings.loop || Time.time - playStartTime < settings.duration + settings.startLifetime); } }
 
 		internal override void OnObjectActivated() { if (settings.playOnAwake) Play(false); }
 
@@ -40,7 +38,6 @@ namespace UnityEngine
 		public void Stop(bool withChildren) { foreach (var ps in Systems(withChildren)) ps.playing = false; }
 		public void Pause() { playing = false; }
 		public void Clear() { }
-		public void Emit(int count) { }
 
 		ParticleSystem[] Systems(bool withChildren) { return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }; }
 
@@ -51,7 +48,6 @@ namespace UnityEngine
 			public MinMaxGradient startColor { get { return s.startColor; } set { s.startColor = value; } }
 			public MinMaxCurve startSize { get { return s.startSize; } set { s.startSize = value; } }
 			public MinMaxCurve startSpeed { get { return s.startSpeed; } set { s.startSpeed = value; } }
-			public MinMaxCurve startLifetime { get { return s.startLifetime; } set { s.startLifetime = value; } }
 			public float duration { get { return s.duration; } set { s.duration = value; } }
 			public bool loop { get { return s.loop; } set { s.loop = value; } }
 			public bool playOnAwake { get { return s.playOnAwake; } set { s.playOnAwake = value; } }
@@ -62,9 +58,6 @@ namespace UnityEngine
 			readonly Settings s;
 			internal EmissionModule(Settings settings) { s = settings; }
 			public bool enabled { get { return s.emissionEnabled; } set { s.emissionEnabled = value; } }
-			public MinMaxCurve rateOverTime { get { return s.rateOverTime; } set { s.rateOverTime = value; } }
-			public int burstCount { get { return s.bursts.Count; } }
-			public Burst GetBurst(int index) { return s.bursts[index]; }
 			public void SetBurst(int index, Burst burst) {
 				while (s.bursts.Count <= index) s.bursts.Add(new Burst());
 				s.bursts[index] = burst;
@@ -81,9 +74,8 @@ namespace UnityEngine
 		public struct MinMaxCurve
 		{
 			public ParticleSystemCurveMode mode { get; set; }
+			float constantMin, constantMax;
 			public float constant { get { return constantMax; } set { constantMin = constantMax = value; } }
-			public float constantMin { get; set; }
-			public float constantMax { get; set; }
 			public float curveMultiplier { get; set; }
 			public AnimationCurve curve { get { return curveMax; } set { curveMax = value; } }
 			public AnimationCurve curveMin { get; set; }
@@ -108,15 +100,14 @@ namespace UnityEngine
 
 		public struct MinMaxGradient
 		{
-			public ParticleSystemGradientMode mode { get; set; }
-			public Color color { get { return colorMax; } set { colorMin = colorMax = value; } }
-			public Color colorMin { get; set; }
-			public Color colorMax { get; set; }
+			Color colorMin, colorMax;
+			bool twoColors;
+			public Color color { get { return colorMax; } set { colorMin = colorMax = value; twoColors = false; } }
 
-			public MinMaxGradient(Color color) : this() { mode = ParticleSystemGradientMode.Color; colorMin = colorMax = color; }
-			public MinMaxGradient(Color min, Color max) : this() { mode = ParticleSystemGradientMode.TwoColors; colorMin = min; colorMax = max; }
+			public MinMaxGradient(Color color) : this() { colorMin = colorMax = color; }
+			public MinMaxGradient(Color min, Color max) : this() { colorMin = min; colorMax = max; twoColors = true; }
 
-			public Color Evaluate(float lerp) { return mode == ParticleSystemGradientMode.Color ? colorMax : Color.Lerp(colorMin, colorMax, lerp); }
+			public Color Evaluate(float lerp) { return twoColors ? Color.Lerp(colorMin, colorMax, lerp) : colorMax; }
 
 			public static implicit operator MinMaxGradient(Color color) { return new MinMaxGradient(color); }
 		}

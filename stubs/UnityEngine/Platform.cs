@@ -11,12 +11,10 @@ namespace UnityEngine
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
 		public static void Log(object message, Object context) { Log(message); }
-		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
 		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
-		public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
 		public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
 		// Nothing is drawn here.
 		public static void DrawLine(Vector3 start, Vector3 end) { }
@@ -29,9 +27,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
 		public static bool HasKey(string key) { return values.ContainsKey(key); }
-		public static void DeleteKey(string key) { values.Remove(key); }
 		public static void DeleteAll() { values.Clear(); }
-		public static void Save() { }
 		public static void SetString(string key, string value) { values[key] = value; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
@@ -47,9 +43,7 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -57,7 +51,7 @@ namespace UnityEngine
 	public static class Input
 	{
 		static readonly bool[] buttons = new bool[3], buttonsDown = new bool[3], buttonsUp = new bool[3];
-		public static readonly List<Touch> touches = new List<Touch>();
+		static readonly List<Touch> touches = new List<Touch>();
 		public static Vector3 mousePosition { get; set; }
 		public static Vector2 mouseScrollDelta { get; set; }
 		public static int touchCount { get { return touches.Count; } }
@@ -93,29 +87,22 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static ApplicationInstallMode installMode { get; set; } = ApplicationInstallMode.Unknown;
-		public static bool isEditor { get { return false; } }
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static string version { get; set; } = "1.0";
 		public static string persistentDataPath { get { return System.IO.Path.GetTempPath(); } }
-		public static int targetFrameRate { get; set; } = -1;
 		// No browser here: the address is recorded.
 		public static void OpenURL(string url) { openedURLs.Add(url); }
-		// The player stays up here; the scripts hear the quit as in Unity.
-		public static void Quit() { EngineLoop.SendToAll("OnApplicationQuit"); }
 	}
 
 	public static class SystemInfo
 	{
 		public static string deviceUniqueIdentifier { get; set; } = Guid.NewGuid().ToString("N");
-		public static string deviceModel { get { return "Stand-in"; } }
-		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 	}
 
 	public static class Screen
 	{
 		public static int width { get; set; } = 1080;
 		public static int height { get; set; } = 1920;
-		public static float dpi { get; set; } = 320f;
 	}
 
 	public static class JsonUtility

@@ -15,13 +15,9 @@ namespace UnityEngine
 				return null;
 			}
 		}
-		public float orthographicSize { get; set; } = 5f;
-		public float fieldOfView { get; set; } = 60f;
-		public bool orthographic { get; set; }
 
 		// The viewport is the screen scaled to 0..1.
 		public Vector3 ScreenToViewportPoint(Vector3 position) { return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z); }
-		public Vector3 ViewportToScreenPoint(Vector3 position) { return new Vector3(position.x * Screen.width, position.y * Screen.height, position.z); }
 	}
 
 	public class Renderer : Component
@@ -29,7 +25,6 @@ namespace UnityEngine
 		Material sharedMaterialValue;
 		[NonSerialized] Material instanceMaterial;
 		public bool enabled { get; set; } = true;
-		public int sortingOrder { get; set; }
 
 		public Material sharedMaterial { get { return sharedMaterialValue; } set { sharedMaterialValue = value; instanceMaterial = null; } }
 
@@ -45,7 +40,6 @@ namespace UnityEngine
 			set { sharedMaterialValue = value; instanceMaterial = value; }
 		}
 		public Material[] materials { get { return new[] { material }; } set { material = value.Length > 0 ? value[0] : null; } }
-		public Material[] sharedMaterials { get { return new[] { sharedMaterial }; } set { sharedMaterial = value.Length > 0 ? value[0] : null; } }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -54,8 +48,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 	}
 
 	public class TrailRenderer : Renderer
@@ -65,9 +57,7 @@ namespace UnityEngine
 		public float endWidth { get; set; } = 1f;
 		public float time { get; set; } = 5f;
 		public bool autodestruct { get; set; }
-		public bool emitting { get; set; } = true;
-		public int clearCount { get; private set; }
-		public void Clear() { clearCount++; }
+		public void Clear() { }
 	}
 
 	public class TextMesh : Component
@@ -87,32 +77,21 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, int> hashes = new Dictionary<string, int>();
 		readonly Dictionary<int, float> floats = new Dictionary<int, float>();
-		readonly Dictionary<int, int> integers = new Dictionary<int, int>();
-		readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-		public readonly List<int> triggers = new List<int>();
+		readonly List<int> triggers = new List<int>();
 		public float speed { get; set; } = 1f;
-		public string playingState { get; private set; }
 
-		public static int StringToHash(string name) {
+		static int StringToHash(string name) {
 			if (!hashes.TryGetValue(name, out int id)) hashes[name] = id = hashes.Count + 1;
 			return id;
 		}
 
 		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
 		public void SetTrigger(int id) { triggers.Add(id); }
-		public void ResetTrigger(string name) { ResetTrigger(StringToHash(name)); }
-		public void ResetTrigger(int id) { triggers.RemoveAll(t => t == id); }
 		public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
 		public void SetFloat(int id, float value) { floats[id] = value; }
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { return floats.TryGetValue(id, out var v) ? v : 0f; }
-		public void SetInteger(string name, int value) { integers[StringToHash(name)] = value; }
-		public void SetInteger(int id, int value) { integers[id] = value; }
-		public int GetInteger(string name) { return integers.TryGetValue(StringToHash(name), out var v) ? v : 0; }
-		public void SetBool(string name, bool value) { bools[StringToHash(name)] = value; }
-		public void SetBool(int id, bool value) { bools[id] = value; }
-		public bool GetBool(string name) { return bools.TryGetValue(StringToHash(name), out var v) && v; }
-		public void Play(string stateName) { playingState = stateName; }
+		public void Play(string stateName) { }
 	}
 
 	[Serializable]
@@ -138,9 +117,6 @@ namespace UnityEngine
 			float slope = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
 			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, slope), new Keyframe(timeEnd, valueEnd, slope, 0f));
 		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-			return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-		}
 		public static AnimationCurve Constant(float timeStart, float timeEnd, float value) {
 			return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
 		}
@@ -158,13 +134,6 @@ namespace UnityEngine
 			if (dt <= 0f) return b.value;
 			float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
 			return (2 * t3 - 3 * t2 + 1) * a.value + (t3 - 2 * t2 + t) * a.outTangent * dt + (-2 * t3 + 3 * t2) * b.value + (t3 - t2) * b.inTangent * dt;
-		}
-
-		public int AddKey(float time, float value) {
-			var list = new List<Keyframe>(keys) { new Keyframe(time, value) };
-			list.Sort((x, y) => x.time.CompareTo(y.time));
-			keys = list.ToArray();
-			return list.FindIndex(k => k.time == time);
 		}
 	}
 

@@ -37,15 +37,20 @@ namespace Siege.Tests.Game
 		}
 
 		[Fact]
-		public void ServerDownForMaintenanceStopsTheStartWithAnAlert()
+		public void ServerDownForMaintenanceStopsTheStartUntilTheAlertRestartsIt()
 		{
 			using (var run = new GameRun())
 			{
+				var sdk = DravaRio.DravaRioSDK.Instance;
 				run.Server.Status = new Newtonsoft.Json.Linq.JObject() { ["status"] = "maintenance", ["message"] = "Back soon" };
-				DravaRio.DravaRioSDK.Instance.AlertMessage = null;
-				Assert.True(run.RunUntil(() => DravaRio.DravaRioSDK.Instance.AlertMessage == "Back soon"));
+				sdk.AlertMessage = null;
+				Assert.True(run.RunUntil(() => sdk.AlertMessage == "Back soon"));
 				run.RunFrames(30);
 				Assert.Null(run.Pmc.player);
+
+				run.Server.Status = new Newtonsoft.Json.Linq.JObject() { ["status"] = "up" };
+				sdk.AlertButtonPressed();
+				run.Login();
 			}
 		}
 	}
