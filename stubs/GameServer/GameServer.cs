@@ -293,9 +293,10 @@ namespace Dalvodor.Siege.Server
 			Add("player/{t}/ping", c => new ServerPingPayload() { ServerTimeUTC = DateTime.UtcNow, Player = Tick(c.Player, DateTime.UtcNow) ? c.Player : null });
 
 			// The player's own changes.
-			Add("player/{t}/setname/{name}", c => {
+			// An empty name leaves no segment after setname/.
+			foreach (string template in new[] { "player/{t}/setname/{name}", "player/{t}/setname" }) Add(template, c => {
 				string error;
-				bool done = c.Player.SetPlayerName(c["name"], out error);
+				bool done = c.Player.SetPlayerName(c.Path.GetValueOrDefault("name", ""), out error);
 				return new SetNamePayload() { Succeeded = done, errorCode = error, Player = c.Player };
 			});
 			Add("player/{t}/swapspell/{deck}/{old}/{new}", c => {
@@ -357,8 +358,7 @@ namespace Dalvodor.Siege.Server
 			Add("purchaseoffer/{t}/{track}/{offer}/{spendGems}", c => PurchaseOffer(c.Player, c["track"], c["offer"], c.Bool("spendGems"), c.Form["verificationData"]));
 			Add("purchasemegaoffer/{t}/{offer}", c => PurchaseMegaOffer(c.Player, c["offer"], c.Form["verificationData"]));
 			Add("refreshdeals/{t}", c => RefreshDeals(c.Player));
-			// Offers are never handed out here, so there is never a new one.
-			Add("player/{t}/checknewoffers", c => "");
+			Add("player/{t}/checknewoffers", c => NewOffers(c.Player));
 			Add("player/{t}/craft/{card}/{type}/{count}", c => Craft(c.Player, c.Int("card"), Enum.Parse<CraftingType>(c["type"]), c.Int("count")));
 
 			// Runes.
@@ -408,13 +408,13 @@ namespace Dalvodor.Siege.Server
 			Add("player/{t}/linkdevicetoplayer/{link}", c => {
 				Player linked;
 				if (!deviceLinks.Remove(c["link"], out linked)) return "InvalidLink";
-				devices[c.Form["deviceID"]] = linked;
+				LinkDevice(c.Form["deviceID"], linked);
 				return "OK";
 			});
 			Add("player/{t}/linkdevicetoplayersocial/{socialId}/{platform}", c => {
 				Player linked;
 				if (!socialIds.TryGetValue(c["platform"] + "/" + c["socialId"], out linked)) return "SocialIDNotFound";
-				devices[c.Form["deviceID"]] = linked;
+				LinkDevice(c.Form["deviceID"], linked);
 				return "OK";
 			});
 			// An account that another character holds names that character (tier counted from 1).
@@ -531,10 +531,14 @@ namespace Dalvodor.Siege.Server
 			return player;
 		}
 
-		// What time alone changes: free chests, the champion chest once its timer runs out, and the
-		// daily deals. True when the player changed.
+		// What time alone changes: free chests, the champion chest once its timer runs out, the
+		// daily deals and the day's counters. True when the player changed.
 		bool Tick(Player player, DateTime now)
 		{
+			// The store's day is the last day the player was seen.
+			if (player.StoreHistory.HistoricalStoreDay != (now.Date - DateTime.UnixEpoch).Days) {
+				player.Stats.CardsDonatedToday = player.Stats.DonationGoldEarnedToday = player.Stats.GoldRewardedBattlesToday = 0;
+			}
 			bool changed = player.ProcessFreeChests(MetaRuleset);
 			if (player.ChampionChestCount == 0 && now > player.NextChampionChest) {
 				player.UpgradeChampionChest(MetaRuleset);
@@ -867,6 +871,27 @@ namespace Dalvodor.Siege.Server
 			return payload;
 		}
 
+		// A player qualifies for each offer of the rules not held or bought before; a new one goes
+		// on a free offer track, priced as the rule says. The client keeps its player on an empty
+		// answer.
+		object NewOffers(Player player)
+		{
+			var state = player.OfferState;
+			var held = state.CurrentOffers.Values.Concat(state.PreviousOffers.Values).Select(offer => offer.Offer).ToList();
+			bool given = false;
+			foreach (var rule in MetaRuleset.StoreRules.MegaOffers.Where(rule => !held.Contains(rule.OfferCode))) {
+				string track = Enumerable.Range(1, OfferState.OfferTracks).Select(i => "shopa" + i).FirstOrDefault(free => !state.CurrentOffers.ContainsKey(free));
+				if (track == null) break;
+				state.CurrentOffers[track] = new CurrentOffer() {
+					Offer = rule.OfferCode, Track = track, IAPSKU = rule.StoreId, StartRun = DateTime.UtcNow,
+					Type = rule.PurchaseType == OfferPurchaseType.SKU ? CurrentOffer.OfferPurchaseType.IAP : rule.PurchaseType == OfferPurchaseType.Gems ? CurrentOffer.OfferPurchaseType.Gem : CurrentOffer.OfferPurchaseType.Coin,
+					quantity = rule.PurchaseType == OfferPurchaseType.Gold ? rule.GoldCost : rule.GemCost
+				};
+				given = true;
+			}
+			return given ? (object)player : "";
+		}
+
 		object PurchaseMegaOffer(Player player, string offerId, string verificationData)
 		{
 			var payload = new MegaOfferPayload() { Player = player, AchievementPayloads = new List<AchievementReportPayload>() };
@@ -983,6 +1008,7 @@ namespace Dalvodor.Siege.Server
 		object DonateCard(Player player, string requestId)
 		{
 			var payload = new ProcessActionQueuePayload() { Player = player, ProcessedActions = new List<ProcessedAction>() };
+			Tick(player, DateTime.UtcNow);
 			ClanMessage request;
 			if (!DonationRequests.TryGetValue(requestId, out request) || request.ClanId != player.ClanID || request.InitiatingPlayer == player.PublicProfileID || request.TotalDonated >= request.TotalAllowed) return payload;
 			var card = player.GetCardById(request.CardRequest, false);
@@ -1162,12 +1188,35 @@ namespace Dalvodor.Siege.Server
 
 		#region SOCIAL
 
+		// The account leaves the character that held it.
 		void AssociateSocialId(Player player, string platform, string socialId)
 		{
+			Player holder;
+			if (socialIds.TryGetValue(platform + "/" + socialId, out holder)) SetSocialHash(holder, platform, null);
 			socialIds[platform + "/" + socialId] = player;
-			if (platform.StartsWith("Facebook")) player.Identities.FacebookHash = socialId;
-			else if (platform.StartsWith("GameCenter")) player.Identities.GameCenterHash = socialId;
-			else if (platform.StartsWith("GooglePlay")) player.Identities.GooglePlayHash = socialId;
+			SetSocialHash(player, platform, socialId);
+		}
+
+		static void SetSocialHash(Player player, string platform, string hash)
+		{
+			if (platform.StartsWith("Facebook")) player.Identities.FacebookHash = hash;
+			else if (platform.StartsWith("GameCenter")) player.Identities.GameCenterHash = hash;
+			else if (platform.StartsWith("GooglePlay")) player.Identities.GooglePlayHash = hash;
+		}
+
+		// The device logs in to the linked player from now on: it is listed among that player's
+		// devices and no longer among those of the player it left.
+		void LinkDevice(string deviceId, Player player)
+		{
+			Player left;
+			DeviceAssociation association = null;
+			if (devices.TryGetValue(deviceId, out left)) {
+				left.AssociatedDeviceHashes.Remove(deviceId);
+				left.AssociatedDevices.Remove(deviceId, out association);
+			}
+			devices[deviceId] = player;
+			if (!player.AssociatedDeviceHashes.Contains(deviceId)) player.AssociatedDeviceHashes.Add(deviceId);
+			player.AssociatedDevices[deviceId] = association ?? new DeviceAssociation();
 		}
 
 		// Rows as the leaderboard screens read them, best first.

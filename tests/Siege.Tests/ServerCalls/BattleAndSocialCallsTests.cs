@@ -106,9 +106,46 @@ namespace Siege.Tests.ServerCalls
 					run.Until(() => run.Pmc.player == null);
 					run.Login();
 					Assert.Equal(id, run.Pmc.player.id);
+					Assert.Contains(SystemInfo.deviceUniqueIdentifier, run.Pmc.player.AssociatedDeviceHashes);
 				}
 				api.LinkDeviceToPlayer("nolink");
 				run.Until(() => InfoPopupUI.instance.popupRoot.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void ASocialAccountMovedToAnotherPlayerLeavesItsOldHolder()
+		{
+			using (var run = Scene.LoggedIn())
+			{
+				var holder = run.Stored();
+				WebServiceAPI.instance.AsscoiateSocialID("fb1", "Facebook");
+				run.Until(() => holder.Identities.FacebookHash == "fb1");
+				SystemInfo.deviceUniqueIdentifier = System.Guid.NewGuid().ToString();
+				run.Game.TryARestart();
+				run.Login();
+				new MoveSocialIDToPlayerWebRequest().Send("Facebook", "fb1");
+				run.Until(() => run.Pmc.player.Identities.FacebookHash == "fb1");
+				Assert.Null(holder.Identities.FacebookHash);
+			}
+		}
+
+		[Fact]
+		public void ADonorAtTheDailyLimitMayDonateAgainOnANewDay()
+		{
+			using (var run = Scene.LoggedIn())
+			{
+				var donor = run.Stored();
+				donor.ClanID = "wolves";
+				donor.GetCardById(1, false).Quantity = 1;
+				donor.Stats.DonationGoldEarnedToday = 20;
+				// Last seen yesterday.
+				donor.StoreHistory.HistoricalStoreDay--;
+				run.Server.DonationRequests["req-1"] = new ClanMessage() { id = "req-1", ClanId = "wolves", InitiatingPlayer = "mate", CardRequest = 1, TotalAllowed = 3 };
+				ProcessActionQueuePayload answer = null;
+				new DonateCardWebRequest().Send("req-1", payload => answer = payload);
+				run.Until(() => answer != null);
+				Assert.Equal(5, answer.ProcessedActions.Single().donationGoldReward);
 			}
 		}
 

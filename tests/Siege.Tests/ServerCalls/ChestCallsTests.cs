@@ -29,6 +29,13 @@ namespace Siege.Tests.ServerCalls
 				Assert.Null(run.Pmc.player.PlayerProgress.CurrentChests[1]);
 				// Three hours left at ten minutes a gem.
 				Assert.Equal(gems - 18, run.Pmc.player.PlayerProgress.Gems);
+
+				// Too few gems to speed one up: the not-enough-gems popup, and the chest stays.
+				run.Stored().PlayerProgress.CurrentChests[1] = new ChestSlot() { Rarity = (int)ChestRarity.Silver };
+				run.Stored().PlayerProgress.Gems = 0;
+				api.RequestOpenChest(run.Pmc, 1, true);
+				run.Until(() => NotEnoughGemsPopup.instance.popupRoot.activeSelf);
+				Assert.NotNull(run.Pmc.player.PlayerProgress.CurrentChests[1]);
 			}
 		}
 

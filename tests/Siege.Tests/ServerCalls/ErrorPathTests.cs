@@ -108,5 +108,25 @@ namespace Siege.Tests.ServerCalls
 				Assert.True(ButtonLimiter.ServerButtonsEnabled);
 			}
 		}
+
+		[Fact]
+		public void ARestartSendsAnUnansweredRequestAgainAndKeepsTheQueueBehindIt()
+		{
+			using (var run = Scene.LoggedIn())
+			{
+				var stored = run.Stored();
+				stored.Identities.FacebookHash = "fb1";
+				var server = new NoAnswer(run);
+				Scene.Alert = null;
+				new ClearPersonalInformationWebRequest().Send("", "", "", "", 0);
+				new MoveSocialIDToPlayerWebRequest().Send("GameCenter", "gc1");
+				run.Until(() => Scene.Alert == Unavailable);
+				server.Dispose();
+				run.Server.Start(new Uri(run.Server.BaseUrl).Port);
+				DravaRio.DravaRioSDK.Instance.AlertButtonPressed();
+				run.Until(() => stored.Identities.GameCenterHash == "gc1");
+				Assert.Null(stored.Identities.FacebookHash);
+			}
+		}
 	}
 }

@@ -34,7 +34,7 @@ namespace Siege.Tests.ServerCalls
 			using (var run = Scene.LoggedIn())
 			{
 				var card = run.Stored().GetCardById(1, false);
-				card.Quantity = 10;
+				card.Quantity = 20;
 				int gold = run.Stored().PlayerProgress.Gold;
 				WebServiceAPI.instance.LevelUpCard(run.Pmc, CardId.Swordsman, false);
 				Assert.True(run.Pmc.mainMenu.cardLevelUpPending);
@@ -45,6 +45,14 @@ namespace Siege.Tests.ServerCalls
 				run.Until(() => run.Pmc.mainMenu.floatingText.gameObject.activeSelf);
 				Assert.Equal(gold - 5 + 50, run.Pmc.player.PlayerProgress.Gold);
 				Assert.Equal((gold - 5 + 50).ToString(), run.Pmc.mainMenu.goldText.text);
+				// The server counts each upgrade once: three of the five UpgradeB needs.
+				for (int level = 2; level <= 3; level++)
+				{
+					WebServiceAPI.instance.LevelUpCard(run.Pmc, CardId.Swordsman, false);
+					run.Until(() => run.Pmc.player.GetCardById(1, false).Level == level);
+				}
+				run.RunFrames(30);
+				Assert.Equal(3, run.Stored().PlayerProgress.Achievements.Find(a => a.AchievementId == AchievementId.UpgradeB).Progress);
 			}
 		}
 
@@ -59,6 +67,12 @@ namespace Siege.Tests.ServerCalls
 				run.Until(() => InfoPopupUI.instance.popupRoot.activeSelf);
 				Assert.Equal("A name needs 3 to 16 letters.", InfoPopupUI.instance.infoText.text);
 				Assert.Equal("Sir Tester", run.Stored().DisplayName);
+				// An empty name gets the same answer.
+				InfoPopupUI.instance.CloseInfo();
+				Scene.Alert = null;
+				WebServiceAPI.instance.SetPlayerName(run.Pmc, "");
+				run.Until(() => InfoPopupUI.instance.popupRoot.activeSelf);
+				Assert.Null(Scene.Alert);
 
 				var kingdom = run.Game.MetaRuleset.KingdomAwards.First(k => (int)k > 0 && k != run.Pmc.player.CurrentKingdom);
 				run.Stored().PlayerProgress.AwardedKingdoms.Add(kingdom);

@@ -53,12 +53,14 @@ namespace Siege.Tests.ServerCalls
 				new JoinChallengeWebRequest().Send("nosuchchallenge");
 				run.Until(() => InfoPopupUI.instance.infoText.text == "This challenge is not running now.");
 				Assert.Null(run.Pmc.player.ChallengeState.id);
-				// Not in a challenge, no battle: a failed status offers a restart, not a token.
+				// Not in a challenge, no battle: a failed status offers a restart, and the caller
+				// still gets its one answer, an empty cancelable token.
 				Scene.Alert = null;
 				BattleTokenPayload token = null;
 				new JoinChallengeBattleWebRequest().Send(payload => token = payload, 0);
-				run.Until(() => Scene.Alert != null);
-				Assert.Null(token);
+				run.Until(() => Scene.Alert != null && token != null);
+				Assert.Equal("", token.battleToken);
+				Assert.True(token.isCancelable);
 			}
 		}
 
@@ -67,10 +69,15 @@ namespace Siege.Tests.ServerCalls
 		{
 			using (var run = Scene.LoggedIn())
 			{
-				// No new offer: the reply is empty and the player stays as it is.
-				var before = run.Pmc.player;
+				// A new player is offered the rules' starter offer; asked again, nothing is new and
+				// the reply is empty, so the player stays as it is.
 				new CheckNewOffersRequest().Send();
 				Assert.True(CheckNewOffersRequest.OfferInRoute);
+				run.Until(() => run.Pmc.player.OfferState.GetCurrentOffer() != null);
+				var offer = run.Pmc.player.OfferState.GetCurrentOffer();
+				Assert.Equal(("starter", CurrentOffer.OfferPurchaseType.IAP, "offer_starter"), (offer.Offer, offer.Type, offer.IAPSKU));
+				var before = run.Pmc.player;
+				new CheckNewOffersRequest().Send();
 				run.Stored().Identities.FacebookHash = "fb1";
 				new ClearPersonalInformationWebRequest().Send("a@b.c", "A", "B", "None", 30);
 				run.Until(() => run.Stored().Identities.FacebookHash == null);

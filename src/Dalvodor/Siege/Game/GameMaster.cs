@@ -117,12 +117,12 @@ namespace Dalvodor.Siege.Game
 
 		/// <summary>
 		/// Starts the game over from the server status check, as the restart button of the server
-		/// alerts asks.
+		/// alerts asks. Queued requests keep their place.
 		/// </summary>
 		public void TryARestart()
 		{
 			StopAllCoroutines();
-			QueuedWebAPIRequest.ClearQueue();
+			QueuedWebAPIRequest.RestartQueue();
 			pmc.player = null;
 			StartCoroutine(StartGame());
 		}

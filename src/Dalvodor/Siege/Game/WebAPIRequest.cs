@@ -22,6 +22,8 @@ namespace Dalvodor.Siege.Game
 
 		OnRequestFinishedDelegate finishedCallback;
 		int timeoutRetries;
+		// Got no answer under a restarting behaviour; the restart sends it again.
+		protected bool awaitingRestart;
 		// What a retry needs to build the same request again.
 		Uri requestUri;
 		HTTPMethods requestMethod;
@@ -44,7 +46,7 @@ namespace Dalvodor.Siege.Game
 			return BuildRequest();
 		}
 
-		HTTPRequest BuildRequest()
+		protected HTTPRequest BuildRequest()
 		{
 			var newRequest = new HTTPRequest(requestUri, requestMethod, OnRequestFinished);
 			newRequest.ConnectTimeout = connectTimeout;
@@ -90,8 +92,9 @@ namespace Dalvodor.Siege.Game
 
 			if (timedOut || !resp.IsSuccess)
 			{
-				// The restarting behaviours never hand a failure on: the player is offered a restart,
-				// as WebServiceAPI does, and the queue waits for it.
+				// The restarting behaviours offer the player a restart, as WebServiceAPI does, and
+				// hand an answer on all the same. A request that got none waits at the head of the
+				// queue for the restart, which sends it again (QueuedWebAPIRequest.RestartQueue).
 				if (errorBehavior == WebRequestErrorHandling.ErrorRestart || errorBehavior == WebRequestErrorHandling.TimeoutRetryErrorRestart)
 				{
 					DravaRio.DravaRioSDK.Instance.ShowNativeAlert(
@@ -99,7 +102,11 @@ namespace Dalvodor.Siege.Game
 						I2.Loc.ScriptLocalization.Get("DefaultServerUnavailable"),
 						I2.Loc.ScriptLocalization.Get("ServerStatusButton"),
 						GameMaster.instance.TryARestart);
-					return;
+					if (timedOut)
+					{
+						awaitingRestart = true;
+						return;
+					}
 				}
 			}
 			else
@@ -262,11 +269,26 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Drops what is still waiting; a restart begins with an empty queue.
+		/// Drops what is still waiting.
 		/// </summary>
 		public static void ClearQueue()
 		{
 			queue.Clear();
+		}
+
+		/// <summary>
+		/// A restart sends again the request at the head of the queue that got no answer; the ones
+		/// behind it keep their place.
+		/// </summary>
+		public static void RestartQueue()
+		{
+			if (queue.Count > 0 && queue.Peek().awaitingRestart)
+			{
+				var head = queue.Peek();
+				head.awaitingRestart = false;
+				head.request = head.BuildRequest();
+				head.SendQueued();
+			}
 		}
 	}
 }

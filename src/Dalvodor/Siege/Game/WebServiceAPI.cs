@@ -757,8 +757,8 @@ namespace Dalvodor.Siege.Game
 
 		/// <summary>
 		/// Marks the upgrade as pending for the main menu while the request runs, then shows the
-		/// result, reports analytics and counts achievements. A failed or null payload changes
-		/// nothing beyond clearing the pending flag and freeing the slot.
+		/// result, reports analytics and the achievements the server counted. A failed or null
+		/// payload changes nothing beyond clearing the pending flag and freeing the slot.
 		/// </summary>
 		IEnumerator StartLevelUpCard(PlayerModelCoordinator pmc, Dalvodor.Siege.SharedDataDefinitions.CardId cardId, bool useGems)
 		{
@@ -823,22 +823,9 @@ namespace Dalvodor.Siege.Game
 					pmc.mainMenu.RefreshGems();
 				}
 
-				if (upgradePayload.PlayerLeveledUp)
-				{
-					// Level achievements fire only on the upgrade that reaches display level 4, 7
-					// or 10.
-					if (upgradePayload.Player.DisplayLevel() == 4)
-						pmc.AddProgressToAchievement(Dalvodor.Siege.SharedDataDefinitions.AchievementId.LevelA);
-					else if (upgradePayload.Player.DisplayLevel() == 7)
-						pmc.AddProgressToAchievement(Dalvodor.Siege.SharedDataDefinitions.AchievementId.LevelB);
-					else if (upgradePayload.Player.DisplayLevel() == 10)
-						pmc.AddProgressToAchievement(Dalvodor.Siege.SharedDataDefinitions.AchievementId.LevelC);
-				}
-
-				// Every successful upgrade counts toward all three upgrade achievements.
-				pmc.AddProgressToAchievement(Dalvodor.Siege.SharedDataDefinitions.AchievementId.UpgradeA);
-				pmc.AddProgressToAchievement(Dalvodor.Siege.SharedDataDefinitions.AchievementId.UpgradeB);
-				pmc.AddProgressToAchievement(Dalvodor.Siege.SharedDataDefinitions.AchievementId.UpgradeC);
+				// The server's level-up already counted the upgrade and level achievements
+				// (Player.LevelUpCard); they are only reported here, not sent again.
+				pmc.ReportAchievements(upgradePayload.achievementPayloads);
 			}
 
 			wwwRequests[requestIndex] = null;
@@ -975,6 +962,17 @@ namespace Dalvodor.Siege.Game
 			var www = wwwRequests[requestIndex];
 
 			var rewardPayload = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.ChestOpenPayload>(www.Response.DataAsText);
+
+			// A refused open has no reward: a speed-up the player can't pay takes the path of the
+			// other gem buttons.
+			if (rewardPayload.Reward == null)
+			{
+				if (spendGems)
+					NotEnoughGemsPopup.instance.ShowPopup(pmc);
+				pmc.RefreshRemotePlayer(rewardPayload.Player, true);
+				wwwRequests[requestIndex] = null;
+				yield break;
+			}
 
 			#region SPEEDUP_TRACK
 
