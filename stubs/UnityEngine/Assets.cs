@@ -137,3 +137,13 @@ namespace UnityEngine
 		public byte[] bytes { get { return data; } }
 	}
 }
+
+namespace UnityEngine
+{
+	// Resources: no asset is packed into Resources folders here, so every load finds nothing and
+	// the caller falls back to its plain look.
+	public static class Resources
+	{
+		public static T Load<T>(string path) where T : Object { return null; }
+	}
+}

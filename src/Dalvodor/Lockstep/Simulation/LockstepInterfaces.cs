@@ -1,3 +1,4 @@
+using System;
 using Dalvodor.Siege.SharedDataDefinitions;
 
 namespace Dalvodor.Lockstep.Simulation
@@ -7,13 +8,36 @@ namespace Dalvodor.Lockstep.Simulation
 	/// </summary>
 	public interface ILockstepSimulation
 	{
+		/// <summary>
+		/// Visits every live simulant once, in the order they were added.
+		/// </summary>
+		void Process(Action<ILockstepSimulant> action);
+		/// <summary>
+		/// Frames simulated so far; each frame is 50 ms of battle time.
+		/// </summary>
+		long SimulationFrame { get; }
+		int SimulationFramesPerSecond { get; }
+		void ApplyHashContribution(IHashContributor hashContributor);
 	}
 
 	/// <summary>
 	/// Anything the lockstep simulation steps each frame (units).
 	/// </summary>
-	public interface ILockstepSimulant
+	public interface ILockstepSimulant : IHashContributor
 	{
+		/// <summary>
+		/// False once the simulant is finished; the simulation drops it after the frame.
+		/// </summary>
+		bool SimulationActive { get; }
+		void SimulationUpdate(long elapsedMilliseconds);
+	}
+
+	/// <summary>
+	/// Folds its own state into the simulation hash, so peers can compare their battles.
+	/// </summary>
+	public interface IHashContributor
+	{
+		ulong ContributeToHash(ulong hashValue);
 	}
 
 	/// <summary>

@@ -424,7 +424,7 @@ namespace Dalvodor.Siege.Game {
 						// levelAdjustment can be negative. The resulting level is also the index
 						// into the card's spawnCount and spawnPattern lists, so it must stay
 						// inside those lists.
-						int playerCardLevel = context.playerProfiles[playerIndex].Level + runeRule.Stats["levelAdjustment"][runeLevel] + ( context.boostedCard == cardRule.CardId ? 2 : 0 );
+						int playerCardLevel = context.playerProfiles[playerIndex].Level + runeRule.Stats["levelAdjustment"][runeLevel] + ( context.boostedCard == (int)cardRule.CardId ? 2 : 0 );
 						UnitStats unitStats = context.unitFactory.GetUnitStatForSpawn( cardRule.SpawnsUnit, playerIndex, playerCardLevel, 0 );
 						context.unitFactory.SpawnUnitsAtCastle( playerIndex, unitStats, cardRule.Stats["spawnCount"][playerCardLevel], cardRule.Stats["spawnPattern"][playerCardLevel] );
 					}

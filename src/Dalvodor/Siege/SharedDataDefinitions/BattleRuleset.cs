@@ -42,6 +42,10 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 
         public int GameSpeedMultiplier { get; set; }
         /// <summary>
+        /// Length of a battle in milliseconds of battle time.
+        /// </summary>
+        public long MatchDuration { get; set; }
+        /// <summary>
         /// Number of levels a rune can have.
         /// </summary>
         public int RuneLevels { get; set; }

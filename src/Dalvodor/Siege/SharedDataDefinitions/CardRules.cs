@@ -48,6 +48,10 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         /// A unit this unit spawns in turn; 0 for none.
         /// </summary>
         public int SpawnsUnit { get; set; }
+        /// <summary>
+        /// The name of each behaviour part the unit is built from (UnitBuilder).
+        /// </summary>
+        public UnitComponents UnitComponents { get; set; }
         public Dictionary<string, List<int>> Stats { get; set; }
     }
 
