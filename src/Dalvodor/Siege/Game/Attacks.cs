@@ -361,4 +361,109 @@ namespace Dalvodor.Siege.Game
 		{
 		}
 	}
+
+	/// <summary>
+	/// Walks up to its target, and once within attack range takes off: it flies at the flying
+	/// speed, homing at the base turn speed, and blows itself up (its death explosion) within the
+	/// hit radius of the target or when the flight time is up. By chanceToGoWild (per-mille) a
+	/// flight first goes wild for flyingWildDuration, turning at random speeds for random times,
+	/// turned back at flyingWallX.
+	/// </summary>
+	public class SapperAttack : BaseAttack
+	{
+		public bool wildFlight;
+		private SapperStat sapperStat;
+		private bool flying;
+		private long flightElapsed;
+		private long wildRemaining;
+		private long turnRemaining;
+		private long turnSpeed;
+		private long heading;
+
+		public override void Initialize(Unit unit)
+		{
+			sapperStat = (SapperStat)unit.unitStatsModifier.unitStats.titanStat;
+		}
+
+		public override void Attack(Unit unit, long elapsedMilliseconds)
+		{
+			if (flying && currentAttackPhase == AttackPhase.StartingAttack) {
+				Fly(unit, elapsedMilliseconds);
+			} else {
+				base.Attack(unit, elapsedMilliseconds);
+			}
+		}
+
+		protected override void AttackStarted(Unit unit)
+		{
+			var random = unit.gameSimulationContext.randomSystem;
+			flying = true;
+			flightElapsed = 0;
+			heading = unit.Rotation;
+			wildFlight = random.genrand_intToN(1000) < sapperStat.chanceToGoWild;
+			wildRemaining = wildFlight ? sapperStat.flyingWildDuration : 0;
+			turnRemaining = 0;
+			unit.avoidancePriority = sapperStat.flyingAvoidancePriority;
+			unit.unitMovement.SetCurrentSpeed(unit, sapperStat.flyingMoveSpeed);
+			var visualizer = AttackVisualizer(unit);
+			if (visualizer != null) visualizer.AttackStarted(0, VisualizerOf(currentTarget));
+		}
+
+		private void Fly(Unit unit, long elapsedMilliseconds)
+		{
+			var random = unit.gameSimulationContext.randomSystem;
+			flightElapsed += elapsedMilliseconds;
+			if (wildFlight) {
+				wildRemaining -= elapsedMilliseconds;
+				turnRemaining -= elapsedMilliseconds;
+				if (turnRemaining <= 0) {
+					turnRemaining = sapperStat.flyingMinTurnDuration + random.genrand_intToN(sapperStat.flyingMaxTurnDuration - sapperStat.flyingMinTurnDuration + 1);
+					turnSpeed = (sapperStat.flyingMinTurnSpeed + random.genrand_intToN(sapperStat.flyingMaxTurnSpeed - sapperStat.flyingMinTurnSpeed + 1)) * (random.genrand_intToN(2) == 0 ? 1 : -1);
+				}
+				heading += turnSpeed * elapsedMilliseconds / 1000;
+				wildFlight = wildRemaining > 0;
+			} else if (currentTarget != null && currentTarget.Alive) {
+				Vector2Fixed offset = currentTarget.Position - unit.Position;
+				long turn = ((Trig.Heading(offset.X, offset.Y) - heading) % 360000 + 540000) % 360000 - 180000;
+				long maximumTurn = (long)sapperStat.flyingBaseTurnSpeed * elapsedMilliseconds / 1000;
+				heading += System.Math.Max(-maximumTurn, System.Math.Min(maximumTurn, turn));
+			}
+			heading = (heading % 360000 + 360000) % 360000;
+			Vector2Fixed direction = new Vector2Fixed(Trig.Sin((int)(heading / 1000)), Trig.Cos((int)(heading / 1000)));
+			if ((unit.Position.X >= sapperStat.flyingWallX && direction.X > 0) || (unit.Position.X <= -sapperStat.flyingWallX && direction.X < 0)) {
+				heading = 360000 - heading;
+				direction.X = -direction.X;
+			}
+			unit.unitMovement.ApproachPosition(unit, unit.Position + direction * 10000);
+			bool onTarget = currentTarget != null && currentTarget.Alive
+				&& SpatialPartition.ValidObjectInRadius(unit.Position, sapperStat.flyingHitRadius, currentTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate);
+			if (onTarget || flightElapsed >= sapperStat.flyingDuration + sapperStat.flyingWildDuration) {
+				AttackLaunched(unit);
+			}
+		}
+
+		protected override void AttackLaunched(Unit unit)
+		{
+			var visualizer = AttackVisualizer(unit);
+			if (visualizer != null) visualizer.AttackHitTarget(0, VisualizerOf(currentTarget));
+			flying = false;
+			unit.Die();
+		}
+
+		protected override void AttackFinished(Unit unit)
+		{
+		}
+
+		protected override void AttackInterrupted(Unit unit)
+		{
+			if (flying) {
+				flying = false;
+				wildFlight = false;
+				unit.avoidancePriority = unit.unitStatsModifier.unitStats.moveStat.avoidancePriority;
+				unit.unitMovement.SetCurrentSpeed(unit, -1);
+			}
+			var visualizer = AttackVisualizer(unit);
+			if (visualizer != null) visualizer.AttackInterrupted(0);
+		}
+	}
 }

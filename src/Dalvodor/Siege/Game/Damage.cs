@@ -199,4 +199,115 @@ namespace Dalvodor.Siege.Game
 			}
 		}
 	}
+
+	/// <summary>
+	/// Spawns the unit's spawnCount units beside it: on its death when the spawn interval is 0,
+	/// else every interval while it lives. A random spawn adds up to maxDurationOffsetPerSpawn to
+	/// each interval and spawns only while the unit has at least minHealthPercentToSpawn health.
+	/// </summary>
+	public class UnitSpawner : IUnitDeath, IUnitEffect
+	{
+		private long elapsed;
+		private long nextSpawn = -1;
+
+		public void HandleDeath(Unit unit)
+		{
+			if (unit.unitStatsModifier.spawnStat.stat.spawnInterval == 0) {
+				Spawn(unit);
+			}
+		}
+
+		public bool UpdateEffect(Unit unit, long elapsedMilliseconds)
+		{
+			SpawnUnitStatModifier spawnStat = unit.unitStatsModifier.spawnStat;
+			if (spawnStat.stat.spawnInterval <= 0) {
+				return true;
+			}
+			var randomSpawn = spawnStat as RandomSpawnUnitStatModifier;
+			if (nextSpawn < 0) {
+				nextSpawn = spawnStat.spawnInterval + (randomSpawn == null ? 0 : unit.gameSimulationContext.randomSystem.genrand_intToN((int)(long)randomSpawn.maxDurationOffsetPerSpawn + 1));
+			}
+			elapsed += elapsedMilliseconds;
+			if (elapsed >= nextSpawn) {
+				elapsed -= nextSpawn;
+				nextSpawn = -1;
+				if (randomSpawn == null || unit.unitLife.currentLifeFraction >= randomSpawn.minHealthPercentToSpawn * 10) {
+					Spawn(unit);
+				}
+			}
+			return true;
+		}
+
+		private void Spawn(Unit unit)
+		{
+			SpawnUnitStat stat = unit.unitStatsModifier.spawnStat.stat;
+			for (int i = 0; i < stat.spawnCount; i++) {
+				long side = (i + 1) / 2 * (i % 2 == 0 ? 1 : -1) * unit.RadiusFixed * 2;
+				unit.gameSimulationContext.unitFactory.SpawnUnitOnFieldUnrestricted(unit.playerIndex, stat.spawnedUnitStats, unit.Position + new Vector2Fixed(side, 0));
+			}
+		}
+
+		public void EffectAdded(Unit unit)
+		{
+		}
+
+		public void EffectRemoved(Unit unit)
+		{
+		}
+	}
+
+	/// <summary>
+	/// A mine: armed after triggerTimerDuration, it looks every triggerTickDuration for an enemy
+	/// within triggerRadius (ground troops, and flyers or buildings when its flags say), then dies
+	/// (its death explosion) after a random countdown between the minimum and maximum.
+	/// </summary>
+	public class TriggerDeathRadius : IUnitEffect
+	{
+		private long armed;
+		private long tickElapsed;
+		private long countdown = -1;
+		private readonly OverlapCircle triggerArea = new OverlapCircle();
+
+		public bool UpdateEffect(Unit unit, long elapsedMilliseconds)
+		{
+			var stat = (TriggerDeathRadiusStatModifier)unit.unitStatsModifier.deathStat;
+			var flagsStat = (TriggerDeathRadiusStat)unit.unitStatsModifier.unitStats.deathStat;
+			if (armed < stat.triggerTimerDuration) {
+				armed += elapsedMilliseconds;
+				return true;
+			}
+			if (countdown >= 0) {
+				countdown -= elapsedMilliseconds;
+				if (countdown <= 0) {
+					unit.Die();
+				}
+				return true;
+			}
+			tickElapsed += elapsedMilliseconds;
+			if (tickElapsed < stat.triggerTickDuration) {
+				return true;
+			}
+			tickElapsed -= stat.triggerTickDuration;
+			int searchFlags = GameConstants.SideFlag(1 - unit.playerIndex) | GameConstants.GroundFlag | (flagsStat.triggeredByFlying ? GameConstants.AirFlag : 0);
+			triggerArea.centerPoint = unit.Position;
+			triggerArea.shapeRadius = stat.triggerRadius;
+			foreach (var spatialObject in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(triggerArea, flags => GameConstants.DoesTargetObjectMatchSearchFlags(flags, searchFlags))) {
+				Unit intruder = spatialObject as Unit;
+				if (intruder != null && (flagsStat.triggeredByBuildings || !intruder.unitStatsModifier.lifeStat.isBuilding)) {
+					long minimum = stat.triggerCountdownMin, maximum = stat.triggerCountdownMax;
+					countdown = minimum + unit.gameSimulationContext.randomSystem.genrand_intToN((int)(maximum - minimum + 1));
+					break;
+				}
+			}
+			return true;
+		}
+
+		public void EffectAdded(Unit unit)
+		{
+		}
+
+		public void EffectRemoved(Unit unit)
+		{
+		}
+	}
 }

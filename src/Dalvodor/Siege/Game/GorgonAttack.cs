@@ -201,9 +201,8 @@ namespace Dalvodor.Siege.Game
 				return false;
 			}
 
-			// Any target that has a GorgonStat is never petrified. The cast assumes titanStat is
-			// either null or a GorgonStat.
-			GorgonStat targetGorgonStat = (GorgonStat)targetUnit.unitStatsModifier.unitStats.titanStat;
+			// Any target that has a GorgonStat is never petrified; other special units can be.
+			GorgonStat targetGorgonStat = targetUnit.unitStatsModifier.unitStats.titanStat as GorgonStat;
 			if (targetGorgonStat != null)
 			{
 				return false;

@@ -147,6 +147,7 @@ namespace Dalvodor.Siege.Game
 				case "FireElementalAttack": unit.unitAttack = new FireElementalAttack(); break;
 				case "MultipleRangedAttacks": unit.unitAttack = new MultipleRangedAttacks(); break;
 				case "GyrocopterAttacks": unit.unitAttack = new GyrocopterAttacks(); break;
+				case "SapperAttack": unit.unitAttack = new SapperAttack(); break;
 			}
 		}
 
@@ -171,10 +172,18 @@ namespace Dalvodor.Siege.Game
 			if (unitStats.deathStat != null) {
 				unit.unitDeaths.Add(new ExplosionDeath());
 			}
+			if (unitStats.deathStat is TriggerDeathRadiusStat) {
+				unit.AddIntrinsicEffect(new TriggerDeathRadius());
+			}
 		}
 
 		public static void CreateUnitSpawn(Unit unit, UnitRule unitRule, UnitStats unitStats)
 		{
+			if (unitStats.spawnStat != null) {
+				var spawner = new UnitSpawner();
+				unit.unitDeaths.Add(spawner);
+				unit.AddIntrinsicEffect(spawner);
+			}
 		}
 
 		/// <summary>

@@ -60,6 +60,11 @@ namespace Dalvodor.Siege.Game
 		{
 			unit.Velocity = Vector2Fixed.Zero;
 			unit.seekBehavior = GameUnit.SeekBehaviors.None;
+			if (stationary) {
+				forcedRemaining -= elapsedMilliseconds;
+				unitMoving = false;
+				return;
+			}
 			if (state == MovementState.ForcedMovement) {
 				unit.Velocity = forcedVelocity;
 				unit.seekBehavior = GameUnit.SeekBehaviors.Forced;
@@ -72,11 +77,6 @@ namespace Dalvodor.Siege.Game
 					unit.seekBehavior = GameUnit.SeekBehaviors.SeekPosition;
 					unit.Steer(seekPosition, Speed(unit), 0);
 				}
-			}
-			if (stationary) {
-				unit.Velocity = Vector2Fixed.Zero;
-				unitMoving = false;
-				return;
 			}
 			unit.Integrate(elapsedMilliseconds);
 			unitMoving = unit.Velocity != Vector2Fixed.Zero;

@@ -268,7 +268,8 @@ namespace Dalvodor.Siege.Game
 	}
 
 	/// <summary>
-	/// Units this unit spawns: on death, every interval, or both (spawnCount of them each time).
+	/// Units this unit spawns, spawnCount at a time: on its death when spawnInterval is 0, else
+	/// every spawnInterval ms.
 	/// </summary>
 	public class SpawnUnitStat
 	{
