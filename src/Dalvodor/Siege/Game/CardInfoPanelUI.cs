@@ -14,10 +14,17 @@ namespace Dalvodor.Siege.Game
 		public TextMeshProUGUI levelText;
 		public GameObject upgradeButton;
 		public PublicCard card;
+		/// <summary>The stat icons, each named after its stat key.</summary>
+		public Sprite[] infoSprites;
 
 		public void ShowUpgrade()
 		{
 			upgradeEffect.SetActive(true);
+		}
+
+		public Sprite FindInfoSprite(string statKey)
+		{
+			return System.Array.Find(infoSprites, sprite => sprite != null && sprite.name == statKey);
 		}
 
 		/// <summary>

@@ -21,6 +21,8 @@ namespace Dalvodor.Siege.Game
 		public PlayerProfileUI playerProfileUI;
 		public ClanScreenUI clanScreen;
 		public ChallengesUI challengeUI;
+		public RuneSelectionUI runeSelectionUI;
+		public BattleScreenUI battleScreen;
 
 		public TextMeshProUGUI goldText;
 		public TextMeshProUGUI gemText;

@@ -15,6 +15,8 @@ namespace Dalvodor.Siege.Game
 		public string sessionToken;
 		public Clan playerClan;
 		public string deviceLinkString;
+		/// <summary>The rune the player takes into the next battle; 0 for none.</summary>
+		public int selectedRuneId;
 
 		/// <summary>
 		/// The login hand-off, called for every login result. A normal login goes on with the rest
@@ -91,6 +93,14 @@ namespace Dalvodor.Siege.Game
 			{
 				mainMenu.ShowFloatingText(string.Format(I2.Loc.ScriptLocalization.Get("AchievementComplete"), I2.Loc.ScriptLocalization.Get(payload.AchievementId.ToString() + "_Name")));
 			}
+		}
+
+		/// <summary>
+		/// Gives rune points to one of the clan's runes.
+		/// </summary>
+		public void SendSpendRunePointsMessage(int runeId, int points)
+		{
+			new SpendRunePointsWebRequest().Send(runeId, points);
 		}
 
 		public void ReportAchievements(List<AchievementReportPayload> payloads)
