@@ -62,6 +62,12 @@ namespace Dalvodor.Siege.Game
 		readonly HashSet<int> scrollLocks = new HashSet<int>();
 		readonly HashSet<string> specialOfferTracks = new HashSet<string>();
 
+		void Start()
+		{
+			// The rune screens start closed; a menu button or a clan feed's rune row opens them.
+			runeSelectionUI.Hide();
+		}
+
 		void Update()
 		{
 			pageScroll.horizontal = scrollLocks.Count == 0 && !mainMenuHorizontalLocked;

@@ -27,6 +27,7 @@ namespace Dalvodor.Siege.Game
 			PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 			RuneSelectionUI runeUI = pmc.mainMenu == null ? null : pmc.mainMenu.runeSelectionUI;
 			bool shown = runeUI != null && runeUI.popupHandler.IsDisplayed;
+			pmc.RefreshRemotePlayer(payload.Player);
 			if (shown && payload.Succeeded && runeUI.runeInfoPopup.gameObject.activeSelf)
 			{
 				// The next Initialize of the info screen plays the level-up instead of a refresh;
@@ -34,7 +35,6 @@ namespace Dalvodor.Siege.Game
 				runeUI.runeInfoPopup.pendingUpgradeAnimation = true;
 				runeUI.runeInfoPopup.ShowUpgradeRunePoints();
 			}
-			pmc.RefreshRemotePlayer(payload.Player);
 			if (shown)
 			{
 				runeUI.RefreshRunes();

@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.Linq;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using UnityEngine;
+using Xunit;
+using static Siege.Tests.Runes.RuneScene;
+
+namespace Siege.Tests.Runes
+{
+	public class RuneScreenTests
+	{
+		// Rune 2 (rank one): 5, 6 and 7 seconds at its three levels, costing 50, 100 and 200 points.
+		const int Warriors = 2;
+
+		[Fact]
+		public void TheClanFeedsRuneMessageOpensTheRunesAndARuneShowsItsTextsAndLevels()
+		{
+			using (var run = LoggedIn(0, (Warriors, 1, 999)))
+			{
+				var feed = new GameObject("ClanFeed").AddComponent<VirtualListScroller>();
+				var rowPrefab = new GameObject("RuneMessage").AddComponent<RuneUpgradeMessageUI>();
+				feed.entryPrefab = rowPrefab;
+				var message = new ClanMessage() { messageType = ClanMessageType.RuneUpgraded, RuneId = Warriors, RuneLevel = 1 };
+				feed.Initialize(new List<VirtualEntryData>() { new RuneUpgradeEntryData() { Message = message, EntryHeight = 50f } });
+				var row = feed.content.GetComponentInChildren<RuneUpgradeMessageUI>();
+				Assert.Equal("Empower Warriors upgraded to level 2!", row.messageLabel.text);
+
+				// Runes open at the rules' RuneUnlockLevel (2).
+				run.Pmc.player.PlayerProgress.Level = 1;
+				row.OnPress();
+				Assert.Equal("Runes unlock at level 3.", run.Pmc.mainMenu.floatingText.text);
+				Assert.False(Screen(run).popupHandler.IsDisplayed);
+				run.Pmc.player.PlayerProgress.Level = 2;
+				row.OnPress();
+				Assert.True(Screen(run).popupHandler.IsDisplayed);
+
+				Entry(run, Warriors).OnRuneProgressPress();
+				run.RunFrames(1);
+				var info = Screen(run).runeInfoPopup;
+				Assert.True(info.gameObject.activeSelf);
+				Assert.Equal("Empower Warriors", info.runeNameLabel.text);
+				Assert.Equal("Level 2", info.runeLevelLabel.text);
+				Assert.Equal("Your warriors are empowered for 6 seconds.", info.runeDescriptionLabel.text);
+				var rows = info.upgradeEntriesContainer.GetComponentsInChildren<RuneInfoListEntryUI>();
+				Assert.Equal(new[] { "5 seconds", "6 seconds", "7 seconds" }, rows.Select(r => r.descriptorLabel.text));
+				Assert.Equal(new[] { true, true, false }, rows.Select(r => r.checkContainer.activeSelf));
+			}
+		}
+
+		static RuneInfoUI OpenInfo(Siege.Tests.Game.GameRun run, int runeId, bool battlePending = false)
+		{
+			Screen(run).Show(battlePending);
+			Entry(run, runeId).OnRuneProgressPress();
+			return Screen(run).runeInfoPopup;
+		}
+
+		[Fact]
+		public void ARuneReadyForBattleIsSelectedAndDeselectedAndALockedOrCoolingRuneIsNot()
+		{
+			// Rune 3 is not unlocked; rune 4 (rank two, 45 minutes) was used 5 minutes ago.
+			using (var run = LoggedIn(0, (Warriors, 0, 999), (4, 0, 5)))
+			{
+				var info = OpenInfo(run, Warriors, true);
+				Assert.True(info.selectTab.activeSelf);
+				Assert.Equal("Select", info.useLabel.text);
+				info.OnSelectionPress();
+				Assert.Equal(Warriors, run.Pmc.selectedRuneId);
+				Assert.True(Entry(run, Warriors).runeSelectedGlow.activeSelf);
+
+				run.RunFrames(30);
+				Entry(run, Warriors).OnRuneProgressPress();
+				Assert.Equal("Deselect", info.useLabel.text);
+				info.OnSelectionPress();
+				Assert.Equal(0, run.Pmc.selectedRuneId);
+
+				Entry(run, 3).OnRuneProgressPress();
+				info.OnSelectionPress();
+				Assert.Equal("This rune is not unlocked yet.", run.Pmc.mainMenu.floatingText.text);
+				Entry(run, 4).OnRuneProgressPress();
+				info.OnSelectionPress();
+				Assert.Equal("This rune is cooling down.", run.Pmc.mainMenu.floatingText.text);
+				Assert.Equal(0, run.Pmc.selectedRuneId);
+			}
+		}
+
+		[Fact]
+		public void UpgradingARuneSpendsItsPointsOnTheServerAndShowsTheNextLevel()
+		{
+			using (var run = LoggedIn(150, (Warriors, 0, 999)))
+			{
+				var info = OpenInfo(run, Warriors);
+				Assert.Equal("Level 1", info.runeLevelLabel.text);
+				Assert.Equal("100 <sprite=\"RunePoints\" index=0>", info.upgradeAmountLabel.text);
+				info.OnRuneUpgradePress();
+				Assert.True(run.RunUntil(() => info.runeLevelLabel.text == "Level 2"));
+				Assert.Equal(1, Stored(run).GetRuneLevel(Warriors));
+				Assert.Equal(50, Stored(run).Season.RunePoints);
+				Assert.Equal("Your warriors are empowered for 6 seconds.", info.runeDescriptionLabel.text);
+
+				// The last level costs 200; the screen refuses it without asking the server.
+				run.RunFrames(30);
+				info.OnRuneUpgradePress();
+				Assert.Equal("Not enough rune points.", run.Pmc.mainMenu.floatingText.text);
+			}
+		}
+
+		[Fact]
+		public void BoostingACoolingRunePaysGemsOnTheServerAndHalvesItsCooldown()
+		{
+			// 30 minutes' cooldown, used 10 minutes ago: 20 minutes left at 10 minutes a gem.
+			using (var run = LoggedIn(0, (Warriors, 0, 10)))
+			{
+				var info = OpenInfo(run, Warriors);
+				Assert.True(info.boostCooldownButton.gameObject.activeSelf);
+				Assert.Equal("2 <sprite=\"Gem\" index=0>", info.boostAmountLabel.text);
+				info.OnRuneBoostPress();
+				Assert.True(run.RunUntil(() => !info.boostCooldownButton.gameObject.activeSelf));
+				Assert.True(Stored(run).Season.Runes[0].CooldownBoosted);
+				Assert.Equal(8, Stored(run).PlayerProgress.Gems);
+				var left = run.Pmc.player.GetRuneCooldownRemaining(run.Game.MetaRuleset.GetRuneRule(Warriors), Warriors, System.DateTime.UtcNow);
+				Assert.InRange(left.TotalMinutes, 4, 5);
+			}
+		}
+
+		[Fact]
+		public void ACompletedRanksAwardIsCollectedFromTheServerOnce()
+		{
+			// Rune 1 is the clan rank's only rune; at its top level the rank's 500 gold is ready.
+			using (var run = LoggedIn(0, (1, 2, 999)))
+			{
+				int gold = Stored(run).PlayerProgress.Gold;
+				Screen(run).Show(false);
+				Assert.True(Screen(run).collectButton[0].activeSelf);
+				Assert.Equal("500", Screen(run).rankRewardAmount[0].text);
+				Screen(run).OnRankAwardCollectPress(0);
+				Assert.True(run.RunUntil(() => Screen(run).collectedLabel[0].activeSelf));
+				Assert.False(Screen(run).collectButton[0].activeSelf);
+				Assert.Equal(gold + 500, Stored(run).PlayerProgress.Gold);
+			}
+		}
+
+		[Fact]
+		public void GivingRunePointsToAClanRuneSpendsThemOnTheServer()
+		{
+			using (var run = LoggedIn(30, (1, 0, 999)))
+			{
+				Stored(run).ClanID = run.Pmc.player.ClanID = "clan";
+				run.Pmc.playerClan = new Clan() { id = "clan" };
+				run.Pmc.playerClan.Season.Runes.Add(new ClanRuneStat() { RuneId = 1, RunePointsSpent = 100 });
+				var info = OpenInfo(run, 1);
+				// The clan's next level costs 150 more (250 in all), so the largest gift is all 30.
+				Assert.Equal("Upgrade 0/150", info.sliderLabel.text);
+				info.OnContributePress(1);
+				Assert.True(run.RunUntil(() => run.Pmc.player.Season.RunePoints == 20 && info.lastDonateButtonPressed == -1));
+				Assert.Equal(10, Stored(run).Season.RunePointsSpent);
+			}
+		}
+	}
+}
