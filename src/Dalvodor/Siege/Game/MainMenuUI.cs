@@ -21,6 +21,8 @@ namespace Dalvodor.Siege.Game
 		public PlayerProfileUI playerProfileUI;
 		public ClanScreenUI clanScreen;
 		public ChallengesUI challengeUI;
+		public RuneSelectionUI runeSelectionUI;
+		public BattleScreenUI battleScreen;
 
 		public TextMeshProUGUI goldText;
 		public TextMeshProUGUI gemText;
@@ -59,6 +61,12 @@ namespace Dalvodor.Siege.Game
 		Tweener pageTween;
 		readonly HashSet<int> scrollLocks = new HashSet<int>();
 		readonly HashSet<string> specialOfferTracks = new HashSet<string>();
+
+		void Start()
+		{
+			// The rune screens start closed; a menu button or a clan feed's rune row opens them.
+			runeSelectionUI.Hide();
+		}
 
 		void Update()
 		{
