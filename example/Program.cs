@@ -1,10 +1,11 @@
 // The host's part, as Unity's first scene does it: it starts the game server stand-in on this
-// machine, creates the game's root object pointed at it, drives frames until the login chain is
+// machine, creates the menu scene's objects and the game's root object pointed at it, drives frames until the login chain is
 // done (or a set number of frames has passed) and prints what the player sees.
 using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using Dalvodor.Siege;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.Server;
 using UnityEngine;
@@ -14,6 +15,12 @@ const int MaxFrames = 1800;
 
 var server = new GameServer(Path.Combine(AppContext.BaseDirectory, "data"));
 server.Start(Port);
+
+// The menu scene's objects that the game reaches only through their instance, each on its own object.
+foreach (var type in new[] { typeof(AudioManager), typeof(SpriteManager), typeof(SocialManager), typeof(AssociateDeviceUI), typeof(InfoPopupUI), typeof(NotEnoughGemsPopup), typeof(PurchaseCoinsForGemsPopup), typeof(TutorialUI), typeof(LeaderboardUI) })
+{
+	new GameObject(type.Name).AddComponent(type);
+}
 
 var root = new GameObject("GameMaster");
 root.SetActive(false);

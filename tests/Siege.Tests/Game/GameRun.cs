@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using Dalvodor.Siege;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.Server;
 using UnityEngine;
@@ -10,8 +11,8 @@ using UnityEngine;
 namespace Siege.Tests.Game
 {
 	/// <summary>
-	/// The game started as the example starts it: the server stand-in on this machine, the root
-	/// object pointed at it, frames driven until a condition holds.
+	/// The game started as the example starts it: the server stand-in on this machine, the menu
+	/// scene's objects, the root object pointed at it, frames driven until a condition holds.
 	/// </summary>
 	public sealed class GameRun : IDisposable
 	{
@@ -28,6 +29,10 @@ namespace Siege.Tests.Game
 			if (serverUp)
 			{
 				Server.Start(port);
+			}
+			foreach (var type in new[] { typeof(AudioManager), typeof(SpriteManager), typeof(SocialManager), typeof(AssociateDeviceUI), typeof(InfoPopupUI), typeof(NotEnoughGemsPopup), typeof(PurchaseCoinsForGemsPopup), typeof(TutorialUI), typeof(LeaderboardUI) })
+			{
+				new GameObject(type.Name).AddComponent(type);
 			}
 			var root = new GameObject("GameMaster");
 			root.SetActive(false);

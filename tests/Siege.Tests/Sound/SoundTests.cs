@@ -8,14 +8,14 @@ namespace Siege.Tests.Sound
 	public class SoundTests
 	{
 		[Fact]
-		public void ClipsHandedToTheAudioManagerPlayByName()
+		public void TheScenesClipsRegisterWithTheAudioManagerAndPlayByName()
 		{
 			EngineLoop.Reset();
 			var manager = new GameObject("Audio").AddComponent<AudioManager>();
 			var click = new AudioClip();
 			var adder = new GameObject("Clips").AddComponent<AddClipsToAudioManager>();
 			adder.clips = new[] { new AudioIndex() { name = "click", clip = click } };
-			adder.AddClips();
+			EngineLoop.Run(1);
 			manager.PlayUISound("click");
 			Assert.Same(click, manager.uiSource.lastOneShot);
 		}

@@ -24,9 +24,10 @@ namespace Siege.Tests.Store
 
 				bool done = false;
 				menu.AddHeaderStats(100, 0, 0, 25, Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero, () => done = true);
+				run.Pmc.player.PlayerProgress.Gold += 100;
 				Assert.Equal("+25 dust", menu.floatingText.text);
 				Assert.True(run.RunUntil(() => done, 100));
-				Assert.Equal((run.Pmc.player.PlayerProgress.Gold + 100).ToString(), menu.headerStatAnimation.goldText.text);
+				Assert.Equal(run.Pmc.player.PlayerProgress.Gold.ToString(), menu.headerStatAnimation.goldText.text);
 				menu.SetScrollLock(false, -100);
 				run.RunFrames(1);
 				Assert.True(menu.pageScroll.horizontal);

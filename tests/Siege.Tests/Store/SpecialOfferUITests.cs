@@ -67,6 +67,9 @@ namespace Siege.Tests.Store
 				ui.OnSpecialOfferButtonPress();
 				Assert.True(run.RunUntil(() => run.Pmc.player.PlayerProgress.Gold >= gold + 5000, 300));
 				Assert.Null(run.Pmc.player.OfferState.GetCurrentOffer("shopa1"));
+				// The header counts the 500 awarded gems up to what the player holds, the gem paid taken.
+				var gemText = run.Pmc.mainMenu.headerStatAnimation.gemText;
+				Assert.True(run.RunUntil(() => gemText.text == run.Pmc.player.PlayerProgress.Gems.ToString(), 100));
 			}
 		}
 

@@ -31,23 +31,27 @@ namespace Dalvodor.Siege.Game
 		public void AnimateGoldAmount(int amount, int oldTotal, Vector3 origin)
 		{
 			goldButtonOrigin = origin;
-			StartCoroutine(CountUp(goldText, oldTotal, oldTotal + amount));
+			StartCoroutine(CountUp(goldText, oldTotal, () => GameMaster.instance.pmc.player.PlayerProgress.Gold));
 		}
 
 		public void AnimateGemAmount(int amount, int oldTotal, Vector3 origin)
 		{
 			gemButtonOrigin = origin;
-			StartCoroutine(CountUp(gemText, oldTotal, oldTotal + amount));
+			StartCoroutine(CountUp(gemText, oldTotal, () => GameMaster.instance.pmc.player.PlayerProgress.Gems));
 		}
 
-		IEnumerator CountUp(TextMeshProUGUI text, int from, int to)
+		/// <summary>
+		/// Ends on the total the player holds once the reply's player is in, which is not the old
+		/// total plus the award when the purchase also spent some.
+		/// </summary>
+		IEnumerator CountUp(TextMeshProUGUI text, int from, System.Func<int> to)
 		{
 			for (float t = 0f; t < countSeconds; t += Time.deltaTime)
 			{
-				text.text = Mathf.RoundToInt(Mathf.Lerp(from, to, t / countSeconds)).ToString();
+				text.text = Mathf.RoundToInt(Mathf.Lerp(from, to(), t / countSeconds)).ToString();
 				yield return null;
 			}
-			text.text = to.ToString();
+			text.text = to().ToString();
 		}
 	}
 }
