@@ -1,6 +1,8 @@
 using System;
+using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
+using Newtonsoft.Json;
 using Siege.Tests.Game;
 using UnityEngine;
 using Xunit;
@@ -19,28 +21,30 @@ namespace Siege.Tests.Store
 			WebAPIRequest.SaveImageToCache(Image, png);
 		}
 
-		// An offer on track shopa1, on the client and (unless bought elsewhere) on the server.
-		static CurrentOffer Offer(GameRun run, CurrentOffer.OfferPurchaseType type, int quantity, bool onServer = true)
+		// An offer on a track, on the client and (unless bought elsewhere) on the server.
+		static CurrentOffer Offer(GameRun run, CurrentOffer.OfferPurchaseType type, int quantity, bool onServer = true, string track = "shopa1")
 		{
-			var offer = new CurrentOffer() { Offer = "starter", Track = "shopa1", Type = type, quantity = quantity, IAPSKU = "offer_starter", ImageURL = Image, ButtonText = "#Shop#store", Promo = CurrentOffer.PromoMode.Tab, TimerMode = CurrentOffer.OfferTimerMode.End, End = DateTime.UtcNow + new TimeSpan(2, 1, 30) };
-			run.Pmc.player.OfferState.CurrentOffers["shopa1"] = offer;
+			var offer = new CurrentOffer() { Offer = "starter", Track = track, Type = type, quantity = quantity, IAPSKU = "offer_starter", ImageURL = Image, ButtonText = "#Shop#store", Promo = CurrentOffer.PromoMode.Tab, TimerMode = CurrentOffer.OfferTimerMode.End, End = DateTime.UtcNow + new TimeSpan(2, 1, 30) };
+			run.Pmc.player.OfferState.CurrentOffers[track] = offer;
 			if (onServer)
 			{
-				run.Server.Players[run.Pmc.sessionToken].OfferState.CurrentOffers["shopa1"] = offer;
+				run.Server.Players[run.Pmc.sessionToken].OfferState.CurrentOffers[track] = offer;
 			}
 			return offer;
 		}
 
-		static SpecialOfferUI Carousel()
+		// A strip with one offer for each track (shopa1 by default); the first is returned.
+		static SpecialOfferUI Carousel(params string[] tracks)
 		{
 			var carousel = StoreScene.Screen<SpecialOfferCarouselUI>("Carousel");
-			var offerObject = new GameObject("Offer");
-			offerObject.transform.SetParent(carousel.transform);
-			var offer = offerObject.AddComponent<SpecialOfferUI>();
-			offer.trackId = "shopa1";
-			carousel.specialOffers = new[] { offer };
-			new GameObject("Popups").AddComponent<TutorialUI>().gameObject.AddComponent<InfoPopupUI>();
-			return offer;
+			carousel.specialOffers = (tracks.Length > 0 ? tracks : new[] { "shopa1" }).Select(track => {
+				var offerObject = new GameObject(track);
+				offerObject.transform.SetParent(carousel.transform);
+				var offer = offerObject.AddComponent<SpecialOfferUI>();
+				offer.trackId = track;
+				return offer;
+			}).ToArray();
+			return carousel.specialOffers[0];
 		}
 
 		[Fact]
@@ -113,6 +117,25 @@ namespace Siege.Tests.Store
 				{
 					UnityEngine.Purchasing.StoreStandIn.Reset();
 				}
+			}
+		}
+
+		[Fact]
+		public void OffersThatArriveWhileTheStripSlidesOutAllShowAfterIt()
+		{
+			using (var run = StoreScene.LoggedIn())
+			{
+				CacheImage();
+				var carousel = Carousel("shopa1", "shopa2", "shopa3").carousel;
+				// Nothing on offer yet: the strip slides out.
+				run.RunFrames(1);
+				Assert.True(carousel.specialOfferHiding);
+				foreach (var offer in carousel.specialOffers)
+				{
+					Offer(run, CurrentOffer.OfferPurchaseType.Free, 0, false, offer.trackId);
+				}
+				run.Pmc.RefreshRemotePlayer(JsonConvert.DeserializeObject<Player>(JsonConvert.SerializeObject(run.Pmc.player)));
+				Assert.True(run.RunUntil(() => carousel.specialOfferShowing && carousel.specialOffers.All(offer => offer.gameObject.activeSelf), 200));
 			}
 		}
 

@@ -48,10 +48,16 @@ namespace Dalvodor.Siege.Game
 					offer.UpdateSpecialOffer();
 				}
 			}
+			// The deferred rebuild is the whole strip's: each offer gets it, not only the first to
+			// look, and it stays pending while any offer still has to wait.
+			bool updatePending = specialOfferUpdatePending, stillPending = false;
 			foreach (SpecialOfferUI offer in specialOffers)
 			{
+				specialOfferUpdatePending = updatePending;
 				offer.UIUpdate();
+				stillPending |= specialOfferUpdatePending;
 			}
+			specialOfferUpdatePending = stillPending;
 			MainMenuUI mainMenu = gm.pmc.mainMenu;
 			// A show that had to wait runs once the menu rests on the home page.
 			if (showSpecialOfferPending && mainMenu.currentTierPage == MainMenuUI.MainMenuTiers.HOME && !mainMenu.changingPages
