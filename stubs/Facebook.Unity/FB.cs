@@ -1,8 +1,11 @@
 // Stand-in for the Facebook SDK for Unity: no Facebook here, so a payment answers cancelled
-// (unpaid), a sign-in answers cancelled (not signed in) and the app-link lookups answer that the
-// app was not opened from a link. Also the SDK example scenes' MenuBase, whose IMGUI menu draws
+// (unpaid), a sign-in answers cancelled (not signed in), the friend list holds the friends a test
+// sets for its signed-in account (none otherwise) and the app-link lookups answer that the app
+// was not opened from a link. Also the SDK example scenes' MenuBase, whose IMGUI menu draws
 // nothing: the host presses its buttons by label.
 using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -20,6 +23,10 @@ namespace Facebook.Unity
 
 	public interface IPayResult : IResult { }
 
+	public interface IGraphResult : IResult { }
+
+	public enum HttpMethod { GET, POST, DELETE }
+
 	public interface ILoginResult : IResult
 	{
 		AccessToken AccessToken { get; }
@@ -30,7 +37,7 @@ namespace Facebook.Unity
 		public string UserId { get; set; }
 	}
 
-	internal class StandInResult : IAppLinkResult, IPayResult, ILoginResult
+	internal class StandInResult : IAppLinkResult, IPayResult, ILoginResult, IGraphResult
 	{
 		public AccessToken AccessToken { get; set; }
 		public string Error { get; set; }
@@ -46,6 +53,18 @@ namespace Facebook.Unity
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback) {
 			bool signedIn = SignInUserId != null;
 			callback(new StandInResult { Cancelled = !signedIn, AccessToken = signedIn ? new AccessToken { UserId = SignInUserId } : null, RawResult = signedIn ? "{}" : "{\"cancelled\":true}" });
+		}
+
+		// The friends (id, name) of the signed-in account; none unless a test's own call sets them.
+		public static readonly Dictionary<string, string> SignInFriends = new Dictionary<string, string>();
+
+		// The Graph API, asked here only for the friend list; without a sign-in it is refused.
+		public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback) {
+			if (SignInUserId == null) {
+				callback(new StandInResult { Error = "An active access token must be used", RawResult = "{}" });
+				return;
+			}
+			callback(new StandInResult { RawResult = JsonConvert.SerializeObject(new { data = SignInFriends.Select(friend => new { id = friend.Key, name = friend.Value }) }) });
 		}
 
 		public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback) {

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Dalvodor.Siege.Game;
 using Facebook.Unity;
 using Siege.Tests.Game;
@@ -99,6 +101,36 @@ namespace Siege.Tests.Social
 				finally
 				{
 					FB.SignInUserId = null;
+				}
+			}
+		}
+
+		[Fact]
+		public void SigningInToFacebookBringsItsFriendsWhoPlayToTheFriendLeaderboard()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				try
+				{
+					// A friend plays on another device, signed in to Facebook there.
+					using (var http = new HttpClient())
+					{
+						http.PostAsync(run.Server.ApiUrl + "authenticate", new FormUrlEncodedContent(new Dictionary<string, string>() { ["deviceID"] = "friend" })).Result.EnsureSuccessStatusCode();
+						string token = run.Server.Players.Keys.Single(t => t != run.Pmc.sessionToken);
+						http.GetStringAsync(run.Server.ApiUrl + "player/" + token + "/associatesocialid/Facebook/fb-2").Wait();
+					}
+					FB.SignInUserId = "fb-1";
+					FB.SignInFriends["fb-2"] = "Bo";
+					SocialManager.instance.FacebookLogin();
+					WebServiceAPI.instance.QueryFriendLeaderboard(run.Pmc.player);
+					Assert.True(run.RunUntil(() => LeaderboardUI.instance.showingFriends));
+					Assert.Equal(2, LeaderboardUI.instance.entries.Count);
+				}
+				finally
+				{
+					FB.SignInUserId = null;
+					FB.SignInFriends.Clear();
 				}
 			}
 		}

@@ -82,6 +82,13 @@ namespace Dalvodor.Siege.Game
                 }
                 socialIDs[FacebookPlatform] = result.AccessToken.UserId;
                 WebServiceAPI.instance.AsscoiateSocialID(result.AccessToken.UserId, FacebookPlatform);
+                // The friends on Facebook make up the friend leaderboard.
+                FB.API("/me/friends", HttpMethod.GET, friendList => {
+                    if (string.IsNullOrEmpty(friendList.Error))
+                    {
+                        friends = JsonConvert.DeserializeObject<FBFriendListResponse>(friendList.RawResult).data;
+                    }
+                });
             });
         }
 
