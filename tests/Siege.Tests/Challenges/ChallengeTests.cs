@@ -20,13 +20,11 @@ namespace Siege.Tests.Challenges
 		static ChallengesUI Scene(GameRun run)
 		{
 			run.Login();
-			var sprites = new GameObject("Sprites").AddComponent<SpriteManager>();
+			var sprites = SpriteManager.instance;
 			sprites.challengeIcons = new[] { new Sprite(), new Sprite(), new Sprite() };
 			sprites.challengesLightColors = sprites.challengesDarkColors = sprites.challengesDarkestColors = new[] { Color.white, Color.cyan, Color.red };
 			sprites.cardRarityColor = new[] { Color.white, Color.green, Color.blue, Color.magenta, Color.yellow };
 			sprites.cardSprites = Enumerable.Range(0, 100).Select(i => new Sprite()).ToArray();
-			new GameObject("Info").AddComponent<InfoPopupUI>();
-			new GameObject("Gems").AddComponent<NotEnoughGemsPopup>();
 			UnityEngine.Object.Destroy(run.Pmc.mainMenu.challengeUI.gameObject);
 			var page = run.Pmc.mainMenu.challengeUI = new GameObject("Challenges").AddComponent<ChallengesUI>();
 			page.entryTemplate.bannerSprites = new[] { new Sprite(), new Sprite(), new Sprite() };
@@ -38,6 +36,7 @@ namespace Siege.Tests.Challenges
 			popup.oneTimeRewardIcons = Enumerable.Range(0, 3).Select(i => Nest(new GameObject().AddComponent<Image>())).ToArray();
 			popup.oneTimeRewardAmountLabels = Enumerable.Range(0, 3).Select(i => new GameObject().AddComponent<TextMeshProUGUI>()).ToArray();
 			popup.oneTimeRewardAtWinsLabels = Enumerable.Range(0, 3).Select(i => new GameObject().AddComponent<TextMeshProUGUI>()).ToArray();
+			page.ShowChallengeSelectionScreen();
 			Assert.True(run.RunUntil(() => Rows(page).Length > 0, 300));
 			return page;
 		}
@@ -88,13 +87,19 @@ namespace Siege.Tests.Challenges
 				Assert.Equal(9, steps.Length);
 				Assert.Equal(ChallengeProgressDivider.RewardState.Unearned, steps[2].rewardState);
 
-				// Three wins pay the first one-time reward: shown once as earned, with its popup.
+				// Three wins pay the first one-time reward: shown once as earned, with its popup, when
+				// the player is back from the battle.
 				BattleResult(run, p => { p.ChallengeState.Wins = 3; p.ChallengeHistory.ClaimedChallengeRewards.Add("weekend1/3"); });
+				progress.openPending = true;
 				Assert.True(run.RunUntil(() => progress.winsLabel.text == "3/9"));
 				Assert.Equal(ChallengeProgressDivider.RewardState.Earned, steps[2].rewardState);
 				Assert.True(progress.rewardPopupVisible);
 				Assert.Equal("Gold", steps[2].nameLabel.text);
-				// The tap on the leave button only closes the popup.
+				// Another reply's player leaves the open popup alone, so the tap on the leave
+				// button only closes the popup.
+				BattleResult(run, p => { });
+				run.RunFrames(2);
+				Assert.True(progress.rewardPopupVisible);
 				progress.OnLeavePress();
 				Input.SetMouseButton(0, false, false, true);
 				EngineLoop.Run(1);
@@ -108,9 +113,12 @@ namespace Siege.Tests.Challenges
 				int gold = run.Pmc.player.PlayerProgress.Gold;
 				progress.OnOpenChestPress();
 				Assert.True(run.RunUntil(() => page.selectionScreen.activeSelf && string.IsNullOrEmpty(run.Pmc.player.ChallengeState.id)));
-				// The chest holds the base gold and one tier's more for each win; a first chest
-				// also completes an achievement worth 50.
-				Assert.Equal("250", run.Pmc.mainMenu.chestPopupUI.goldText.text);
+				// The chest holds the base gold and one tier's more for each win, and drafts to
+				// pick cards from; a first chest also completes an achievement worth 50.
+				var chest = run.Pmc.mainMenu.chestPopupUI;
+				Assert.Equal("Challenge Draft Chest", chest.chestNameText.text);
+				Assert.True(chest.draftPanel.activeSelf);
+				Assert.Equal("250", chest.goldText.text);
 				Assert.True(run.RunUntil(() => run.Pmc.player.PlayerProgress.Gold == gold + 300));
 
 				// The first entry was the free one.

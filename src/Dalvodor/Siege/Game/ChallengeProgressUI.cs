@@ -88,6 +88,8 @@ namespace Dalvodor.Siege.Game {
             if (rewardPopupVisible) {
                 return;
             }
+            // The screen shows the finished run once the server has answered.
+            openPending = true;
             new LeaveChallengeWebRequest().Send();
         }
     }

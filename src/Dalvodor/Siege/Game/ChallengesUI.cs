@@ -18,7 +18,7 @@ namespace Dalvodor.Siege.Game {
         public ChallengeProgressUI challengeProgressUI;
 
         private readonly List<ChallengeEntryUI> entries = new List<ChallengeEntryUI>();
-        private Player shownPlayer;
+        private bool rowsPending;
 
         void Awake() {
             instance = this;
@@ -28,30 +28,28 @@ namespace Dalvodor.Siege.Game {
         }
 
         /// <summary>
-        /// Every server reply replaces the player, so a new copy is what tells the page that a
-        /// join, a leave or a battle went through.
+        /// Acts only on what was asked for: the progress screen once the request that asked for it
+        /// (a join, a leave) has its answer and the player is in the challenge, or the rows.
         /// </summary>
         void Update() {
             PlayerModelCoordinator pmc = GameMaster.instance == null ? null : GameMaster.instance.pmc;
-            if (pmc == null || pmc.player == null || pmc.player == shownPlayer || GameMaster.instance.CurrentChallenges == null) {
+            if (pmc == null || pmc.player == null || GameMaster.instance.CurrentChallenges == null) {
                 return;
             }
-            shownPlayer = pmc.player;
-            bool inChallenge = !string.IsNullOrEmpty(shownPlayer.ChallengeState.id);
-            if (inChallenge && (challengeProgressUI.openPending || challengeProgressUI.gameObject.activeSelf)) {
-                ShowChallengeProgress(challengeProgressUI.openPending);
-            } else {
-                ShowSelection();
-                FillRows(shownPlayer);
+            if (challengeProgressUI.openPending && ButtonLimiter.ServerButtonsEnabled && !string.IsNullOrEmpty(pmc.player.ChallengeState.id)) {
+                ShowChallengeProgress(true);
+            } else if (rowsPending) {
+                rowsPending = false;
+                FillRows(pmc.player);
             }
         }
 
         /// <summary>
-        /// The rows are filled again on the next frame, with the player as it is then.
+        /// The rows are filled on the next frame, with the player as it is then.
         /// </summary>
         public void ShowChallengeSelectionScreen() {
             ShowSelection();
-            shownPlayer = null;
+            rowsPending = true;
         }
 
         private void ShowSelection() {
