@@ -17,6 +17,11 @@ namespace Siege.Tests.Rewards
 		// scroll, and each is its own container.
 		static DailyRewardUI Popup()
 		{
+			// Built after login, it shows only what a test hands it: today's reward is collected.
+			if (GameMaster.instance.pmc.player != null)
+			{
+				GameMaster.instance.pmc.player.Inbox.Entries.Clear();
+			}
 			RewardScene.Build();
 			SpriteManager.instance.goldPackageSprites = new[] { new Sprite() };
 			SpriteManager.instance.gemPackageSprites = new[] { new Sprite(), new Sprite() };
@@ -56,17 +61,15 @@ namespace Siege.Tests.Rewards
 		}
 
 		[Fact]
-		public void OneRewardShowsAsACardAndCollectingPaysItAndTurnsToTheDailyDeal()
+		public void AtLoginTodaysRewardShowsAsACardAndCollectingPaysItAndTurnsToTheDailyDeal()
 		{
 			using (var run = new GameRun())
 			{
-				run.Login();
+				// The popup is in the menu scene; the logged-in player brings today's reward.
 				var ui = Popup();
-				var entry = run.Pmc.player.Inbox.GetLoginEntryToday(run.Game.ClientTimeUTC());
+				run.Login();
 				int gold = ServerPlayer(run).PlayerProgress.Gold;
-
-				ui.DisplayDailyLoginBonusMessage(entry);
-				Assert.True(ui.disabler.IsDisplayed);
+				Assert.True(run.RunUntil(() => ui.disabler.IsDisplayed));
 				Assert.Equal("Day 1 Reward", ui.title.text);
 				// Day one gives 50 gold, day two 5 gems: one card each, not the stacked rows.
 				Assert.True(ui.singleRewardUI.gameObject.activeSelf);
@@ -163,9 +166,10 @@ namespace Siege.Tests.Rewards
 				leader.PlayerProgress.VictoryPoints = 900;
 				leader.ClanID = ServerPlayer(run).ClanID = run.Pmc.player.ClanID = "clan1";
 				leader.ClanName = ServerPlayer(run).ClanName = run.Pmc.player.ClanName = "Knights";
+				var today = run.Pmc.player.Inbox.GetLoginEntryToday(run.Game.ClientTimeUTC());
 				var ui = Popup();
 
-				ui.DisplayDailyLoginBonusMessage(run.Pmc.player.Inbox.GetLoginEntryToday(run.Game.ClientTimeUTC()));
+				ui.DisplayDailyLoginBonusMessage(today);
 				Assert.True(run.RunUntil(() => ui.lbCalloutScroll.gameObject.activeSelf));
 				Assert.Equal("Leader", ui.topPlayer.nameLabel.text);
 				Assert.Equal("2", ui.globalRanking.rankLabel.text);

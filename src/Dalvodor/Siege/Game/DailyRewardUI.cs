@@ -126,6 +126,11 @@ namespace Dalvodor.Siege.Game {
             var currentLoginMessage = GameMaster.instance.pmc.player.Inbox.GetLoginEntryToday(now);
             if (currentLoginMessage != null) {
                 rewardMessageId = currentLoginMessage.id;
+                // The logged-in player arrives with today's reward still to collect: it is shown,
+                // unless it already is.
+                if (message == null || message.id != rewardMessageId) {
+                    DisplayDailyLoginBonusMessage(currentLoginMessage);
+                }
             }
             // Ticks on WaitForSecondsRealtime, so the countdown keeps running when Time.timeScale
             // is zero. The loop ends once the client UTC clock passes midnight, which is when
