@@ -25,29 +25,40 @@ namespace Siege.Tests.Rewards
 			return ui;
 		}
 
-		// The three cards the server offers today, in its order.
-		static int[] ServerOptions(GameRun run)
+		// The card of the day and the three cards the server offers for tomorrow, in its order.
+		static CardOfTheDayPayload ServerCards(GameRun run)
 		{
 			using (var http = new HttpClient())
 			{
-				return JsonConvert.DeserializeObject<CardOfTheDayPayload>(http.GetStringAsync(run.Server.ApiUrl + "cardoftheday").Result).CardsToVoteForTomorrow;
+				return JsonConvert.DeserializeObject<CardOfTheDayPayload>(http.GetStringAsync(run.Server.ApiUrl + "cardoftheday").Result);
 			}
 		}
 
+		// The vote is in the menu scene; the start of the session opens it.
+		static CardOfDayVotingUI OpenedAtLogin(GameRun run)
+		{
+			RewardScene.Build();
+			var ui = Screen();
+			UnityEngine.Random.InitState(1);
+			run.Login();
+			Assert.True(run.RunUntil(() => ui.popupHandler.IsDisplayed));
+			Assert.True(run.RunUntil(() => ui.noVoteButton.activeSelf));
+			return ui;
+		}
+
 		[Fact]
-		public void VoteSendsTheCardsPlaceInTheServersOrderAndHidesForTheDay()
+		public void TheSessionOpensTheVoteWhichSendsTheCardsPlaceInTheServersOrderAndHidesForTheDay()
 		{
 			using (var run = new GameRun())
 			{
-				run.Login();
-				RewardScene.Build();
-				var options = ServerOptions(run);
-				var ui = Screen();
-				UnityEngine.Random.InitState(1);
-				ui.ShowVotingUI(options);
-				Assert.True(ui.popupHandler.IsDisplayed);
-				Assert.True(run.RunUntil(() => ui.noVoteButton.activeSelf));
+				var ui = OpenedAtLogin(run);
+				var cards = ServerCards(run);
+				var options = cards.CardsToVoteForTomorrow;
 				Assert.All(ui.votingOptions, option => Assert.True(option.voteButton.activeSelf));
+				// Today's card is marked wherever a card view shows it.
+				var card = new GameObject("Card").AddComponent<DeckBuildingCardUI>();
+				card.RefreshUI(cards.CardOfTheDay, true);
+				Assert.True(card.cardOfTheDayBorder.gameObject.activeSelf);
 
 				// The slots show the offered cards shuffled; vote for one that moved.
 				var shown = ui.votingOptions.Select(option => Array.IndexOf(SpriteManager.instance.cardSprites, option.cardUI.icon.sprite)).ToArray();
@@ -70,13 +81,10 @@ namespace Siege.Tests.Rewards
 		{
 			using (var run = new GameRun())
 			{
-				run.Login();
-				RewardScene.Build();
-				var options = ServerOptions(run);
-				var ui = Screen();
+				var ui = OpenedAtLogin(run);
+				var options = ServerCards(run).CardsToVoteForTomorrow;
 
 				// No answer: the day is not marked, so the popup may show again.
-				ui.ShowVotingUI(options);
 				run.Server.Stop();
 				ui.Vote(0);
 				run.RunFrames(120);

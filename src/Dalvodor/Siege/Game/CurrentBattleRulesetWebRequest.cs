@@ -35,6 +35,8 @@ namespace Dalvodor.Siege.Game
 			pmc.playerClan = pendingLoginPayload.playerClan;
 			pmc.RefreshRemotePlayer(pendingLoginPayload.Player);
 			SplashLoadingUI.instance.ShowInitialLoad(1f, "logged in");
+			// The session starts with the card of the day and the vote for tomorrow's.
+			new CardOfTheDayWebRequest().Send();
 		}
 	}
 }

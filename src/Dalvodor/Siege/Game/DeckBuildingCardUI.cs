@@ -30,6 +30,8 @@ namespace Dalvodor.Siege.Game
 		public Slider progresSlider;
 
 		public GameObject levelUpArrow;
+		/// <summary>Shown on the card of the day.</summary>
+		public CardOfTheDayBorder cardOfTheDayBorder;
 
 		private PlayerModelCoordinator pmc;
 
@@ -74,6 +76,7 @@ namespace Dalvodor.Siege.Game
 		private void ShowCard(int cardId, CardRule cardRule)
 		{
 			SpriteManager.instance.SetCardArt(cardId, icon, border, titanBorder);
+			cardOfTheDayBorder.gameObject.SetActive(cardId == GameMaster.instance.CardOfTheDay);
 			displayNameText.text = ScriptLocalization.Get(Names.CardNames[cardId] + "_Name");
 			if (cardRule != null)
 			{

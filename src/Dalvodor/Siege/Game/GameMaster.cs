@@ -37,6 +37,10 @@ namespace Dalvodor.Siege.Game
 		public BattleRuleset BattleRuleset;
 		public Ruleset Ruleset { get; set; }
 		public CurrentChallengesPayload CurrentChallenges;
+		/// <summary>
+		/// Today's card of the day as the server told it at the start of the session; -1 until then.
+		/// </summary>
+		public int CardOfTheDay = -1;
 
 		public IAPManager iapManager;
 		/// <summary>
