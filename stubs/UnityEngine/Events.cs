@@ -1,13 +1,21 @@
-// Stand-in for UnityEngine.Events: UnityEvent<T0> and UnityAction<T0>, listeners added at run time and
-// invoked in order (scene-wired persistent listeners don't exist here).
+// Stand-in for UnityEngine.Events: UnityEvent, UnityEvent<T0> and their UnityActions, listeners added at
+// run time and invoked in order (scene-wired persistent listeners don't exist here).
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
+	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
 	public abstract class UnityEventBase
 	{
+	}
+
+	public class UnityEvent : UnityEventBase
+	{
+		readonly List<UnityAction> listeners = new List<UnityAction>();
+		public void AddListener(UnityAction call) { listeners.Add(call); }
+		public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase

@@ -65,6 +65,9 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
+		public class ButtonClickedEvent : UnityEvent { }
+
+		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 	}
 
 	public class Slider : Selectable

@@ -7,7 +7,7 @@ namespace Siege.Tests.Store
 {
 	public class ShopCardUITests
 	{
-		static ShopCardUI Tile()
+		internal static ShopCardUI Tile()
 		{
 			var tile = new UnityEngine.GameObject("Deal");
 			tile.AddComponent<Button>();
