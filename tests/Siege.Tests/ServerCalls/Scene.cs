@@ -9,8 +9,8 @@ using Xunit;
 namespace Siege.Tests.ServerCalls
 {
 	/// <summary>
-	/// The host's part of the main menu scene: the popups and pages that server replies land on,
-	/// beside the logged-in game.
+	/// The host's part of the main menu scene beside the logged-in game: the card art and the
+	/// shop's gold and gem packages that purchases count up from.
 	/// </summary>
 	static class Scene
 	{
@@ -18,16 +18,10 @@ namespace Siege.Tests.ServerCalls
 		{
 			var run = new GameRun();
 			run.Login();
-			var popups = new GameObject("Popups");
-			popups.AddComponent<InfoPopupUI>();
-			popups.AddComponent<NotEnoughGemsPopup>();
-			popups.AddComponent<TutorialUI>();
-			popups.AddComponent<LeaderboardUI>();
-			popups.AddComponent<SocialManager>();
-			var sprites = popups.AddComponent<SpriteManager>();
+			var sprites = SpriteManager.instance;
 			sprites.cardSprites = new Sprite[100];
 			sprites.cardRarityColor = new Color[5];
-			var shop = popups.AddComponent<ShopUI>();
+			var shop = run.Pmc.mainMenu.Shop;
 			shop.goldUIItems = Enumerable.Range(0, 3).Select(i => new GameObject("gold" + i).AddComponent<ShopGoldItemUI>()).ToArray();
 			shop.gemUIItems = Enumerable.Range(0, 6).Select(i => new GameObject("gems" + i).AddComponent<ShopGemItemUI>()).ToArray();
 			return run;

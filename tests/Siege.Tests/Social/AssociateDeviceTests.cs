@@ -24,7 +24,7 @@ namespace Siege.Tests.Social
 		/// </summary>
 		static AssociateDeviceUI SecondDeviceAsksWhichPlayer(GameRun run, SocialManager social, out string firstPlayer)
 		{
-			var ui = new GameObject("AssociateDevice").AddComponent<AssociateDeviceUI>();
+			var ui = AssociateDeviceUI.instance;
 			ui.Name = Two<ui.EmojiText>();
 			ui.TierImage = Two<Image>();
 			ui.Arrow = Two<Image>();
@@ -32,7 +32,7 @@ namespace Siege.Tests.Social
 			ui.LevelText = Two<TMPro.TextMeshProUGUI>();
 			ui.SelectButton = new[] { new GameObject(), new GameObject() };
 			ui.BGColors = new[] { Color.green, Color.gray };
-			new GameObject("Sprites").AddComponent<SpriteManager>().tierIcons = Enumerable.Range(0, 10).Select(i => new Sprite()).ToArray();
+			SpriteManager.instance.tierIcons = Enumerable.Range(0, 10).Select(i => new Sprite()).ToArray();
 
 			// No Facebook here: the sign-in is cancelled and nothing is linked.
 			social.FacebookLogin();
@@ -63,7 +63,7 @@ namespace Siege.Tests.Social
 			using (var run = new GameRun())
 			{
 				run.Login();
-				var social = new GameObject("Social").AddComponent<SocialManager>();
+				var social = SocialManager.instance;
 				try
 				{
 					string firstPlayer;
@@ -87,7 +87,7 @@ namespace Siege.Tests.Social
 			using (var run = new GameRun())
 			{
 				run.Login();
-				var social = new GameObject("Social").AddComponent<SocialManager>();
+				var social = SocialManager.instance;
 				try
 				{
 					string firstPlayer;
@@ -141,7 +141,7 @@ namespace Siege.Tests.Social
 			using (var run = new GameRun())
 			{
 				run.Login();
-				var popup = new GameObject("Info").AddComponent<InfoPopupUI>();
+				var popup = InfoPopupUI.instance;
 				string firstPlayer = run.Pmc.player.PublicProfileID;
 				WebServiceAPI.instance.GenerateDeviceLink(run.Pmc);
 				Assert.True(run.RunUntil(() => !string.IsNullOrEmpty(run.Pmc.deviceLinkString)));

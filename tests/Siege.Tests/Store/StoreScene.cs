@@ -1,5 +1,4 @@
 using System.Linq;
-using Dalvodor.Siege;
 using Dalvodor.Siege.Game;
 using Siege.Tests.Game;
 using UnityEngine;
@@ -7,8 +6,8 @@ using UnityEngine;
 namespace Siege.Tests.Store
 {
 	/// <summary>
-	/// The host's part of the store scene beside the logged-in game: card art, rarity colours,
-	/// one chest prefab per chest and the sound player.
+	/// The art the menu scene's SpriteManager holds for the store beside the logged-in game: card
+	/// art, rarity colours, package sprites and one chest prefab per chest.
 	/// </summary>
 	static class StoreScene
 	{
@@ -16,7 +15,7 @@ namespace Siege.Tests.Store
 		{
 			var run = new GameRun();
 			run.Login();
-			var sprites = new GameObject("SpriteManager").AddComponent<SpriteManager>();
+			var sprites = SpriteManager.instance;
 			sprites.cardSprites = Enumerable.Range(0, 100).Select(i => new Sprite() { name = "card" + i }).ToArray();
 			sprites.cardRarityColor = new[] { Color.white, Color.green, Color.blue, Color.magenta, Color.yellow };
 			sprites.goldPackageSprites = new[] { new Sprite() { name = "gold" } };
@@ -28,7 +27,6 @@ namespace Siege.Tests.Store
 				prefab.gameObject.SetActive(false);
 				sprites.chestPrefabs.Add(prefab);
 			}
-			new GameObject("AudioManager").AddComponent<AudioManager>();
 			return run;
 		}
 
