@@ -1,6 +1,7 @@
 // The host's part, as Unity's first scene does it: it starts the game server stand-in on this
-// machine, creates the menu scene's objects and the game's root object pointed at it, drives frames until the login chain is
-// done (or a set number of frames has passed) and prints what the player sees.
+// machine, creates the menu scene's objects and the game's root object pointed at it, drives
+// frames until the login chain is done (or a set number of frames has passed) and prints what the
+// player sees.
 using System;
 using System.IO;
 using System.Linq;

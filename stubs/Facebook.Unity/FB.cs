@@ -25,7 +25,7 @@ namespace Facebook.Unity
 
 	public interface IGraphResult : IResult { }
 
-	public enum HttpMethod { GET, POST, DELETE }
+	public enum HttpMethod { GET }
 
 	public interface ILoginResult : IResult
 	{

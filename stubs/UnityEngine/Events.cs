@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Events: UnityEvent, UnityEvent<T0> and their UnityActions, listeners added at
-// run time and invoked in order (scene-wired persistent listeners don't exist here).
+// Stand-in for UnityEngine.Events: UnityEvent, UnityEvent<T0> and their UnityActions, listeners
+// added at run time and invoked in order (scene-wired persistent listeners don't exist here).
 using System.Collections.Generic;
 
 namespace UnityEngine.Events

@@ -10,7 +10,9 @@ namespace Dalvodor.Siege.Game
 	/// <summary>
 	/// The store page of the main menu: the player's daily deals, the gold, gem and chest items
 	/// and the colours its prices use. Pressing an item buys it from the server (the gems from the
-	/// app store); gold or gems short of a price open the popup that makes up for them.
+	/// app store); gold or gems short of a deal's price open the popup that makes up for them. The
+	/// items' buttons call the On...Press handlers with the item's index, the deal tiles' buttons
+	/// are hooked up here.
 	/// </summary>
 	public class ShopUI : MonoBehaviour
 	{
