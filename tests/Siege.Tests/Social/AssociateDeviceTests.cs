@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Dalvodor.Siege.Game;
 using Facebook.Unity;
 using Siege.Tests.Game;
@@ -22,7 +24,7 @@ namespace Siege.Tests.Social
 		/// </summary>
 		static AssociateDeviceUI SecondDeviceAsksWhichPlayer(GameRun run, SocialManager social, out string firstPlayer)
 		{
-			var ui = new GameObject("AssociateDevice").AddComponent<AssociateDeviceUI>();
+			var ui = AssociateDeviceUI.instance;
 			ui.Name = Two<ui.EmojiText>();
 			ui.TierImage = Two<Image>();
 			ui.Arrow = Two<Image>();
@@ -30,7 +32,7 @@ namespace Siege.Tests.Social
 			ui.LevelText = Two<TMPro.TextMeshProUGUI>();
 			ui.SelectButton = new[] { new GameObject(), new GameObject() };
 			ui.BGColors = new[] { Color.green, Color.gray };
-			new GameObject("Sprites").AddComponent<SpriteManager>().tierIcons = Enumerable.Range(0, 10).Select(i => new Sprite()).ToArray();
+			SpriteManager.instance.tierIcons = Enumerable.Range(0, 10).Select(i => new Sprite()).ToArray();
 
 			// No Facebook here: the sign-in is cancelled and nothing is linked.
 			social.FacebookLogin();
@@ -61,7 +63,7 @@ namespace Siege.Tests.Social
 			using (var run = new GameRun())
 			{
 				run.Login();
-				var social = new GameObject("Social").AddComponent<SocialManager>();
+				var social = SocialManager.instance;
 				try
 				{
 					string firstPlayer;
@@ -85,7 +87,7 @@ namespace Siege.Tests.Social
 			using (var run = new GameRun())
 			{
 				run.Login();
-				var social = new GameObject("Social").AddComponent<SocialManager>();
+				var social = SocialManager.instance;
 				try
 				{
 					string firstPlayer;
@@ -104,12 +106,42 @@ namespace Siege.Tests.Social
 		}
 
 		[Fact]
+		public void SigningInToFacebookBringsItsFriendsWhoPlayToTheFriendLeaderboard()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				try
+				{
+					// A friend plays on another device, signed in to Facebook there.
+					using (var http = new HttpClient())
+					{
+						http.PostAsync(run.Server.ApiUrl + "authenticate", new FormUrlEncodedContent(new Dictionary<string, string>() { ["deviceID"] = "friend" })).Result.EnsureSuccessStatusCode();
+						string token = run.Server.Players.Keys.Single(t => t != run.Pmc.sessionToken);
+						http.GetStringAsync(run.Server.ApiUrl + "player/" + token + "/associatesocialid/Facebook/fb-2").Wait();
+					}
+					FB.SignInUserId = "fb-1";
+					FB.SignInFriends["fb-2"] = "Bo";
+					SocialManager.instance.FacebookLogin();
+					WebServiceAPI.instance.QueryFriendLeaderboard(run.Pmc.player);
+					Assert.True(run.RunUntil(() => LeaderboardUI.instance.showingFriends));
+					Assert.Equal(2, LeaderboardUI.instance.entries.Count);
+				}
+				finally
+				{
+					FB.SignInUserId = null;
+					FB.SignInFriends.Clear();
+				}
+			}
+		}
+
+		[Fact]
 		public void TheDeviceLinkCodeTakesAnotherDeviceToThisPlayerAndAWrongCodeIsReported()
 		{
 			using (var run = new GameRun())
 			{
 				run.Login();
-				var popup = new GameObject("Info").AddComponent<InfoPopupUI>();
+				var popup = InfoPopupUI.instance;
 				string firstPlayer = run.Pmc.player.PublicProfileID;
 				WebServiceAPI.instance.GenerateDeviceLink(run.Pmc);
 				Assert.True(run.RunUntil(() => !string.IsNullOrEmpty(run.Pmc.deviceLinkString)));
