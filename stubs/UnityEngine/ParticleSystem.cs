@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.ParticleSystem: plays and stops, and keeps the module settings the
-// code writes (start color, size, speed, bursts); no particles are simulated or drawn.
+// code writes (start color, size, speed, lifetime, duration, emission rate, bursts); no particles
+// are simulated or drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,7 +18,7 @@ namespace UnityEngine
 		internal sealed class Settings
 		{
 			public MinMaxGradient startColor = Color.white;
-			public MinMaxCurve startSize = 1f, startSpeed = 5f;
+			public MinMaxCurve startSize = 1f, startSpeed = 5f, rateOverTime = 10f;
 			public float startLifetime = 5f, duration = 5f;
 			public bool loop = true, playOnAwake = true, emissionEnabled = true;
 			public List<Burst> bursts = new List<Burst>();
@@ -49,6 +50,7 @@ namespace UnityEngine
 			public MinMaxCurve startSize { get { return s.startSize; } set { s.startSize = value; } }
 			public MinMaxCurve startSpeed { get { return s.startSpeed; } set { s.startSpeed = value; } }
 			public float duration { get { return s.duration; } set { s.duration = value; } }
+			public MinMaxCurve startLifetime { get { return s.startLifetime; } set { s.startLifetime = value.constant; } }
 			public bool loop { get { return s.loop; } set { s.loop = value; } }
 			public bool playOnAwake { get { return s.playOnAwake; } set { s.playOnAwake = value; } }
 		}
@@ -58,6 +60,7 @@ namespace UnityEngine
 			readonly Settings s;
 			internal EmissionModule(Settings settings) { s = settings; }
 			public bool enabled { get { return s.emissionEnabled; } set { s.emissionEnabled = value; } }
+			public MinMaxCurve rateOverTime { get { return s.rateOverTime; } set { s.rateOverTime = value; } }
 			public void SetBurst(int index, Burst burst) {
 				while (s.bursts.Count <= index) s.bursts.Add(new Burst());
 				s.bursts[index] = burst;
@@ -69,6 +72,7 @@ namespace UnityEngine
 			public float time;
 			public int count;
 			public Burst(float time, int count) { this.time = time; this.count = count; }
+			public Burst(float time, MinMaxCurve count) { this.time = time; this.count = (int)count.constant; }
 		}
 
 		public struct MinMaxCurve

@@ -80,7 +80,7 @@ namespace UnityEngine
 		readonly List<int> triggers = new List<int>();
 		public float speed { get; set; } = 1f;
 
-		static int StringToHash(string name) {
+		public static int StringToHash(string name) {
 			if (!hashes.TryGetValue(name, out int id)) hashes[name] = id = hashes.Count + 1;
 			return id;
 		}

@@ -75,6 +75,11 @@ namespace Dalvodor.Siege
 			PlayUISound(clip);
 		}
 
+		public void PlayCardAudio(string clipName)
+		{
+			PlayUISound(clipName);
+		}
+
 		private AudioClip FindClip(string clipName)
 		{
 			AudioClip clip;

@@ -14,7 +14,8 @@ namespace Dalvodor.Siege.Game
 			Petrify,
 			CorruptRadius,
 			Protection,
-			ReverseDamage
+			ReverseDamage,
+			ConsumeSouls
 		}
 
 		// Spatial flags: the owner's side, then the layer; an untargetable object (a unit still

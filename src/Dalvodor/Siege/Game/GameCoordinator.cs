@@ -13,6 +13,8 @@ namespace Dalvodor.Siege.Game
 
 		public GameSimulationContext gameSimulationContext;
 		public string[] playerIds = new string[2];
+		public int[] teamMaterialIndex;
+		public GameObject unitVisualizerFactory;
 
 		protected virtual void Awake()
 		{

@@ -37,6 +37,8 @@ namespace Dalvodor.Siege.Game
 		public BattleRuleset BattleRuleset;
 		public Ruleset Ruleset { get; set; }
 		public CurrentChallengesPayload CurrentChallenges;
+		// A battle played here without the relay: the player sees both sides' hidden units.
+		public bool offlineMode;
 
 		public IAPManager iapManager;
 		/// <summary>

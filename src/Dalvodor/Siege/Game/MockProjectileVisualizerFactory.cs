@@ -8,7 +8,7 @@ namespace Dalvodor.Siege.Game
     {
         public MockProjectileVisualizer projectilePrefab;//Assigned in Inspector
 
-        public IProjectileVisualizer CreateVisualizer(UnitId unitIdentifier, Projectile projectile)
+        public IProjectileVisualizer CreateVisualizer(int unitIdentifier, Projectile projectile)
         {
             MockProjectileVisualizer visualizer = Instantiate(projectilePrefab, projectile.Position.ToVector3(), Quaternion.identity) as MockProjectileVisualizer;
             visualizer.projectile = projectile;

@@ -115,6 +115,8 @@ namespace Dalvodor.Siege.Game
 				case "Tentacle": unitStats.titanStat = new TentacleStat(unitRule, unitStats); break;
 				case "TitanKiller": unitStats.titanStat = new TitanKillerStat(unitRule, unitStats); break;
 				case "Valkyrie": unitStats.titanStat = new ValkyrieStat(unitRule, unitStats); break;
+				case "SoulDrainRadius":
+				case "HarbingerSpawnAndDie": unitStats.titanStat = new SoulDrainStat(unitRule, unitStats); break;
 				default: throw Unknown(unitRule, "special", Components(unitRule).Special);
 			}
 		}
@@ -187,10 +189,15 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// The special stats are read by the unit's own attack, so nothing is added here.
+		/// The special stats are read by the unit's own attack, so nothing is added here but a soul
+		/// gatherer's own effect.
 		/// </summary>
 		public static void CreateUnitSpecial(Unit unit, UnitRule unitRule, UnitStats unitStats)
 		{
+			var soulDrainStat = unitStats.titanStat as SoulDrainStat;
+			if (soulDrainStat != null) {
+				unit.AddIntrinsicEffect(Components(unitRule).Special == "HarbingerSpawnAndDie" ? new HarbingerSpawnAndDieEffect() { stat = soulDrainStat } : new SoulDrainRadiusEffect() { stat = soulDrainStat });
+			}
 		}
 	}
 }
