@@ -180,10 +180,10 @@ namespace Dalvodor.Siege.Game
 			if (animPauseStack > 0) {
 				return;
 			}
-			if (winner) {
+			if (winner && modelAnimator != null) {
 				modelAnimator.SetFloat(animCycleHash, Random.value);
 				modelAnimator.SetTrigger(animCelebrationHash);
-			} else {
+			} else if (!winner) {
 				AnimateIdle();
 			}
 		}

@@ -1,0 +1,159 @@
+using System.Collections.Generic;
+using Dalvodor.Lockstep.Math;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using UnityEngine;
+using Xunit;
+
+namespace Siege.Tests.Battle
+{
+	/// <summary>
+	/// The battle's own visual classes as the scene sets them: prefabs (under an inactive holder,
+	/// as prefab assets are) on the factories and the coordinator's team materials.
+	/// </summary>
+	public class VisualsTests
+	{
+		readonly HeadlessBattle battle = new HeadlessBattle();
+		readonly UnitVisualizerFactory units;
+		readonly GameObject prefabs = new GameObject("Prefabs");
+
+		public VisualsTests()
+		{
+			prefabs.SetActive(false);
+			units = (UnitVisualizerFactory)battle.Context.unitVisualizerFactory;
+			var coordinator = new GameObject("Coordinator").AddComponent<GameCoordinator>();
+			coordinator.teamMaterialIndex = new[] { 1, 0 };
+			coordinator.unitVisualizerFactory = units.gameObject;
+		}
+
+		T Prefab<T>(string name) where T : Component
+		{
+			var prefab = new GameObject(name);
+			prefab.transform.SetParent(prefabs.transform);
+			return prefab.AddComponent<T>();
+		}
+
+		[Fact]
+		public void AUnitShowsAsItsPrefabInItsTeamsColourFollowsItAndSinksAwayWhenItDies()
+		{
+			var look = Prefab<UnitVisualizer>("Swordsman");
+			var team = look.gameObject.AddComponent<UnitTeamColor>();
+			team.teamMaterial = new[] { new Material(), new Material() };
+			units.damageColor = new[] { Color.red, Color.blue };
+			units.unitVisualizers = new UnitVisualizer[(int)UnitId.MAX];
+			units.unitVisualizers[(int)UnitId.Swordsman] = look;
+
+			var unit = battle.Spawn(0, UnitId.Swordsman, 0, -20000);
+			var visualizer = Assert.IsType<UnitVisualizer>(unit.unitVisualizer);
+			Assert.Equal("Swordsman(Clone)", visualizer.name);
+			Assert.Same(team.teamMaterial[1], visualizer.teamRenderer.sharedMaterial);
+			battle.Run(40);
+			EngineLoop.Run(1);
+			Assert.NotEqual(-20f, visualizer.transform.position.z);
+			Assert.Equal(unit.Position.ToVector3(), visualizer.transform.position);
+
+			unit.unitLife.TakeDamage(unit, unit.unitLife.currentLife);
+			EngineLoop.Run(1);
+			Assert.True(visualizer != null);
+			Assert.Equal(units.deathColor, visualizer.teamRenderer.material.color);
+			EngineLoop.Run(150);
+			Assert.True(visualizer == null);
+		}
+
+		[Fact]
+		public void ASpellsVisualizationStandsOnItsCircleTintsWhatItHoldsAndGoesWhenTheSpellEnds()
+		{
+			var coldsnap = Prefab<ColdsnapVisualization>("Coldsnap");
+			coldsnap.meshColor = Color.cyan;
+			coldsnap.fieldEffectBaseRadius = 1.5f;
+			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();
+			spells.spellVisualizers = new GameObject[(int)CardId.Coldsnap + 1];
+			spells.spellVisualizers[(int)CardId.Coldsnap] = coldsnap.gameObject;
+			battle.Context.spellVisualizerFactory = spells;
+			var stat = new ColdsnapCardStat();
+			stat.effectArea.shapeRadius = 3000;
+
+			var spell = battle.Context.spellVisualizerFactory.CreateVisualizer((int)CardId.Coldsnap, new ColdsnapCard());
+			spell.InitializeFieldEffect(stat, new Vector2Fixed(4000, -10000));
+			var field = ((RadiusSpellVisualization)spell).fieldEffect;
+			Assert.Equal(new Vector3(4f, 0f, -10f), field.transform.position);
+			Assert.Equal(Vector3.one * 2f, field.transform.localScale);
+			var unit = battle.Spawn(0, UnitId.Swordsman, 4000, -10000);
+			spell.InitializeUnitEffect(unit);
+			var body = ((UnitVisualizer)unit.unitVisualizer).teamRenderer;
+			Assert.Equal(Color.cyan, body.material.color);
+
+			spell.RemoveFieldEffectNow();
+			EngineLoop.Run(1);
+			Assert.True(field == null);
+			Assert.True((RadiusSpellVisualization)spell != null);
+			spell.RemoveUnitEffectNow(unit);
+			EngineLoop.Run(1);
+			Assert.Equal(Color.white, body.material.color);
+			Assert.True((RadiusSpellVisualization)spell == null);
+		}
+
+		[Fact]
+		public void AFrozenOrProtectedUnitShowsTheEffectInItsTeamsColourUntilTheEffectEnds()
+		{
+			units.effectVisualizers = new UnitEffectVisualizer[5];
+			foreach (var id in new[] { GameConstants.UnitEffectId.Frozen, GameConstants.UnitEffectId.Protection }) {
+				var look = Prefab<UnitEffectVisualizerTeamColor>(id.ToString());
+				var particles = new GameObject("Glow").AddComponent<ParticleSystem>();
+				particles.transform.SetParent(look.transform);
+				var main = particles.main;
+				main.playOnAwake = false;
+				look.playOnAdd = new[] { particles };
+				look.teamColors = new[] { Color.red, Color.blue };
+				look.destroyVisualDelay = 0.5f;
+				units.effectVisualizers[(int)id] = look;
+			}
+			var unit = battle.Spawn(1, UnitId.Swordsman, 0, 20000);
+			var effects = new IUnitEffect[] {
+				new FrozenUnitEffect() { millisecondsTillEffectExpires = 500 },
+				new ProtectionUnitEffect() { millisecondsTillEffectExpires = 500, effectId = GameConstants.UnitEffectId.Protection }
+			};
+			foreach (var effect in effects) {
+				unit.AddEffect(effect);
+				var shown = ((UnitVisualizer)unit.unitVisualizer).GetComponentInChildren<UnitEffectVisualizerTeamColor>();
+				Assert.StartsWith(effect is FrozenUnitEffect ? "Frozen" : "Protection", shown.name);
+				Assert.True(shown.playOnAdd[0].isPlaying);
+				Assert.Equal(Color.red, shown.playOnAdd[0].main.startColor.color);
+				battle.Run(10);
+				Assert.False(shown.playOnAdd[0].isPlaying);
+				Assert.Null(((UnitVisualizer)unit.unitVisualizer).GetComponentInChildren<UnitEffectVisualizerTeamColor>());
+				EngineLoop.Run(40);
+				Assert.True(shown == null);
+			}
+		}
+
+		[Fact]
+		public void AHarbingerGathersTheSoulsOfUnitsDyingNearItAndGoesIntoItsSpawnWhenFull()
+		{
+			var rule = battle.Context.ruleset.GetUnitRule((int)UnitId.CorruptedWarrior);
+			rule.UnitComponents.Special = "HarbingerSpawnAndDie";
+			rule.Stats["soulDrainRadius"] = new List<int> { 10000 };
+			rule.Stats["soulMoveDuration"] = new List<int> { 1000 };
+			rule.Stats["soulManaDecayPerSecond"] = new List<int> { 500 };
+			rule.Stats["manaValueForSpawn"] = new List<int> { 4000 };
+			var harbinger = battle.Spawn(0, UnitId.CorruptedWarrior, 0, -40000);
+			var gathering = harbinger.GetUnitEffect<HarbingerSpawnAndDieEffect>();
+			var spawned = new List<Unit>();
+			battle.Context.unitFactory.OnUnitSpawned += spawned.Add;
+			battle.Context.unitFactory.AddUnitStat((int)UnitId.Swordsman, 1, 0, 3000);
+			for (int soul = 1; soul <= 2; soul++) {
+				var victim = battle.Context.unitFactory.SpawnUnitOnFieldUnrestricted(1, (int)UnitId.Swordsman, harbinger.Position);
+				battle.Run(1);
+				victim.unitLife.TakeDamage(victim, victim.unitLife.currentLife);
+				battle.Run(2);
+				Assert.Single(gathering.activeSouls);
+				Assert.Equal(victim.Position, gathering.activeSouls[0].startPosition);
+				battle.Run(20);
+				Assert.Empty(gathering.activeSouls);
+				Assert.InRange(gathering.accumulatedManaValue, soul * 2000, soul * 3000 - 1);
+				Assert.Equal(soul == 1, harbinger.Alive);
+			}
+			Assert.Equal(2, spawned.FindAll(unit => unit.playerIndex == 0 && unit.unitStatsModifier.unitStats.unitId == (int)UnitId.CorruptedZombie).Count);
+		}
+	}
+}
