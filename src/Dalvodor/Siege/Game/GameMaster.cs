@@ -41,6 +41,8 @@ namespace Dalvodor.Siege.Game
 		/// Today's card of the day as the server told it at the start of the session; -1 until then.
 		/// </summary>
 		public int CardOfTheDay = -1;
+		// A battle played here without the relay: the player sees both sides' hidden units.
+		public bool offlineMode;
 
 		public IAPManager iapManager;
 		/// <summary>
