@@ -18,7 +18,7 @@ namespace Siege.Tests.Battle
 		public bool Completed;
 		readonly List<GameAction> actions = new List<GameAction>();
 
-		public HeadlessBattle(uint seed = 7)
+		public HeadlessBattle(uint seed = 7, int runeId = 0)
 		{
 			EngineLoop.Reset();
 			var battle = Rules.Battle();
@@ -29,7 +29,8 @@ namespace Siege.Tests.Battle
 				Context.playerProfiles[i] = new PlayerProfile() {
 					ActiveDeck = new PublicDeck() {
 						TroopCards = hand.TroopCards.Select(id => new PublicCard() { CardId = id }).ToArray(),
-						SpellCards = hand.SpellCards.Select(id => new PublicCard() { CardId = id }).ToArray()
+						SpellCards = hand.SpellCards.Select(id => new PublicCard() { CardId = id }).ToArray(),
+						RuneId = runeId
 					}
 				};
 			}
@@ -41,6 +42,11 @@ namespace Siege.Tests.Battle
 		public void Play(int player, CardId card, int frame, long x = 0, long y = 0)
 		{
 			actions.Add(new GameAction() { playerId = player, actionId = (int)card, actionType = ActionType.PlayCard, targetSimulationFrame = frame, actionPositionX = x, actionPositionY = y, actionNumber = actions.Count });
+		}
+
+		public void PlayRune(int player, int frame)
+		{
+			actions.Add(new GameAction() { playerId = player, actionType = ActionType.PlayRune, targetSimulationFrame = frame, actionNumber = actions.Count });
 		}
 
 		public Unit Spawn(int player, UnitId unit, long x, long y)

@@ -79,7 +79,7 @@ namespace Dalvodor.Siege.Game
 			manaManager = new ManaManager(this, numberOfPlayers);
 			kingdomBonusFrameHandlers = new KingdomBonusFrameHandler[numberOfPlayers];
 			for (int i = 0; i < numberOfPlayers; i++) {
-				kingdomBonusFrameHandlers[i] = new KingdomBonusFrameHandler();
+				kingdomBonusFrameHandlers[i] = new KingdomBonusFrameHandler(this, i);
 			}
 			playerDestructionPoints = new int[numberOfPlayers];
 			winner = WinningPlayer.Draw;

@@ -38,6 +38,14 @@ namespace Dalvodor.Siege.Game
 			return true;
 		}
 
+		/// <summary>
+		/// Mana given back or gained besides the growth with time, up to the maximum.
+		/// </summary>
+		public void AddMilliMana(int playerIndex, long amount)
+		{
+			milliMana[playerIndex] = System.Math.Min(GameConstants.MaximumMana * 1000L, milliMana[playerIndex] + amount);
+		}
+
 		public void SimulationUpdate(long elapsedMilliseconds)
 		{
 			for (int i = 0; i < milliMana.Length; i++) {
@@ -55,12 +63,49 @@ namespace Dalvodor.Siege.Game
 	}
 
 	/// <summary>
-	/// A player's kingdom bonus time. Its behaviour comes with the card and rune work.
+	/// A player's kingdom bonus: from the start of the battle, for the "bonusDuration" of the
+	/// player's kingdom rule, mana grows faster by its "manaRateIncrease" (per-mille). A kingdom
+	/// whose rule names neither gives no bonus.
 	/// </summary>
-	public class KingdomBonusFrameHandler
+	public class KingdomBonusFrameHandler : ILockstepSimulant
 	{
+		private readonly GameSimulationContext context;
+		private readonly int playerIndex;
+		private readonly long manaRateIncrease;
+		private long bonusRemaining;
+
+		public KingdomBonusFrameHandler(GameSimulationContext context, int playerIndex)
+		{
+			this.context = context;
+			this.playerIndex = playerIndex;
+			var stats = context.ruleset.GetKingdomRule((Dalvodor.Siege.SharedDataDefinitions.KingdomId)context.playerProfiles[playerIndex].CurrentKingdom).Stats;
+			int value;
+			bonusRemaining = stats.TryGetValue("bonusDuration", out value) ? value : 0;
+			manaRateIncrease = stats.TryGetValue("manaRateIncrease", out value) ? value : 0;
+			context.lockstepSimulation.AddSimulant(this);
+		}
+
+		public long BonusRemaining { get { return bonusRemaining; } }
+
+		public bool SimulationActive { get { return true; } }
+
 		public void ExtendKingdomBonus(int milliseconds)
 		{
+			bonusRemaining += milliseconds;
+		}
+
+		public void SimulationUpdate(long elapsedMilliseconds)
+		{
+			if (bonusRemaining <= 0) {
+				return;
+			}
+			bonusRemaining -= elapsedMilliseconds;
+			context.manaManager.AddMilliMana(playerIndex, elapsedMilliseconds * manaRateIncrease / GameConstants.MillisecondsPerMana);
+		}
+
+		public ulong ContributeToHash(ulong hashValue)
+		{
+			return Dalvodor.Lockstep.Math.FNVIncrementalHash.CalculateIncrementalHash(bonusRemaining, hashValue);
 		}
 	}
 }

@@ -187,8 +187,37 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		public void Die()
 		{
-			if (!Alive) {
+			if (!Leave()) {
 				return;
+			}
+			if (unitVisualizer != null) {
+				unitVisualizer.HandleDeath();
+			}
+			foreach (var unitDeath in unitDeaths) {
+				unitDeath.HandleDeath(this);
+			}
+			gameSimulationContext.UnitDied(this);
+		}
+
+		/// <summary>
+		/// Leaves the field without dying (unsummoned, or a summon's time is up): no death handlers
+		/// run; units aiming at it are told.
+		/// </summary>
+		public void Unspawn()
+		{
+			if (!Leave()) {
+				return;
+			}
+			if (unitVisualizer != null) {
+				unitVisualizer.HandleUnspawn();
+			}
+			gameSimulationContext.UnitDied(this);
+		}
+
+		private bool Leave()
+		{
+			if (!Alive) {
+				return false;
 			}
 			Alive = false;
 			Velocity = Vector2Fixed.Zero;
@@ -200,13 +229,7 @@ namespace Dalvodor.Siege.Game
 			foreach (var unitEffect in effects) {
 				unitEffect.EffectRemoved(this);
 			}
-			if (unitVisualizer != null) {
-				unitVisualizer.HandleDeath();
-			}
-			foreach (var unitDeath in unitDeaths) {
-				unitDeath.HandleDeath(this);
-			}
-			gameSimulationContext.UnitDied(this);
+			return true;
 		}
 
 		public ulong ContributeToHash(ulong hashValue)

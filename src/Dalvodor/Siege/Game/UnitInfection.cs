@@ -44,7 +44,7 @@ namespace Dalvodor.Siege.Game
                 shouldTriggerInitalTick = true;
             }
             this.shouldTriggerInitalTick = shouldTriggerInitalTick;
-            spell.visualization.InitializeUnitEffect(infectedUnit);
+            spell.visualization?.InitializeUnitEffect(infectedUnit);
         }
 
         public void SimulationUpdate(long elapsedMilliseconds)
@@ -71,7 +71,7 @@ namespace Dalvodor.Siege.Game
             // Removal is queued on the spell's infectionsToRemove list rather than done here.
             if (ticksRemaining <= 0 || infectedUnit.unitLife.currentLifeFraction <= 0)
             {
-                spell.visualization.RemoveUnitEffectNow(infectedUnit);
+                spell.visualization?.RemoveUnitEffectNow(infectedUnit);
                 spell.infectionsToRemove.Add(this);
             }
         }
