@@ -128,6 +128,25 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
+		public void GrowEnlargesTheLooksOfTheUnitsItGrowsAndShrinksThemBackWhenItEnds()
+		{
+			new GameObject("Audio").AddComponent<Dalvodor.Siege.AudioManager>();
+			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();
+			spells.spellVisualizers = new GameObject[(int)CardId.Grow + 1];
+			spells.spellVisualizers[(int)CardId.Grow] = Prefab<GrowVisualization>("Grow").gameObject;
+			battle.Context.spellVisualizerFactory = spells;
+			var look = ((UnitVisualizer)battle.Spawn(0, UnitId.Swordsman, 0, -20000).unitVisualizer).transform;
+			Vector3 before = look.localScale;
+			battle.Play(0, CardId.Grow, 1, 0, -20000);
+			battle.Run(2);
+			EngineLoop.Run(90);
+			Assert.True(look.localScale.x > before.x * 1.1f);
+			battle.Run(170);
+			EngineLoop.Run(90);
+			Assert.Equal(before, look.localScale);
+		}
+
+		[Fact]
 		public void AHarbingerGathersTheSoulsOfUnitsDyingNearItAndGoesIntoItsSpawnWhenFull()
 		{
 			var rule = battle.Context.ruleset.GetUnitRule((int)UnitId.CorruptedWarrior);

@@ -451,6 +451,12 @@ namespace Dalvodor.Siege.Game
 			// Levels scale health and damage alike, by the rule the runes use for damage.
 			long multiplier = SiegeRuneImplementation.CalculateLevelDamageMultiplier(cardStat.levelAdjustment);
 			BuffOwnUnits(cardStat, () => new GrowEffect { multiplier = multiplier });
+			IGrowSpellVisualizer growVisualizer = visualizer as IGrowSpellVisualizer;
+			if (growVisualizer != null) {
+				foreach (Unit unit in UnitsInArea(cardStat, true)) {
+					growVisualizer.StartEnlargeVisualizer((int)(multiplier - 1000), unit);
+				}
+			}
 		}
 	}
 
