@@ -1,5 +1,5 @@
 // Stand-in for the studio's shared libraries that src only imports (Framework, DalvodorNetworking,
-// DalvodorLogging, Dalvodor.Json, Dalvodor.Utility), plus the device event that SendDeviceEvent
+// DalvodorLogging, Dalvodor.Json, Dalvodor.Utility, Dalvodor.Protocol), plus the device event that SendDeviceEvent
 // posts to the game server as JSON.
 using System.Collections.Generic;
 
@@ -8,6 +8,7 @@ namespace Framework { internal static class Placeholder { } }
 namespace DalvodorNetworking { internal static class Placeholder { } }
 namespace Dalvodor.Json { internal static class Placeholder { } }
 namespace Dalvodor.Utility { internal static class Placeholder { } }
+namespace Dalvodor.Protocol { internal static class Placeholder { } }
 
 namespace DalvodorLogging
 {

@@ -16,10 +16,11 @@ namespace UnityEngine.EventSystems
 	{
 	}
 
-	// The handlers the project implements read nothing from the event, so it carries nothing.
+	// The handlers the project implements read only the pointer's screen position.
 	public class PointerEventData
 	{
 		public PointerEventData(EventSystem eventSystem) { }
+		public Vector2 position { get; set; }
 	}
 
 	public interface IPointerClickHandler { void OnPointerClick(PointerEventData eventData); }

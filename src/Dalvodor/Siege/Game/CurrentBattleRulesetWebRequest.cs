@@ -29,6 +29,8 @@ namespace Dalvodor.Siege.Game
 		{
 			var gameMaster = GameMaster.instance;
 			gameMaster.BattleRuleset = JsonConvert.DeserializeObject<BattleRuleset>(resp.DataAsText);
+			// The battle reads every stat per level, so single values are spread over the levels.
+			gameMaster.BattleRuleset.FillOutRuleStats();
 			gameMaster.MetaRuleset = JsonConvert.DeserializeObject<MetaRuleset>(resp.DataAsText);
 
 			var pmc = gameMaster.pmc;

@@ -32,6 +32,7 @@ namespace Dalvodor.Siege.Game
 		public NetworkIssueDisplay networkIssueDisplay;
 		public SplashLoadingUI splashLoadingUI;
 		public NotificationManager notificationManager;
+		public LoadingUI loadingUI;
 
 		public MetaRuleset MetaRuleset;
 		public BattleRuleset BattleRuleset;
@@ -39,6 +40,8 @@ namespace Dalvodor.Siege.Game
 		public CurrentChallengesPayload CurrentChallenges;
 
 		public IAPManager iapManager;
+		// Health bars over the battle's units stay hidden while this is set (a replay shows them).
+		public bool hideHealthBars;
 		/// <summary>
 		/// The store's localized price text of each product (SKU) it has priced.
 		/// </summary>

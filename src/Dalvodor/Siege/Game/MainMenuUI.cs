@@ -21,6 +21,7 @@ namespace Dalvodor.Siege.Game
 		public PlayerProfileUI playerProfileUI;
 		public ClanScreenUI clanScreen;
 		public ChallengesUI challengeUI;
+		public VictoryRewardUI victoryRewardUI;
 
 		public TextMeshProUGUI goldText;
 		public TextMeshProUGUI gemText;

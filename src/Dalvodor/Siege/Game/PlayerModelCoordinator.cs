@@ -12,6 +12,7 @@ namespace Dalvodor.Siege.Game
 	{
 		public Player player;
 		public MainMenuUI mainMenu;
+		public GameplayUI gameplayUI;
 		public string sessionToken;
 		public Clan playerClan;
 		public string deviceLinkString;
