@@ -47,6 +47,23 @@ namespace Siege.Tests.Battle
 		}
 
 		/// <summary>
+		/// Player 0 sends swordsmen as its mana allows and player 1 one archer, each through its
+		/// side's gameplay UI, until the battle ends.
+		/// </summary>
+		public static void PlayToTheEnd(LocalGameCoordinator battle)
+		{
+			var context = battle.gameSimulationContext;
+			for (int frame = 0; !context.gameComplete && frame < 500; frame++) {
+				Play(GameMaster.instance.pmc.gameplayUI, CardId.Swordsman);
+				if (frame == 20) {
+					Play(battle.sceneCameraControls[1].gameplayUI, CardId.Archer);
+				}
+				EngineLoop.Run(1, 0.5f);
+			}
+			Assert.True(context.gameComplete);
+		}
+
+		/// <summary>
 		/// Drags the card from the hand and drops it at a point of the screen (0..1 up it).
 		/// </summary>
 		public static void Play(GameplayUI ui, CardId card, float screenHeight = 0.3f)

@@ -31,14 +31,7 @@ namespace Siege.Tests.Battle
 				Assert.False(ui[0].gates.activeSelf || ui[1].gates.activeSelf);
 				var spawned = new List<Unit>();
 				context.unitFactory.OnUnitSpawned += spawned.Add;
-				for (int frame = 0; !context.gameComplete && frame < 500; frame++) {
-					BattleScene.Play(ui[0], CardId.Swordsman);
-					if (frame == 20) {
-						BattleScene.Play(ui[1], CardId.Archer);
-					}
-					EngineLoop.Run(1, 0.5f);
-				}
-				Assert.True(context.gameComplete);
+				BattleScene.PlayToTheEnd(coordinator);
 				Assert.Contains(spawned, unit => unit.playerIndex == 0);
 				Assert.Contains(spawned, unit => unit.playerIndex == 1);
 				Assert.Equal(WinningPlayer.Player0, context.winner);
