@@ -23,6 +23,7 @@ namespace Dalvodor.Siege.Game
 		public ChallengesUI challengeUI;
 		public RuneSelectionUI runeSelectionUI;
 		public BattleScreenUI battleScreen;
+		public VictoryRewardUI victoryRewardUI;
 
 		public TextMeshProUGUI goldText;
 		public TextMeshProUGUI gemText;
