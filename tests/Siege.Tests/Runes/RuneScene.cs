@@ -39,7 +39,7 @@ namespace Siege.Tests.Runes
 			sprites.runeIcons = Enumerable.Range(1, 22).Select(i => new Sprite() { name = "rune" + i }).ToArray();
 			sprites.cardSprites = Enumerable.Range(0, 100).Select(i => new Sprite()).ToArray();
 			sprites.clanIcons = sprites.clanBorders = sprites.clanBackgrounds = new System.Collections.Generic.List<Sprite>() { new Sprite(), new Sprite() };
-			sprites.cardRarityColor = new[] { Color.white, Color.green, Color.blue, Color.magenta, Color.yellow };
+			sprites.cardRarityColor = sprites.cardHighlightColor = new[] { Color.white, Color.green, Color.blue, Color.magenta, Color.yellow };
 			new GameObject("AudioManager").AddComponent<AudioManager>();
 			for (int rank = 0; rank < 4; rank++)
 			{
@@ -75,6 +75,7 @@ namespace Siege.Tests.Runes
 			info.buttonContainer.AddComponent<LayoutElement>();
 			info.runePointPrefab.gameObject.AddComponent<Image>();
 			info.runePointPrefab.gameObject.AddComponent<TrailRenderer>();
+			info.infoStatUiPrefab.gameObject.AddComponent<Image>();
 			info.maxAnimatedPoints = 5;
 			info.upgradeMoveDuration = 0.2f;
 			info.gameObject.SetActive(false);

@@ -56,6 +56,22 @@ namespace Siege.Tests.Runes
 		}
 
 		[Fact]
+		public void ARunesInfoButtonShowsTheStatsOfTheCardItPlays()
+		{
+			// Rune 16 drops Boulders (card 69), shown at the player's level 2.
+			using (var run = LoggedIn(0))
+			{
+				var info = OpenInfo(run, 16);
+				Assert.True(info.infoButton.activeSelf);
+				info.OnInfoPress();
+				Assert.True(info.statPopup.activeSelf);
+				Assert.Equal("Boulder", info.statsTitle.text);
+				var tiles = info.statGrid.GetComponentsInChildren<InfoStatUI>();
+				Assert.Equal(new[] { "Damage 242", "Radius 2.5" }, tiles.Select(t => t.titleLabel.text + " " + t.valueLabel.text));
+			}
+		}
+
+		[Fact]
 		public void ARuneReadyForBattleIsSelectedAndDeselectedAndALockedOrCoolingRuneIsNot()
 		{
 			// Rune 3 is not unlocked; rune 4 (rank two, 45 minutes) was used 5 minutes ago.
