@@ -1,7 +1,7 @@
-// The host's part, as Unity's first scene does it: it starts the game server stand-in on this
-// machine, creates the menu scene's objects and the game's root object pointed at it, drives
-// frames until the login chain is done (or a set number of frames has passed) and prints what the
-// player sees.
+// The host's part, as Unity's first scene does it: it starts the game server and battle relay
+// stand-ins on this machine, creates the menu scene's objects and the game's root object pointed
+// at them, drives frames until the login chain is done (or a set number of frames has passed) and
+// prints what the player sees.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,10 +12,13 @@ using Dalvodor.Siege.Server;
 using UnityEngine;
 
 const int Port = 5080;
+const int RelayPort = 5081;
 const int MaxFrames = 1800;
 
 var server = new GameServer(Path.Combine(AppContext.BaseDirectory, "data"));
 server.Start(Port);
+var relay = new BattleRelay(server);
+relay.Start(RelayPort);
 
 // The menu scene's objects that the game reaches only through their instance, each on its own object.
 foreach (var type in new[] { typeof(AudioManager), typeof(SpriteManager), typeof(SocialManager), typeof(AssociateDeviceUI), typeof(InfoPopupUI), typeof(NotEnoughGemsPopup), typeof(PurchaseCoinsForGemsPopup), typeof(TutorialUI), typeof(LeaderboardUI) })
@@ -28,6 +31,7 @@ root.SetActive(false);
 var api = root.AddComponent<WebServiceAPI>();
 api.useLocalServer = true;
 api.localServerPort = Port;
+api.localRelayPort = RelayPort;
 root.AddComponent<PlayerModelCoordinator>();
 root.AddComponent<GameMaster>();
 root.SetActive(true);
@@ -44,6 +48,7 @@ if (player == null || game.MetaRuleset == null)
 {
 	Console.WriteLine("Not logged in after " + MaxFrames + " frames.");
 	server.Stop();
+	relay.Stop();
 	return 1;
 }
 var deck = player.Decks[player.CurrentDeck];
@@ -54,4 +59,5 @@ Console.WriteLine("Gold: " + player.PlayerProgress.Gold + "  Gems: " + player.Pl
 Console.WriteLine("Deck " + (player.CurrentDeck + 1) + " troops: " + CardNames(deck.TroopCards));
 Console.WriteLine("Deck " + (player.CurrentDeck + 1) + " spells: " + CardNames(deck.SpellCards));
 server.Stop();
+relay.Stop();
 return 0;

@@ -143,10 +143,11 @@ namespace Dalvodor.Siege.Server
 
 		/// <summary>
 		/// The battle relay's part: ends the battle joined under battleToken (also its match GUID)
-		/// with its winner, so getmatchreward pays each side, the battle shows in their battle headers,
-		/// and getbattlelog serves the log when one is given.
+		/// with its winner (and the sides' destruction points when given), so getmatchreward pays each
+		/// side, the battle shows in their battle headers, and getbattlelog serves the log when one is
+		/// given.
 		/// </summary>
-		public void EndBattle(string battleToken, WinningPlayer winner, BattleLog log = null)
+		public void EndBattle(string battleToken, WinningPlayer winner, BattleLog log = null, int[] destructionPoints = null)
 		{
 			lock (sessions) {
 				var battle = battles[battleToken];
@@ -159,12 +160,26 @@ namespace Dalvodor.Siege.Server
 					players = battle.Players.Select(p => p.GetPlayerProfile(MetaRuleset)).ToArray(),
 					completionReason = BattleCompletedReason.GameComplete,
 					winningPlayer = winner,
-					playerDestructionPoints = new int[battle.Players.Count],
+					playerDestructionPoints = destructionPoints ?? new int[battle.Players.Count],
 					playerUsedRune = new bool[battle.Players.Count],
 					playerVictoryPointDelta = battle.Players.Select((p, i) => winner == WinningPlayer.Draw ? 0 : (int)winner == i + 1 ? points : lost).ToArray()
 				};
 				battle.Log = log;
 				if (log != null) log.header = battle.Header;
+			}
+		}
+
+		/// <summary>
+		/// The battle relay's part: the public profile ids of the players who joined the open battle
+		/// under battleToken, in join order (their player indices), and the card of the day it
+		/// boosts; null for a token that names no open battle.
+		/// </summary>
+		public string[] BattlePlayers(string battleToken, out int boostedCard)
+		{
+			lock (sessions) {
+				Battle battle;
+				boostedCard = CardOfTheDay(DateTime.UtcNow).CardOfTheDay;
+				return battles.TryGetValue(battleToken, out battle) && battle.Header == null ? battle.Players.Select(p => p.PublicProfileID).ToArray() : null;
 			}
 		}
 
@@ -1053,9 +1068,11 @@ namespace Dalvodor.Siege.Server
 			return TokenPayload(battle);
 		}
 
-		static BattleTokenPayload TokenPayload(Battle battle)
+		// While a battle waits for its second player, the client widens the search at an interval.
+		BattleTokenPayload TokenPayload(Battle battle)
 		{
-			return new BattleTokenPayload() { battleToken = battle.Token, isCancelable = battle.Players.Count < 2 };
+			bool waiting = battle.Players.Count < 2;
+			return new BattleTokenPayload() { battleToken = battle.Token, isCancelable = waiting, increaseRangeRequestInterval = waiting ? serverRules.MatchmakingIncreaseSeconds : 0 };
 		}
 
 		// A challenge battle needs an unfinished challenge; a rune taken along starts its cooldown.
@@ -1305,6 +1322,7 @@ namespace Dalvodor.Siege.Server
 		public double ChestMinutesPerGem { get; set; } = 1;
 		public int VictoryPointsPerWin { get; set; }
 		public int VictoryPointsPerLoss { get; set; }
+		public int MatchmakingIncreaseSeconds { get; set; }
 		public int DealRefreshesPerDay { get; set; }
 		public int DealRefreshGemCost { get; set; }
 		public List<DailyDealSlotRule> DailyDealSlots { get; set; } = new List<DailyDealSlotRule>();

@@ -11,12 +11,14 @@ using UnityEngine;
 namespace Siege.Tests.Game
 {
 	/// <summary>
-	/// The game started as the example starts it: the server stand-in on this machine, the menu
-	/// scene's objects, the root object pointed at it, frames driven until a condition holds.
+	/// The game started as the example starts it: the server and relay stand-ins on this machine,
+	/// the menu scene's objects, the root object pointed at them, frames driven until a condition
+	/// holds.
 	/// </summary>
 	public sealed class GameRun : IDisposable
 	{
 		public readonly GameServer Server;
+		public readonly BattleRelay Relay;
 		public GameMaster Game { get { return GameMaster.instance; } }
 		public PlayerModelCoordinator Pmc { get { return GameMaster.instance.pmc; } }
 
@@ -30,6 +32,7 @@ namespace Siege.Tests.Game
 			{
 				Server.Start(port);
 			}
+			Relay = new BattleRelay(Server);
 			foreach (var type in new[] { typeof(AudioManager), typeof(SpriteManager), typeof(SocialManager), typeof(AssociateDeviceUI), typeof(InfoPopupUI), typeof(NotEnoughGemsPopup), typeof(PurchaseCoinsForGemsPopup), typeof(TutorialUI), typeof(LeaderboardUI) })
 			{
 				new GameObject(type.Name).AddComponent(type);
@@ -39,6 +42,7 @@ namespace Siege.Tests.Game
 			var api = root.AddComponent<WebServiceAPI>();
 			api.useLocalServer = true;
 			api.localServerPort = port;
+			api.localRelayPort = Relay.Start();
 			root.AddComponent<PlayerModelCoordinator>();
 			root.AddComponent<GameMaster>();
 			root.SetActive(true);
@@ -93,6 +97,7 @@ namespace Siege.Tests.Game
 		public void Dispose()
 		{
 			Server.Stop();
+			Relay.Stop();
 			EngineLoop.Reset();
 		}
 	}

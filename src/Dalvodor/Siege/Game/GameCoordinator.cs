@@ -36,7 +36,7 @@ namespace Dalvodor.Siege.Game
 		public string[] playerIds = new string[2];
 
 		// Battle time not simulated yet (ms), and the next turn the local command goes out for.
-		float pendingMilliseconds;
+		protected float pendingMilliseconds;
 		int nextCommandTurn;
 
 		protected virtual void Awake()
@@ -144,12 +144,73 @@ namespace Dalvodor.Siege.Game
 	}
 
 	/// <summary>
-	/// A battle played through the relay server against another player.
+	/// A battle played through the relay server against another player. Matchmaking joins a battle
+	/// at the game server (widening the search at the interval the server gives while no opponent
+	/// has come), then the relay client connects with the battle token; the relay's calls set the
+	/// battle up, open the gates and bring the opponent's commands, and at the end the server's
+	/// rewards show on the end screen.
 	/// </summary>
-	public class BattleRelayGameCoordinator : GameCoordinator
+	public class BattleRelayGameCoordinator : GameCoordinator, IRelayConnectionEventHandler, INetworkMessenger
 	{
+		// The bracket the rewards of a battle joined through JoinBattle are asked under.
+		const string MatchBracket = "ladder";
+
+		public SiegeCameraControl cameraControl;
+		/// <summary>
+		/// Real seconds the opening gates stay, as long as their animation.
+		/// </summary>
+		public float gatesSeconds = 4.8f;
 		public string battleToken;
 		public PlayerBattleRewardPayload battleRewards;
+		[System.NonSerialized]
+		public BattleRelayClient relayClient;
+
+		INetworkMessenger networkMessenger;
+		bool opponentFound;
+		int increaseRangeInterval;
+		int increaseCount;
+		float waitStartTime;
+
+		void Start()
+		{
+			StartBattle();
+		}
+
+		/// <summary>
+		/// Joins a battle at the game server; the relay takes over once its token comes.
+		/// </summary>
+		public override void StartBattle()
+		{
+			WebServiceAPI.instance.JoinBattle(GotRelayServerToken);
+		}
+
+		void GotRelayServerToken(BattleTokenPayload payload)
+		{
+			increaseRangeInterval = payload.increaseRangeRequestInterval;
+			ConnectToRelay(payload.battleToken);
+		}
+
+		void ConnectToRelay(string token)
+		{
+			if (relayClient != null) {
+				relayClient.Close();
+			}
+			battleToken = token;
+			relayClient = new BattleRelayClient(this);
+			relayClient.Connect(WebServiceAPI.instance.relayAddress, token, GameMaster.instance.pmc.player.PublicProfileID);
+		}
+
+		protected override void Update()
+		{
+			if (relayClient != null) {
+				relayClient.Update();
+				// While no opponent has come, the search widens each interval the server gave (seconds).
+				if (!opponentFound && increaseRangeInterval > 0 && Time.realtimeSinceStartup >= waitStartTime + increaseRangeInterval * (increaseCount + 1)) {
+					WebServiceAPI.instance.IncreaseMatchMaking(this, battleToken, ++increaseCount);
+				}
+			}
+			base.Update();
+		}
 
 		/// <summary>
 		/// The rewards the server gave for the finished battle, shown when the battle ends.
@@ -157,6 +218,9 @@ namespace Dalvodor.Siege.Game
 		public void BattleResultsFromServer(PlayerBattleRewardPayload payload)
 		{
 			battleRewards = payload;
+			if (gameSimulationContext != null && gameSimulationContext.gameComplete) {
+				ShowEnd(payload);
+			}
 		}
 
 		/// <summary>
@@ -166,9 +230,252 @@ namespace Dalvodor.Siege.Game
 		{
 			if (succeeded && payload != null)
 			{
-				battleToken = payload.battleToken;
+				increaseRangeInterval = payload.increaseRangeRequestInterval;
+				if (payload.battleToken != battleToken && !opponentFound) {
+					ConnectToRelay(payload.battleToken);
+				}
 			}
 		}
+
+		public override void OnBattleCompleted()
+		{
+			base.OnBattleCompleted();
+			var context = gameSimulationContext;
+			relayClient.SendBattleEnd(context.simulationManager.LockStepTurnID, context.simulationManager.SimulationHash, new NetworkMessage.CompletionInfo() {
+				completedReason = context.completedReason,
+				winner = context.winner,
+				playerDestructionPoints = context.playerDestructionPoints,
+				playerUsedRune = context.runeFactory.runePlayed
+			});
+			// The battle's own result shows at once; the server's rewards follow.
+			ShowEnd(new PlayerBattleRewardPayload() { DestructionPoints = context.playerDestructionPoints[localPlayerIndex] });
+		}
+
+		void ShowEnd(PlayerBattleRewardPayload payload)
+		{
+			var context = gameSimulationContext;
+			bool won = context.winner == (localPlayerIndex == 0 ? WinningPlayer.Player0 : WinningPlayer.Player1);
+			float seconds = context.lockstepSimulation.SimulationFrame / (float)context.lockstepSimulation.SimulationFramesPerSecond;
+			gameUI.EndGame(context, won, seconds, payload);
+		}
+
+		public override void OnShowPlayerEmote(int playerIndex, int emoteIndex)
+		{
+			base.OnShowPlayerEmote(playerIndex, emoteIndex);
+			gameUI.ShowEmote(playerIndex == localPlayerIndex, emoteIndex);
+		}
+
+		/// <summary>
+		/// Leaving before an opponent came gives the battle back to the server first.
+		/// </summary>
+		public override void LeaveBattle()
+		{
+			if (relayClient != null) {
+				relayClient.Close();
+			}
+			if (!opponentFound && !string.IsNullOrEmpty(battleToken)) {
+				WebServiceAPI.instance.CancelBattle(battleToken, () => base.LeaveBattle());
+			} else {
+				base.LeaveBattle();
+			}
+		}
+
+		protected override void OnDestroy()
+		{
+			if (relayClient != null) {
+				relayClient.Close();
+			}
+			base.OnDestroy();
+		}
+
+		#region IRelayConnectionEventHandler
+
+		public ILog log {
+			get { return logObject.GetComponent<ILog>(); }
+		}
+
+		public void SetPlayerIds(string[] playerIds)
+		{
+			this.playerIds = playerIds;
+		}
+
+		/// <summary>
+		/// Back to the menu before the battle; during it, the battle ends for a lost connection.
+		/// </summary>
+		public void RelayConnectionFailed()
+		{
+			log.LogWarning("Battle relay connection lost");
+			if (gameSimulationContext == null) {
+				LeaveBattle();
+			} else {
+				gameSimulationContext.EndGameSimulation(BattleCompletedReason.LostConnection);
+			}
+		}
+
+		/// <summary>
+		/// Sets the battle up from the seed with both players' battle profiles, then loads the
+		/// kingdoms; the relay hears that this side is ready once they are loaded.
+		/// </summary>
+		public void InitializeGame(INetworkMessenger networkMessenger, uint gameSeed, int boostedCard)
+		{
+			this.networkMessenger = networkMessenger;
+			// As the replay does: the material indices are swapped for player 0's view.
+			teamMaterialIndex = localPlayerIndex == 0 ? new int[] { 1, 0 } : new int[] { 0, 1 };
+			gameSimulationContext = new GameSimulationContext();
+			gameSimulationContext.log = log;
+			gameSimulationContext.unitVisualizerFactory = unitVisualizerFactory.GetComponent<IUnitVisualizerFactory>();
+			gameSimulationContext.projectileVisualizerFactory = projectileVisualizerFactory.GetComponent<IProjectileVisualizerFactory>();
+			gameSimulationContext.spellVisualizerFactory = spellVisualizerFactory.GetComponent<ISpellVisualizerFactory>();
+			gameSimulationContext.ruleset = GameMaster.instance.BattleRuleset;
+			gameSimulationContext.boostedCard = boostedCard;
+			StartCoroutine(InitializeWithProfiles(gameSeed));
+		}
+
+		IEnumerator InitializeWithProfiles(uint gameSeed)
+		{
+			yield return StartCoroutine(WebServiceAPI.instance.StartFetchBattlePlayerProfiles());
+			var context = gameSimulationContext;
+			context.InitializeSimulationContext(this, 2, 0, gameSeed, OnBattleCompleted, OnShowPlayerEmote);
+			context.commandQueue = new MergedCommandQueue();
+			var pmc = GameMaster.instance.pmc;
+			cameraControl.AssignPlayerIndex(localPlayerIndex);
+			pmc.gameplayUI.InitializeGameUI(new CommandForwarder(context, localPlayerIndex), cameraControl.theCamera, context);
+			cameraControl.RegisterGameplayUI(pmc.gameplayUI);
+			pmc.mainMenu.victoryRewardUI.Initialize(pmc.player);
+			pmc.gameplayUI.victoryRewardUI = pmc.mainMenu.victoryRewardUI;
+			LoadKingdoms();
+		}
+
+		public void StartOpeningGates()
+		{
+			StartCoroutine(RunGates());
+		}
+
+		IEnumerator RunGates()
+		{
+			gameUI.StartGameGates();
+			yield return new WaitForSecondsRealtime(gatesSeconds);
+			relayClient.SendGatesOpened();
+		}
+
+		public void ReallyStartBattle()
+		{
+			gameUI.RemoveGameGates();
+			base.StartBattle();
+		}
+
+		/// <summary>
+		/// The opponent has this side's command for the turn. The lockstep already waits on the
+		/// opponent's own command each turn, so nothing more is needed.
+		/// </summary>
+		public void NotifyConfirmCommand(int playerIndex, int lockStepTurnID)
+		{
+		}
+
+		/// <summary>
+		/// The relay is at a later turn: the frames up to it run now instead of in real time.
+		/// </summary>
+		public void CatchUpToLockstepTurn(int lockStepTurnID)
+		{
+			if (gameSimulationContext != null) {
+				pendingMilliseconds = Mathf.Max(pendingMilliseconds, (lockStepTurnID - gameSimulationContext.simulationManager.LockStepTurnID) * LockstepSimulation.FrameMilliseconds);
+			}
+		}
+
+		public void MarkWaitForBattleStartTime()
+		{
+			waitStartTime = Time.realtimeSinceStartup;
+		}
+
+		/// <summary>
+		/// The relay itself tells this side when the opponent drops (NotifyOpponentLeftGame), so no
+		/// watch is kept on the times messages come.
+		/// </summary>
+		public void MarkMessageReceivedTime()
+		{
+		}
+
+		public void NotifyOpponentLeftGame()
+		{
+			if (PlayerConnectNotificationUI.instance != null) {
+				PlayerConnectNotificationUI.instance.OnOpponentDisconnect();
+			}
+		}
+
+		/// <summary>
+		/// The opponent is found: matchmaking is over and the battle can no longer be cancelled.
+		/// </summary>
+		public void NotifyOpponentJoinedGame()
+		{
+			opponentFound = true;
+		}
+
+		public void CommandReceived(ComboCommand command, int playerIndex, int lockStepTurnID, bool udp)
+		{
+			gameSimulationContext.simulationManager.OtherPlayerSentCommand(command, playerIndex, lockStepTurnID);
+			networkMessenger.NotifyPlayersOfConfirmation(lockStepTurnID);
+		}
+
+		public void EmoteReceived(int playerIndex, int lockStepTurnID, int emoteIndex)
+		{
+			gameSimulationContext.ShowPlayerEmote(playerIndex, emoteIndex);
+		}
+
+		/// <summary>
+		/// The relay client speaks TCP only, so this is never called; it is logged should it be.
+		/// </summary>
+		public void UdpException()
+		{
+			log.LogWarning("Battle relay UDP failed");
+		}
+
+		/// <summary>
+		/// The relay has handed the battle's result to the server: its rewards are fetched
+		/// (BattleResultsFromServer).
+		/// </summary>
+		public void AwardsAvailable()
+		{
+			WebServiceAPI.instance.RequestMatchResults(GameMaster.instance.pmc, MatchBracket, battleToken);
+		}
+
+		public void InvalidMatch()
+		{
+			log.LogWarning("The battle relay refused the battle token");
+			LeaveBattle();
+		}
+
+		#endregion
+
+		#region INetworkMessenger
+
+		/// <summary>
+		/// The battle talks to the relay through the messenger the relay client gave.
+		/// </summary>
+		public int localPlayerIndex {
+			get { return networkMessenger.localPlayerIndex; }
+		}
+
+		public void AskPlayersToConfirmCommand(int lockstepTurnID, LockstepCommand command)
+		{
+			networkMessenger.AskPlayersToConfirmCommand(lockstepTurnID, command);
+		}
+
+		public void NotifyPlayersOfConfirmation(int lockStepTurnID)
+		{
+			networkMessenger.NotifyPlayersOfConfirmation(lockStepTurnID);
+		}
+
+		public void SendGamePreparedMessage()
+		{
+			networkMessenger.SendGamePreparedMessage();
+		}
+
+		public void SendEmoteMessage(int lockStepTurnID, int emoteIndex)
+		{
+			networkMessenger.SendEmoteMessage(lockStepTurnID, emoteIndex);
+		}
+
+		#endregion
 	}
 
 	/// <summary>

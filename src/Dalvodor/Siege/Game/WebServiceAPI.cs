@@ -21,6 +21,12 @@ namespace Dalvodor.Siege.Game
 		/// The port of the server on this machine that useLocalServer points the game at.
 		/// </summary>
 		public int localServerPort = 5080;
+		/// <summary>
+		/// The battle relay ("host:port") relay battles connect to; useLocalServer points it at the
+		/// relay on this machine at localRelayPort.
+		/// </summary>
+		public string relayAddress = "relay.game-server.example:5081";
+		public int localRelayPort = 5081;
 
 		public float webRequestTimeTolerance = 2000f;
 
@@ -140,6 +146,7 @@ namespace Dalvodor.Siege.Game
 			{
 				var localUrl = "http://127.0.0.1:" + localServerPort + "/";
 				serverPaths = new ServerPaths() { APIUrl = localUrl + "api/", statusUrl = localUrl + "status.json", newsUrl = localUrl + "news.json" };
+				relayAddress = "127.0.0.1:" + localRelayPort;
 			}
 
 			instance = this;

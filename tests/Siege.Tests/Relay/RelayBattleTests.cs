@@ -1,0 +1,107 @@
+using System;
+using System.Collections.Generic;
+using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
+using Siege.Tests.Battle;
+using Siege.Tests.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Siege.Tests.Relay
+{
+	public class RelayBattleTests
+	{
+		// Drives frames, the opponent's side between them, until done holds.
+		static void Until(Func<bool> done, RelayOpponent opponent = null, int maxFrames = 20000)
+		{
+			for (int frame = 0; frame < maxFrames && !done(); frame++) {
+				EngineLoop.Run(1, 0.25f);
+				if (opponent != null) {
+					opponent.Pump();
+				}
+			}
+			Assert.True(done(), "the awaited state never came");
+		}
+
+		// The game's player joins first (player 0), the opponent second; both load and open their
+		// gates through the relay.
+		static BattleRelayGameCoordinator Paired(GameRun run, out RelayOpponent opponent)
+		{
+			run.Login();
+			var coordinator = BattleScene.Create<BattleRelayGameCoordinator>((battle, cameras) => battle.cameraControl = cameras[0]);
+			Until(() => coordinator.relayClient != null);
+			var joined = opponent = new RelayOpponent(run);
+			Until(() => coordinator.gameSimulationContext != null && coordinator.gameSimulationContext.gameRunning, joined);
+			return coordinator;
+		}
+
+		[Fact]
+		public void TwoPlayersPairedThroughTheRelayPlayToTheSameEndAndTheServerPaysTheWinner()
+		{
+			using (var run = new GameRun())
+			{
+				var coordinator = Paired(run, out var opponent);
+				var context = coordinator.gameSimulationContext;
+				var ui = run.Pmc.gameplayUI;
+				Assert.Equal(new[] { run.Pmc.player.PublicProfileID, opponent.Player.PublicProfileID }, coordinator.playerIds);
+				ui.opponentEmotes = new[] { new GameObject("Emote 0"), new GameObject("Emote 1") };
+				opponent.Client.SendEmoteMessage(0, 1);
+
+				var spawned = new List<Unit>();
+				context.unitFactory.OnUnitSpawned += spawned.Add;
+				for (int round = 0; !context.gameComplete && round < 1000; round++) {
+					BattleScene.Play(ui, CardId.Swordsman);
+					if (round == 20) {
+						opponent.Play(CardId.Archer);
+					}
+					Until(() => context.gameComplete || context.simulationManager.LockStepTurnID > 10 * round, opponent);
+				}
+				Until(() => opponent.Context.gameComplete && coordinator.battleRewards != null, opponent);
+				Assert.True(ui.opponentEmotes[1].activeSelf && !ui.opponentEmotes[0].activeSelf);
+				Assert.Contains(spawned, unit => unit.playerIndex == 1);
+				Assert.Equal(WinningPlayer.Player0, context.winner);
+				Assert.Equal(context.winner, opponent.Context.winner);
+				Assert.Equal(context.simulationManager.LockStepTurnID, opponent.Context.simulationManager.LockStepTurnID);
+				Assert.Equal(context.simulationManager.SimulationHash, opponent.Context.simulationManager.SimulationHash);
+
+				var winner = run.Server.Players[run.Pmc.sessionToken];
+				Assert.Equal(1, winner.Stats.Wins);
+				Assert.Equal("Victory", ui.resultText.text);
+				Assert.Equal(context.playerDestructionPoints[0].ToString(), ui.destructionPointsText.text);
+				Assert.Equal(winner.PlayerProgress.VictoryPoints.ToString(), run.Pmc.mainMenu.victoryRewardUI.victoryPointsText.text);
+			}
+		}
+
+		[Fact]
+		public void AnOpponentWhoDropsShowsTheDisconnectNotice()
+		{
+			using (var run = new GameRun())
+			{
+				var notice = new GameObject("Battle notices").AddComponent<PlayerConnectNotificationUI>();
+				Paired(run, out var opponent);
+				opponent.Client.Close();
+				Until(() => notice.notificationText.text == "Your opponent has disconnected.");
+			}
+		}
+
+		/// <summary>
+		/// Without an opponent, the battle is given back to the server's matchmaking on the way
+		/// back to the menu: the next player to join gets a battle of their own.
+		/// </summary>
+		[Fact]
+		public void ARelayThatCannotBeReachedTakesThePlayerBackToTheMenuAndCancelsTheBattle()
+		{
+			using (var run = new GameRun())
+			{
+				run.Relay.Stop();
+				run.Login();
+				var coordinator = BattleScene.Create<BattleRelayGameCoordinator>((battle, cameras) => battle.cameraControl = cameras[0]);
+				Until(() => coordinator.battleToken != null);
+				string token = coordinator.battleToken;
+				Until(() => GameCoordinator.instance == null);
+				Assert.True(run.Pmc.mainMenu.gameObject.activeSelf);
+				Assert.NotEqual(token, new RelayOpponent(run).BattleToken);
+			}
+		}
+	}
+}
