@@ -5,13 +5,15 @@ using UnityEngine.UI;
 namespace Dalvodor.Siege.Game
 {
 	/// <summary>
-	/// The loading screen over a battle's start: the kingdoms' load progress, and the gates that
-	/// close over it before the battle shows.
+	/// The loading screen over a battle's start: it is up while its disabler (which blocks the
+	/// menu's input) is active, then shows the kingdoms' load progress and the gates that close
+	/// over it before the battle shows.
 	/// </summary>
 	public class LoadingUI : MonoBehaviour
 	{
 		public static LoadingUI instance;
 
+		public Behaviour disablerObject;
 		public GameObject loadingScreen;
 		public Slider loadBar;
 		public GameObject gates;
@@ -20,8 +22,6 @@ namespace Dalvodor.Siege.Game
 		/// Set once the gates have closed.
 		/// </summary>
 		public bool loadingDelayFinished;
-		// Blocks the menu's input while a battle is being joined.
-		public Behaviour disablerObject;
 
 		void Awake()
 		{
