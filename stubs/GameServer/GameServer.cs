@@ -878,12 +878,24 @@ namespace Dalvodor.Siege.Server
 			}
 			var rule = MetaRuleset.StoreRules.GetMegaOfferRule(offerCode);
 			if (rule != null) Reward(player, payload, rule.GoldAward, rule.GemAward, rule.DustAward, (rule.CardAward ?? new Dictionary<CardId, int>()).Select(pair => new KeyValuePair<int, int>((int)pair.Key, pair.Value)), rule.ChestAwards);
-			player.OfferState.CurrentOffers.Remove(track);
-			player.OfferState.PreviousOffers[track] = offer;
+			Bought(player.OfferState, offerCode);
 			payload.Succeeded = true;
 			payload.GoldSpent = gold;
 			payload.GemsSpent = gems;
 			return payload;
+		}
+
+		// A bought offer leaves its track for the previous offers and goes into the history.
+		static void Bought(OfferState state, string offerCode)
+		{
+			var history = state.OfferHistory.Find(entry => entry.Offer == offerCode);
+			if (history == null) state.OfferHistory.Add(history = new OfferHistory() { Offer = offerCode });
+			history.Bought++;
+			history.LastBought = DateTime.UtcNow;
+			foreach (var track in state.CurrentOffers.Where(pair => pair.Value.Offer == offerCode).Select(pair => pair.Key).ToList()) {
+				state.PreviousOffers[track] = state.CurrentOffers[track];
+				state.CurrentOffers.Remove(track);
+			}
 		}
 
 		// A player qualifies for each offer of the rules not held or bought before; a new one goes
@@ -892,7 +904,7 @@ namespace Dalvodor.Siege.Server
 		object NewOffers(Player player)
 		{
 			var state = player.OfferState;
-			var held = state.CurrentOffers.Values.Concat(state.PreviousOffers.Values).Select(offer => offer.Offer).ToList();
+			var held = state.CurrentOffers.Values.Concat(state.PreviousOffers.Values).Select(offer => offer.Offer).Concat(state.OfferHistory.Where(entry => entry.Bought > 0).Select(entry => entry.Offer)).ToList();
 			bool given = false;
 			foreach (var rule in MetaRuleset.StoreRules.MegaOffers.Where(rule => !held.Contains(rule.OfferCode))) {
 				string track = Enumerable.Range(1, OfferState.OfferTracks).Select(i => "shopa" + i).FirstOrDefault(free => !state.CurrentOffers.ContainsKey(free));
@@ -919,6 +931,7 @@ namespace Dalvodor.Siege.Server
 				return payload;
 			}
 			Reward(player, payload, rule.GoldAward, rule.GemAward, rule.DustAward, (rule.CardAward ?? new Dictionary<CardId, int>()).Select(pair => new KeyValuePair<int, int>((int)pair.Key, pair.Value)), rule.ChestAwards);
+			Bought(player.OfferState, rule.OfferCode);
 			payload.Succeeded = true;
 			payload.LocalPrice = rule.PurchaseType == OfferPurchaseType.SKU ? Math.Round(rule.ApproxUSD, 2) : 0;
 			payload.GoldSpent = gold;

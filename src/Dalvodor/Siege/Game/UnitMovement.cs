@@ -79,7 +79,13 @@ namespace Dalvodor.Siege.Game
 				}
 			}
 			unit.Integrate(elapsedMilliseconds);
+			bool wasMoving = unitMoving;
 			unitMoving = unit.Velocity != Vector2Fixed.Zero;
+			// The look runs while the unit walks and idles when it stops.
+			IUnitMovementVisualizer movementVisualizer = unit.unitVisualizer as IUnitMovementVisualizer;
+			if (movementVisualizer != null && unitMoving != wasMoving) {
+				if (unitMoving) movementVisualizer.AnimateRun(); else movementVisualizer.AnimateIdle();
+			}
 			Separate(unit, elapsedMilliseconds);
 			unit.Position = new Vector2Fixed(
 				System.Math.Max(-GameConstants.FieldHalfWidth, System.Math.Min(GameConstants.FieldHalfWidth, unit.Position.X)),

@@ -17,6 +17,8 @@ namespace Dalvodor.Siege.Game
 		protected static readonly int animDeathHash = Animator.StringToHash("Death");
 		protected static readonly int animCycleHash = Animator.StringToHash("Cycle");
 		protected static readonly int animCelebrationHash = Animator.StringToHash("Celebrate");
+		protected static readonly int animRunHash = Animator.StringToHash("Run");
+		protected static readonly int animIdleHash = Animator.StringToHash("Idle");
 
 		public Unit unit;
 		public Renderer teamRenderer;
@@ -249,8 +251,14 @@ namespace Dalvodor.Siege.Game
 			}
 		}
 
-		public virtual void AnimateIdle() { }
-		public virtual void AnimateRun() { }
+		public virtual void AnimateIdle()
+		{
+			if (modelAnimator != null) modelAnimator.SetTrigger(animIdleHash);
+		}
+		public virtual void AnimateRun()
+		{
+			if (modelAnimator != null) modelAnimator.SetTrigger(animRunHash);
+		}
 		public virtual void ApplyVisualizerKnockback(Vector2Fixed direction, int knockbackDuration, int knockbackSpeed) { }
 
 		public void OnEffectVisualizerAdded(UnitEffectVisualizer visualizer)
