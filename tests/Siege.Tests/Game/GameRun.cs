@@ -48,7 +48,11 @@ namespace Siege.Tests.Game
 			root.SetActive(true);
 		}
 
-		public bool LoggedIn { get { return Pmc.player != null && Game.MetaRuleset != null; } }
+		/// <summary>
+		/// The login chain has ended: its last call, the card of the day, is in too, so no call of
+		/// the login is left going when a test takes the server down.
+		/// </summary>
+		public bool LoggedIn { get { return Pmc.player != null && Game.MetaRuleset != null && Game.CardOfTheDay >= 0; } }
 
 		/// <summary>
 		/// Drives frames, letting the server answer between them, until done holds: at least

@@ -80,7 +80,9 @@ namespace Siege.Tests.ServerCalls
 				popup.draftChoices = Enumerable.Range(0, 3).Select(i => new GameObject("choice" + i).AddComponent<DraftChoiceUI>()).ToArray();
 				run.Stored().PlayerProgress.CurrentChests[0] = new ChestSlot() { Rarity = (int)ChestRarity.ChallengeDraft };
 				WebServiceAPI.instance.RequestOpenChest(run.Pmc, 0, true);
-				run.Until(() => popup.draftPanel.activeSelf);
+				// A first chest also completes an achievement, whose reply brings the player from
+				// before the picks: they wait for it, as no player picks that fast.
+				run.Until(() => popup.draftPanel.activeSelf && run.Pmc.mainMenu.floatingText.text == "Achievement complete: First Chest");
 				var draft = run.Pmc.player.PendingDraftRewards.Single();
 				int received = run.Pmc.player.PlayerProgress.Cards.Sum(card => card.TotalReceived);
 				int picked = draft.Cards[1].Quantity + draft.Cards[3].Quantity + draft.Cards[8].Quantity;

@@ -30,7 +30,8 @@ namespace Siege.Tests.Store
 				shop.OnGoldItemPress(0);
 				Assert.True(run.RunUntil(() => run.Pmc.player.PlayerProgress.Gold == 200));
 				shop.OnChestItemPress(0);
-				Assert.True(run.RunUntil(() => run.Pmc.mainMenu.chestPopupUI.popupRoot.activeSelf && run.Pmc.player.PlayerProgress.Gems == 10));
+				// The first chest's achievement adds 50 gold on the server: it is in before the gold is set below.
+				Assert.True(run.RunUntil(() => run.Pmc.mainMenu.chestPopupUI.popupRoot.activeSelf && run.Pmc.player.PlayerProgress.Gems == 10 && run.Pmc.mainMenu.floatingText.text == "Achievement complete: First Chest"));
 				// The chest deal's 25 gems are too many.
 				Tiles()[1].button.onClick.Invoke();
 				Assert.True(NotEnoughGemsPopup.instance.popupRoot.activeSelf);
