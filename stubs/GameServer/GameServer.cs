@@ -135,8 +135,6 @@ namespace Dalvodor.Siege.Server
 		{
 			if (listener == null) return;
 			listener.Close();
-			// On Linux a GetContext begun as the listener closes may never return; the thread is a
-			// background one, so it is left behind rather than waited for.
 			loop.Join(TimeSpan.FromSeconds(2));
 			listener = null;
 		}
@@ -191,8 +189,9 @@ namespace Dalvodor.Siege.Server
 					context = listener.GetContext();
 				}
 				catch (Exception) {
-					if (!listener.IsListening) return;
-					continue;
+					// Closed: IsListening may not have turned false yet, and a GetContext begun
+					// again on the closed listener would never return.
+					return;
 				}
 				Answer(context);
 			}
