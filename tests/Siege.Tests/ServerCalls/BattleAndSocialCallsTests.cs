@@ -15,7 +15,11 @@ namespace Siege.Tests.ServerCalls
 			using (var run = Scene.LoggedIn())
 			{
 				var api = WebServiceAPI.instance;
-				var coordinator = new GameObject("Battle").AddComponent<BattleRelayGameCoordinator>();
+				// The test makes the coordinator's calls itself: inactive, it joins no battle of its own.
+				var holder = new GameObject("Battle");
+				holder.SetActive(false);
+				var coordinator = holder.AddComponent<BattleRelayGameCoordinator>();
+				GameCoordinator.instance = coordinator;
 				BattleTokenPayload token = null;
 				api.JoinBattle(payload => token = payload);
 				run.Until(() => token != null && token.isCancelable);
