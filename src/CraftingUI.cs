@@ -777,8 +777,7 @@ public class CraftingUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// On failure the animation is killed and the action's flags are cleared, so the screen can
-	/// close again.
+	/// On failure the animation is killed.
 	/// </summary>
 	public void OnWebRequestFailed()
 	{

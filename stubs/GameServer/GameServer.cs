@@ -78,10 +78,6 @@ namespace Dalvodor.Siege.Server
 		public Func<string, string, bool> VerifyReceipt = (storeItemId, verificationData) => false;
 
 		/// <summary>
-		/// Root address once started, e.g. http://127.0.0.1:5000/; status.json and news.json are
-		/// served under it and the API under ApiUrl.
-		/// </summary>
-		/// <summary>
 		/// What status.json says; a test may take the server down for maintenance.
 		/// </summary>
 		public JObject Status = new JObject() { ["status"] = "up" };
@@ -92,6 +88,10 @@ namespace Dalvodor.Siege.Server
 		/// </summary>
 		public readonly System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<string, string>> Reports = new System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<string, string>>();
 
+		/// <summary>
+		/// Root address once started, e.g. http://127.0.0.1:5000/; status.json and news.json are
+		/// served under it and the API under ApiUrl.
+		/// </summary>
 		public string BaseUrl { get; private set; }
 		public string ApiUrl { get { return BaseUrl + "api/"; } }
 

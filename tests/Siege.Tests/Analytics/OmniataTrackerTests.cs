@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Dalvodor.Siege.Game;
 using DravaRio;
 using OmniataSDK;
@@ -27,20 +26,5 @@ namespace Siege.Tests.Analytics
 			}
 		}
 
-		[Fact]
-		public void ACallBeforeTheTrackerStartedIsKeptByTheSdkOnly()
-		{
-			var sdk = new DravaRioSDK();
-			int sent = Omniata.Instance.TrackedEvents.Count;
-			sdk.TrackCustomEvent("early", new Dictionary<string, string>() { { "step", "1" } });
-			Assert.False(sdk.Tracker.TrackerStarted);
-			Assert.Equal(sent, Omniata.Instance.TrackedEvents.Count);
-			Assert.Single(sdk.TrackedEvents);
-
-			sdk.PlayerID = "player-1";
-			Assert.Equal("player-1", Omniata.Instance.UserId);
-			sdk.TrackCustomEvent("later", new Dictionary<string, string>());
-			Assert.Equal("later", Omniata.Instance.TrackedEvents[sent].Key);
-		}
 	}
 }

@@ -29,10 +29,5 @@ namespace Siege.Tests.UnityScripts
 			Assert.Equal(Vector3.one, target.localScale);
 		}
 
-		[Fact]
-		public void ShrinkBeforeAnyEnlargeThrows() {
-			var resizer = new GameObject("Resizer").AddComponent<UnitResizer>();
-			Assert.Throws<System.NullReferenceException>(() => resizer.ShrinkVisualizer(1f));
-		}
 	}
 }

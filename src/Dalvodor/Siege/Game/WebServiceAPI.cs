@@ -830,8 +830,6 @@ namespace Dalvodor.Siege.Game
 					pmc.mainMenu.RefreshGems();
 				}
 
-				// The server's level-up already counted the upgrade and level achievements
-				// (Player.LevelUpCard); they are only reported here, not sent again.
 				pmc.ReportAchievements(upgradePayload.achievementPayloads);
 			}
 
