@@ -296,6 +296,8 @@ namespace Dalvodor.Siege.Game
 				if (intruder != null && (flagsStat.triggeredByBuildings || !intruder.unitStatsModifier.lifeStat.isBuilding)) {
 					long minimum = stat.triggerCountdownMin, maximum = stat.triggerCountdownMax;
 					countdown = minimum + unit.gameSimulationContext.randomSystem.genrand_intToN((int)(maximum - minimum + 1));
+					// Its look shows it triggered (any mode does).
+					if (unit.unitVisualizer != null) unit.unitVisualizer.SetAnimationMode(1);
 					break;
 				}
 			}

@@ -32,9 +32,9 @@ public class MockHealthBarUI : MonoBehaviour
     public void UpdateHealthBarPos(Unit unit, Vector3 unitPosition, Slider healthBar)
     {
         Vector3 projectPos = unitPosition;
-		UnitId unitId = unit.unitStatsModifier.unitStats.unitId;
+		UnitId unitId = (UnitId)unit.unitStatsModifier.unitStats.unitId;
 		
-		if (unit.unitStatsModifier.unitStats.unitId == UnitId.KingdomCastle)
+		if ((UnitId)unit.unitStatsModifier.unitStats.unitId == UnitId.KingdomCastle)
 		{
 			if (Camera.main == null)
 			{

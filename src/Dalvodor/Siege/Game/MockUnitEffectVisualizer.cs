@@ -18,6 +18,8 @@ namespace Dalvodor.Siege.Game
 			
 		}
 		
+		public void TickEffect() { }
+
 		public void RemoveEffect()
 		{
 			if(this != null)

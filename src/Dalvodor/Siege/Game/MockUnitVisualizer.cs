@@ -125,7 +125,7 @@ namespace Dalvodor.Siege.Game
 
             if (HealthBar == null && showsHealthBar)
             {
-                MockGameplayUI gameplayUI = GameCoordinator.instance.gameUI as MockGameplayUI;
+                GameplayUI gameplayUI = GameCoordinator.instance.gameUI;
                 if(gameplayUI != null)
 				{
 					CreateHealthBar();
@@ -162,6 +162,9 @@ namespace Dalvodor.Siege.Game
 			}
             Destroy(gameObject, 1);
         }
+
+        // Unspawned, it leaves as a dead unit's look does.
+        public void HandleUnspawn() { HandleDeath(); }
 
         public void HandleHealthChange()
         {
@@ -208,6 +211,8 @@ namespace Dalvodor.Siege.Game
 
         public virtual void AttackHitTarget(int attackIndex, IUnitVisualizer otherUnit) { }
 
+        public void AttackKilledEnemy(IUnitVisualizer otherUnit) { }
+
         public virtual void AttackInterrupted(int attackIndex)
         {
             if (sword != null)
@@ -242,6 +247,8 @@ namespace Dalvodor.Siege.Game
 		public void PlayCelebration(bool winner)
 		{
 
-		}    
+		}
+
+		public void SetAnimationMode(int mode) { }    
 	}
 }

@@ -4,7 +4,6 @@ using Dalvodor.Siege.SharedDataDefinitions;
 using Dalvodor.Lockstep.Math;
 
 using Newtonsoft.Json;
-using GameConstants = Dalvodor.Siege.SharedDataDefinitions.GameConstants;
 
 namespace Dalvodor.Siege.Game
 {
@@ -13,13 +12,15 @@ namespace Dalvodor.Siege.Game
 		public MockUnitVisualizer[] mockVisualizers;
 		public MockUnitEffectVisualizer[] mockEffectVisualizers;
 	
-		public IUnitVisualizer CreateVisualizer(UnitId unitIdentifier, Unit unit, int playerIndex)
+		public IUnitVisualizer CreateVisualizer(int unitIdentifier, Unit unit, int playerIndex)
 		{
-			MockUnitVisualizer visualizer = Instantiate(mockVisualizers[(int)unitIdentifier], unit.Position.ToVector3(), Quaternion.identity) as MockUnitVisualizer;
+			MockUnitVisualizer visualizer = Instantiate(mockVisualizers[unitIdentifier], unit.Position.ToVector3(), Quaternion.identity) as MockUnitVisualizer;
 			visualizer.Init(unit);
 			return visualizer;
 		}
 		
+		public void LoadUnitResources(int unitIdentifier) { }
+
 		public IUnitEffectVisualizer CreateEffectVisualizer(GameConstants.UnitEffectId effectIdentifier, Unit unit)
 		{
 			if(unit.unitVisualizer == null) { return null; }

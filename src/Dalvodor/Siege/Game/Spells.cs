@@ -73,7 +73,7 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Ends what the spell shows; an instant spell's visualizer ends its own show.
+		/// Ends what the spell shows, on the units that died under it too.
 		/// </summary>
 		protected void Finish()
 		{
@@ -81,7 +81,7 @@ namespace Dalvodor.Siege.Game
 				return;
 			}
 			foreach (Unit unit in shownOn) {
-				if (unit.Alive) visualizer.RemoveUnitEffectNow(unit);
+				visualizer.RemoveUnitEffectNow(unit);
 			}
 			visualizer.RemoveFieldEffectNow();
 			visualizer = null;
@@ -290,6 +290,7 @@ namespace Dalvodor.Siege.Game
 			foreach (Unit unit in UnitsInArea(cardStat, true)) {
 				unit.unitLife.HealDamagePercent(unit, cardStat.healPercent, cardStat.maxHeal);
 			}
+			Finish();
 		}
 	}
 
@@ -301,6 +302,7 @@ namespace Dalvodor.Siege.Game
 			foreach (Unit unit in UnitsInArea(cardStat, false)) {
 				unit.unitLife.TakeDamage(unit, cardStat.DamageAgainst(unit));
 			}
+			Finish();
 		}
 	}
 
@@ -363,6 +365,7 @@ namespace Dalvodor.Siege.Game
 				from = target.Position;
 				reach = cardStat.jumpRadius;
 			}
+			Finish();
 		}
 	}
 
@@ -374,6 +377,7 @@ namespace Dalvodor.Siege.Game
 			foreach (Unit unit in UnitsInArea(cardStat, false)) {
 				unit.unitLife.TakeDamageAndKnockback(unit, cardStat.DamageAgainst(unit), Forward(), cardStat.knockbackVelocity, cardStat.knockbackDuration);
 			}
+			Finish();
 		}
 	}
 
@@ -408,6 +412,7 @@ namespace Dalvodor.Siege.Game
 				unit.RemoveEffects(unit.GetUnitEffects<IUnitSpellEffect>().ConvertAll<IUnitEffect>(unitEffect => unitEffect));
 				unit.unitLife.TakeDamage(unit, cardStat.DamageAgainst(unit));
 			}
+			Finish();
 		}
 	}
 
@@ -431,6 +436,7 @@ namespace Dalvodor.Siege.Game
 				Vector2Fixed spawnPosition = context.unitFactory.RestrictSpawnPosition(playerIndex, SideBySide(position, i, unitRadius), unitRadius);
 				context.unitFactory.SpawnUnitOnFieldUnrestricted(playerIndex, unitStats, spawnPosition);
 			}
+			Finish();
 		}
 	}
 
@@ -699,6 +705,7 @@ namespace Dalvodor.Siege.Game
 					unit.Unspawn();
 				}
 			}
+			Finish();
 		}
 	}
 

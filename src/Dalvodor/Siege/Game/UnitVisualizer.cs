@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Dalvodor.Lockstep.Math;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Dalvodor.Siege.Game
 {
@@ -50,6 +51,7 @@ namespace Dalvodor.Siege.Game
 		protected int animPauseStack;
 		private float damageFlashRemaining;
 		private Color colorBeforeFlash;
+		private Slider healthBar;
 
 		public int TeamSide { get; protected set; }
 		public Transform effectParentTransform { get { return transform; } }
@@ -79,9 +81,20 @@ namespace Dalvodor.Siege.Game
 		{
 			if (unit != null && unit.Alive) {
 				PlaceAtUnit();
-				if (damageFlashRemaining > 0f && (damageFlashRemaining -= Time.deltaTime) <= 0f) {
+				// A spell's tint set or taken off during the flash stays.
+				if (damageFlashRemaining > 0f && (damageFlashRemaining -= Time.deltaTime) <= 0f && teamRenderer.material.GetColor(colorHash) == damageColor) {
 					teamRenderer.material.SetColor(colorHash, colorBeforeFlash);
 				}
+			}
+			// A living unit's bar, unless its look or the game (replays) hides it.
+			if (unit != null && unit.Alive && !hideHealthBar && MockHealthBarUI.instance != null && !GameMaster.instance.hideHealthBars) {
+				if (healthBar == null) {
+					healthBar = MockHealthBarUI.instance.CreateHealthBar();
+					HandleHealthChange();
+				}
+				MockHealthBarUI.instance.UpdateHealthBarPos(unit, transform.position, healthBar);
+			} else if (healthBar != null) {
+				Destroy(healthBar.gameObject);
 			}
 		}
 
@@ -141,19 +154,23 @@ namespace Dalvodor.Siege.Game
 
 		public virtual void HandleUnspawn()
 		{
+			if (healthBar != null) Destroy(healthBar.gameObject);
 			Destroy(gameObject);
 		}
 
 		public virtual void HandleDamage()
 		{
-			if (damageFlashRemaining <= 0f) {
+			if (teamRenderer.material.GetColor(colorHash) != damageColor) {
 				colorBeforeFlash = teamRenderer.material.GetColor(colorHash);
 			}
 			teamRenderer.material.SetColor(colorHash, damageColor);
 			damageFlashRemaining = 0.1f;
 		}
 
-		public virtual void HandleHealthChange() { }
+		public virtual void HandleHealthChange()
+		{
+			if (healthBar != null) healthBar.value = unit.unitLife.currentLifeFraction / 1000f;
+		}
 
 		/// <summary>
 		/// A unit pushed or held in place stands still in its animation for that long.
