@@ -3,6 +3,7 @@ using Dalvodor.Lockstep.Math;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Siege.Tests.Battle
@@ -144,6 +145,60 @@ namespace Siege.Tests.Battle
 			battle.Run(170);
 			EngineLoop.Run(90);
 			Assert.Equal(before, look.localScale);
+		}
+
+		[Fact]
+		public void AnInstantSpellsLookGoesWhenItLandsAndABuffsWhenItEndsOnAUnitThatDiedUnderIt()
+		{
+			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();
+			spells.spellVisualizers = new GameObject[(int)CardId.HoldTheLine + 1];
+			spells.spellVisualizers[(int)CardId.Fireball] = Prefab<RadiusSpellVisualization>("Fireball").gameObject;
+			var holdTheLine = Prefab<ContagionVisualization>("HoldTheLine");
+			holdTheLine.meshColor = Color.yellow;
+			spells.spellVisualizers[(int)CardId.HoldTheLine] = holdTheLine.gameObject;
+			battle.Context.spellVisualizerFactory = spells;
+			var dying = battle.Spawn(0, UnitId.Swordsman, 0, -20000);
+			var hit = battle.Spawn(0, UnitId.Swordsman, 6000, -20000);
+			var body = ((UnitVisualizer)hit.unitVisualizer).teamRenderer.material;
+			battle.Play(0, CardId.HoldTheLine, 1, 3000, -20000);
+			battle.Play(1, CardId.Fireball, 1, 0, -20000);
+			battle.Run(2);
+			dying.unitLife.TakeUnresistableDamage(dying, dying.unitLife.currentLife);
+			Assert.Equal(2, spells.transform.childCount);
+			EngineLoop.Run(1);
+			Assert.Equal(1, spells.transform.childCount);
+
+			// A hit in the buff's last moment flashes, then leaves the unit white once the buff ends.
+			hit.unitLife.TakeDamage(hit, 1);
+			battle.Run(130);
+			EngineLoop.Run(10);
+			Assert.Equal(Color.white, body.color);
+			Assert.Equal(0, spells.transform.childCount);
+		}
+
+		[Fact]
+		public void AUnitsHealthBarFollowsItsLifeAndGoesWithItUnlessTheGameHidesThem()
+		{
+			GameMaster.instance = Prefab<GameMaster>("Game");
+			var bars = new GameObject("Health bars").AddComponent<MockHealthBarUI>();
+			bars.healthBarPrefab = Prefab<Slider>("Bar");
+			EngineLoop.Run(1);
+			int shown = bars.transform.childCount;
+			var unit = battle.Spawn(0, UnitId.Swordsman, 2000, -20000);
+			EngineLoop.Run(1);
+			var bar = bars.transform.GetChild(shown).GetComponent<Slider>();
+			Assert.Equal(1f, bar.value);
+			Assert.Equal(new Vector3(2f, -20f, 0f), bar.transform.localPosition);
+			unit.unitLife.TakeDamage(unit, unit.unitLife.currentLife / 4);
+			Assert.Equal(0.75f, bar.value);
+			unit.unitLife.TakeDamage(unit, unit.unitLife.currentLife);
+			EngineLoop.Run(1);
+			Assert.True(bar == null);
+
+			// The castles' and towers' bars go too.
+			GameMaster.instance.hideHealthBars = true;
+			EngineLoop.Run(1);
+			Assert.Null(bars.transform.Find("Bar(Clone)"));
 		}
 
 		[Fact]
