@@ -247,8 +247,8 @@ namespace Dalvodor.Siege.Game
 		public void PlayCelebration(bool winner)
 		{
 
-		}
+		}    
 
-		public void SetAnimationMode(int mode) { }    
+		public void SetAnimationMode(int mode) { }
 	}
 }
