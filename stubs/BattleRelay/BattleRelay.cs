@@ -5,7 +5,8 @@
 // one seed and the card of the day as the boosted card, opens the gates and then the battle once
 // both sides are ready, passes each turn's commands, confirmations and emotes on, tells a player
 // when the other drops (playing empty commands for the dropped side from then on), and when the
-// battle ends hands the game server the winner and the recorded battle log.
+// battle ends hands the game server the winner, the recorded battle log and both sides' completion
+// reports.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -233,8 +234,8 @@ namespace Dalvodor.Siege.Server
 		}
 
 		// Once every side still there has reported the end, the game server gets the winner the
-		// reports agree on (a draw when they or the sides' final hashes differ) and the log, and each
-		// side hears that its rewards are ready.
+		// reports agree on (a draw when they or the sides' final hashes differ), the log and the
+		// reports, and each side hears that its rewards are ready.
 		void Finish(Match match)
 		{
 			var ends = match.Seats.Where(s => s.End != null).ToList();
@@ -243,7 +244,7 @@ namespace Dalvodor.Siege.Server
 			var end = ends[0].End;
 			bool agreed = ends.All(s => s.End.gameCompletionInfo.winner == end.gameCompletionInfo.winner && s.Hash == ends[0].Hash);
 			match.Log.lastSimulationFrame = ends.Max(s => s.End.lockStepTurnID);
-			server.EndBattle(match.Token, agreed ? end.gameCompletionInfo.winner : WinningPlayer.Draw, match.Log, end.gameCompletionInfo.playerDestructionPoints);
+			server.EndBattle(match.Token, agreed ? end.gameCompletionInfo.winner : WinningPlayer.Draw, match.Log, end.gameCompletionInfo.playerDestructionPoints, ends.Select(s => s.End.gameCompletionInfo).ToArray());
 			match.Log.header.boostedCard = match.BoostedCard;
 			foreach (var seat in match.Seats) Send(seat, end);
 			matches.Remove(match.Token);

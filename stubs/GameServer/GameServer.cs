@@ -13,6 +13,7 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -43,6 +44,8 @@ namespace Dalvodor.Siege.Server
 			public BattleHeader Header;
 			public BattleLog Log;
 			public List<Player> Rewarded = new List<Player>();
+			// The rune each player joined with.
+			public Dictionary<Player, int> Runes = new Dictionary<Player, int>();
 		}
 
 		const string Ladder = "ladder", Challenge = "challenge";
@@ -70,6 +73,8 @@ namespace Dalvodor.Siege.Server
 		public readonly CurrentChallengesPayload Challenges;
 		// The clan chat's open card requests by message id, as members post them.
 		public readonly Dictionary<string, ClanMessage> DonationRequests = new Dictionary<string, ClanMessage>();
+		// The clans the players are in, by clan id.
+		public readonly Dictionary<string, Clan> Clans = new Dictionary<string, Clan>();
 
 		/// <summary>
 		/// Judges a store receipt (store item id, verification data). Nothing here can ask the store,
@@ -143,12 +148,19 @@ namespace Dalvodor.Siege.Server
 		/// The battle relay's part: ends the battle joined under battleToken (also its match GUID)
 		/// with its winner (and the sides' destruction points when given), so getmatchreward pays each
 		/// side, the battle shows in their battle headers, and getbattlelog serves the log when one is
-		/// given.
+		/// given. The sides' completion reports give the reason and the runes used, whose cooldowns
+		/// start now.
 		/// </summary>
-		public void EndBattle(string battleToken, WinningPlayer winner, BattleLog log = null, int[] destructionPoints = null)
+		public void EndBattle(string battleToken, WinningPlayer winner, BattleLog log = null, int[] destructionPoints = null, params NetworkMessage.CompletionInfo[] sides)
 		{
 			lock (sessions) {
 				var battle = battles[battleToken];
+				var used = battle.Players.Select((p, i) => sides.Any(side => side.playerUsedRune[i])).ToArray();
+				foreach (var pair in battle.Runes.Where(pair => used[battle.Players.IndexOf(pair.Key)])) {
+					var rune = pair.Key.Season.Runes.Find(check => check.RuneId == pair.Value);
+					rune.LastUsed = DateTime.UtcNow;
+					rune.CooldownBoosted = false;
+				}
 				int points = battle.Bracket == Challenge ? 0 : serverRules.VictoryPointsPerWin;
 				int lost = battle.Bracket == Challenge ? 0 : -serverRules.VictoryPointsPerLoss;
 				battle.Header = new BattleHeader() {
@@ -156,10 +168,10 @@ namespace Dalvodor.Siege.Server
 					matchBracket = battle.Bracket,
 					matchGUID = battle.Token,
 					players = battle.Players.Select(p => p.GetPlayerProfile(MetaRuleset)).ToArray(),
-					completionReason = BattleCompletedReason.GameComplete,
+					completionReason = sides.Length > 0 ? sides[0].completedReason : BattleCompletedReason.GameComplete,
 					winningPlayer = winner,
 					playerDestructionPoints = destructionPoints ?? new int[battle.Players.Count],
-					playerUsedRune = new bool[battle.Players.Count],
+					playerUsedRune = used,
 					playerVictoryPointDelta = battle.Players.Select((p, i) => winner == WinningPlayer.Draw ? 0 : (int)winner == i + 1 ? points : lost).ToArray()
 				};
 				battle.Log = log;
@@ -379,7 +391,7 @@ namespace Dalvodor.Siege.Server
 			Add("player/{t}/upgraderune/{rune}", c => c.Player.UpgradeRune(MetaRuleset, BattleRuleset, c.Int("rune")));
 			Add("player/{t}/boostrune/{rune}", c => c.Player.BoostRuneCooldown(MetaRuleset, c.Int("rune"), DateTime.UtcNow));
 			Add("player/{t}/collectrunerankaward/{rank}", c => CollectRuneRankAward(c.Player, Enum.Parse<RuneRank>(c["rank"])));
-			Add("player/{t}/spendrunepoints/{rune}/{points}", c => SpendRunePoints(c.Player, c.Int("points")));
+			Add("player/{t}/spendrunepoints/{rune}/{points}", c => SpendRunePoints(c.Player, c.Int("rune"), c.Int("points")));
 			Add("player/{t}/donatecard/{request}", c => DonateCard(c.Player, c["request"]));
 
 			// Battles.
@@ -395,7 +407,7 @@ namespace Dalvodor.Siege.Server
 				return battles.TryGetValue(c["battle"], out battle) && battle.Players.Contains(c.Player) ? TokenPayload(battle) : NotFound;
 			});
 			Add("player/{t}/getmatchreward/{bracket}/{match}", c => MatchReward(c.Player, c["match"]));
-			Add("getbattleprofile/{profile}", c => Profile(c["profile"]));
+			Add("getbattleprofile/{profile}", c => Profile(c["profile"], true));
 			Add("playerpublicprofile/{profile}", c => Profile(c["profile"]));
 			Add("getplayerbattleheaders/{profile}", c => battles.Values.Where(b => b.Header != null && b.Players.Any(p => p.PublicProfileID == c["profile"])).Select(b => b.Header).OrderByDescending(h => h.matchTime).ToList());
 			Add("getbattlelog/{match}", c => {
@@ -452,6 +464,7 @@ namespace Dalvodor.Siege.Server
 			Add("leaderboard/friends/{t}", c => Board(Friends(c.Player, c.Form, players)));
 			Add("leaderboard/{view}/{filter}/{t}", c => Leaderboard(c.Player, Enum.Parse<LeaderboardView>(c["view"]), Enum.Parse<LeaderboardFilter>(c["filter"]), c.Form));
 			Add("claninfo/{clan}", c => new ClanInfoPayload() {
+				clan = ClanOf(c["clan"]),
 				members = players.Where(p => p.ClanID == c["clan"]).Select(p => new ClanMemberInfo() { PlayerProfileID = p.PublicProfileID, DisplayName = p.DisplayName }).ToList()
 			});
 			Add("cardoftheday", c => CardOfTheDay(DateTime.UtcNow));
@@ -515,6 +528,7 @@ namespace Dalvodor.Siege.Server
 				sessionToken = token,
 				LoginResult = banned ? "Banned" : "LoggedIn",
 				banDays = banned ? player.banDays : 0,
+				playerClan = ClanOf(player.ClanID),
 				processedActions = new List<ProcessedAction>()
 			};
 		}
@@ -1019,15 +1033,42 @@ namespace Dalvodor.Siege.Server
 			return payload;
 		}
 
-		// Rune points given to the clan's runes; a player without a clan has none to give to.
-		object SpendRunePoints(Player player, int points)
+		// Rune points given to one of the clan's runes; a player without a clan has none to give to.
+		// The rune's costs are the clan's running totals: the first unlocks it for every member, each
+		// further one raises its level.
+		object SpendRunePoints(Player player, int runeId, int points)
 		{
-			if (!string.IsNullOrEmpty(player.ClanID) && points > 0 && player.Season.RunePoints >= points) {
+			var clan = ClanOf(player.ClanID);
+			var rune = clan == null ? null : clan.Season.Runes.Find(check => check.RuneId == runeId);
+			if (rune != null && points > 0 && player.Season.RunePoints >= points) {
 				player.Season.RunePoints -= points;
 				player.Season.RunePointsSpent += points;
 				player.Stats.TotalRuneContribution += points;
+				rune.RunePointsSpent += points;
+				rune.RuneContributions[player.PublicProfileID] = rune.RuneContributions.GetValueOrDefault(player.PublicProfileID) + points;
+				int reached = MetaRuleset.SeasonRule.RuneInfo.First(info => info.RuneId == runeId).Cost.Count(cost => cost <= rune.RunePointsSpent);
+				rune.Unlocked = reached > 0;
+				rune.Level = Math.Max(0, reached - 1);
+				foreach (var member in players.Where(p => rune.Unlocked && p.ClanID == clan.id)) {
+					var stat = member.Season.Runes.Find(check => check.RuneId == runeId);
+					if (stat == null) member.Season.Runes.Add(stat = new RuneStat() { RuneId = runeId });
+					stat.Level = rune.Level;
+				}
 			}
 			return player;
+		}
+
+		// A clan, kept from the first time it is asked for, with the season's clan runes.
+		Clan ClanOf(string clanId)
+		{
+			if (string.IsNullOrEmpty(clanId)) return null;
+			Clan clan;
+			if (!Clans.TryGetValue(clanId, out clan)) {
+				Clans[clanId] = clan = new Clan() { id = clanId };
+				clan.Season.SeasonId = MetaRuleset.SeasonRule.SeasonId;
+				clan.Season.Runes = MetaRuleset.SeasonRule.RuneInfo.Where(info => info.Rank == RuneRank.Clan).Select(info => new ClanRuneStat() { RuneId = info.RuneId, RuneContributions = new Dictionary<string, int>() }).ToList();
+			}
+			return clan;
 		}
 
 		// One copy given to a clan mate's open request; the giver earns the rarity's gold, within
@@ -1087,18 +1128,16 @@ namespace Dalvodor.Siege.Server
 			return new BattleTokenPayload() { battleToken = battle.Token, isCancelable = waiting, increaseRangeRequestInterval = waiting ? serverRules.MatchmakingIncreaseSeconds : 0 };
 		}
 
-		// A challenge battle needs an unfinished challenge; a rune taken along starts its cooldown.
+		// A challenge battle needs an unfinished challenge; a ready rune is taken along into the
+		// player's battle profile, and its cooldown starts when the battle reports it used.
 		object JoinChallengeBattle(Player player, int runeId)
 		{
 			var state = player.ChallengeState;
 			if (state.id == null || state.Complete) return NotFound;
+			var payload = (BattleTokenPayload)JoinBattle(player, Challenge);
 			var runeRule = MetaRuleset.GetRuneRule(runeId);
-			if (runeRule != null && player.IsRuneReady(runeRule, runeId, DateTime.UtcNow)) {
-				var rune = player.Season.Runes.Find(check => check.RuneId == runeId);
-				rune.LastUsed = DateTime.UtcNow;
-				rune.CooldownBoosted = false;
-			}
-			return JoinBattle(player, Challenge);
+			if (runeRule != null && player.IsRuneReady(runeRule, runeId, DateTime.UtcNow)) battles[payload.battleToken].Runes[player] = runeId;
+			return payload;
 		}
 
 		// Pays each side of an ended battle once: ladder battles move the victory points, and a win
@@ -1154,10 +1193,18 @@ namespace Dalvodor.Siege.Server
 			return payload;
 		}
 
-		object Profile(string publicProfileId)
+		// A battle profile carries the rune its open battle was joined with, at the player's level.
+		object Profile(string publicProfileId, bool battleProfile = false)
 		{
 			var player = players.Find(check => check.PublicProfileID == publicProfileId);
-			return player == null ? NotFound : player.GetPlayerProfile(MetaRuleset);
+			if (player == null) return NotFound;
+			var profile = player.GetPlayerProfile(MetaRuleset);
+			var battle = battles.Values.FirstOrDefault(b => battleProfile && b.Header == null && b.Runes.ContainsKey(player));
+			if (battle != null) {
+				profile.ActiveDeck.RuneId = battle.Runes[player];
+				profile.ActiveDeck.RuneLevel = player.GetRuneLevel(profile.ActiveDeck.RuneId);
+			}
+			return profile;
 		}
 
 		#endregion

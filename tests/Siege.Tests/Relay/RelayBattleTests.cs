@@ -4,7 +4,9 @@ using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Siege.Tests.Battle;
 using Siege.Tests.Game;
+using Siege.Tests.Runes;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Siege.Tests.Relay
@@ -69,6 +71,44 @@ namespace Siege.Tests.Relay
 				Assert.Equal("Victory", ui.resultText.text);
 				Assert.Equal(context.playerDestructionPoints[0].ToString(), ui.destructionPointsText.text);
 				Assert.Equal(winner.PlayerProgress.VictoryPoints.ToString(), run.Pmc.mainMenu.victoryRewardUI.victoryPointsText.text);
+			}
+		}
+
+		[Fact]
+		public void TheRuneChosenOnTheBattlePageGoesIntoTheChallengeBattleIsPlayedThereAndCoolsDownAfterIt()
+		{
+			// Rune 2 raises the troops a level for its duration; the player has it at its first level.
+			using (var run = RuneScene.LoggedIn(0, (2, 0, 999)))
+			{
+				RuneScene.Stored(run).ChallengeState.id = run.Pmc.player.ChallengeState.id = "weekend1";
+				BattleRelayGameCoordinator coordinator = null;
+				SceneManager.RegisterScene(run.Pmc.mainMenu.battleScreen.battleSceneIndex, () => coordinator = BattleScene.Create<BattleRelayGameCoordinator>((battle, cameras) => battle.cameraControl = cameras[0]));
+				run.Pmc.mainMenu.battleScreen.OnBattlePress();
+				RuneScene.Entry(run, 2).OnRuneProgressPress();
+				RuneScene.Screen(run).runeInfoPopup.OnSelectionPress();
+				RuneScene.Screen(run).HideWithCallback();
+				Until(() => coordinator != null && coordinator.relayClient != null);
+				var opponent = new RelayOpponent(run, "joinchallenge/weekend1", "joinchallengebattle/0");
+				Until(() => coordinator.gameSimulationContext != null && coordinator.gameSimulationContext.gameRunning, opponent);
+
+				var context = coordinator.gameSimulationContext;
+				var ui = run.Pmc.gameplayUI;
+				var deck = context.playerProfiles[0].ActiveDeck;
+				Assert.Equal(2, deck.RuneId);
+				Assert.True(ui.runeButton.activeSelf);
+				Until(() => context.lockstepSimulation.SimulationFrame * 50 >= context.ruleset.MatchRuleset.StartRunePlayableTime, opponent);
+				ui.RuneButtonClick();
+				Until(() => ui.runeActive.activeSelf, opponent);
+				Assert.False(ui.runeButton.activeSelf);
+				Assert.True(deck.TroopsBoosted && opponent.Context.playerProfiles[0].ActiveDeck.TroopsBoosted);
+				Until(() => !ui.runeActive.activeSelf, opponent);
+				Assert.False(deck.TroopsBoosted);
+
+				opponent.Client.Close();
+				Until(() => coordinator.battleRewards != null);
+				var stored = RuneScene.Stored(run);
+				Assert.Equal(1, stored.ChallengeState.Wins + stored.ChallengeState.Losses);
+				Assert.False(stored.IsRuneReady(run.Game.MetaRuleset.GetRuneRule(2), 2, DateTime.UtcNow));
 			}
 		}
 

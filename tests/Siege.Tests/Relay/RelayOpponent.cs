@@ -13,7 +13,7 @@ namespace Siege.Tests.Relay
 {
 	/// <summary>
 	/// The other side of a relayed battle, in the test's process: a player of its own at the server
-	/// stand-in who joins a battle, and the game's relay client with a headless simulation that
+	/// stand-in who joins a battle (through the given routes in turn, a ladder battle by default), and the game's relay client with a headless simulation that
 	/// sends its command each turn as the coordinator does, as fast as the relay lets it. Its units
 	/// have no look (the coordinator's team colours are the game's side's).
 	/// </summary>
@@ -29,12 +29,14 @@ namespace Siege.Tests.Relay
 		string[] playerIds;
 		int nextTurn;
 
-		public RelayOpponent(GameRun run)
+		public RelayOpponent(GameRun run, params string[] joins)
 		{
 			api = run.Server.ApiUrl;
 			var login = JsonConvert.DeserializeObject<LoginPayload>(http.PostAsync(api + "authenticate", new FormUrlEncodedContent(new Dictionary<string, string>() { ["deviceID"] = "relay-opponent" })).Result.Content.ReadAsStringAsync().Result);
 			Player = login.Player;
-			BattleToken = Get<BattleTokenPayload>("player/" + login.sessionToken + "/joinbattle").battleToken;
+			foreach (string join in joins.Length == 0 ? new[] { "joinbattle" } : joins) {
+				BattleToken = Get<BattleTokenPayload>("player/" + login.sessionToken + "/" + join).battleToken;
+			}
 			Client = new BattleRelayClient(this);
 			Client.Connect(WebServiceAPI.instance.relayAddress, BattleToken, Player.PublicProfileID);
 		}

@@ -42,6 +42,17 @@ namespace Dalvodor.Siege.Game
 			});
 		}
 
+		public void PlayRune()
+		{
+			var simulationManager = gameSimulationContext.simulationManager;
+			ForwardAction(new GameAction() {
+				playerId = playerIndex,
+				actionType = ActionType.PlayRune,
+				targetSimulationFrame = simulationManager.LockStepTurnID + simulationManager.commandTurnDelay,
+				actionNumber = actionNumber++
+			});
+		}
+
 		protected virtual void ForwardAction(GameAction action)
 		{
 			gameSimulationContext.commandQueue.AddPlayerCommand(action);

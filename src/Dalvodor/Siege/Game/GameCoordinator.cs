@@ -113,8 +113,8 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Back to the main menu: the battle screen lets go of the battle, the kingdoms unload and
-		/// the battle scene's objects go.
+		/// Back to the main menu: the battle screen lets go of the battle, the menu takes input and
+		/// its battle button shows again, the kingdoms unload and the battle scene's objects go.
 		/// </summary>
 		public virtual void LeaveBattle()
 		{
@@ -125,6 +125,8 @@ namespace Dalvodor.Siege.Game
 				gameUI.OnContextRemoved();
 			}
 			GameMaster.instance.pmc.mainMenu.gameObject.SetActive(true);
+			LoadingUI.instance.CloseUI();
+			GameMaster.instance.pmc.mainMenu.battleScreen.battleButtonIcon.SetActive(true);
 			StartCoroutine(CloseBattleScene());
 		}
 
@@ -152,8 +154,8 @@ namespace Dalvodor.Siege.Game
 	/// </summary>
 	public class BattleRelayGameCoordinator : GameCoordinator, IRelayConnectionEventHandler, INetworkMessenger
 	{
-		// The bracket the rewards of a battle joined through JoinBattle are asked under.
-		const string MatchBracket = "ladder";
+		// The bracket the battle's rewards are asked under: the ladder's, or the challenge's.
+		string matchBracket = "ladder";
 
 		public SiegeCameraControl cameraControl;
 		/// <summary>
@@ -177,11 +179,18 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Joins a battle at the game server; the relay takes over once its token comes.
+		/// Joins a battle at the game server, the challenge's with the chosen rune while the player
+		/// is in an unfinished challenge; the relay takes over once its token comes.
 		/// </summary>
 		public override void StartBattle()
 		{
-			WebServiceAPI.instance.JoinBattle(GotRelayServerToken);
+			var pmc = GameMaster.instance.pmc;
+			if (!string.IsNullOrEmpty(pmc.player.ChallengeState.id) && !pmc.player.ChallengeState.Complete) {
+				matchBracket = "challenge";
+				new JoinChallengeBattleWebRequest().Send(GotRelayServerToken, pmc.selectedRuneId);
+			} else {
+				WebServiceAPI.instance.JoinBattle(GotRelayServerToken);
+			}
 		}
 
 		void GotRelayServerToken(BattleTokenPayload payload)
@@ -435,7 +444,7 @@ namespace Dalvodor.Siege.Game
 		/// </summary>
 		public void AwardsAvailable()
 		{
-			WebServiceAPI.instance.RequestMatchResults(GameMaster.instance.pmc, MatchBracket, battleToken);
+			WebServiceAPI.instance.RequestMatchResults(GameMaster.instance.pmc, matchBracket, battleToken);
 		}
 
 		public void InvalidMatch()

@@ -11,8 +11,9 @@ namespace Dalvodor.Siege.Game
 {
 	/// <summary>
 	/// One side's battle screen: the opening gates, the mana bar, the hand of cards the deck dealer
-	/// deals (a card dropped on the field is played there through the command forwarder), emotes,
-	/// and the battle's result at its end.
+	/// deals (a card dropped on the field is played there through the command forwarder), the rune
+	/// the player took along (played once, shown active while it lasts), emotes, and the battle's
+	/// result at its end.
 	/// </summary>
 	public class GameplayUI : MonoBehaviour
 	{
@@ -21,6 +22,8 @@ namespace Dalvodor.Siege.Game
 		public TextMeshProUGUI manaText;
 		public Transform hand;
 		public HandCardUI cardTemplate;
+		public GameObject runeButton;
+		public GameObject runeActive;
 		public GameObject[] playerEmotes;
 		public GameObject[] opponentEmotes;
 		public GameObject endGamePanel;
@@ -37,12 +40,19 @@ namespace Dalvodor.Siege.Game
 		CommandForwarder commandForwarder;
 		Camera gameCamera;
 		readonly List<HandCardUI> handCards = new List<HandCardUI>();
+		long runeExpirationFrame;
 
 		public void InitializeGameUI(CommandForwarder commandForwarder, Camera gameCamera, GameSimulationContext context)
 		{
 			this.commandForwarder = commandForwarder;
 			this.gameCamera = gameCamera;
 			this.context = context;
+			runeExpirationFrame = 0;
+			context.runeFactory.RuneActivated += (playerIndex, expirationFrame) => {
+				if (playerIndex == commandForwarder.playerIndex) {
+					runeExpirationFrame = expirationFrame;
+				}
+			};
 			gameObject.SetActive(true);
 			endGamePanel.SetActive(false);
 			cardTemplate.gameObject.SetActive(false);
@@ -69,6 +79,8 @@ namespace Dalvodor.Siege.Game
 				return;
 			}
 			UpdateManaUI();
+			runeButton.SetActive(context.playerProfiles[commandForwarder.playerIndex].ActiveDeck.RuneId != 0 && !context.runeFactory.runePlayed[commandForwarder.playerIndex]);
+			runeActive.SetActive(context.lockstepSimulation.SimulationFrame < runeExpirationFrame);
 			List<CardStat> held = context.deckDealer.GetHand(commandForwarder.playerIndex);
 			for (int i = 0; i < held.Count; i++) {
 				if (i == handCards.Count) {
@@ -117,6 +129,14 @@ namespace Dalvodor.Siege.Game
 				y = -y;
 			}
 			commandForwarder.PlayCard(cardId, new Vector2Fixed(x, y));
+		}
+
+		// The rune button: the simulation plays the rune once, when its time and the mana allow.
+		public void RuneButtonClick()
+		{
+			if (context != null && context.gameRunning) {
+				commandForwarder.PlayRune();
+			}
 		}
 
 		public void ShowEmote(bool mine, int emoteIndex)

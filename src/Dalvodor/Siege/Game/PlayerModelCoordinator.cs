@@ -97,6 +97,31 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
+		/// Fetches the player's clan: its arrival replaces the clan, reaches the rune info screen and
+		/// then the caller, and redraws the rune screen when it is open.
+		/// </summary>
+		public void RefreshClan(System.Action arrived)
+		{
+			if (string.IsNullOrEmpty(player.ClanID))
+			{
+				return;
+			}
+			new ClanInfoWebRequest().Send(player.ClanID, info => {
+				playerClan = info.clan;
+				RuneSelectionUI runeUI = mainMenu.runeSelectionUI;
+				runeUI.runeInfoPopup.OnClanInfoUpdated(info);
+				if (arrived != null)
+				{
+					arrived();
+				}
+				if (runeUI.popupHandler.IsDisplayed)
+				{
+					runeUI.RefreshRunes();
+				}
+			}, WebRequestErrorHandling.ClanChatRetry);
+		}
+
+		/// <summary>
 		/// Gives rune points to one of the clan's runes.
 		/// </summary>
 		public void SendSpendRunePointsMessage(int runeId, int points)

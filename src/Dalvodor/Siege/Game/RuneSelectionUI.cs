@@ -199,6 +199,7 @@ public class RuneSelectionUI : MonoBehaviour
 		popupHandler.Show();
 
 		GameMaster.instance.pmc.selectedRuneId = 0;
+		GameMaster.instance.pmc.RefreshClan(null);
 		// Set before RefreshRunes so that a pending rank unlock found during the refresh waits for
 		// PlayOpenSequence, which clears this flag and chains the unlock after the fade-in.
 		openSequencePending = true;
@@ -435,7 +436,7 @@ public class RuneSelectionUI : MonoBehaviour
 						rankRewardAmount[i].text = "";
 						if(chestAwards[i] != null)
 						{
-							SpriteManager.instance.ReplaceChestUI(aPart.AwardId, 0, chestAwards[i]);
+							chestAwards[i] = SpriteManager.instance.ReplaceChestUI(aPart.AwardId, 0, chestAwards[i]);
 						}
 						rankAwardImage[i].transform.parent.parent.gameObject.SetActive(false);
 						if(chestAwards[i] != null)

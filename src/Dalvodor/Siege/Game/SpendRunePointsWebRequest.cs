@@ -5,8 +5,8 @@ using Newtonsoft.Json;
 namespace Dalvodor.Siege.Game
 {
 	/// <summary>
-	/// Gives some of the player's rune points to one of the clan's runes. The open rune screen then
-	/// flies the points from the pressed button into the rune.
+	/// Gives some of the player's rune points to one of the clan's runes. Once the clan's new
+	/// progress has come, the open rune screen flies the points from the pressed button into the rune.
 	/// </summary>
 	public class SpendRunePointsWebRequest : QueuedWebAPIRequest
 	{
@@ -26,12 +26,13 @@ namespace Dalvodor.Siege.Game
 			}
 			PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 			pmc.RefreshRemotePlayer(player);
-			RuneSelectionUI runeUI = pmc.mainMenu == null ? null : pmc.mainMenu.runeSelectionUI;
-			if (runeUI != null && runeUI.popupHandler.IsDisplayed)
-			{
-				runeUI.runeInfoPopup.ShowDonateRunePoints();
-				runeUI.RefreshRunes();
-			}
+			RuneSelectionUI runeUI = pmc.mainMenu.runeSelectionUI;
+			pmc.RefreshClan(() => {
+				if (runeUI.popupHandler.IsDisplayed)
+				{
+					runeUI.runeInfoPopup.ShowDonateRunePoints();
+				}
+			});
 		}
 	}
 }

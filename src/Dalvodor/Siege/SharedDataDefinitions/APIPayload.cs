@@ -98,6 +98,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
     public class ClanInfoPayload : APIPayload
     {
         public List<ClanMemberInfo> members { get; set; }
+        public Clan clan { get; set; }
     }
 
     public class ClanMemberInfo
