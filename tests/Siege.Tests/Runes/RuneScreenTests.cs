@@ -157,19 +157,29 @@ namespace Siege.Tests.Runes
 		}
 
 		[Fact]
-		public void GivingRunePointsToAClanRuneSpendsThemOnTheServer()
+		public void AGiftOfRunePointsRaisesTheClanRuneOnTheServerAndTheScreenShowsTheClansProgress()
 		{
-			using (var run = LoggedIn(30, (1, 0, 999)))
+			using (var run = LoggedIn(30))
 			{
+				// Rank one's award is chest 3: its art replaces the slot's blank once and stays.
+				var chestArt = new GameObject("GoldChest").AddComponent<ChestUI>();
+				chestArt.chestId = 3;
+				SpriteManager.instance.chestPrefabs.Add(chestArt);
+				Screen(run).chestAwards[1] = new GameObject("Chest").AddComponent<ChestUI>();
+				Screen(run).chestAwards[1].transform.SetParent(new GameObject("Slot").transform);
+				// The clan's rune 1 has 95 of the 100 points that unlock it; 250 in all raise it.
 				Stored(run).ClanID = run.Pmc.player.ClanID = "clan";
-				run.Pmc.playerClan = new Clan() { id = "clan" };
-				run.Pmc.playerClan.Season.Runes.Add(new ClanRuneStat() { RuneId = 1, RunePointsSpent = 100 });
+				run.Server.Clans["clan"] = new Clan() { id = "clan" };
+				run.Server.Clans["clan"].Season.Runes.Add(new ClanRuneStat() { RuneId = 1, RunePointsSpent = 95, RuneContributions = new Dictionary<string, int>() });
 				var info = OpenInfo(run, 1);
-				// The clan's next level costs 150 more (250 in all), so the largest gift is all 30.
-				Assert.Equal("Upgrade 0/150", info.sliderLabel.text);
+				Assert.True(run.RunUntil(() => info.sliderLabel.text == "Upgrade 95/100"));
 				info.OnContributePress(1);
-				Assert.True(run.RunUntil(() => run.Pmc.player.Season.RunePoints == 20 && info.lastDonateButtonPressed == -1));
-				Assert.Equal(10, Stored(run).Season.RunePointsSpent);
+				Assert.True(run.RunUntil(() => info.sliderLabel.text == "Upgrade 5/150" && info.lastDonateButtonPressed == -1));
+				Assert.Equal("Level 1", info.runeLevelLabel.text);
+				Assert.Equal(20, Stored(run).Season.RunePoints);
+				info.OnContributeTogglePress();
+				Assert.True(info.contributorContainer.activeSelf);
+				Assert.Equal(3, Screen(run).chestAwards[1].chestId);
 			}
 		}
 	}
