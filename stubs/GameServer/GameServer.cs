@@ -168,7 +168,7 @@ namespace Dalvodor.Siege.Server
 					matchBracket = battle.Bracket,
 					matchGUID = battle.Token,
 					players = battle.Players.Select(p => p.GetPlayerProfile(MetaRuleset)).ToArray(),
-					completionReason = sides.Length > 0 ? sides[0].completedReason : BattleCompletedReason.GameComplete,
+					completionReason = sides.Select(side => side.completedReason).FirstOrDefault(),
 					winningPlayer = winner,
 					playerDestructionPoints = destructionPoints ?? new int[battle.Players.Count],
 					playerUsedRune = used,

@@ -46,6 +46,8 @@ namespace Siege.Tests.Game
 			root.AddComponent<PlayerModelCoordinator>();
 			root.AddComponent<GameMaster>();
 			root.SetActive(true);
+			// The loading screen's input blocker is an object of its own in the scene.
+			Game.loadingUI.disablerObject = new GameObject("Disabler").AddComponent<CanvasGroup>();
 		}
 
 		/// <summary>
