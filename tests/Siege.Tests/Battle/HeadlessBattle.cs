@@ -18,7 +18,7 @@ namespace Siege.Tests.Battle
 		public bool Completed;
 		readonly List<GameAction> actions = new List<GameAction>();
 
-		public HeadlessBattle(uint seed = 7, int runeId = 0)
+		public HeadlessBattle(uint seed = 7, int runeId = 0, int kingdom = 0)
 		{
 			EngineLoop.Reset();
 			var battle = Rules.Battle();
@@ -27,6 +27,7 @@ namespace Siege.Tests.Battle
 			Context.ruleset = battle;
 			for (int i = 0; i < 2; i++) {
 				Context.playerProfiles[i] = new PlayerProfile() {
+					CurrentKingdom = kingdom,
 					ActiveDeck = new PublicDeck() {
 						TroopCards = hand.TroopCards.Select(id => new PublicCard() { CardId = id }).ToArray(),
 						SpellCards = hand.SpellCards.Select(id => new PublicCard() { CardId = id }).ToArray(),

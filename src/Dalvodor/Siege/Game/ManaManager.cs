@@ -73,6 +73,8 @@ namespace Dalvodor.Siege.Game
 		private readonly int playerIndex;
 		private readonly long manaRateIncrease;
 		private long bonusRemaining;
+		// The part of a milli-mana not yet given, kept so the whole bonus arrives.
+		private long bonusRemainder;
 
 		public KingdomBonusFrameHandler(GameSimulationContext context, int playerIndex)
 		{
@@ -100,7 +102,9 @@ namespace Dalvodor.Siege.Game
 				return;
 			}
 			bonusRemaining -= elapsedMilliseconds;
-			context.manaManager.AddMilliMana(playerIndex, elapsedMilliseconds * manaRateIncrease / GameConstants.MillisecondsPerMana);
+			bonusRemainder += elapsedMilliseconds * manaRateIncrease;
+			context.manaManager.AddMilliMana(playerIndex, bonusRemainder / GameConstants.MillisecondsPerMana);
+			bonusRemainder %= GameConstants.MillisecondsPerMana;
 		}
 
 		public ulong ContributeToHash(ulong hashValue)

@@ -28,6 +28,8 @@ namespace Dalvodor.Siege.Game
 		public IFindTarget unitTarget;
 		public readonly List<IUnitDeath> unitDeaths = new List<IUnitDeath>();
 		public int avoidancePriority;
+		// In the air; a unit that lands or takes off changes it.
+		public bool isFlying;
 
 		// Effects a spell can take away, and the unit's own that stay.
 		private readonly List<IUnitEffect> unitEffects = new List<IUnitEffect>();
@@ -46,7 +48,7 @@ namespace Dalvodor.Siege.Game
 					return 0;
 				}
 				return GameConstants.SideFlag(playerIndex)
-					| (unitStatsModifier.unitStats.lifeStat.isFlying ? GameConstants.AirFlag : GameConstants.GroundFlag)
+					| (isFlying ? GameConstants.AirFlag : GameConstants.GroundFlag)
 					| (enteringPlayRemaining > 0 ? GameConstants.UntargetableFlag : 0);
 			}
 		}
@@ -62,6 +64,7 @@ namespace Dalvodor.Siege.Game
 			UnitStats stats = unitStatsModifier.unitStats;
 			playerIndex = stats.playerIndex;
 			spRadius = RadiusFixed = stats.spatialStat.unitRadius;
+			isFlying = stats.lifeStat.isFlying;
 			avoidancePriority = stats.lifeStat.isBuilding ? int.MaxValue : (stats.moveStat != null ? stats.moveStat.avoidancePriority : 0);
 			Alive = true;
 			if (gameSimulationContext.unitVisualizerFactory != null) {

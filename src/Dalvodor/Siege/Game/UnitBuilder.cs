@@ -51,6 +51,9 @@ namespace Dalvodor.Siege.Game
 				case "GorgonAttack":
 				case "FireElementalAttack":
 				case "SapperAttack":
+				case "ValkyrieAttack":
+				case "TitanKillerAttack":
+				case "TentacleAttack":
 					unitStats.attackStat = new SingleAttackStat(unitRule, unitStats);
 					break;
 				case "ContinuousAttack": unitStats.attackStat = new ContinuousAttackStat(unitRule, unitStats); break;
@@ -150,6 +153,9 @@ namespace Dalvodor.Siege.Game
 				case "MultipleRangedAttacks": unit.unitAttack = new MultipleRangedAttacks(); break;
 				case "GyrocopterAttacks": unit.unitAttack = new GyrocopterAttacks(); break;
 				case "SapperAttack": unit.unitAttack = new SapperAttack(); break;
+				case "ValkyrieAttack": unit.unitAttack = new ValkyrieAttack(); break;
+				case "TitanKillerAttack": unit.unitAttack = new TitanKillerAttack(); break;
+				case "TentacleAttack": unit.unitAttack = new TentacleAttack(); break;
 			}
 		}
 
