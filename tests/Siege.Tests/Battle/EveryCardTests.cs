@@ -34,19 +34,19 @@ namespace Siege.Tests.Battle
 				context.cardFactory.GenerateSpellStats(0);
 				var spawned = new List<Unit>();
 				context.unitFactory.OnUnitSpawned += spawned.Add;
-				var own = battle.Spawn(0, UnitId.Swordsman, 0, -20000);
-				var enemy = battle.Spawn(1, UnitId.Swordsman, 1000, -20000);
+				var own = battle.Spawn(0, UnitId.Swordsman, -1200, -20000);
+				var enemy = battle.Spawn(1, UnitId.Swordsman, 1200, -20000);
 				own.unitLife.TakeDamage(own, 100000);
 				Stun(own);
 				Stun(enemy);
-				string before = State(own) + State(enemy) + context.unitFactory.GetNextUnitSpawnPosition(0, 2).X;
+				string before = State(own) + State(enemy) + context.unitFactory.GetNextUnitSpawnPosition(0, 2).Y;
 				context.manaManager.AddMilliMana(0, 10000);
 				battle.Play(0, rule.CardId, 0, 0, -20000);
 				battle.Run(60);
 				if (rule.SpawnsUnit != 0) {
-					Assert.Contains(spawned, unit => unit.playerIndex == 0 && unit.unitStatsModifier.unitStats.unitId == rule.SpawnsUnit);
+					Assert.True(spawned.Any(unit => unit.playerIndex == 0 && unit.unitStatsModifier.unitStats.unitId == rule.SpawnsUnit), rule.CardId + " puts no unit " + rule.SpawnsUnit + " on the field");
 				} else {
-					Assert.NotEqual(before, State(own) + State(enemy) + context.unitFactory.GetNextUnitSpawnPosition(0, 2).X);
+					Assert.True(before != State(own) + State(enemy) + context.unitFactory.GetNextUnitSpawnPosition(0, 2).Y, rule.CardId + " changes nothing");
 				}
 			}
 		}
@@ -118,6 +118,18 @@ namespace Siege.Tests.Battle
 			}
 			Assert.Equal(0, Stray(0));
 			Assert.NotEqual(0, Stray(1000));
+		}
+
+		[Fact]
+		public void TheReinforceRuneLessensTheDamageItsBuildingsTake()
+		{
+			var battle = new HeadlessBattle(7, 6);
+			battle.Context.ruleset.MatchRuleset.StartRunePlayableTime = 0;
+			battle.PlayRune(0, 0);
+			battle.Run(1);
+			var swordsman = battle.Spawn(1, UnitId.Swordsman, 0, 0);
+			long decrease = battle.Context.ruleset.GetRuneRule(6).Stats["damageTakenMultiplierDecrease"][0];
+			Assert.Equal(1000 - decrease, ProtectionUnitEffect.ReduceDamage(swordsman, battle.Context.redForeTowerUnit, 1000));
 		}
 
 		[Fact]

@@ -144,7 +144,7 @@ namespace Dalvodor.Siege.Game
 	}
 
 	/// <summary>
-	/// Less damage taken (per-mille decreases), by the attacker's kind: buildings, titans, others.
+	/// Less damage taken (per-mille decreases), by the kind of the unit hit: buildings, titans, others.
 	/// </summary>
 	public class ProtectionUnitEffect : TimeLimitedEffect
 	{
@@ -166,8 +166,8 @@ namespace Dalvodor.Siege.Game
 		public static long ReduceDamage(Unit fromUnit, Unit toUnit, long damage)
 		{
 			foreach (var protection in toUnit.GetUnitEffects<ProtectionUnitEffect>()) {
-				long decrease = fromUnit.unitStatsModifier.lifeStat.isBuilding ? protection.damageTakenByBuildingsMultiplierDecrease
-					: fromUnit.unitStatsModifier.lifeStat.isTitan ? protection.damageTakenByTitansMultiplierDecrease : protection.damageTakenMultiplierDecrease;
+				long decrease = toUnit.unitStatsModifier.lifeStat.isBuilding ? protection.damageTakenByBuildingsMultiplierDecrease
+					: toUnit.unitStatsModifier.lifeStat.isTitan ? protection.damageTakenByTitansMultiplierDecrease : protection.damageTakenMultiplierDecrease;
 				damage = damage * Math.Max(0, 1000 - decrease) / 1000;
 			}
 			return damage;
