@@ -21,7 +21,7 @@ namespace Siege.Tests.SharedDataDefinitions
 			Assert.Equal(rules.Cards.Count, ruleset.Cards.Count);
 			Assert.Equal(CardType.Spell, rules.GetCardRule((int)CardId.Fireball).CardType);
 			Assert.Equal(UnitId.Swordsman, (UnitId)battle.GetCardRule((int)CardId.Swordsman).SpawnsUnit);
-			Assert.Null(battle.GetCardRule((int)CardId.Hydra));
+			Assert.Null(battle.GetCardRule((int)CardId.MAX));
 			battle.FillOutRuleStats();
 			Assert.Equal(15, battle.GetUnitRule(battle.MatchRuleset.CastleUnit).Stats["maxHealth"].Count);
 			Assert.Equal((int)ChestRarity.Champion1, rules.GetChestIDByName("Champion1"));
