@@ -6,8 +6,8 @@ namespace Dalvodor.Siege.Game
 	/// <summary>
 	/// Fights as a melee unit in the air or on the ground. Flying, once groundCooldownDuration has
 	/// passed since it last took off, it lands (flightLandWindup, then flightLandDuration) when at
-	/// least minTargetsForLanding enemy ground units are within groundUnitSearchRange; on touching
-	/// down it gives its damage buff to itself and the own units in that range the stat names. After
+	/// least minTargetsForLanding enemy ground units are within groundUnitSearchRange; once landed
+	/// it gives its damage buff to itself and the own units in that range the stat names. After
 	/// at least groundMinDuration on the ground it takes off again (flightTakeOffWindup, then
 	/// flightTakeOffDuration) once fewer enemies are near. It neither moves nor strikes while it
 	/// lands or takes off.
