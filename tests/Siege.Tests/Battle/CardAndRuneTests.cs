@@ -106,10 +106,17 @@ namespace Siege.Tests.Battle
 			battle.Run(40);
 			Assert.Equal(5000 + 40 * 25 * (1000 + bonus["manaRateIncrease"]) / 1000, battle.Context.manaManager.GetMilliMana(0));
 			battle.PlayRune(0, 40);
+			battle.Run(FrameOf(bonus["bonusDuration"]) - 40);
+			// The kingdom's own bonus is over: only the rune's side still gets it.
+			var mana = battle.Context.manaManager;
+			var before = new long[2];
+			for (int i = 0; i < 2; i++) {
+				mana.SpendMana(i, (int)(mana.GetMilliMana(i) / 1000));
+				before[i] = mana.GetMilliMana(i);
+			}
 			battle.Run(1);
-			long left = bonus["bonusDuration"] - 41 * 50;
-			Assert.Equal(left + battle.Context.ruleset.GetRuneRule(1).Stats["duration"][0], battle.Context.kingdomBonusFrameHandlers[0].BonusRemaining);
-			Assert.Equal(left, battle.Context.kingdomBonusFrameHandlers[1].BonusRemaining);
+			Assert.Equal(25 * (1000 + bonus["manaRateIncrease"]) / 1000, mana.GetMilliMana(0) - before[0]);
+			Assert.Equal(25, mana.GetMilliMana(1) - before[1]);
 		}
 
 		[Fact]

@@ -97,8 +97,7 @@ namespace Siege.Tests.ServerCalls
 				run.Until(() => ButtonLimiter.ServerButtonsEnabled);
 				Assert.Equal(gems + 30, run.Pmc.player.PlayerProgress.Gems);
 				api.SaveTutorialState(Tutorial.None, 0);
-				run.Until(() => SocialManager.instance.tutorialFinished);
-				Assert.Equal(Tutorial.None, run.Pmc.player.currentActiveTutorial);
+				run.Until(() => run.Pmc.player.currentActiveTutorial == Tutorial.None);
 				var chests = run.Pmc.player.PlayerProgress.CurrentChests;
 				api.AwardTutorialOneChest(run.Pmc);
 				run.Until(() => run.Pmc.player.PlayerProgress.CurrentChests != chests);

@@ -37,13 +37,13 @@ namespace Siege.Tests.Social
 			// No Facebook here: the sign-in is cancelled and nothing is linked.
 			social.FacebookLogin();
 			run.RunFrames(20);
-			Assert.Empty(social.lastAssociationResult);
+			Assert.Null(run.Server.Players[run.Pmc.sessionToken].Identities.FacebookHash);
 
 			FB.SignInUserId = "fb-1";
 			firstPlayer = run.Pmc.player.PublicProfileID;
 			run.Server.Players[run.Pmc.sessionToken].DisplayName = "Ayla";
 			social.FacebookLogin();
-			Assert.True(run.RunUntil(() => social.lastAssociationResult == "OK"));
+			Assert.True(run.RunUntil(() => run.Server.Players[run.Pmc.sessionToken].Identities.FacebookHash == "fb-1"));
 
 			SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
 			run.Game.TryARestart();
@@ -51,7 +51,6 @@ namespace Siege.Tests.Social
 			Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID != first));
 			social.FacebookLogin();
 			Assert.True(run.RunUntil(() => ui.disabler.IsDisplayed));
-			Assert.Equal("AlreadyAssociated", social.lastAssociationResult);
 			Assert.Equal("Ayla", ui.Name[1].text);
 			Assert.Equal("1", ui.LevelText[1].text);
 			return ui;

@@ -68,11 +68,7 @@ namespace Dalvodor.Siege.Game
 		void Initialize()
 		{
 			initializing = true;
-			var rules = GameMaster.instance.MetaRuleset;
-			if (rules != null && rules.StoreRules != null && rules.StoreRules.GemIAPIDs != null)
-			{
-				skus.UnionWith(rules.StoreRules.GemIAPIDs);
-			}
+			skus.UnionWith(GameMaster.instance.MetaRuleset.StoreRules.GemIAPIDs);
 			var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
 			foreach (var sku in skus)
 			{

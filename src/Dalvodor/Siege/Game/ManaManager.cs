@@ -87,8 +87,6 @@ namespace Dalvodor.Siege.Game
 			context.lockstepSimulation.AddSimulant(this);
 		}
 
-		public long BonusRemaining { get { return bonusRemaining; } }
-
 		public bool SimulationActive { get { return true; } }
 
 		public void ExtendKingdomBonus(int milliseconds)

@@ -131,10 +131,6 @@ namespace Dalvodor.Siege.Game
 
 		public void ReportAchievements(List<AchievementReportPayload> payloads)
 		{
-			if (payloads == null)
-			{
-				return;
-			}
 			foreach (var payload in payloads)
 			{
 				AchievementProgressUpdated(payload);

@@ -53,8 +53,6 @@ namespace Dalvodor.Siege.Game
         public const string FacebookPlatform = "Facebook";
 
         public List<FBUser> friends = new List<FBUser>();
-        public string lastAssociationResult;
-        public bool tutorialFinished;
 
         // The social accounts signed in on this device, by platform: the ids the server links.
         private readonly Dictionary<string, string> socialIDs = new Dictionary<string, string>();
@@ -99,7 +97,6 @@ namespace Dalvodor.Siege.Game
         public void SocialAssociationComplete(string platform, string returnCode)
         {
             AssociateSocialIDPayload payload = JsonConvert.DeserializeObject<AssociateSocialIDPayload>(returnCode);
-            lastAssociationResult = payload.ReturnCode;
             if (payload.ReturnCode == "AlreadyAssociated")
             {
                 AssociateDeviceUI.instance.Show(payload, platform);
@@ -124,11 +121,10 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// The player may be asked to sign in only once the tutorial is over.
+        /// The tutorial is over; nothing here waits on it.
         /// </summary>
         public void TutorialFinished()
         {
-            tutorialFinished = true;
         }
     }
 }

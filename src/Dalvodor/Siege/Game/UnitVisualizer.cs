@@ -431,4 +431,30 @@ namespace Dalvodor.Siege.Game
 		}
 	}
 
+	/// <summary>
+	/// Loads each unit's prefab from Resources ("Units/&lt;id&gt;") before the battle and makes the
+	/// unit's visualizer from it; a unit without one gets the plain visualizer.
+	/// </summary>
+	public class ResourceLoadingUnitVisualizerFactory : UnitVisualizerFactory
+	{
+		private readonly Dictionary<int, GameObject> prefabs = new Dictionary<int, GameObject>();
+
+		public override void LoadUnitResources(int unitIdentifier)
+		{
+			if (!prefabs.ContainsKey(unitIdentifier)) {
+				prefabs[unitIdentifier] = Resources.Load<GameObject>("Units/" + unitIdentifier);
+			}
+		}
+
+		public override IUnitVisualizer CreateVisualizer(int unitIdentifier, Unit unit, int playerIndex)
+		{
+			GameObject prefab;
+			if (!prefabs.TryGetValue(unitIdentifier, out prefab) || prefab == null) {
+				return base.CreateVisualizer(unitIdentifier, unit, playerIndex);
+			}
+			var visualizer = Instantiate(prefab, transform).GetComponent<UnitVisualizer>();
+			visualizer.Init(unit);
+			return visualizer;
+		}
+	}
 }
