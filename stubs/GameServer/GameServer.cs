@@ -296,7 +296,11 @@ namespace Dalvodor.Siege.Server
 			// Start-up: status and news files, version check, rules, login.
 			Add("status.json", c => Status);
 			Add("news.json", c => new JArray());
-			Add("versioncheck/{version}/{platform}/{passcode}", c => (Version.TryParse(c["version"], out _) ? VersionCeckStatus.OKAY : VersionCeckStatus.ERROR_CLIENT_STRING).ToString());
+			// A client older than the server's minimum must update.
+			Add("versioncheck/{version}/{platform}/{passcode}", c => {
+				Version version;
+				return (!Version.TryParse(c["version"], out version) ? VersionCeckStatus.ERROR_CLIENT_STRING : version < Version.Parse(serverRules.MinimumClientVersion) ? VersionCeckStatus.MUST_UPDATE : VersionCeckStatus.OKAY).ToString();
+			});
 			Add("currentrules", c => rulesJson);
 			Add("currentbattlerules", c => rulesJson);
 			Add("Ruleset/{version}", c => c["version"] == MetaRuleset.RulesetVersion ? rulesJson : NotFound);
@@ -365,7 +369,7 @@ namespace Dalvodor.Siege.Server
 			Add("player/{t}/removeinboxmessage/{message}", c => RemoveInboxMessage(c.Player, c["message"]));
 
 			// Store.
-			Add("purchasecard/{t}/{card}/{quantity}/{slot}/{useGems}", c => PurchaseDeal(c.Player, c.Int("card"), c.Int("slot"), c.Bool("useGems")));
+			Add("purchasecard/{t}/{card}/{quantity}/{slot}/{useGems}", c => PurchaseDeal(c.Player, c.Int("card"), c.Int("quantity"), c.Int("slot"), c.Bool("useGems")));
 			Add("purchasegold/{t}/{item}", c => PurchaseGold(c.Player, c.Int("item")));
 			Add("purchasechest/{t}/{rarity}", c => PurchaseChest(c.Player, (ChestRarity)c.Int("rarity")));
 			Add("purchasegems/{t}/{storeItem}", c => PurchaseGems(c.Player, c["storeItem"], c.Form["verificationData"]));
@@ -419,9 +423,10 @@ namespace Dalvodor.Siege.Server
 				deviceLinks[link] = c.Player;
 				return link;
 			});
-			Add("player/{t}/linkdevicetoplayer/{link}", c => {
+			// An empty code leaves no segment after linkdevicetoplayer/.
+			foreach (string template in new[] { "player/{t}/linkdevicetoplayer/{link}", "player/{t}/linkdevicetoplayer" }) Add(template, c => {
 				Player linked;
-				if (!deviceLinks.Remove(c["link"], out linked)) return "InvalidLink";
+				if (!deviceLinks.Remove(c.Path.GetValueOrDefault("link", ""), out linked)) return "InvalidLink";
 				LinkDevice(c.Form["deviceID"], linked);
 				return "OK";
 			});
@@ -789,15 +794,16 @@ namespace Dalvodor.Siege.Server
 			return deal;
 		}
 
-		// Buys the daily deal in the slot; a card deal must be for the card asked.
-		object PurchaseDeal(Player player, int cardId, int slot, bool useGems)
+		// Buys the daily deal in the slot as offered: a card deal must be for the card asked, and
+		// every deal for its quantity.
+		object PurchaseDeal(Player player, int cardId, int quantity, int slot, bool useGems)
 		{
 			var payload = new PurchaseCardPayload() { Player = player };
 			var deals = player.StoreContents.DailyDeals ?? new DailyDeal[0];
 			if (slot < 0 || slot >= deals.Length) return payload;
 			var deal = deals[slot];
 			int gold, gems;
-			if (deal.Purchased || (deal.GrantsCard && deal.CardId != cardId) || !Pay(player, deal.PurchaseType, deal.Price, useGems, out gold, out gems)) return payload;
+			if (deal.Purchased || (deal.GrantsCard && deal.CardId != cardId) || quantity != deal.Quantity || !Pay(player, deal.PurchaseType, deal.Price, useGems, out gold, out gems)) return payload;
 			var progress = player.PlayerProgress;
 			switch (deal.DealType) {
 				case DailyDealType.Dust: progress.CraftingDust += deal.Quantity; break;
@@ -1321,6 +1327,10 @@ namespace Dalvodor.Siege.Server
 	{
 		public int StartingGold { get; set; }
 		public int StartingGems { get; set; }
+		/// <summary>
+		/// The oldest client version the version check lets play.
+		/// </summary>
+		public string MinimumClientVersion { get; set; } = "0.0";
 		public int TutorialGems { get; set; }
 		/// <summary>
 		/// Gold of each gold package, from GoldStoreItem1 on.

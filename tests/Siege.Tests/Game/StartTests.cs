@@ -49,6 +49,14 @@ namespace Siege.Tests.Game
 				Assert.Null(run.Pmc.player);
 
 				run.Server.Status = new Newtonsoft.Json.Linq.JObject() { ["status"] = "up" };
+				// A version older than the server's minimum stops the start with the update alert.
+				string version = run.Game.GameVersion;
+				run.Game.GameVersion = "1.14.9";
+				sdk.AlertButtonPressed();
+				Assert.True(run.RunUntil(() => sdk.AlertMessage == "A new version of the game is out. Please update to keep playing."));
+				Assert.Null(run.Pmc.player);
+
+				run.Game.GameVersion = version;
 				sdk.AlertButtonPressed();
 				run.Login();
 			}

@@ -110,22 +110,27 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		[Fact]
-		public void ARestartSendsAnUnansweredRequestAgainAndKeepsTheQueueBehindIt()
+		public void ARestartLogsInAgainThenSendsTheKeptRequestsInOrder()
 		{
 			using (var run = Scene.LoggedIn())
 			{
 				var stored = run.Stored();
 				stored.Identities.FacebookHash = "fb1";
+				int gems = stored.PlayerProgress.Gems;
 				var server = new NoAnswer(run);
 				Scene.Alert = null;
+				// The refreshed deals count into the header, which needs the logged-in player.
+				new RefreshDealsWebRequest().Send();
 				new ClearPersonalInformationWebRequest().Send("", "", "", "", 0);
 				new MoveSocialIDToPlayerWebRequest().Send("GameCenter", "gc1");
 				run.Until(() => Scene.Alert == Unavailable);
 				server.Dispose();
 				run.Server.Start(new Uri(run.Server.BaseUrl).Port);
 				DravaRio.DravaRioSDK.Instance.AlertButtonPressed();
+				run.Login();
 				run.Until(() => stored.Identities.GameCenterHash == "gc1");
 				Assert.Null(stored.Identities.FacebookHash);
+				Assert.Equal(gems - 20, run.Pmc.player.PlayerProgress.Gems);
 			}
 		}
 	}

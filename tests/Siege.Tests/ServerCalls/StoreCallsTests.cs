@@ -17,6 +17,10 @@ namespace Siege.Tests.ServerCalls
 				var deal = run.Stored().StoreContents.DailyDeals[0];
 				int copies = run.Stored().HasCard(deal.CardId) ? run.Stored().GetCardById(deal.CardId, false).TotalReceived : 0;
 				var before = run.Pmc.player;
+				// Only the deal as offered is sold: another quantity is refused.
+				WebServiceAPI.instance.PurchaseCard(run.Pmc, (CardId)deal.CardId, deal.Quantity + 1, 0, false);
+				run.Until(() => ButtonLimiter.ServerButtonsEnabled);
+				Assert.Same(before, run.Pmc.player);
 				WebServiceAPI.instance.PurchaseCard(run.Pmc, (CardId)deal.CardId, deal.Quantity, 0, false);
 				run.UntilRefreshed(before);
 				Assert.True(run.Pmc.player.StoreContents.DailyDeals[0].Purchased);

@@ -150,8 +150,14 @@ namespace Siege.Tests.Social
 				SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
 				run.Game.TryARestart();
 				Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID != firstPlayer));
-				WebServiceAPI.instance.LinkDeviceToPlayer("000");
-				Assert.True(run.RunUntil(() => popup.infoText.text == "This device could not be linked."));
+				// A wrong or an empty code is refused as such, with no restart offered.
+				var sdk = DravaRio.DravaRioSDK.Instance;
+				foreach (string wrong in new[] { "000", "" }) {
+					popup.infoText.text = sdk.AlertMessage = "";
+					WebServiceAPI.instance.LinkDeviceToPlayer(wrong);
+					Assert.True(run.RunUntil(() => popup.infoText.text == "This device could not be linked."));
+					Assert.Equal("", sdk.AlertMessage);
+				}
 
 				WebServiceAPI.instance.LinkDeviceToPlayer(code);
 				Assert.True(run.RunUntil(() => run.LoggedIn && run.Pmc.player.PublicProfileID == firstPlayer));

@@ -32,6 +32,10 @@ namespace Siege.Tests.Store
 				shop.OnChestItemPress(0);
 				// The first chest's achievement adds 50 gold on the server: it is in before the gold is set below.
 				Assert.True(run.RunUntil(() => run.Pmc.mainMenu.chestPopupUI.popupRoot.activeSelf && run.Pmc.player.PlayerProgress.Gems == 10 && run.Pmc.mainMenu.floatingText.text == "Achievement complete: First Chest"));
+				// Another silver chest is too dear: the server refuses it and the popup says so.
+				shop.OnChestItemPress(0);
+				Assert.True(run.RunUntil(() => NotEnoughGemsPopup.instance.popupRoot.activeSelf));
+				NotEnoughGemsPopup.instance.ClosePopup();
 				// The chest deal's 25 gems are too many.
 				Tiles()[1].button.onClick.Invoke();
 				Assert.True(NotEnoughGemsPopup.instance.popupRoot.activeSelf);

@@ -106,6 +106,8 @@ namespace Dalvodor.Siege.Game
 
 			splashLoadingUI.ShowInitialLoad(0.25f, "logging in");
 			webServiceAPI.Login(pmc);
+			yield return new WaitUntil(() => pmc.player != null);
+			QueuedWebAPIRequest.SendKeptRequests();
 		}
 
 		/// <summary>
@@ -126,7 +128,7 @@ namespace Dalvodor.Siege.Game
 
 		/// <summary>
 		/// Starts the game over from the server status check, as the restart button of the server
-		/// alerts asks. Queued requests keep their place.
+		/// alerts asks. Queued requests are kept until the restarted game has its player.
 		/// </summary>
 		public void TryARestart()
 		{

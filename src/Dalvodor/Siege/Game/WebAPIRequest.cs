@@ -237,6 +237,8 @@ namespace Dalvodor.Siege.Game
 	public class QueuedWebAPIRequest : WebAPIRequest
 	{
 		static readonly Queue<QueuedWebAPIRequest> queue = new Queue<QueuedWebAPIRequest>();
+		// The requests a restart keeps while the restarted game logs in.
+		static readonly Queue<QueuedWebAPIRequest> kept = new Queue<QueuedWebAPIRequest>();
 
 		public QueuedWebAPIRequest() : base()
 		{
@@ -274,20 +276,36 @@ namespace Dalvodor.Siege.Game
 		public static void ClearQueue()
 		{
 			queue.Clear();
+			kept.Clear();
 		}
 
 		/// <summary>
-		/// A restart sends again the request at the head of the queue that got no answer; the ones
-		/// behind it keep their place.
+		/// A restart keeps the queue whose head got no answer, so the login chain's own requests
+		/// go first; the ones behind the head keep their place.
 		/// </summary>
 		public static void RestartQueue()
 		{
 			if (queue.Count > 0 && queue.Peek().awaitingRestart)
 			{
-				var head = queue.Peek();
-				head.awaitingRestart = false;
-				head.request = head.BuildRequest();
-				head.SendQueued();
+				while (queue.Count > 0)
+				{
+					kept.Enqueue(queue.Dequeue());
+				}
+			}
+		}
+
+		/// <summary>
+		/// The restarted game has its player: the kept requests go again, in order, the head
+		/// that got no answer first.
+		/// </summary>
+		public static void SendKeptRequests()
+		{
+			while (kept.Count > 0)
+			{
+				var next = kept.Dequeue();
+				next.awaitingRestart = false;
+				next.request = next.BuildRequest();
+				next.SendRequest();
 			}
 		}
 	}

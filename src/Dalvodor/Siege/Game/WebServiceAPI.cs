@@ -1243,6 +1243,11 @@ namespace Dalvodor.Siege.Game
 
 				pmc.RefreshRemotePlayer(rewardPayload.Player, true);
 			}
+			else
+			{
+				// The server refuses a chest the player's gems can't pay for.
+				NotEnoughGemsPopup.instance.ShowPopup(pmc);
+			}
 
 			wwwRequests[requestIndex] = null;
 		}
