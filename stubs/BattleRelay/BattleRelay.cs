@@ -4,8 +4,10 @@
 // players who joined one battle token at the game server, sends each its index, both players' ids,
 // one seed and the card of the day as the boosted card, opens the gates and then the battle once
 // both sides are ready, passes each turn's commands, confirmations and emotes on, tells a player
-// when the other drops (playing empty commands for the dropped side from then on), and when the
-// battle ends hands the game server the winner and the recorded battle log.
+// when the other drops (playing empty commands for the dropped side from then on), takes a dropped
+// player back into the running battle and catches them up, and when the battle ends hands the game
+// server the winner and the recorded battle log. It sends KeepAlive to every connection while it
+// waits and closes one that stays silent past the client's silence limit, as if it had dropped.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,15 +39,22 @@ namespace Dalvodor.Siege.Server
 			public Seat[] Seats = new Seat[2];
 			public int Stage, BoostedCard, LastTurn;
 			public BattleLog Log;
-			// Each turn's commands by player index, until both are in.
+			// Each turn's commands by player index; a player taken back into the battle is sent them.
 			public Dictionary<int, ComboCommand[]> Turns = new Dictionary<int, ComboCommand[]>();
 		}
 
 		readonly GameServer server;
 		readonly Dictionary<string, Match> matches = new Dictionary<string, Match>();
-		readonly List<TcpClient> connections = new List<TcpClient>();
+		// Each connection with the time it last sent something.
+		readonly Dictionary<TcpClient, DateTime> connections = new Dictionary<TcpClient, DateTime>();
 		readonly Random random = new Random();
 		TcpListener listener;
+		volatile bool stopped;
+
+		/// <summary>
+		/// Seconds a connection may stay silent: the client's limit, shorter in a test that waits on it.
+		/// </summary>
+		public float SilenceSeconds = BattleRelayClient.SilenceSeconds;
 
 		public BattleRelay(GameServer server)
 		{
@@ -60,14 +69,31 @@ namespace Dalvodor.Siege.Server
 			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			new Thread(Listen) { IsBackground = true, Name = "BattleRelay" }.Start();
+			new Thread(KeepAlive) { IsBackground = true, Name = "BattleRelay keep-alive" }.Start();
 			return ((IPEndPoint)listener.LocalEndpoint).Port;
 		}
 
 		public void Stop()
 		{
+			stopped = true;
 			listener.Stop();
 			lock (matches) {
-				connections.ForEach(tcp => tcp.Close());
+				connections.Keys.ToList().ForEach(tcp => tcp.Close());
+			}
+		}
+
+		// Four times in the silence limit, every connection hears the relay is there; one that has
+		// sent nothing for the whole limit is closed, which drops its seat.
+		void KeepAlive()
+		{
+			while (!stopped) {
+				Thread.Sleep((int)(SilenceSeconds * 250));
+				lock (matches) {
+					foreach (var connection in connections.ToList()) {
+						if ((DateTime.UtcNow - connection.Value).TotalSeconds > SilenceSeconds) connection.Key.Close();
+						else Send(connection.Key, new NetworkMessage() { messageType = NetworkMessage.MessageType.KeepAlive });
+					}
+				}
 			}
 		}
 
@@ -82,7 +108,7 @@ namespace Dalvodor.Siege.Server
 				catch (Exception) {
 					return;
 				}
-				lock (matches) connections.Add(tcp);
+				lock (matches) connections[tcp] = DateTime.UtcNow;
 				new Thread(() => Serve(tcp)) { IsBackground = true, Name = "BattleRelay seat" }.Start();
 			}
 		}
@@ -96,6 +122,7 @@ namespace Dalvodor.Siege.Server
 				NetworkMessage message;
 				while ((message = BattleRelayClient.ReadMessage(tcp.GetStream(), serializer)) != null) {
 					lock (matches) {
+						connections[tcp] = DateTime.UtcNow;
 						if (seat == null) {
 							seat = Join(tcp, message, out match);
 							if (seat == null) break;
@@ -115,7 +142,9 @@ namespace Dalvodor.Siege.Server
 		}
 
 		// The first message names the battle token and the player. A token the game server holds no
-		// open battle for, a player not in it, or a battle already under way is refused.
+		// open battle for, a player not in it, or a battle already under way is refused, unless the
+		// player dropped out of it while it runs: the battle then starts over on their side and they
+		// are caught up once it is loaded (CatchUp).
 		Seat Join(TcpClient tcp, NetworkMessage message, out Match match)
 		{
 			int boostedCard = 0;
@@ -125,10 +154,14 @@ namespace Dalvodor.Siege.Server
 			if (!matches.TryGetValue(token, out match) && index >= 0) {
 				matches[token] = match = new Match() { Token = token };
 			}
-			if (index < 0 || match.Stage > 0) {
+			if (index < 0 || match.Stage > 0 && !(match.Stage == 3 && match.Seats[index].Gone)) {
 				match = null;
 				Send(tcp, new NetworkMessage() { messageType = NetworkMessage.MessageType.InvalidMatch });
 				return null;
+			}
+			if (match.Stage == 3) {
+				Send(tcp, StartGame(match, index, ids));
+				return match.Seats[index] = new Seat() { Tcp = tcp, Index = index, Gone = true };
 			}
 			var seat = match.Seats[index] = new Seat() { Tcp = tcp, Index = index };
 			if (ids.Length == 2 && match.Seats.All(s => s != null)) {
@@ -151,12 +184,36 @@ namespace Dalvodor.Siege.Server
 			};
 			foreach (var seat in match.Seats) {
 				Send(seat, new NetworkMessage() { messageType = NetworkMessage.MessageType.PlayerJoined, playerIndex = 1 - seat.Index });
-				Send(seat, new NetworkMessage() {
-					messageType = NetworkMessage.MessageType.StartGame, playerIndex = seat.Index, gameSeed = seed,
-					player0Identification = ids[0], player1Identification = ids[1],
-					playerAction = new GameAction() { playerId = seat.Index, actionType = ActionType.SetBoostedCard, actionId = boostedCard }
-				});
+				Send(seat, StartGame(match, seat.Index, ids));
 			}
+		}
+
+		static NetworkMessage StartGame(Match match, int index, string[] ids)
+		{
+			return new NetworkMessage() {
+				messageType = NetworkMessage.MessageType.StartGame, playerIndex = index, gameSeed = match.Log.gameSeed,
+				player0Identification = ids[0], player1Identification = ids[1],
+				playerAction = new GameAction() { playerId = index, actionType = ActionType.SetBoostedCard, actionId = match.BoostedCard }
+			};
+		}
+
+		// A side taken back into the running battle gets every command played so far, both sides',
+		// runs up to the first turn its own command is missing, and plays on from there; the other
+		// side hears it is back.
+		void CatchUp(Match match, Seat seat)
+		{
+			seat.Gone = false;
+			int next = 0;
+			foreach (var turn in match.Turns.OrderBy(pair => pair.Key)) {
+				for (int index = 0; index < 2; index++) {
+					if (turn.Value[index] != null) Send(seat, new NetworkMessage() { messageType = NetworkMessage.MessageType.RequestConfirmCommand, playerIndex = index, lockStepTurnID = turn.Key, command = turn.Value[index] });
+				}
+				if (turn.Value[seat.Index] != null) next = turn.Key + 1;
+			}
+			Send(seat, new NetworkMessage() { messageType = NetworkMessage.MessageType.CatchUpQuickly, lockStepTurnID = next });
+			Send(seat, new NetworkMessage() { messageType = NetworkMessage.MessageType.StartBattle, playerIndex = seat.Index });
+			match.Log.playerConnectionEvents.Add(new BattleLog.PlayerConnectionEvent() { lockstepFrameNumber = match.LastTurn, playerIndex = seat.Index, disconnect = false });
+			Send(match.Seats[1 - seat.Index], new NetworkMessage() { messageType = NetworkMessage.MessageType.PlayerJoined, playerIndex = seat.Index });
 		}
 
 		void Handle(Match match, Seat seat, NetworkMessage message)
@@ -167,6 +224,7 @@ namespace Dalvodor.Siege.Server
 				case NetworkMessage.MessageType.StartGates:
 					// This side has loaded the battle.
 					seat.Prepared = true;
+					if (match.Stage == 3) CatchUp(match, seat);
 					Advance(match);
 					break;
 				case NetworkMessage.MessageType.StartBattle:
@@ -176,7 +234,8 @@ namespace Dalvodor.Siege.Server
 					break;
 				case NetworkMessage.MessageType.RequestConfirmCommand:
 					Command(match, seat.Index, turn, message.command);
-					if (other.Gone) {
+					// A command the dropped side sent before it went stays its own.
+					if (other.Gone && match.Turns[turn][other.Index] == null) {
 						Command(match, other.Index, turn, new ComboCommand());
 						Send(seat, EmptyCommand(other.Index, turn));
 					} else {
@@ -222,7 +281,6 @@ namespace Dalvodor.Siege.Server
 			commands[index] = command;
 			match.LastTurn = Math.Max(match.LastTurn, turn);
 			if (commands.Any(c => c == null)) return;
-			match.Turns.Remove(turn);
 			var actions = commands.SelectMany(c => c.gameActions).ToList();
 			if (actions.Count > 0) match.Log.lockstepFrameActions.Add(new BattleLog.LockstepFrameActions() { lockstepFrameNumber = turn, frameActions = actions });
 		}
@@ -261,6 +319,15 @@ namespace Dalvodor.Siege.Server
 			seat.Gone = true;
 			var other = match.Seats[1 - seat.Index];
 			match.Log.playerConnectionEvents.Add(new BattleLog.PlayerConnectionEvent() { lockstepFrameNumber = match.LastTurn, playerIndex = seat.Index, disconnect = true });
+			if (match.Seats.All(s => s.Gone && s.End == null)) {
+				// Both sides left before either reported the end: the battle ends at the game server
+				// as lost to the connection, so neither is handed it again.
+				match.Stage = 4;
+				match.Log.lastSimulationFrame = match.LastTurn;
+				server.EndBattle(match.Token, WinningPlayer.Draw, match.Log, null, BattleCompletedReason.LostConnection);
+				matches.Remove(match.Token);
+				return;
+			}
 			Send(other, new NetworkMessage() { messageType = NetworkMessage.MessageType.PlayerDisconnected, playerIndex = seat.Index });
 			foreach (int turn in match.Turns.Where(pair => pair.Value[seat.Index] == null).Select(pair => pair.Key).ToList()) {
 				Command(match, seat.Index, turn, new ComboCommand());

@@ -145,7 +145,7 @@ namespace Dalvodor.Siege.Server
 		/// side, the battle shows in their battle headers, and getbattlelog serves the log when one is
 		/// given.
 		/// </summary>
-		public void EndBattle(string battleToken, WinningPlayer winner, BattleLog log = null, int[] destructionPoints = null)
+		public void EndBattle(string battleToken, WinningPlayer winner, BattleLog log = null, int[] destructionPoints = null, BattleCompletedReason completionReason = BattleCompletedReason.GameComplete)
 		{
 			lock (sessions) {
 				var battle = battles[battleToken];
@@ -156,7 +156,7 @@ namespace Dalvodor.Siege.Server
 					matchBracket = battle.Bracket,
 					matchGUID = battle.Token,
 					players = battle.Players.Select(p => p.GetPlayerProfile(MetaRuleset)).ToArray(),
-					completionReason = BattleCompletedReason.GameComplete,
+					completionReason = completionReason,
 					winningPlayer = winner,
 					playerDestructionPoints = destructionPoints ?? new int[battle.Players.Count],
 					playerUsedRune = new bool[battle.Players.Count],
@@ -518,6 +518,8 @@ namespace Dalvodor.Siege.Server
 			return new LoginPayload() {
 				Player = player,
 				sessionToken = token,
+				// The battle the player is in that has not ended, which the game takes up again.
+				activeBattleToken = battles.Values.Where(b => b.Header == null && b.Players.Count == 2 && b.Players.Contains(player)).Select(b => b.Token).FirstOrDefault(),
 				LoginResult = banned ? "Banned" : "LoggedIn",
 				banDays = banned ? player.banDays : 0,
 				processedActions = new List<ProcessedAction>()

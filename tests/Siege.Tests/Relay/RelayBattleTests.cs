@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
 using Siege.Tests.Battle;
@@ -73,14 +74,72 @@ namespace Siege.Tests.Relay
 		}
 
 		[Fact]
-		public void AnOpponentWhoDropsShowsTheDisconnectNotice()
+		public void AnOpponentWhoGoesSilentOrDropsShowsTheDisconnectNotice()
 		{
 			using (var run = new GameRun())
 			{
 				var notice = new GameObject("Battle notices").AddComponent<PlayerConnectNotificationUI>();
 				Paired(run, out var opponent);
+				// Still connected but sending nothing: the battle hears nothing for the silence limit.
+				Until(() => notice.notificationText.text == "Your opponent has disconnected.", null, 400);
+				notice.ClearText();
 				opponent.Client.Close();
 				Until(() => notice.notificationText.text == "Your opponent has disconnected.");
+			}
+		}
+
+		[Fact]
+		public void ABattleBothSidesLeftEndsAtTheServerAndBothJoinANewOne()
+		{
+			using (var run = new GameRun())
+			{
+				var left = Paired(run, out var opponent);
+				string token = left.battleToken;
+				left.LeaveBattle();
+				opponent.Client.Close();
+				Until(() => GameCoordinator.instance == null && run.Server.BattlePlayers(token, out _) == null);
+				List<BattleHeader> headers = null;
+				WebServiceAPI.instance.GetPlayerBattleHeaders(run.Pmc.player.PublicProfileID, list => headers = list);
+				Until(() => headers != null);
+				Assert.Equal(BattleCompletedReason.LostConnection, headers.Single().completionReason);
+				Assert.NotEqual(token, Paired(run, out opponent).battleToken);
+			}
+		}
+
+		/// <summary>
+		/// The game stalls until the relay drops it; the restart its lost connection offers logs in
+		/// again, and the login's running battle takes it back into the battle at the opponent's turn.
+		/// </summary>
+		[Fact]
+		public void APlayerWhoseConnectionDropsComesBackIntoTheBattleAndBothSidesEndAlike()
+		{
+			using (var run = new GameRun())
+			{
+				run.Relay.SilenceSeconds = 3;
+				var coordinator = Paired(run, out var opponent);
+				var ui = run.Pmc.gameplayUI;
+				BattleScene.Play(ui, CardId.Swordsman);
+				opponent.Play(CardId.Archer);
+				Until(() => coordinator.gameSimulationContext.simulationManager.LockStepTurnID > 40, opponent);
+				int turn = coordinator.gameSimulationContext.simulationManager.LockStepTurnID + 20;
+				var stall = System.Diagnostics.Stopwatch.StartNew();
+				while (opponent.Context.simulationManager.LockStepTurnID < turn && stall.Elapsed.TotalSeconds < 20) {
+					opponent.Pump();
+				}
+				var sdk = DravaRio.DravaRioSDK.Instance;
+				Until(() => sdk.AlertMessage == "The server can't be reached right now. Please try again later.", opponent);
+				sdk.AlertButtonPressed();
+				Until(() => coordinator.gameSimulationContext.gameRunning && coordinator.gameSimulationContext.simulationManager.LockStepTurnID > turn, opponent);
+
+				var context = coordinator.gameSimulationContext;
+				for (int round = 0; !context.gameComplete && round < 1000; round++) {
+					BattleScene.Play(ui, CardId.Swordsman);
+					Until(() => context.gameComplete || context.simulationManager.LockStepTurnID > turn + 10 * round, opponent);
+				}
+				Until(() => opponent.Context.gameComplete && coordinator.battleRewards != null, opponent);
+				Assert.Equal(context.winner, opponent.Context.winner);
+				Assert.Equal(context.simulationManager.LockStepTurnID, opponent.Context.simulationManager.LockStepTurnID);
+				Assert.Equal(context.simulationManager.SimulationHash, opponent.Context.simulationManager.SimulationHash);
 			}
 		}
 

@@ -16,6 +16,12 @@ namespace Dalvodor.Siege.Game
 	/// </summary>
 	public class BattleRelayClient : INetworkMessenger
 	{
+		/// <summary>
+		/// Seconds without a message after which the other end counts as gone; the relay sends
+		/// KeepAlive well within it while it waits.
+		/// </summary>
+		public const float SilenceSeconds = 10f;
+
 		readonly IRelayConnectionEventHandler handler;
 		readonly BattleRelayBinarySerializer serializer = new BattleRelayBinarySerializer();
 		readonly ConcurrentQueue<NetworkMessage> received = new ConcurrentQueue<NetworkMessage>();
@@ -78,6 +84,10 @@ namespace Dalvodor.Siege.Game
 		void Dispatch(NetworkMessage message)
 		{
 			switch (message.messageType) {
+				case NetworkMessage.MessageType.KeepAlive:
+					// The relay hears this side is still there.
+					Send(message);
+					break;
 				case NetworkMessage.MessageType.StartGame:
 					localPlayerIndex = message.playerIndex;
 					handler.SetPlayerIds(new string[] { message.player0Identification, message.player1Identification });

@@ -37,7 +37,7 @@ namespace Dalvodor.Siege.Game
 
 		// Battle time not simulated yet (ms), and the next turn the local command goes out for.
 		protected float pendingMilliseconds;
-		int nextCommandTurn;
+		protected int nextCommandTurn;
 
 		protected virtual void Awake()
 		{
@@ -170,6 +170,9 @@ namespace Dalvodor.Siege.Game
 		int increaseRangeInterval;
 		int increaseCount;
 		float waitStartTime;
+		// When the relay last sent something, and whether the opponent counts as gone since.
+		float messageReceivedTime;
+		bool opponentSilent;
 
 		void Start()
 		{
@@ -177,10 +180,18 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Joins a battle at the game server; the relay takes over once its token comes.
+		/// Joins a battle at the game server (the running one, when the login takes it up again);
+		/// the relay takes over once its token comes.
 		/// </summary>
 		public override void StartBattle()
 		{
+			StartCoroutine(JoinBattle());
+		}
+
+		// The login that takes a running battle up again calls StartBattle before its player is in.
+		IEnumerator JoinBattle()
+		{
+			yield return new WaitUntil(() => GameMaster.instance.pmc.player != null);
 			WebServiceAPI.instance.JoinBattle(GotRelayServerToken);
 		}
 
@@ -207,6 +218,11 @@ namespace Dalvodor.Siege.Game
 				// While no opponent has come, the search widens each interval the server gave (seconds).
 				if (!opponentFound && increaseRangeInterval > 0 && Time.realtimeSinceStartup >= waitStartTime + increaseRangeInterval * (increaseCount + 1)) {
 					WebServiceAPI.instance.IncreaseMatchMaking(this, battleToken, ++increaseCount);
+				}
+				// Nothing came for the silence limit, though the relay keeps a waiting line alive.
+				if (!opponentSilent && gameSimulationContext != null && gameSimulationContext.gameRunning && Time.realtimeSinceStartup - messageReceivedTime > BattleRelayClient.SilenceSeconds) {
+					opponentSilent = true;
+					NotifyOpponentLeftGame();
 				}
 			}
 			base.Update();
@@ -300,24 +316,36 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Back to the menu before the battle; during it, the battle ends for a lost connection.
+		/// Back to the menu before the battle; during it, a restart is offered, whose login takes the
+		/// battle up again.
 		/// </summary>
 		public void RelayConnectionFailed()
 		{
 			log.LogWarning("Battle relay connection lost");
 			if (gameSimulationContext == null) {
 				LeaveBattle();
-			} else {
-				gameSimulationContext.EndGameSimulation(BattleCompletedReason.LostConnection);
+			} else if (!gameSimulationContext.gameComplete) {
+				DravaRio.DravaRioSDK.Instance.ShowNativeAlert(I2.Loc.ScriptLocalization.Get("ServerStatus"), I2.Loc.ScriptLocalization.Get("DefaultServerUnavailable"), I2.Loc.ScriptLocalization.Get("ServerStatusButton"), GameMaster.instance.TryARestart);
 			}
 		}
 
 		/// <summary>
 		/// Sets the battle up from the seed with both players' battle profiles, then loads the
-		/// kingdoms; the relay hears that this side is ready once they are loaded.
+		/// kingdoms; the relay hears that this side is ready once they are loaded. Taken back into
+		/// the battle, this side plays it again from its start (CatchUpToLockstepTurn) in the loaded
+		/// kingdoms, without the units of the run it left.
 		/// </summary>
 		public void InitializeGame(INetworkMessenger networkMessenger, uint gameSeed, int boostedCard)
 		{
+			bool takenBack = kingdomAssetTrackers[1] != null;
+			if (takenBack) {
+				gameSimulationContext.lockstepSimulation.Process(simulant => {
+					var unit = simulant as Unit;
+					if (unit != null && unit.unitVisualizer != null) {
+						unit.unitVisualizer.HandleUnspawn();
+					}
+				});
+			}
 			this.networkMessenger = networkMessenger;
 			// As the replay does: the material indices are swapped for player 0's view.
 			teamMaterialIndex = localPlayerIndex == 0 ? new int[] { 1, 0 } : new int[] { 0, 1 };
@@ -328,10 +356,10 @@ namespace Dalvodor.Siege.Game
 			gameSimulationContext.spellVisualizerFactory = spellVisualizerFactory.GetComponent<ISpellVisualizerFactory>();
 			gameSimulationContext.ruleset = GameMaster.instance.BattleRuleset;
 			gameSimulationContext.boostedCard = boostedCard;
-			StartCoroutine(InitializeWithProfiles(gameSeed));
+			StartCoroutine(InitializeWithProfiles(gameSeed, takenBack));
 		}
 
-		IEnumerator InitializeWithProfiles(uint gameSeed)
+		IEnumerator InitializeWithProfiles(uint gameSeed, bool takenBack)
 		{
 			yield return StartCoroutine(WebServiceAPI.instance.StartFetchBattlePlayerProfiles());
 			var context = gameSimulationContext;
@@ -343,7 +371,11 @@ namespace Dalvodor.Siege.Game
 			cameraControl.RegisterGameplayUI(pmc.gameplayUI);
 			pmc.mainMenu.victoryRewardUI.Initialize(pmc.player);
 			pmc.gameplayUI.victoryRewardUI = pmc.mainMenu.victoryRewardUI;
-			LoadKingdoms();
+			if (takenBack) {
+				KingdomsLoaded();
+			} else {
+				LoadKingdoms();
+			}
 		}
 
 		public void StartOpeningGates()
@@ -373,12 +405,14 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// The relay is at a later turn: the frames up to it run now instead of in real time.
+		/// The relay is at a later turn: the frames up to it run now instead of in real time, on the
+		/// commands the relay sent, and this side's own commands go out from that turn on.
 		/// </summary>
 		public void CatchUpToLockstepTurn(int lockStepTurnID)
 		{
 			if (gameSimulationContext != null) {
 				pendingMilliseconds = Mathf.Max(pendingMilliseconds, (lockStepTurnID - gameSimulationContext.simulationManager.LockStepTurnID) * LockstepSimulation.FrameMilliseconds);
+				nextCommandTurn = lockStepTurnID;
 			}
 		}
 
@@ -388,11 +422,13 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// The relay itself tells this side when the opponent drops (NotifyOpponentLeftGame), so no
-		/// watch is kept on the times messages come.
+		/// Update watches this time: a battle that hears nothing for the silence limit shows the
+		/// opponent as gone.
 		/// </summary>
 		public void MarkMessageReceivedTime()
 		{
+			messageReceivedTime = Time.realtimeSinceStartup;
+			opponentSilent = false;
 		}
 
 		public void NotifyOpponentLeftGame()
@@ -403,10 +439,14 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// The opponent is found: matchmaking is over and the battle can no longer be cancelled.
+		/// The opponent is found: matchmaking is over and the battle can no longer be cancelled. Found
+		/// again, the opponent is back in the battle.
 		/// </summary>
 		public void NotifyOpponentJoinedGame()
 		{
+			if (opponentFound && PlayerConnectNotificationUI.instance != null) {
+				PlayerConnectNotificationUI.instance.OnOpponentReconnect();
+			}
 			opponentFound = true;
 		}
 
