@@ -127,9 +127,14 @@ namespace Siege.Tests.Relay
 					opponent.Pump();
 				}
 				var sdk = DravaRio.DravaRioSDK.Instance;
-				Until(() => sdk.AlertMessage == "The server can't be reached right now. Please try again later.", opponent);
+				sdk.AlertMessage = null;
+				Until(() => sdk.AlertMessage == "The server can't be reached right now. Please try again later.");
 				sdk.AlertButtonPressed();
-				Until(() => coordinator.gameSimulationContext.gameRunning && coordinator.gameSimulationContext.simulationManager.LockStepTurnID > turn, opponent);
+				// The opponent only answers the relay meanwhile, so it waits at its turn.
+				Until(() => {
+					opponent.Client.Update();
+					return coordinator.gameSimulationContext.gameRunning && coordinator.gameSimulationContext.simulationManager.LockStepTurnID >= turn;
+				});
 
 				var context = coordinator.gameSimulationContext;
 				for (int round = 0; !context.gameComplete && round < 1000; round++) {
