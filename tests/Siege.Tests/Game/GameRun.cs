@@ -25,7 +25,11 @@ namespace Siege.Tests.Game
 		public GameRun(bool serverUp = true)
 		{
 			EngineLoop.Reset();
-			QueuedWebAPIRequest.ClearQueue();
+			// A new process starts with no queued requests; the last test's are dropped.
+			foreach (var name in new[] { "queue", "kept" })
+			{
+				((System.Collections.Generic.Queue<QueuedWebAPIRequest>)typeof(QueuedWebAPIRequest).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+			}
 			Server = new GameServer(Path.Combine(AppContext.BaseDirectory, "data"));
 			int port = FreePort();
 			if (serverUp)

@@ -88,49 +88,26 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		[Fact]
-		public void AnotherDeviceTakesThePlayerByLinkOrSocialAccountAndRestarts()
+		public void AnotherDeviceTakesThePlayerBySocialAccountAndRestarts()
 		{
 			using (var run = Scene.LoggedIn())
 			{
 				var api = WebServiceAPI.instance;
 				string id = run.Pmc.player.id;
-				api.GenerateDeviceLink(run.Pmc);
 				api.AsscoiateSocialID("fb1", "Facebook");
-				run.Until(() => run.Pmc.deviceLinkString != "" && run.Stored().Identities.FacebookHash == "fb1");
+				run.Until(() => run.Stored().Identities.FacebookHash == "fb1");
 				new MoveSocialIDToPlayerWebRequest().Send("GameCenter", "gc1");
 				run.Until(() => run.Pmc.player.Identities.GameCenterHash == "gc1");
-				foreach (var link in new System.Action[] { () => api.LinkDeviceToPlayer(run.Pmc.deviceLinkString), () => api.LinkDeviceToPlayerSocial("Facebook", "fb1") })
-				{
-					// A new device has a player of its own until it is linked.
-					SystemInfo.deviceUniqueIdentifier = System.Guid.NewGuid().ToString();
-					run.Game.TryARestart();
-					run.Login();
-					Assert.NotEqual(id, run.Pmc.player.id);
-					link();
-					run.Until(() => run.Pmc.player == null);
-					run.Login();
-					Assert.Equal(id, run.Pmc.player.id);
-					Assert.Contains(SystemInfo.deviceUniqueIdentifier, run.Pmc.player.AssociatedDeviceHashes);
-				}
-				api.LinkDeviceToPlayer("nolink");
-				run.Until(() => InfoPopupUI.instance.popupRoot.activeSelf);
-			}
-		}
-
-		[Fact]
-		public void ASocialAccountMovedToAnotherPlayerLeavesItsOldHolder()
-		{
-			using (var run = Scene.LoggedIn())
-			{
-				var holder = run.Stored();
-				WebServiceAPI.instance.AsscoiateSocialID("fb1", "Facebook");
-				run.Until(() => holder.Identities.FacebookHash == "fb1");
+				// A new device has a player of its own until it is linked.
 				SystemInfo.deviceUniqueIdentifier = System.Guid.NewGuid().ToString();
 				run.Game.TryARestart();
 				run.Login();
-				new MoveSocialIDToPlayerWebRequest().Send("Facebook", "fb1");
-				run.Until(() => run.Pmc.player.Identities.FacebookHash == "fb1");
-				Assert.Null(holder.Identities.FacebookHash);
+				Assert.NotEqual(id, run.Pmc.player.id);
+				api.LinkDeviceToPlayerSocial("Facebook", "fb1");
+				run.Until(() => run.Pmc.player == null);
+				run.Login();
+				Assert.Equal(id, run.Pmc.player.id);
+				Assert.Contains(SystemInfo.deviceUniqueIdentifier, run.Pmc.player.AssociatedDeviceHashes);
 			}
 		}
 

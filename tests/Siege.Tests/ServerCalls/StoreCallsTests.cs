@@ -45,22 +45,16 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		[Fact]
-		public void GoldBoughtWithGemsCountsUpInTheHeaderAndTooFewGemsBuyNothing()
+		public void TooFewGemsBuyNoGold()
 		{
 			using (var run = Scene.LoggedIn())
 			{
-				var header = HeaderStatAnimationUI.instance;
-				int gold = run.Pmc.player.PlayerProgress.Gold, gems = run.Pmc.player.PlayerProgress.Gems;
-				WebServiceAPI.instance.PurchaseGold(run.Pmc, GoldStoreItemId.GoldStoreItem1);
-				run.Until(() => header.goldText.text == (gold + 100).ToString());
-				Assert.Equal(gold + 100, run.Pmc.player.PlayerProgress.Gold);
-				Assert.Equal((gems - 10).ToString(), run.Pmc.mainMenu.gemText.text);
-
+				int gold = run.Pmc.player.PlayerProgress.Gold;
 				run.Stored().PlayerProgress.Gems = 0;
 				var before = run.Pmc.player;
 				WebServiceAPI.instance.PurchaseGold(run.Pmc, GoldStoreItemId.GoldStoreItem3);
 				run.UntilRefreshed(before);
-				Assert.Equal(gold + 100, run.Pmc.player.PlayerProgress.Gold);
+				Assert.Equal(gold, run.Pmc.player.PlayerProgress.Gold);
 				Assert.Equal("0", run.Pmc.mainMenu.gemText.text);
 			}
 		}

@@ -96,6 +96,7 @@ namespace Siege.Tests.Social
 					var stored = run.Server.Players[run.Pmc.sessionToken];
 					Assert.True(run.RunUntil(() => stored.Identities.FacebookHash == "fb-1"));
 					Assert.NotEqual(firstPlayer, run.Pmc.player.PublicProfileID);
+					Assert.Null(run.Server.Players.Values.Single(p => p.PublicProfileID == firstPlayer).Identities.FacebookHash);
 				}
 				finally
 				{

@@ -26,9 +26,10 @@ namespace Siege.Tests.Store
 				Assert.True(Tiles()[1].chestDisplay.activeSelf);
 				Assert.Equal("Silver Chest", shop.chestUIItems[0].nameText.text);
 
-				// 100 gold for 10 gems, then a silver chest for 30.
+				// 100 gold for 10 gems, counted up in the header, then a silver chest for 30.
 				shop.OnGoldItemPress(0);
-				Assert.True(run.RunUntil(() => run.Pmc.player.PlayerProgress.Gold == 200));
+				Assert.True(run.RunUntil(() => HeaderStatAnimationUI.instance.goldText.text == "200"));
+				Assert.Equal(200, run.Pmc.player.PlayerProgress.Gold);
 				shop.OnChestItemPress(0);
 				// The first chest's achievement adds 50 gold on the server: it is in before the gold is set below.
 				Assert.True(run.RunUntil(() => run.Pmc.mainMenu.chestPopupUI.popupRoot.activeSelf && run.Pmc.player.PlayerProgress.Gems == 10 && run.Pmc.mainMenu.floatingText.text == "Achievement complete: First Chest"));

@@ -58,6 +58,7 @@ namespace Dalvodor.Siege.Game
 					}
 				}
 				catch (Exception) {
+					// A relay that can't be reached or a line that breaks: Update reports the end.
 				}
 				connectionEnded = true;
 			}) { IsBackground = true, Name = "BattleRelayClient" }.Start();

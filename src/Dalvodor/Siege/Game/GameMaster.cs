@@ -65,10 +65,6 @@ namespace Dalvodor.Siege.Game
 			instance = this;
 			PlayerPrefs.SetInt("AppRunNumber", GetAppRunNumber() + 1);
 			webServiceAPI = GetComponent<WebServiceAPI>();
-			if (webServiceAPI == null)
-			{
-				webServiceAPI = gameObject.AddComponent<WebServiceAPI>();
-			}
 			iapManager = new IAPManager();
 		}
 
@@ -140,19 +136,11 @@ namespace Dalvodor.Siege.Game
 
 		/// <summary>
 		/// The status file says whether the server is up: {"status": "up"} or another word with a
-		/// "message" for the player. A missing file (any body that is not JSON) counts as up.
+		/// "message" for the player.
 		/// </summary>
 		public void HandleServerStatusJson(string json)
 		{
-			JObject status;
-			try
-			{
-				status = JObject.Parse(json);
-			}
-			catch (Exception)
-			{
-				return;
-			}
+			JObject status = JObject.Parse(json);
 			var state = (string)status["status"];
 			if (state != null && state != "up")
 			{
@@ -167,15 +155,11 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// The server answers the version check with a VersionCeckStatus, by name or number.
+		/// The server answers the version check with a VersionCeckStatus by name.
 		/// </summary>
 		public void HandleVersionResponse(string response)
 		{
-			VersionCeckStatus status;
-			if (!Enum.TryParse(response.Trim().Trim('"'), true, out status))
-			{
-				status = VersionCeckStatus.ERROR_CLIENT_STRING;
-			}
+			var status = (VersionCeckStatus)Enum.Parse(typeof(VersionCeckStatus), response);
 			versionStatus = status;
 			versionChecked = true;
 			if (status == VersionCeckStatus.MUST_UPDATE || status == VersionCeckStatus.PASSCODE_FAIL)

@@ -271,15 +271,6 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Drops what is still waiting.
-		/// </summary>
-		public static void ClearQueue()
-		{
-			queue.Clear();
-			kept.Clear();
-		}
-
-		/// <summary>
 		/// A restart keeps the queue whose head got no answer, so the login chain's own requests
 		/// go first; the ones behind the head keep their place.
 		/// </summary>
