@@ -13,9 +13,10 @@ namespace Siege.Tests.Relay
 {
 	/// <summary>
 	/// The other side of a relayed battle, in the test's process: a player of its own at the server
-	/// stand-in who joins a battle (through the given routes in turn, a ladder battle by default), and the game's relay client with a headless simulation that
-	/// sends its command each turn as the coordinator does, as fast as the relay lets it. Its units
-	/// have no look (the coordinator's team colours are the game's side's).
+	/// stand-in who joins a battle (through the given routes in turn, a ladder battle by default),
+	/// and the game's relay client with a headless simulation that sends its command each turn as
+	/// the coordinator does, as fast as the relay lets it. Its units have no look (the
+	/// coordinator's team colours are the game's side's).
 	/// </summary>
 	sealed class RelayOpponent : IRelayConnectionEventHandler, IUnitVisualizerFactory
 	{
