@@ -156,7 +156,8 @@ namespace Siege.Tests.Battle
 			battle.Play(0, CardId.Archer, 60);
 			battle.Run(61);
 			var offsets = GameConstants.spawnPointOffsets[3].Take(2).ToArray();
-			Assert.Equal(offsets.Select(offset => portal + offset).Concat(offsets.Select(offset => GameConstants.redCastlePosition + offset)), spawned);
+			// Out of the portal they stand beside it, in the pattern's row; at the castle, in front of it.
+			Assert.Equal(new[] { new Vector2Fixed(-3000, -10000), new Vector2Fixed(3000, -10000) }.Concat(offsets.Select(offset => GameConstants.redCastlePosition + offset)), spawned);
 		}
 
 		[Fact]

@@ -33,7 +33,8 @@ namespace Siege.Tests.Battle
 				context.playerProfiles[0].ActiveDeck.SpellCards = cards.Select(card => new PublicCard() { CardId = (int)card.CardId }).ToArray();
 				context.cardFactory.GenerateSpellStats(0);
 				var spawned = new List<Unit>();
-				context.unitFactory.OnUnitSpawned += spawned.Add;
+				var landed = new List<long>();
+				context.unitFactory.OnUnitSpawned += unit => { spawned.Add(unit); landed.Add((unit.Position - new Vector2Fixed(0, -20000)).Length); };
 				var own = battle.Spawn(0, UnitId.Swordsman, -1200, -20000);
 				var enemy = battle.Spawn(1, UnitId.Swordsman, 1200, -20000);
 				own.unitLife.TakeDamage(own, 100000);
@@ -45,6 +46,9 @@ namespace Siege.Tests.Battle
 				battle.Run(60);
 				if (rule.SpawnsUnit != 0) {
 					Assert.True(spawned.Any(unit => unit.playerIndex == 0 && unit.unitStatsModifier.unitStats.unitId == rule.SpawnsUnit), rule.CardId + " puts no unit " + rule.SpawnsUnit + " on the field");
+					if (context.cardFactory.GetCardStat(0, (int)rule.CardId) is SpawnMultiUnitsCardStat drop) {
+						Assert.True(landed.Skip(2).All(distance => distance <= drop.spellRadius), rule.CardId + " lands units outside its radius");
+					}
 				} else {
 					Assert.True(before != State(own) + State(enemy) + context.unitFactory.GetNextUnitSpawnPosition(0, 2).Y, rule.CardId + " changes nothing");
 				}
@@ -101,23 +105,29 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
-		public void TheTentacleStraysOffItsWayOnlyByItsChance()
+		public void TheTentacleStraysOffItsWayOnlyByItsChanceAndGetsAwayWhereItTurns()
 		{
-			long Stray(int chance)
+			long radius = 0;
+			List<Vector2Fixed> Walk(int chance)
 			{
 				var battle = new HeadlessBattle();
 				var tentacle = battle.Spawn(0, UnitId.Tentacle, 0, -10000);
 				((TentacleStat)tentacle.unitStatsModifier.unitStats.titanStat).chanceForRandDirection = chance;
 				Stun(battle.Spawn(1, UnitId.Swordsman, 0, 10000));
-				long most = 0;
+				radius = tentacle.RadiusFixed;
+				var path = new List<Vector2Fixed>();
 				for (int frame = 0; frame < 100; frame++) {
 					battle.Run(1);
-					most = System.Math.Max(most, System.Math.Abs(tentacle.Position.X));
+					path.Add(tentacle.Position);
 				}
-				return most;
+				return path;
 			}
-			Assert.Equal(0, Stray(0));
-			Assert.NotEqual(0, Stray(1000));
+			var straight = Walk(0);
+			var stray = Walk(1000);
+			Assert.All(straight, position => Assert.Equal(0, position.X));
+			int turned = Enumerable.Range(0, 99).First(frame => stray[frame + 1] != straight[frame + 1]);
+			// Its turn lasts 500 ms (10 frames); it heads off past its own size.
+			Assert.True((stray[turned + 10] - stray[turned]).Length > radius, "turns in place");
 		}
 
 		[Fact]

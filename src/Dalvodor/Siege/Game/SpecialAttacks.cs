@@ -194,7 +194,7 @@ namespace Dalvodor.Siege.Game
 					int heading = random.genrand_intToN(360);
 					repositioning = true;
 					currentApproachElapsedMilliseconds = 0;
-					unit.unitMovement.ApproachPosition(unit, unit.Position + new Vector2Fixed(Trig.Sin(heading), Trig.Cos(heading)) * 10);
+					unit.unitMovement.ApproachPosition(unit, unit.Position + new Vector2Fixed(Trig.Sin(heading), Trig.Cos(heading)) * (unit.RadiusFixed * 3));
 				}
 			}
 			base.Attack(unit, elapsedMilliseconds);

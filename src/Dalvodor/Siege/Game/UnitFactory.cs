@@ -474,6 +474,8 @@ namespace Dalvodor.Siege.Game {
 			Vector2Fixed spawnPoint = Vector2Fixed.Zero;
 			// Pattern 0 always spawns at a castle, even when a portal exists.
 			if( spawnPattern != 0 && unitSpawnPortals[playerIndex] != null ) {
+				// The offsets count from the castle's centre, forward distance included; out of a portal the pattern starts at the portal.
+				worldOffsetPos.Y -= GameConstants.spawnPointOffsets[spawnPattern][0].Y;
 				if( playerIndex == 0 ) {
 					spawnPoint = unitSpawnPortals[playerIndex].position + worldOffsetPos;
 				} else {
