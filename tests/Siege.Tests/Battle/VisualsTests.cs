@@ -17,12 +17,13 @@ namespace Siege.Tests.Battle
 		readonly HeadlessBattle battle = new HeadlessBattle();
 		readonly UnitVisualizerFactory units;
 		readonly GameObject prefabs = new GameObject("Prefabs");
+		readonly GameCoordinator coordinator;
 
 		public VisualsTests()
 		{
 			prefabs.SetActive(false);
 			units = (UnitVisualizerFactory)battle.Context.unitVisualizerFactory;
-			var coordinator = new GameObject("Coordinator").AddComponent<GameCoordinator>();
+			coordinator = new GameObject("Coordinator").AddComponent<GameCoordinator>();
 			coordinator.teamMaterialIndex = new[] { 1, 0 };
 			coordinator.unitVisualizerFactory = units.gameObject;
 		}
@@ -32,6 +33,55 @@ namespace Siege.Tests.Battle
 			var prefab = new GameObject(name);
 			prefab.transform.SetParent(prefabs.transform);
 			return prefab.AddComponent<T>();
+		}
+
+		/// <summary>
+		/// The Mock* looks as a battle scene holds them: their factory under the coordinator.
+		/// </summary>
+		MockUnitVisualizerFactory MockLooks()
+		{
+			var looks = new GameObject("Mock units").AddComponent<MockUnitVisualizerFactory>();
+			looks.transform.SetParent(coordinator.transform);
+			looks.mockVisualizers = new MockUnitVisualizer[(int)UnitId.MAX];
+			looks.mockVisualizers[(int)UnitId.Swordsman] = Prefab<MockUnitVisualizer>("Swordsman");
+			looks.mockVisualizers[(int)UnitId.Hydra] = Prefab<MockHydraUnitVisualizer>("Hydra");
+			var main = ((MockHydraUnitVisualizer)looks.mockVisualizers[(int)UnitId.Hydra]).freezeConeVisualizer.main;
+			main.playOnAwake = false;
+			foreach (var look in prefabs.GetComponentsInChildren<MockUnitVisualizer>(true)) {
+				look.teamMaterial = look.minimapTeamMaterial = new[] { new Material(), new Material() };
+			}
+			battle.Context.unitVisualizerFactory = looks;
+			return looks;
+		}
+
+		[Fact]
+		public void AHydrasFreezeConeShowsFromItsHeadsWindupUntilItsShot()
+		{
+			MockLooks();
+			var hydra = battle.Spawn(0, UnitId.Hydra, 0, -20000);
+			for (int i = -1; i <= 1; i++) {
+				battle.Spawn(1, UnitId.Swordsman, i * 4000, -14000);
+			}
+			var freezeHead = ((MultipleRangedAttacks)hydra.unitAttack).attackerStatuses[1];
+			var cone = ((MockHydraUnitVisualizer)hydra.unitVisualizer).freezeConeVisualizer;
+			for (int frame = 0; frame < 100 && freezeHead.currentAttackPhase != AttackPhase.StartingAttack; frame++) {
+				battle.Run(1);
+			}
+			Assert.True(cone.isPlaying);
+			battle.Run(10);
+			Assert.Equal(AttackPhase.FinishingAttack, freezeHead.currentAttackPhase);
+			Assert.False(cone.isPlaying);
+		}
+
+		[Fact]
+		public void TheMockLooksGoWithTheBattle()
+		{
+			MockLooks();
+			var look = (MockUnitVisualizer)battle.Spawn(0, UnitId.Swordsman, 0, -20000).unitVisualizer;
+			// Leaving the battle destroys the coordinator's object (GameCoordinator.CloseBattleScene).
+			Object.Destroy(coordinator.gameObject);
+			EngineLoop.Run(1);
+			Assert.True(look == null);
 		}
 
 		[Fact]
@@ -148,11 +198,16 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
-		public void AnInstantSpellsLookGoesWhenItLandsAndABuffsWhenItEndsOnAUnitThatDiedUnderIt()
+		public void AnInstantSpellsLookPlaysOutAndABuffsGoesWhenItEndsOnAUnitThatDiedUnderItOrWasJustHit()
 		{
 			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();
 			spells.spellVisualizers = new GameObject[(int)CardId.HoldTheLine + 1];
-			spells.spellVisualizers[(int)CardId.Fireball] = Prefab<RadiusSpellVisualization>("Fireball").gameObject;
+			var fireball = Prefab<RadiusSpellVisualization>("Fireball");
+			fireball.fieldEffectPrefab = Prefab<ParticleSystem>("Blast").gameObject;
+			var blast = fireball.fieldEffectPrefab.GetComponent<ParticleSystem>().main;
+			blast.loop = false;
+			blast.duration = 1f;
+			spells.spellVisualizers[(int)CardId.Fireball] = fireball.gameObject;
 			var holdTheLine = Prefab<ContagionVisualization>("HoldTheLine");
 			holdTheLine.meshColor = Color.yellow;
 			spells.spellVisualizers[(int)CardId.HoldTheLine] = holdTheLine.gameObject;
@@ -164,13 +219,21 @@ namespace Siege.Tests.Battle
 			battle.Play(1, CardId.Fireball, 1, 0, -20000);
 			battle.Run(2);
 			dying.unitLife.TakeUnresistableDamage(dying, dying.unitLife.currentLife);
-			Assert.Equal(2, spells.transform.childCount);
 			EngineLoop.Run(1);
+			Assert.Equal(2, spells.transform.childCount);
+			Assert.NotNull(GameObject.Find("Blast(Clone)"));
+			EngineLoop.Run(60);
 			Assert.Equal(1, spells.transform.childCount);
+			Assert.Null(GameObject.Find("Blast(Clone)"));
 
-			// A hit in the buff's last moment flashes, then leaves the unit white once the buff ends.
+			// A hit in the step the buff ends flashes, then leaves the unit white.
+			battle.Run(118);
+			Assert.Equal(Color.yellow, body.color);
 			hit.unitLife.TakeDamage(hit, 1);
-			battle.Run(130);
+			battle.Run(1);
+			Assert.Equal(Color.white, body.color);
+			EngineLoop.Run(1);
+			Assert.Equal(Color.black, body.color);
 			EngineLoop.Run(10);
 			Assert.Equal(Color.white, body.color);
 			Assert.Equal(0, spells.transform.childCount);

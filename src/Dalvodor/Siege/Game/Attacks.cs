@@ -305,6 +305,8 @@ namespace Dalvodor.Siege.Game
 						if (status.currentAttackElapsedMilliseconds >= (long)attackStat.durationUntilDamage) {
 							if (status.currentAttackTarget != null && status.currentAttackTarget.Alive) {
 								unit.gameSimulationContext.projectileFactory.SpawnProjectile(i, unit, status.currentAttackTarget, (long)unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
+								var visualizer = unit.unitVisualizer as IUnitAttackVisualizer;
+								if (visualizer != null) visualizer.AttackHitTarget(i, status.currentAttackTarget.unitVisualizer);
 							}
 							status.currentAttackPhase = AttackPhase.FinishingAttack;
 						}

@@ -7,7 +7,8 @@ namespace Dalvodor.Siege.Game
 	/// <summary>
 	/// A spell's circle on the field: a copy of fieldEffectPrefab at the spell's origin, scaled to
 	/// its radius (fieldEffectBaseRadius is the prefab's own radius). It stays while the field or
-	/// any unit the spell touches still shows it.
+	/// any unit the spell touches still shows it; a field whose particles play once (an instant
+	/// spell's) plays them out first.
 	/// </summary>
 	public class RadiusSpellVisualization : MonoBehaviour, ISpellVisualizer
 	{
@@ -17,10 +18,13 @@ namespace Dalvodor.Siege.Game
 
 		public GameObject fieldEffect { get; protected set; }
 		private readonly List<Unit> affectedUnits = new List<Unit>();
+		private float fieldShownTime;
+		private float fieldPlayedOutTime;
 
 		public virtual void InitializeFieldEffect(CardStat cardStats, Vector2Fixed origin)
 		{
 			fieldEffect = Instantiate(fieldEffectPrefab, origin.ToVector3(), Quaternion.identity);
+			fieldShownTime = Time.time;
 			var radiusStats = cardStats as RadiusSpellCardStat;
 			if (radiusStats != null) {
 				fieldEffect.transform.localScale = Vector3.one * (radiusStats.effectArea.shapeRadius / 1000f / fieldEffectBaseRadius);
@@ -35,7 +39,11 @@ namespace Dalvodor.Siege.Game
 		public virtual void RemoveFieldEffectNow()
 		{
 			if (fieldEffect != null) {
-				Destroy(fieldEffect);
+				var particles = fieldEffect.GetComponent<ParticleSystem>();
+				if (particles != null && !particles.main.loop) {
+					fieldPlayedOutTime = fieldShownTime + particles.main.duration;
+				}
+				Destroy(fieldEffect, Mathf.Max(0f, fieldPlayedOutTime - Time.time));
 			}
 			fieldEffect = null;
 			DestroyIfNoEffectsRemain();
@@ -50,7 +58,7 @@ namespace Dalvodor.Siege.Game
 		private void DestroyIfNoEffectsRemain()
 		{
 			if (fieldEffect == null && affectedUnits.Count == 0) {
-				Destroy(gameObject);
+				Destroy(gameObject, Mathf.Max(0f, fieldPlayedOutTime - Time.time));
 			}
 		}
 

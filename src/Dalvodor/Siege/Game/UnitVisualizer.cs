@@ -81,8 +81,12 @@ namespace Dalvodor.Siege.Game
 		{
 			if (unit != null && unit.Alive) {
 				PlaceAtUnit();
-				// A spell's tint set or taken off during the flash stays.
-				if (damageFlashRemaining > 0f && (damageFlashRemaining -= Time.deltaTime) <= 0f && teamRenderer.material.GetColor(colorHash) == damageColor) {
+				// A spell's tint set or taken off during the flash is what the flash goes back to.
+				if (damageFlashRemaining > 0f && teamRenderer.material.GetColor(colorHash) != damageColor) {
+					colorBeforeFlash = teamRenderer.material.GetColor(colorHash);
+					teamRenderer.material.SetColor(colorHash, damageColor);
+				}
+				if (damageFlashRemaining > 0f && (damageFlashRemaining -= Time.deltaTime) <= 0f) {
 					teamRenderer.material.SetColor(colorHash, colorBeforeFlash);
 				}
 			}
