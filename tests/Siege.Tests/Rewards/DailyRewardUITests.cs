@@ -86,8 +86,13 @@ namespace Siege.Tests.Rewards
 				Assert.False(ui.topClan.gameObject.activeSelf);
 				Assert.NotEqual("", ui.countdownLabel.text);
 
+				// Tapped twice, the second collect finds the message gone: it pays nothing, and a
+				// request queued behind it still goes.
 				ui.OnCollectPress();
+				ui.OnCollectPress();
+				new CheckNewOffersRequest().Send();
 				Assert.True(ui.closeButton.activeSelf);
+				Assert.True(run.RunUntil(() => run.Pmc.player.OfferState.GetCurrentOffer() != null));
 				Assert.True(run.RunUntil(() => ui.shopButton.activeSelf));
 				Assert.False(ui.collectButton.activeSelf);
 				Assert.Equal("Daily Deal Available", ui.leftHeaderText.text);
