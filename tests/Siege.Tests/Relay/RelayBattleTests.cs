@@ -189,6 +189,36 @@ namespace Siege.Tests.Relay
 		}
 
 		/// <summary>
+		/// Both sides gone, the server closes the battle while the dropped player is away: the
+		/// restart's login names no battle, and the player is back at the menu.
+		/// </summary>
+		[Fact]
+		public void APlayerWhoseConnectionDropsWhileTheBattleEndsIsBackAtTheMenuAfterTheRestart()
+		{
+			using (var run = new GameRun())
+			{
+				run.Relay.SilenceSeconds = 3;
+				var coordinator = Paired(run, out var opponent);
+				string token = coordinator.battleToken;
+				// The game stalls until the relay drops it and plays its turns empty; then the opponent
+				// leaves too, and the server closes the battle.
+				int turn = coordinator.gameSimulationContext.simulationManager.LockStepTurnID + 20;
+				var stall = System.Diagnostics.Stopwatch.StartNew();
+				while (opponent.Context.simulationManager.LockStepTurnID < turn && stall.Elapsed.TotalSeconds < 20) {
+					opponent.Pump();
+				}
+				opponent.Client.Close();
+				var sdk = DravaRio.DravaRioSDK.Instance;
+				sdk.AlertMessage = null;
+				Until(() => sdk.AlertMessage == "The server can't be reached right now. Please try again later." && run.Server.BattlePlayers(token, out _) == null);
+				sdk.AlertButtonPressed();
+				Until(() => GameCoordinator.instance == null);
+				Assert.True(run.Pmc.mainMenu.gameObject.activeSelf);
+				Assert.False(run.Pmc.gameplayUI.gameObject.activeSelf);
+			}
+		}
+
+		/// <summary>
 		/// Without an opponent, the battle is given back to the server's matchmaking on the way
 		/// back to the menu: the next player to join gets a battle of their own.
 		/// </summary>

@@ -477,6 +477,12 @@ namespace Dalvodor.Siege.Game
 			{
 				GameCoordinator.instance.StartBattle();
 			}
+			// A relay battle the restarted login no longer names ended while the player was away
+			// (its connection dropped): it is left to the menu.
+			else if (GameCoordinator.instance is BattleRelayGameCoordinator && GameCoordinator.instance.gameSimulationContext != null)
+			{
+				GameCoordinator.instance.LeaveBattle();
+			}
 
 			wwwRequests[requestIndex] = null;
 		}
