@@ -2,7 +2,7 @@
 // (System.Net.Sockets) that the example and the tests start in-process beside the game server
 // stand-in, speaking the game's own relay messages (BattleRelayBinarySerializer). It pairs the two
 // players who joined one battle token at the game server, sends each its index, both players' ids,
-// one seed and the card of the day as the boosted card, opens the gates and then the battle once
+// one seed and the boosted card the game server names, opens the gates and then the battle once
 // both sides are ready, passes each turn's commands, confirmations and emotes on, tells a player
 // when the other drops (playing empty commands for the dropped side from then on), takes a dropped
 // player back into the running battle and catches them up, and when the battle ends hands the game

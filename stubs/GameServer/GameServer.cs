@@ -181,15 +181,17 @@ namespace Dalvodor.Siege.Server
 
 		/// <summary>
 		/// The battle relay's part: the public profile ids of the players who joined the open battle
-		/// under battleToken, in join order (their player indices), and the card of the day it
-		/// boosts; null for a token that names no open battle.
+		/// under battleToken, in join order (their player indices), and the card it boosts: the card
+		/// of the day, none in a challenge whose rule does not allow it; null for a token that names
+		/// no open battle.
 		/// </summary>
 		public string[] BattlePlayers(string battleToken, out int boostedCard)
 		{
 			lock (sessions) {
 				Battle battle;
-				boostedCard = CardOfTheDay(DateTime.UtcNow).CardOfTheDay;
-				return battles.TryGetValue(battleToken, out battle) && battle.Header == null ? battle.Players.Select(p => p.PublicProfileID).ToArray() : null;
+				bool open = battles.TryGetValue(battleToken, out battle) && battle.Header == null;
+				boostedCard = open && battle.Bracket == Challenge && !Challenges.FindChallenge(battle.Players[0].ChallengeState.id).allowCardOfTheDay ? 0 : CardOfTheDay(DateTime.UtcNow).CardOfTheDay;
+				return open ? battle.Players.Select(p => p.PublicProfileID).ToArray() : null;
 			}
 		}
 
@@ -1137,14 +1139,15 @@ namespace Dalvodor.Siege.Server
 		}
 
 		// A challenge battle needs an unfinished challenge; a ready rune is taken along into the
-		// player's battle profile, and its cooldown starts when the battle reports it used.
+		// player's battle profile when the challenge's rule allows runes, and its cooldown starts
+		// when the battle reports it used.
 		object JoinChallengeBattle(Player player, int runeId)
 		{
 			var state = player.ChallengeState;
 			if (state.id == null || state.Complete) return NotFound;
 			var payload = (BattleTokenPayload)JoinBattle(player, Challenge);
 			var runeRule = MetaRuleset.GetRuneRule(runeId);
-			if (runeRule != null && player.IsRuneReady(runeRule, runeId, DateTime.UtcNow)) battles[payload.battleToken].Runes[player] = runeId;
+			if (Challenges.FindChallenge(state.id).allowRune && runeRule != null && player.IsRuneReady(runeRule, runeId, DateTime.UtcNow)) battles[payload.battleToken].Runes[player] = runeId;
 			return payload;
 		}
 

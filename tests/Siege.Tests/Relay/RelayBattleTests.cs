@@ -113,6 +113,27 @@ namespace Siege.Tests.Relay
 			}
 		}
 
+		/// <summary>
+		/// The rune chosen for the battle stays out of it, and no card is boosted.
+		/// </summary>
+		[Fact]
+		public void AChallengeWhoseRuleAllowsNeitherRuneNorCardOfTheDayTakesNoRuneAndBoostsNoCard()
+		{
+			using (var run = RuneScene.LoggedIn(0, (2, 0, 999)))
+			{
+				var rule = run.Server.Challenges.FindChallenge("weekend1");
+				rule.allowRune = rule.allowCardOfTheDay = false;
+				RuneScene.Stored(run).ChallengeState.id = run.Pmc.player.ChallengeState.id = "weekend1";
+				run.Pmc.selectedRuneId = 2;
+				var coordinator = BattleScene.Create<BattleRelayGameCoordinator>((battle, cameras) => battle.cameraControl = cameras[0]);
+				Until(() => coordinator.relayClient != null);
+				var opponent = new RelayOpponent(run, "joinchallenge/weekend1", "joinchallengebattle/0");
+				Until(() => coordinator.gameSimulationContext != null && coordinator.gameSimulationContext.gameRunning, opponent);
+				Assert.Equal(0, coordinator.gameSimulationContext.playerProfiles[0].ActiveDeck.RuneId);
+				Assert.Equal((int)CardId.None, coordinator.gameSimulationContext.boostedCard);
+			}
+		}
+
 		[Fact]
 		public void AnOpponentWhoGoesSilentOrDropsShowsTheDisconnectNotice()
 		{
