@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using Dalvodor.Siege.Game;
+using Dalvodor.Siege.SharedDataDefinitions;
 using Facebook.Unity;
 using Siege.Tests.Game;
 using UnityEngine;
@@ -106,7 +107,7 @@ namespace Siege.Tests.Social
 		}
 
 		[Fact]
-		public void SigningInToFacebookBringsItsFriendsWhoPlayToTheFriendLeaderboard()
+		public void TheTutorialsEndSignsInToFacebookWhoseFriendsWhoPlayFillTheFriendLeaderboard()
 		{
 			using (var run = new GameRun())
 			{
@@ -122,7 +123,9 @@ namespace Siege.Tests.Social
 					}
 					FB.SignInUserId = "fb-1";
 					FB.SignInFriends["fb-2"] = "Bo";
-					SocialManager.instance.FacebookLogin();
+					// The end of the tutorial signs in.
+					WebServiceAPI.instance.SaveTutorialState(Tutorial.None, 0);
+					Assert.True(run.RunUntil(() => run.Server.Players[run.Pmc.sessionToken].Identities.FacebookHash == "fb-1" && SocialManager.instance.friends.Count == 1));
 					WebServiceAPI.instance.QueryFriendLeaderboard(run.Pmc.player);
 					Assert.True(run.RunUntil(() => LeaderboardUI.instance.showingFriends));
 					Assert.Equal(2, LeaderboardUI.instance.entries.Count);

@@ -121,10 +121,11 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// The tutorial is over; nothing here waits on it.
+        /// The tutorial is over: the social sign-in follows.
         /// </summary>
         public void TutorialFinished()
         {
+            FacebookLogin();
         }
     }
 }
