@@ -113,6 +113,27 @@ namespace Siege.Tests.Relay
 			}
 		}
 
+		/// <summary>
+		/// The rune chosen for the battle stays out of it, and no card is boosted.
+		/// </summary>
+		[Fact]
+		public void AChallengeWhoseRuleAllowsNeitherRuneNorCardOfTheDayTakesNoRuneAndBoostsNoCard()
+		{
+			using (var run = RuneScene.LoggedIn(0, (2, 0, 999)))
+			{
+				var rule = run.Server.Challenges.FindChallenge("weekend1");
+				rule.allowRune = rule.allowCardOfTheDay = false;
+				RuneScene.Stored(run).ChallengeState.id = run.Pmc.player.ChallengeState.id = "weekend1";
+				run.Pmc.selectedRuneId = 2;
+				var coordinator = BattleScene.Create<BattleRelayGameCoordinator>((battle, cameras) => battle.cameraControl = cameras[0]);
+				Until(() => coordinator.relayClient != null);
+				var opponent = new RelayOpponent(run, "joinchallenge/weekend1", "joinchallengebattle/0");
+				Until(() => coordinator.gameSimulationContext != null && coordinator.gameSimulationContext.gameRunning, opponent);
+				Assert.Equal(0, coordinator.gameSimulationContext.playerProfiles[0].ActiveDeck.RuneId);
+				Assert.Equal((int)CardId.None, coordinator.gameSimulationContext.boostedCard);
+			}
+		}
+
 		[Fact]
 		public void AnOpponentWhoGoesSilentOrDropsShowsTheDisconnectNotice()
 		{
@@ -185,6 +206,36 @@ namespace Siege.Tests.Relay
 				Assert.Equal(context.winner, opponent.Context.winner);
 				Assert.Equal(context.simulationManager.LockStepTurnID, opponent.Context.simulationManager.LockStepTurnID);
 				Assert.Equal(context.simulationManager.SimulationHash, opponent.Context.simulationManager.SimulationHash);
+			}
+		}
+
+		/// <summary>
+		/// Both sides gone, the server closes the battle while the dropped player is away: the
+		/// restart's login names no battle, and the player is back at the menu.
+		/// </summary>
+		[Fact]
+		public void APlayerWhoseConnectionDropsWhileTheBattleEndsIsBackAtTheMenuAfterTheRestart()
+		{
+			using (var run = new GameRun())
+			{
+				run.Relay.SilenceSeconds = 3;
+				var coordinator = Paired(run, out var opponent);
+				string token = coordinator.battleToken;
+				// The game stalls until the relay drops it and plays its turns empty; then the opponent
+				// leaves too, and the server closes the battle.
+				int turn = coordinator.gameSimulationContext.simulationManager.LockStepTurnID + 20;
+				var stall = System.Diagnostics.Stopwatch.StartNew();
+				while (opponent.Context.simulationManager.LockStepTurnID < turn && stall.Elapsed.TotalSeconds < 20) {
+					opponent.Pump();
+				}
+				opponent.Client.Close();
+				var sdk = DravaRio.DravaRioSDK.Instance;
+				sdk.AlertMessage = null;
+				Until(() => sdk.AlertMessage == "The server can't be reached right now. Please try again later." && run.Server.BattlePlayers(token, out _) == null);
+				sdk.AlertButtonPressed();
+				Until(() => GameCoordinator.instance == null);
+				Assert.True(run.Pmc.mainMenu.gameObject.activeSelf);
+				Assert.False(run.Pmc.gameplayUI.gameObject.activeSelf);
 			}
 		}
 
