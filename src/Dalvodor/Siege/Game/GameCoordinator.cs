@@ -326,7 +326,7 @@ namespace Dalvodor.Siege.Game
 
 		/// <summary>
 		/// Back to the menu before the battle; during it, a restart is offered, whose login takes the
-		/// battle up again.
+		/// battle up again, or leaves it to the menu when the battle ended meanwhile.
 		/// </summary>
 		public void RelayConnectionFailed()
 		{

@@ -31,14 +31,13 @@ namespace Dalvodor.Siege.Game
 				pmc.mainMenu.AddHeaderStats(payload.GoldAwarded, payload.GemsAwarded, 0, payload.DustAwarded, Vector3.zero, new Vector3(1.5f, -1f, 0f), Vector3.zero, new Vector3(1.5f, 1f, 0f), () => {
 					pmc.mainMenu.chestPopupUI.QueueRewards(payload.CardPayloads, payload.ChestPayloads, payload.Player, null);
 				});
-				pmc.RefreshRemotePlayer(payload.Player);
-				pmc.ReportAchievements(payload.AchievementPayloads);
 			}
 			else
 			{
 				Debug.LogWarning("Inbox message not collected: " + payload.ErrorMessage);
-				pmc.RefreshRemotePlayer(payload.Player);
 			}
+			pmc.RefreshRemotePlayer(payload.Player);
+			if (payload.Succeeded) pmc.ReportAchievements(payload.AchievementPayloads);
 			onCollected();
 		}
 	}
