@@ -777,7 +777,7 @@ public class CraftingUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// On failure the animation is killed.
+	/// On failure the animation is killed and the cards it showed are hidden.
 	/// </summary>
 	public void OnWebRequestFailed()
 	{
@@ -788,6 +788,8 @@ public class CraftingUI : MonoBehaviour
 		}
 		craftingInProgress = craftingRequestPending = salvageInProgress = salvageRequestPending = false;
 		craftingProcessEffects.SetActive(false);
+		salvageCard.gameObject.SetActive(false);
+		universalAnimCard.gameObject.SetActive(false);
 		RefreshUI();
 	}
 

@@ -77,6 +77,16 @@ namespace Siege.Tests.Store
 				Assert.Equal(0f, craft.craftSlider.maxValue);
 				craft.DisableUI();
 				Assert.False(craft.disabler.IsDisplayed);
+
+				// A refused salvage hides the card its animation showed.
+				run.Pmc.player.GetCardById(CardId, false).Quantity = 2;
+				Stored(run).GetCardById(CardId, false).Quantity = 0;
+				craft.InitializeCraftingUI(run.Pmc.player.GetCardById(CardId, false));
+				craft.OnSalvageUpPress();
+				craft.OnSalvagePress();
+				Assert.True(craft.salvageCard.gameObject.activeSelf);
+				Assert.True(run.RunUntil(() => craft.totalDust.text == "0" && !craft.craftingProcessEffects.activeSelf, 300));
+				Assert.False(craft.salvageCard.gameObject.activeSelf);
 			}
 		}
 
