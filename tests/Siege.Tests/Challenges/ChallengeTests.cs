@@ -149,7 +149,8 @@ namespace Siege.Tests.Challenges
 				row.OnEventPressed();
 				Assert.Equal(run.Pmc.mainMenu.Shop.cantAffordColor, page.infoPopup.buttonGemsLabel.color);
 				page.infoPopup.OnJoinPress();
-				Assert.True(run.RunUntil(() => NotEnoughGemsPopup.instance.popupRoot.activeSelf));
+				Assert.True(NotEnoughGemsPopup.instance.popupRoot.activeSelf);
+				Assert.True(page.infoPopup.popupHandler.IsDisplayed);
 				Assert.True(string.IsNullOrEmpty(run.Pmc.player.ChallengeState.id));
 
 				// A timed challenge that has ended takes its row off the list, and the server

@@ -249,9 +249,11 @@ namespace Dalvodor.Siege.Game {
         public void OnJoinPress() {
             PlayerModelCoordinator pmc = GameMaster.instance.pmc;
 
-            // The gem shortfall popup shows only when there is no free first entry, gems are below
-            // the fee, and YellowSun is zero. Either of the last two lets the join go ahead.
-            if (!challengeRule.FirstEntryFree && pmc.player.PlayerProgress.Gems < challengeRule.GemEntryFee && pmc.player.StoreContents.YellowSun == 0) {
+            // The gem shortfall popup shows only when the entry is not free (the same rule as the
+            // price shown), gems are below the fee, and YellowSun is zero. Either of the last two
+            // lets the join go ahead.
+            bool isFree = challengeRule.FirstEntryFree && (!pmc.player.ChallengeHistory.ChallengeEntryCount.ContainsKey(challengeRule.Id) || pmc.player.ChallengeHistory.ChallengeEntryCount[challengeRule.Id] == 0);
+            if (!isFree && pmc.player.PlayerProgress.Gems < challengeRule.GemEntryFee && pmc.player.StoreContents.YellowSun == 0) {
                 NotEnoughGemsPopup.instance.ShowPopup(pmc);
             } else {
                 // Go to this challenge
