@@ -65,8 +65,8 @@ namespace Dalvodor.Siege.Game {
                     iconSprite = SpriteManager.instance.challengeIcons[1];
                     break;
             }
-            // Starts with the default (running) palette. DoTimerUpdate switches to palette 1
-            // before the start date and back to 2 once running.
+            // Starts with the default (running) palette and banner. DoTimerUpdate switches to
+            // palette 1 before the start date and back to 2 once running.
             Color lightColor = SpriteManager.instance.challengesLightColors[2];
             Color darkColor = SpriteManager.instance.challengesDarkColors[2];
             Color darkestColor = SpriteManager.instance.challengesDarkestColors[2];
@@ -83,6 +83,7 @@ namespace Dalvodor.Siege.Game {
                 badgeBackLineArtImage.color = darkestColor;
             }
             
+            bannerIcon.sprite = bannerSprites[2];
             challengeIcon.sprite = iconSprite;
             string languageCode = I2.Loc.LocalizationManager.CurrentLanguageCode.ToLower();
             title.text = challenge.GetDisplayName(languageCode);

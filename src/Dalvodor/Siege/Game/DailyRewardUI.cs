@@ -72,6 +72,8 @@ namespace Dalvodor.Siege.Game {
         private Vector2 bgStartSizeDelta;
         private Vector2 leftSingleStartSizeDelta, rightSingleStartSizeDelta;
         private Vector2 leftMultiStartSizeDelta, rightMultiStartSizeDelta;
+        // The columns' start flexible (x) and preferred (y) heights.
+        private Vector2 leftStartLayout, rightStartLayout;
 
         private const float MOTION_TWEEN_DURATION = 0.25f;
         private const float FADE_TWEEN_DURATION = 0.5f;
@@ -101,6 +103,8 @@ namespace Dalvodor.Siege.Game {
             rightSingleStartSizeDelta = nextSingleRewardUI.GetComponent<RectTransform>().sizeDelta;
             leftMultiStartSizeDelta = multiRewardContainer.GetComponent<RectTransform>().sizeDelta;
             rightMultiStartSizeDelta = nextMultiRewardContainer.GetComponent<RectTransform>().sizeDelta;
+            leftStartLayout = new Vector2(leftContainer.GetComponent<LayoutElement>().flexibleHeight, leftContainer.GetComponent<LayoutElement>().preferredHeight);
+            rightStartLayout = new Vector2(rightContainer.GetComponent<LayoutElement>().flexibleHeight, rightContainer.GetComponent<LayoutElement>().preferredHeight);
         }
 
         void OnEnable() {
@@ -112,15 +116,15 @@ namespace Dalvodor.Siege.Game {
         }
 
         IEnumerator TimerRefresh() {
-            var now = GameMaster.instance.ClientTimeUTC();
-            // The target is the next UTC midnight, not 24 hours from now. At 22:30 UTC the
-            // countdown starts at 1h30m.
-            var tomorrow = now.Date.AddDays(1);
             bool isNewDay = false;
             string rewardMessageId = string.Empty;
             while (GameMaster.instance == null || GameMaster.instance.pmc == null || GameMaster.instance.pmc.player == null) {
                 yield return null;
             }
+            var now = GameMaster.instance.ClientTimeUTC();
+            // The target is the next UTC midnight, not 24 hours from now. At 22:30 UTC the
+            // countdown starts at 1h30m.
+            var tomorrow = now.Date.AddDays(1);
             // The id of today's entry is kept so the new-day wait below can tell a fresh entry
             // apart from the one already on screen.
             var currentLoginMessage = GameMaster.instance.pmc.player.Inbox.GetLoginEntryToday(now);
@@ -411,11 +415,13 @@ namespace Dalvodor.Siege.Game {
             var minSizeDeltaY = Mathf.Min(rightSizeDeltaY, leftSizeDeltaY);
             // The column that shrank more stops flexing and drops its preferred height by its own
             // shrink, so the two columns are not stretched to the same height. The right side
-            // keeps back FOOTER_OFFSET.
+            // keeps back FOOTER_OFFSET. Both start from their start heights on every display.
+            leftContainer.GetComponent<LayoutElement>().flexibleHeight = leftStartLayout.x;
+            leftContainer.GetComponent<LayoutElement>().preferredHeight = leftStartLayout.y;
+            rightContainer.GetComponent<LayoutElement>().flexibleHeight = rightStartLayout.x;
+            rightContainer.GetComponent<LayoutElement>().preferredHeight = rightStartLayout.y;
             if (leftSizeDeltaY < rightSizeDeltaY) {
                 rightContainer.GetComponent<LayoutElement>().flexibleHeight = 0f;
-                // This changes preferredHeight in place on every call and is never reset here, so
-                // repeated displays add up.
                 rightContainer.GetComponent<LayoutElement>().preferredHeight -= rightSizeDeltaY - FOOTER_OFFSET;
             }else if(leftSizeDeltaY > rightSizeDeltaY) {
                 leftContainer.GetComponent<LayoutElement>().flexibleHeight = 0f;
@@ -472,6 +478,7 @@ namespace Dalvodor.Siege.Game {
             // The three leaderboard requests run side by side. Each callback sets its own flag,
             // and the callout is shown only once all three have answered, in whatever order they
             // arrive.
+            globalLBReceived = friendLBReceived = clanLBReceived = false;
             new LeaderboadWebRequest().Send(LeaderboardView.Player, LeaderboardFilter.Global, 
                 GameMaster.instance.pmc.player, GlobalLeaderboardReceived);
             new LeaderboadWebRequest().Send(LeaderboardView.Friends, LeaderboardFilter.Global, 
