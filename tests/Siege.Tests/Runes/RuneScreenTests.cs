@@ -72,6 +72,22 @@ namespace Siege.Tests.Runes
 		}
 
 		[Fact]
+		public void StatsOverADenominatorDivideEachLevelByItsOwnWithoutRounding()
+		{
+			var battle = SharedDataDefinitions.Rules.Battle();
+			var card = battle.GetCardRule(69);
+			card.Stats["hits"] = new List<int> { 1000, 1000 };
+			card.Stats["tries"] = new List<int> { 3000, 2000 };
+			card.Stats["heal"] = new List<int> { 7000, 7000 };
+			card.Stats["every"] = new List<int> { 2000, 2000 };
+			var meta = new MetaCardRule() { Stats = new[] { new StatDisplayRule() { Stat = "hits", Format = "percentextra;tries" }, new StatDisplayRule() { Stat = "heal", Format = "persecdivextra;every" } } };
+			var stats = InfoGenerator.GetCardStats(battle, meta, card, 0).stats;
+			Assert.Equal("33%", stats[0].value);
+			Assert.Equal("17", stats[0].upgrade);
+			Assert.Equal("3.5/s", stats[1].value);
+		}
+
+		[Fact]
 		public void ARuneReadyForBattleIsSelectedAndDeselectedAndALockedOrCoolingRuneIsNot()
 		{
 			// Rune 3 is not unlocked; rune 4 (rank two, 45 minutes) was used 5 minutes ago.

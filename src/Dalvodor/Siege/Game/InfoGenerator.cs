@@ -284,12 +284,12 @@ namespace Dalvodor.Siege.Game
 
                 case "percentextra":
                     // Integer percent of the key over the denominator, truncated, so 1 / 3 shows
-                    // 33%. The next-level value divides by the current level's denominator.
+                    // 33%. Each level divides by its own denominator.
                     int pe = (int)statRules[key][level] * 100 / statRules[denominator][level];
                     stat.value = $"{pe:0.##}%";
                     if (statRules[key].Count > (level + 1))
                     {
-                        int peNext = (int)statRules[key][level + 1] * 100 / statRules[denominator][level];
+                        int peNext = (int)statRules[key][level + 1] * 100 / statRules[denominator][level + 1];
                         if (peNext != pe && showUpgrade)
                             stat.upgrade = (peNext - pe).ToString();
                     }
@@ -361,13 +361,13 @@ namespace Dalvodor.Siege.Game
                     break;
                 case "persecdivextra":
 
-                    // Both operands are ints, so this division truncates before the speed scaling:
-                    // 7 / 2 becomes 3. A zero denominator throws.
-                    float psdiv = statRules[key][level] / statRules[denominator][level] / (battleRuleset.MatchRuleset.GameSpeedMultiplier / 1000f);
+                    // The key over the denominator, unrounded, before the speed scaling: 7 / 2 is
+                    // 3.5.
+                    float psdiv = (float)statRules[key][level] / statRules[denominator][level] / (battleRuleset.MatchRuleset.GameSpeedMultiplier / 1000f);
                     stat.value = string.Format(I2.Loc.ScriptLocalization.Get("CountdownSeconds"), $"{psdiv:0.##}/");
                     if (statRules[key].Count > (level + 1))
                     {
-                        float psdivNext = statRules[key][level + 1] / statRules[denominator][level + 1] / (battleRuleset.MatchRuleset.GameSpeedMultiplier / 1000f);
+                        float psdivNext = (float)statRules[key][level + 1] / statRules[denominator][level + 1] / (battleRuleset.MatchRuleset.GameSpeedMultiplier / 1000f);
                         if (psdivNext != psdiv && showUpgrade)
                             stat.upgrade = $"{(psdivNext - psdiv):0.##}";
                     }
