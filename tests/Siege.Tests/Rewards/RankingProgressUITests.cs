@@ -42,6 +42,12 @@ namespace Siege.Tests.Rewards
 			Assert.InRange(int.Parse(row.vpLabel.text), 1, 1199);
 			EngineLoop.Run(60);
 			Assert.Equal("1200", row.vpLabel.text);
+
+			// Filled again, the row counts up its new points at its next centring.
+			row.Init("Ann", 3, 900, "PreviousGlobalRank", false, null);
+			row.OnScrollCentered();
+			EngineLoop.Run(80);
+			Assert.Equal("900", row.vpLabel.text);
 		}
 
 		[Fact]

@@ -13,7 +13,7 @@ namespace Dalvodor.Siege.Game
 {
     /// <summary>
     /// One leaderboard row. Init fills it with the final values but shows VP as 0; the count-up and
-    /// punches run the first time the row is scroll-centered.
+    /// punches run the first time the row is scroll-centered after each Init.
     /// </summary>
     public class RankingProgressUI : MonoBehaviour, IInfiniteScrollChild
     {
@@ -121,7 +121,8 @@ namespace Dalvodor.Siege.Game
             }
 
             // The count-up in OnFirstScrollCenter starts from currentVP, so it must be reset here
-            // to run from 0 to finalVP.
+            // to run from 0 to finalVP, at the row's next centering.
+            firstScrollCenterComplete = false;
             currentVP = 0;
             finalVP = vp;
             vpLabel.text = "0";
