@@ -96,10 +96,10 @@ namespace Dalvodor.Siege.Game {
             // An unlocked team rune counts one level higher, so Cost[displayedLevel - 1] is the
             // total already paid for the levels below.
             int displayedLevel = playerClan.Season.Runes[i].Level + (playerClan.Season.Runes[i].Unlocked ? 1 : 0);
-            // The index is capped at the last Cost entry, so past the end of the table the step
+            // Both indices are capped at the last Cost entry, so past the end of the table the step
             // cost is the last entry minus the previous total, which can be zero or negative.
-            int costOfLevel = info.Cost[Math.Min(displayedLevel, info.Cost.Length - 1)] - (displayedLevel == 0 ? 0 : info.Cost[displayedLevel - 1]); 
-            float rpSpentOnLevel = playerClan.Season.Runes[i].RunePointsSpent - (displayedLevel == 0 ? 0 : info.Cost[displayedLevel - 1]);
+            int costOfLevel = info.Cost[Math.Min(displayedLevel, info.Cost.Length - 1)] - (displayedLevel == 0 ? 0 : info.Cost[Math.Min(displayedLevel, info.Cost.Length) - 1]); 
+            float rpSpentOnLevel = playerClan.Season.Runes[i].RunePointsSpent - (displayedLevel == 0 ? 0 : info.Cost[Math.Min(displayedLevel, info.Cost.Length) - 1]);
             // A zero or negative step cost would divide by zero or flip the sign, so the bar is
             // emptied instead.
             if(costOfLevel <= 0) {
@@ -173,8 +173,8 @@ namespace Dalvodor.Siege.Game {
       for (int i = battleRules.MatchRuleset.RuneLevels; i < blips.Length; i++) {
         blips[i].SetActive(false);
       }
-      // RefreshSelection reads runeIconRoot, which is still unset on the first call, so a selected
-      // entry would fail there before the assignment below.
+      // RefreshSelection reads runeIconRoot, so it is set first.
+      runeIconRoot = runeIcon.transform.parent;
       RefreshSelection();
 
       runeIcon.sprite = SpriteManager.instance.runeIcons[runeInfo.RuneId - 1];
@@ -182,7 +182,6 @@ namespace Dalvodor.Siege.Game {
       timeLeftLabel.gameObject.SetActive(inCooldown && showDetails);
       manaCostLabel.text = runeRule.ManaCost.ToString("N0");
       manaCostLabel.transform.parent.gameObject.SetActive(runeRule.ManaCost > 0);
-      runeIconRoot = runeIcon.transform.parent;
 
       // The entry is activated before the coroutine starts, because StartCoroutine on an inactive
       // object fails. The coroutine also needs a parent that is active in the hierarchy.
