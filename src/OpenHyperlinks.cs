@@ -23,12 +23,8 @@ public class OpenHyperlinks : MonoBehaviour, IPointerClickHandler
     public void OnPointerClick(PointerEventData eventData)
     {
 
-        // Canvases in Screen Space - Overlay mode have no world camera, so taps on their text are
-        // ignored here.
-        if (pCamera == null)
-        {
-            return;
-        }
+        // Canvases in Screen Space - Overlay mode have no world camera; the hit test takes the
+        // null camera as screen space.
         TextMeshProUGUI pTextMeshPro = GetComponent<TextMeshProUGUI>();
         int pOverlappingWord = TMP_TextUtilities.FindIntersectingLink(pTextMeshPro, Input.mousePosition, pCamera);
         if (pOverlappingWord != -1)

@@ -36,11 +36,11 @@ namespace Siege.Tests.PluginScripts
 		}
 
 		[Fact]
-		public void OverlayCanvasWithoutCameraIgnoresClicks() {
+		public void OverlayCanvasWithoutCameraOpensLinksToo() {
 			var links = MakeLinkedText(false);
 			Input.mousePosition = new Vector3(75f, 10f, 0f);
 			links.OnPointerClick(new PointerEventData(null));
-			Assert.Empty(Application.openedURLs);
+			Assert.Equal(new[] { "https://example.com/rules" }, Application.openedURLs);
 		}
 	}
 }
