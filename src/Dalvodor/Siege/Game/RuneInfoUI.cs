@@ -439,7 +439,7 @@ namespace Dalvodor.Siege.Game
                     // max button is hidden when it would equal 1 or the 10 already offered by the
                     // mid button.
                     contributeButtons[1].gameObject.SetActive(maxRuneContribute >= CONTRIBUTE_MID);
-                    contributeButtons[2].gameObject.SetActive(maxRuneContribute > 1 && player.Season.RunePoints != CONTRIBUTE_MID);
+                    contributeButtons[2].gameObject.SetActive(maxRuneContribute > 1 && maxRuneContribute != CONTRIBUTE_MID);
 
                     contributeButtons[0].material = player.Season.RunePoints >= CONTRIBUTE_MIN ? null : SpriteManager.instance.grayscaleMat;
                     contributeButtons[1].material = player.Season.RunePoints >= CONTRIBUTE_MID ? null : SpriteManager.instance.grayscaleMat;
@@ -572,7 +572,7 @@ namespace Dalvodor.Siege.Game
                     contributeButtonLabels[2].text = string.Format("{0} <sprite=\"RunePoints\" index=0>", maxRuneContribute.ToString("N0"));
 
                     contributeButtons[1].gameObject.SetActive(maxRuneContribute >= CONTRIBUTE_MID);
-                    contributeButtons[2].gameObject.SetActive(maxRuneContribute > 1 && p.Season.RunePoints != CONTRIBUTE_MID);
+                    contributeButtons[2].gameObject.SetActive(maxRuneContribute > 1 && maxRuneContribute != CONTRIBUTE_MID);
 
                     // The contribute buttons are greyed from current points and any pending
                     // donation.

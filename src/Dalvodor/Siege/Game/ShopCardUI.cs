@@ -129,7 +129,6 @@ namespace Dalvodor.Siege.Game
                     // Only RandomCard shows the XP section. A purchased deal hides it again
                     // further down.
                     xpSection.SetActive(deal.DealType == DailyDealType.RandomCard);
-                    rarityText.gameObject.SetActive(true);
                     #region Card
                     var cardRule = GameMaster.instance.MetaRuleset.GetCardRule(deal.CardId);
                     // If the card id has no rule, the tile keeps its hidden state and no quantity
@@ -158,6 +157,7 @@ namespace Dalvodor.Siege.Game
                         }
                         else
                         {
+                            rarityText.gameObject.SetActive(true);
                             rarityText.color = SpriteManager.instance.cardRarityColor[(int)cardRule.Rarity];
                             rarityText.text = I2.Loc.ScriptLocalization.Get("Rarity_" + (int)cardRule.Rarity);
                             cardContainer.SetActive(true);
@@ -230,12 +230,14 @@ namespace Dalvodor.Siege.Game
         }
 
         /// <summary>
-        /// disableCard is never read, so the card container is always hidden. xpSection,
-        /// draftChestBadge and objectImage are not reset here.
+        /// disableCard is never read, so the card container is always hidden. objectImage is not
+        /// reset here.
         /// </summary>
         public void DisableUIs(bool disableCard = true)
         {
             cardContainer.SetActive(false);
+            xpSection.SetActive(false);
+            draftChestBadge.SetActive(false);
             objectBG.gameObject.SetActive(false);
             freeText.SetActive(false);
             skuCostText.gameObject.SetActive(false);
