@@ -983,7 +983,7 @@ public class RuneSelectionUI : MonoBehaviour
 			}
 			unlockPS.Play();
 			ParticleSystem.MainModule psMain = unlockPS.main;
-			UnityEngine.Object.Destroy(unlockPS, psMain.duration);
+			UnityEngine.Object.Destroy(unlockPS.gameObject, psMain.duration);
 
 			contentRoot.DOShakeAnchorPos(rankUnlockShakeDuration, rankUnlockShakeStrength, rankUnlockShakeVibrato, 90f);
 

@@ -438,6 +438,7 @@ namespace Dalvodor.Siege.Game
                     WebAPIRequest.SaveImageToCache(imageUrl, www.bytes);
                     tex = WebAPIRequest.LoadImageFromCache(imageUrl);
                 }
+                www.Dispose();
             }
 
             WebAPIRequest.ClearOversizedImageRecords();
