@@ -85,6 +85,22 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
+		public void ARuneThatDoesNotActivateGivesItsManaBackAndShowsNothing()
+		{
+			// A rune of the rules that this game has no effect for.
+			var battle = new HeadlessBattle(7, 23);
+			battle.Context.ruleset.Runes.Add(new RuneRule() { RuneId = 23, ManaCost = 2, Stats = new Dictionary<string, List<int>> { { "displayDuration", new List<int> { 3000 } } } });
+			battle.Context.ruleset.MatchRuleset.StartRunePlayableTime = 0;
+			var shown = new List<long>();
+			battle.Context.runeFactory.RuneActivated += (player, frame) => shown.Add(frame);
+			battle.PlayRune(0, 1);
+			battle.PlayRune(0, 2);
+			battle.Run(3);
+			Assert.Empty(shown);
+			Assert.Equal(battle.Context.manaManager.GetMilliMana(1), battle.Context.manaManager.GetMilliMana(0));
+		}
+
+		[Fact]
 		public void TheTroopRuneDealsTheTroopsALevelUpForItsDuration()
 		{
 			var battle = new HeadlessBattle(7, 2);

@@ -62,9 +62,15 @@ using Dalvodor.Siege.SharedDataDefinitions;
                     return;
                 }
 
-                // Marked as played only if activation reports success, so a false return leaves
-                // the rune playable again.
+                // Marked as played only if activation reports success; a false return gives the
+                // mana back (on both sides alike, as the simulation does) and leaves the rune
+                // playable again, with nothing shown as active.
                 runePlayed[playerIndex] = runeImplementation.ActivateRune(gameSimulationContext, playerIndex, runeId, runeLevel);
+                if (!runePlayed[playerIndex])
+                {
+                    gameSimulationContext.manaManager.AddMilliMana(playerIndex, runeRule.ManaCost * 1000L);
+                    return;
+                }
                 // Converts the display duration into frames with truncating division and adds it
                 // to the current frame, e.g. frame 200 with a duration of 3000 gives expiration
                 // frame 260.
