@@ -136,6 +136,31 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
+		public void AGorgonWhosePetrifyIsBrokenOffStrikesItsNextTargetInMelee()
+		{
+			var battle = new HeadlessBattle();
+			var gorgon = battle.Spawn(0, UnitId.Gorgon, 0, -20000);
+			var first = battle.Spawn(1, UnitId.Swordsman, 0, -16000);
+			var next = battle.Spawn(1, UnitId.Gorgon, 0, -13000);
+			var behind = battle.Spawn(1, UnitId.Swordsman, 0, -11000);
+			foreach (var unit in new[] { first, next, behind }) {
+				unit.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 60000 });
+			}
+			var attack = (BaseAttack)gorgon.unitAttack;
+			for (int i = 0; i < 100 && attack.currentAttackPhase != AttackPhase.StartingAttack; i++) {
+				battle.Run(1);
+			}
+			gorgon.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 100 });
+			first.unitLife.TakeDamage(first, Full(first));
+			for (int i = 0; i < 100 && Life(next) == Full(next); i++) {
+				battle.Run(1);
+			}
+			// The melee blow lands on its target alone: no cone reaches the troop behind it.
+			Assert.True(Life(next) < Full(next));
+			Assert.Equal(Full(behind), Life(behind));
+		}
+
+		[Fact]
 		public void ContagionSpreadsFromTheInfectedToTroopsNearThemAndHurtsEachTick()
 		{
 			var battle = new HeadlessBattle();

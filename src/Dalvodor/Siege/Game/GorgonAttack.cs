@@ -129,6 +129,8 @@ namespace Dalvodor.Siege.Game
 			if (activeAttackType == ActiveAttackType.Petrify)
 			{
 				((IUnitAttackVisualizer)unit.unitVisualizer).AttackInterrupted(1);
+				// A petrify broken off before it lands leaves the next attack a melee one.
+				activeAttackType = ActiveAttackType.Melee;
 			}
 			else
 			{
