@@ -93,6 +93,13 @@ namespace Siege.Tests.SharedDataDefinitions
 		}
 
 		[Fact]
+		public void ExperiencePassingTwoLevelsKeepsOnlyWhatIsPastTheSecond() {
+			Assert.True(player.AddExperience(rules, 100));
+			Assert.Equal(2, player.PlayerProgress.Level);
+			Assert.Equal(100 - rules.CumulativeProgressionRules[1], player.PlayerProgress.Experience);
+		}
+
+		[Fact]
 		public void VictoryPointsMoveTheTierBothWays() {
 			Assert.True(player.AddVictoryPoints(rules, null, 250));
 			Assert.Equal(2, player.PlayerProgress.Tier);

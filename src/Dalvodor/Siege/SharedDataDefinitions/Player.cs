@@ -593,13 +593,12 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			PlayerProgress.Experience += experience;
 			PlayerProgress.CumulativeExperience += experience;
 
-			// Read once, before the loop, so every level gained in this call subtracts the
-			// requirement of the starting level, not of each new level.
-			var xpRequired = ruleset.ProgressionRules[PlayerProgress.Level];
 			while(PlayerProgress.Level < ruleset.CumulativeProgressionRules.Count)
 			{
 				if(PlayerProgress.CumulativeExperience > ruleset.CumulativeProgressionRules[PlayerProgress.Level])
 				{
+					// Each level gained subtracts the requirement of the level it leaves.
+					var xpRequired = ruleset.ProgressionRules[PlayerProgress.Level];
 					PlayerProgress.Level++;
 					PlayerProgress.Experience -= xpRequired;
 
