@@ -52,6 +52,11 @@ namespace Siege.Tests.SharedDataDefinitions
 			var special = new DailyDealRule() { Weight = 100, SpecialDeal = true };
 			Assert.Equal(1, special.CompareTo(deals[2]));
 			Assert.Equal(1, deals[0].CompareTo(null));
+			deals.Insert(0, special);
+			deals.Add(new DailyDealRule() { Weight = 5, SpecialDeal = true });
+			deals.Sort();
+			Assert.Equal(new[] { 50, 30, 10, 100, 5 }, deals.Select(d => d.Weight));
+			Assert.Equal(0, special.CompareTo(special));
 		}
 
 		[Fact]

@@ -120,11 +120,10 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                 return 1;
             }
 
-            // A special deal reports itself as greater than anything, regardless of the other
-            // rule's weight or flag.
-            if (this.SpecialDeal)
+            // Special deals sort after every other rule; among themselves, by weight.
+            if (this.SpecialDeal != compare.SpecialDeal)
             {
-                return 1;
+                return this.SpecialDeal ? 1 : -1;
             }
 
             // Negated so the order is descending, e.g. weight 50 comes before weight 10.
