@@ -198,6 +198,41 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
+		public void AManaCannonsBeamSoundKeepsPlayingWhenItFiresAgainWhileTheSoundWindsDown()
+		{
+			new GameObject("Audio").AddComponent<Dalvodor.Siege.AudioManager>();
+			var look = Prefab<ManaCannonUnitVisualizer>("ManaCannon");
+			var beam = Prefab<EffectPlayer>("Beam");
+			beam.transform.SetParent(look.transform);
+			beam.gameObject.AddComponent<TargetedLineRenderer>();
+			look.attackEffects = new[] { beam };
+			look.beamWindDownDuration = 2f;
+			look.gameObject.AddComponent<Dalvodor.Siege.AudioCleanUp>().loopingSource.loop = true;
+			units.unitVisualizers = new UnitVisualizer[(int)UnitId.MAX];
+			units.unitVisualizers[(int)UnitId.ManaCannon] = look;
+			var cannon = battle.Spawn(0, UnitId.ManaCannon, 0, -20000);
+			var first = battle.Spawn(1, UnitId.Swordsman, 0, -15000);
+			var next = battle.Spawn(1, UnitId.Gorgon, 0, -12000);
+			first.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 60000 });
+			next.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 60000 });
+			var sound = ((ManaCannonUnitVisualizer)cannon.unitVisualizer).GetComponent<Dalvodor.Siege.AudioCleanUp>().loopingSource;
+			for (int i = 0; i < 200 && !sound.isPlaying; i++) {
+				battle.Run(1);
+				EngineLoop.Run(1);
+			}
+			first.unitLife.TakeDamage(first, first.unitLife.currentLife);
+			EngineLoop.Run(1);
+			long full = next.unitLife.currentLife;
+			for (int i = 0; i < 200 && next.unitLife.currentLife == full; i++) {
+				battle.Run(1);
+				EngineLoop.Run(1);
+			}
+			EngineLoop.Run(150);
+			Assert.True(sound.isPlaying);
+			Assert.Equal(1f, sound.volume);
+		}
+
+		[Fact]
 		public void AnInstantSpellsLookPlaysOutAndABuffsGoesWhenItEndsOnAUnitThatDiedUnderItOrWasJustHit()
 		{
 			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();

@@ -95,8 +95,16 @@ public class ManaCannonUnitVisualizer : UnitVisualizer
                 }
             }
 
-            // Skipped while the source is still playing, for example during a wind-down, so the
-            // clip is not restarted.
+            // A beam firing again takes its sound back from a wind-down still running.
+            if (beamAudioWindDownCoroutine != null) {
+                StopCoroutine(beamAudioWindDownCoroutine);
+                beamAudioWindDownCoroutine = null;
+                beamAudioWindingDown = false;
+                beamAudioSource.volume = AudioManager.instance.sfxVolume;
+            }
+
+            // Skipped while the source is still playing, for example after a wind-down was
+            // taken back, so the clip is not restarted.
             if (beamAudioSource != null && !beamAudioSource.isPlaying) {
                 // Start the audio, which will loop.
                 beamAudioSource.clip = beamAudioClip;
