@@ -184,12 +184,17 @@ namespace Siege.Tests.Battle
 			new GameObject("Audio").AddComponent<Dalvodor.Siege.AudioManager>();
 			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();
 			spells.spellVisualizers = new GameObject[(int)CardId.Grow + 1];
-			spells.spellVisualizers[(int)CardId.Grow] = Prefab<GrowVisualization>("Grow").gameObject;
+			var grow = Prefab<GrowVisualization>("Grow");
+			grow.fieldEffectPrefab.name = "GrowField";
+			spells.spellVisualizers[(int)CardId.Grow] = grow.gameObject;
 			battle.Context.spellVisualizerFactory = spells;
+			battle.Context.ruleset.GetCardRule((int)CardId.Grow).Stats["radius"][0] = 2500;
+			battle.Context.cardFactory.GenerateSpellStats(0);
 			var look = ((UnitVisualizer)battle.Spawn(0, UnitId.Swordsman, 0, -20000).unitVisualizer).transform;
 			Vector3 before = look.localScale;
 			battle.Play(0, CardId.Grow, 1, 0, -20000);
 			battle.Run(2);
+			Assert.Equal(Vector3.one * 2.5f, GameObject.Find("GrowField(Clone)").transform.localScale);
 			EngineLoop.Run(90);
 			Assert.True(look.localScale.x > before.x * 1.1f);
 			battle.Run(170);

@@ -21,7 +21,7 @@ namespace Dalvodor.Siege.Game
 		{
 			RadiusSpellCardStat radiusSpellCardStats = cardStats as RadiusSpellCardStat;
 			fieldEffect = Instantiate(fieldEffectPrefab, origin.ToVector3(), Quaternion.identity) as GameObject;
-			fieldEffect.transform.localScale = new Vector3(radiusSpellCardStats.effectArea.shapeRadius / 1000, radiusSpellCardStats.effectArea.shapeRadius / 1000, radiusSpellCardStats.effectArea.shapeRadius / 1000);
+			fieldEffect.transform.localScale = new Vector3(radiusSpellCardStats.effectArea.shapeRadius / 1000f, radiusSpellCardStats.effectArea.shapeRadius / 1000f, radiusSpellCardStats.effectArea.shapeRadius / 1000f);
 			AudioManager.instance.PlayCardAudio(fieldEffectAudio);
 		}
 		
