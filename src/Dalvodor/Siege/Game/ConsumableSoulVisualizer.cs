@@ -90,10 +90,9 @@ namespace Dalvodor.Siege.Game
             horizontalMoveRange.curveMax = horizontalMoveCurveMax;
 
             var distToTravel = Mathf.Clamp(localStartZ, spinRadiusRange.x, spinRadiusRange.y);
-            // Divides by the width of the range, not by its upper end, so with a range of 2..10
-            // and a start at 6 this gives 0.75, and it can exceed 1 when the lower bound is above
-            // zero.
-            distanceLerpValue = distToTravel / (spinRadiusRange.y - spinRadiusRange.x);
+            // Where the start lies in the range, 0 to 1: with a range of 2..10 and a start at 6
+            // this gives 0.5.
+            distanceLerpValue = (distToTravel - spinRadiusRange.x) / (spinRadiusRange.y - spinRadiusRange.x);
             // Far souls get the slower cap (the lerp runs from y to x), and at full distance the
             // minimum falls to zero, so far souls may not spin at all.
             var maxSpinSpeedCap = Mathf.Lerp(spinSpeedRange.y, spinSpeedRange.x, distanceLerpValue);

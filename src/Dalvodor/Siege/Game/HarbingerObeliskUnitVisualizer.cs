@@ -208,7 +208,7 @@ namespace Dalvodor.Siege.Game
 			lightBeamMesh.enabled = false;
 			brokenMesh.enabled = true;
 			
-			chargeShakeTransform.localPosition = Vector3.zero;
+			chargeShakeTransform.localPosition = shakeStartPos;
 
 			for (var i = 0; i < baseShineEffects.Length; i++)
 			{

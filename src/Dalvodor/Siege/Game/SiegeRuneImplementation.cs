@@ -527,7 +527,7 @@ namespace Dalvodor.Siege.Game {
 					return string.Format( runeDescription, runeRule.Stats["duration"][Math.Min( runeRule.Stats["duration"].Count - 1, runeLevel )] / 1000 );
 				}
 				case 3 : {
-					return string.Format( runeDescription, runeRule.Stats["duration"][runeLevel] / 1000 );
+					return string.Format( runeDescription, runeRule.Stats["duration"][Math.Min( runeRule.Stats["duration"].Count - 1, runeLevel )] / 1000 );
 				}
 				case 4 : {
 					return string.Format(
@@ -651,7 +651,7 @@ namespace Dalvodor.Siege.Game {
 					return string.Format( I2.Loc.ScriptLocalization.Get( "WarriorsCount" ), runeRule.Stats["spawnCountMultiplier"][Math.Min( runeRule.Stats["spawnCountMultiplier"].Count - 1, runeLevel )] / 10 );
 				}
 				case 9 : {
-					return string.Format( I2.Loc.ScriptLocalization.Get( "SecondsCount" ), runeRule.Stats["duration"][Math.Min( runeRule.Stats["duration"].Count - 1, runeLevel )] );
+					return string.Format( I2.Loc.ScriptLocalization.Get( "SecondsCount" ), runeRule.Stats["duration"][Math.Min( runeRule.Stats["duration"].Count - 1, runeLevel )] / 1000 );
 				}
 				case 10 : {
 					return string.Format( I2.Loc.ScriptLocalization.Get( "HealthCount" ), runeRule.Stats["currentHealthMultiplier"][Math.Min( runeRule.Stats["currentHealthMultiplier"].Count - 1, runeLevel )] / 10 );
@@ -666,7 +666,7 @@ namespace Dalvodor.Siege.Game {
 					return string.Format( I2.Loc.ScriptLocalization.Get( "SecondsCount" ), runeRule.Stats["effectDuration"][Math.Min( runeRule.Stats["effectDuration"].Count - 1, runeLevel )] / 1000 );
 				}
 				case 15 : {
-					return string.Format( I2.Loc.ScriptLocalization.Get( "SecondsCount" ), runeRule.Stats["effectDuration"][runeLevel] / 1000 );
+					return string.Format( I2.Loc.ScriptLocalization.Get( "SecondsCount" ), runeRule.Stats["effectDuration"][Math.Min( runeRule.Stats["effectDuration"].Count - 1, runeLevel )] / 1000 );
 				}
 				case 16 : {
 					return string.Format( I2.Loc.ScriptLocalization.Get( "BouldersCount" ), runeRule.Stats["boulderCount"][Math.Min( runeRule.Stats["boulderCount"].Count - 1, runeLevel )] );
