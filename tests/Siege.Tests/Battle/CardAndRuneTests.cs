@@ -85,6 +85,22 @@ namespace Siege.Tests.Battle
 		}
 
 		[Fact]
+		public void ARuneThatDoesNotActivateGivesItsManaBackAndShowsNothing()
+		{
+			// A rune of the rules that this game has no effect for.
+			var battle = new HeadlessBattle(7, 23);
+			battle.Context.ruleset.Runes.Add(new RuneRule() { RuneId = 23, ManaCost = 2, Stats = new Dictionary<string, List<int>> { { "displayDuration", new List<int> { 3000 } } } });
+			battle.Context.ruleset.MatchRuleset.StartRunePlayableTime = 0;
+			var shown = new List<long>();
+			battle.Context.runeFactory.RuneActivated += (player, frame) => shown.Add(frame);
+			battle.PlayRune(0, 1);
+			battle.PlayRune(0, 2);
+			battle.Run(3);
+			Assert.Empty(shown);
+			Assert.Equal(battle.Context.manaManager.GetMilliMana(1), battle.Context.manaManager.GetMilliMana(0));
+		}
+
+		[Fact]
 		public void TheTroopRuneDealsTheTroopsALevelUpForItsDuration()
 		{
 			var battle = new HeadlessBattle(7, 2);
@@ -117,6 +133,31 @@ namespace Siege.Tests.Battle
 			battle.Run(1);
 			Assert.Equal(25 * (1000 + bonus["manaRateIncrease"]) / 1000, mana.GetMilliMana(0) - before[0]);
 			Assert.Equal(25, mana.GetMilliMana(1) - before[1]);
+		}
+
+		[Fact]
+		public void AGorgonWhosePetrifyIsBrokenOffStrikesItsNextTargetInMelee()
+		{
+			var battle = new HeadlessBattle();
+			var gorgon = battle.Spawn(0, UnitId.Gorgon, 0, -20000);
+			var first = battle.Spawn(1, UnitId.Swordsman, 0, -16000);
+			var next = battle.Spawn(1, UnitId.Gorgon, 0, -13000);
+			var behind = battle.Spawn(1, UnitId.Swordsman, 0, -11000);
+			foreach (var unit in new[] { first, next, behind }) {
+				unit.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 60000 });
+			}
+			var attack = (BaseAttack)gorgon.unitAttack;
+			for (int i = 0; i < 100 && attack.currentAttackPhase != AttackPhase.StartingAttack; i++) {
+				battle.Run(1);
+			}
+			gorgon.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 100 });
+			first.unitLife.TakeDamage(first, Full(first));
+			for (int i = 0; i < 100 && Life(next) == Full(next); i++) {
+				battle.Run(1);
+			}
+			// The melee blow lands on its target alone: no cone reaches the troop behind it.
+			Assert.True(Life(next) < Full(next));
+			Assert.Equal(Full(behind), Life(behind));
 		}
 
 		[Fact]

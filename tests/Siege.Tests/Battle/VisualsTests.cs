@@ -184,17 +184,57 @@ namespace Siege.Tests.Battle
 			new GameObject("Audio").AddComponent<Dalvodor.Siege.AudioManager>();
 			var spells = new GameObject("Spells").AddComponent<SpellVisualizerFactory>();
 			spells.spellVisualizers = new GameObject[(int)CardId.Grow + 1];
-			spells.spellVisualizers[(int)CardId.Grow] = Prefab<GrowVisualization>("Grow").gameObject;
+			var grow = Prefab<GrowVisualization>("Grow");
+			grow.fieldEffectPrefab.name = "GrowField";
+			spells.spellVisualizers[(int)CardId.Grow] = grow.gameObject;
 			battle.Context.spellVisualizerFactory = spells;
+			battle.Context.ruleset.GetCardRule((int)CardId.Grow).Stats["radius"][0] = 2500;
+			battle.Context.cardFactory.GenerateSpellStats(0);
 			var look = ((UnitVisualizer)battle.Spawn(0, UnitId.Swordsman, 0, -20000).unitVisualizer).transform;
 			Vector3 before = look.localScale;
 			battle.Play(0, CardId.Grow, 1, 0, -20000);
 			battle.Run(2);
+			Assert.Equal(Vector3.one * 2.5f, GameObject.Find("GrowField(Clone)").transform.localScale);
 			EngineLoop.Run(90);
 			Assert.True(look.localScale.x > before.x * 1.1f);
 			battle.Run(170);
 			EngineLoop.Run(90);
 			Assert.Equal(before, look.localScale);
+		}
+
+		[Fact]
+		public void AManaCannonsBeamSoundKeepsPlayingWhenItFiresAgainWhileTheSoundWindsDown()
+		{
+			new GameObject("Audio").AddComponent<Dalvodor.Siege.AudioManager>();
+			var look = Prefab<ManaCannonUnitVisualizer>("ManaCannon");
+			var beam = Prefab<EffectPlayer>("Beam");
+			beam.transform.SetParent(look.transform);
+			beam.gameObject.AddComponent<TargetedLineRenderer>();
+			look.attackEffects = new[] { beam };
+			look.beamWindDownDuration = 2f;
+			look.gameObject.AddComponent<Dalvodor.Siege.AudioCleanUp>().loopingSource.loop = true;
+			units.unitVisualizers = new UnitVisualizer[(int)UnitId.MAX];
+			units.unitVisualizers[(int)UnitId.ManaCannon] = look;
+			var cannon = battle.Spawn(0, UnitId.ManaCannon, 0, -20000);
+			var first = battle.Spawn(1, UnitId.Swordsman, 0, -15000);
+			var next = battle.Spawn(1, UnitId.Gorgon, 0, -12000);
+			first.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 60000 });
+			next.AddIntrinsicEffect(new StunEffect() { millisecondsTillEffectExpires = 60000 });
+			var sound = ((ManaCannonUnitVisualizer)cannon.unitVisualizer).GetComponent<Dalvodor.Siege.AudioCleanUp>().loopingSource;
+			for (int i = 0; i < 200 && !sound.isPlaying; i++) {
+				battle.Run(1);
+				EngineLoop.Run(1);
+			}
+			first.unitLife.TakeDamage(first, first.unitLife.currentLife);
+			EngineLoop.Run(1);
+			long full = next.unitLife.currentLife;
+			for (int i = 0; i < 200 && next.unitLife.currentLife == full; i++) {
+				battle.Run(1);
+				EngineLoop.Run(1);
+			}
+			EngineLoop.Run(150);
+			Assert.True(sound.isPlaying);
+			Assert.Equal(1f, sound.volume);
 		}
 
 		[Fact]
