@@ -83,7 +83,8 @@ namespace Dalvodor.Siege.Server
 		public Func<string, string, bool> VerifyReceipt = (storeItemId, verificationData) => false;
 
 		/// <summary>
-		/// What status.json says; a test may take the server down for maintenance.
+		/// What status.json says; a test may take the server down for maintenance, or the file away
+		/// (null: a 404).
 		/// </summary>
 		public JObject Status = new JObject() { ["status"] = "up" };
 
@@ -308,7 +309,7 @@ namespace Dalvodor.Siege.Server
 		void AddRoutes()
 		{
 			// Start-up: status and news files, version check, rules, login.
-			Add("status.json", c => Status);
+			Add("status.json", c => (object)Status ?? NotFound);
 			Add("news.json", c => new JArray());
 			// A client older than the server's minimum must update.
 			Add("versioncheck/{version}/{platform}/{passcode}", c => {

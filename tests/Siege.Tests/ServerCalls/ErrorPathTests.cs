@@ -110,6 +110,42 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		[Fact]
+		public void RefusedAndUnansweredCallsKeepThePlayerAndFreeTheirSlots()
+		{
+			using (var run = Scene.LoggedIn())
+			{
+				var api = WebServiceAPI.instance;
+				var player = run.Pmc.player;
+				// The server forgets the session: every player call is refused (404).
+				api.ClearSessionToken();
+				run.Until(() => run.Server.Players.Count == 0);
+				Scene.Alert = null;
+				api.SwapSpellCard(run.Pmc, 0, CardId.Fireball, (CardId)31);
+				run.Until(() => Scene.Alert == Unavailable);
+				run.RunFrames(2);
+				Assert.Same(player, run.Pmc.player);
+				var server = new NoAnswer(run);
+				api.SwitchDeck(run.Pmc, 1);
+				api.ServerPing(run.Pmc);
+				run.Until(() => server.Calls == 2);
+				run.RunFrames(5);
+				Assert.Equal(0, run.HeldRequests());
+				server.Dispose();
+			}
+		}
+
+		[Fact]
+		public void AStartWithoutTheStatusFileLogsInAndHoldsNoRequest()
+		{
+			using (var run = new GameRun())
+			{
+				run.Server.Status = null;
+				run.Login();
+				Assert.Equal(0, run.HeldRequests());
+			}
+		}
+
+		[Fact]
 		public void ARestartLogsInAgainThenSendsTheKeptRequestsInOrder()
 		{
 			using (var run = Scene.LoggedIn())

@@ -49,6 +49,15 @@ namespace Siege.Tests.ServerCalls
 		}
 
 		/// <summary>
+		/// The request slots WebServiceAPI holds: a call's slot is freed once the call is done.
+		/// </summary>
+		public static int HeldRequests(this GameRun run)
+		{
+			var slots = (BestHTTP.HTTPRequest[])typeof(WebServiceAPI).GetField("wwwRequests", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(WebServiceAPI.instance);
+			return slots.Count(slot => slot != null);
+		}
+
+		/// <summary>
 		/// The last native alert, as the restart offers show.
 		/// </summary>
 		public static string Alert

@@ -242,6 +242,21 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
+		/// Whether DoWebRequest gave up on the slot's request: no answer, or a failure status, whose
+		/// body is no reply to read. A failed request's slot is freed here.
+		/// </summary>
+		private bool RequestFailed(int requestIndex)
+		{
+			var response = wwwRequests[requestIndex].Response;
+			if (response != null && response.IsSuccess)
+			{
+				return false;
+			}
+			wwwRequests[requestIndex] = null;
+			return true;
+		}
+
+		/// <summary>
 		/// Fire-and-forget GET. It takes no slot, does not lock buttons, and ignores the result and
 		/// any failure.
 		/// </summary>
@@ -311,6 +326,7 @@ namespace Dalvodor.Siege.Game
 				// still shows the alert.
 				if (!restartOn404 && www.Response.StatusCode == 404)
                 {
+					ButtonLimiter.EnableServerButtons();
 					yield break;
                 }
 
@@ -323,8 +339,9 @@ namespace Dalvodor.Siege.Game
 				yield break;
 			}
 
-			// The issue banner hides and the buttons come back only on success. Every failure path
-			// leaves server buttons disabled and offers a restart through the alert instead.
+			// The issue banner hides and the buttons come back only on success (the buttons also on
+			// a quiet 404). Every other failure path leaves server buttons disabled and offers a
+			// restart through the alert instead.
 			NetworkIssueDisplay.instance.HideIssueDisplay();
 
 			ButtonLimiter.EnableServerButtons();
@@ -421,6 +438,8 @@ namespace Dalvodor.Siege.Game
 			dict["lastKnownSessionToken"] = lastSessionToken;
 
 			yield return StartCoroutine(DoWebRequest(urlDictionary[urlTypes.Login], requestIndex, dict, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -501,8 +520,11 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 			string url = urlDictionary[urlTypes.ServerStatus];
 			yield return StartCoroutine(DoWebRequest(url, requestIndex, true, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 			var www = wwwRequests[requestIndex];
 			GameMaster.instance.HandleServerStatusJson(www.Response.DataAsText);
+			wwwRequests[requestIndex] = null;
 		}
 
 		public IEnumerator GetNews()
@@ -510,8 +532,11 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 			string url = urlDictionary[urlTypes.News];
 			yield return StartCoroutine(DoWebRequest(url, requestIndex, true, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 			var www = wwwRequests[requestIndex];
 			GameMaster.instance.HandleNewsJson(www.Response.DataAsText);
+			wwwRequests[requestIndex] = null;
 		}
 
 		IEnumerator StartDoVersionCheck(string passcode)
@@ -523,6 +548,8 @@ namespace Dalvodor.Siege.Game
 
 			string url = string.Format(urlDictionary[urlTypes.ServerVersionCheck], GameMaster.instance.GameVersion, platform, passcode);
 			yield return StartCoroutine(DoWebRequest(url, requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -570,6 +597,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(urlDictionary[urlTypes.LoadRuleset], requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -595,7 +624,7 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 
-			var ruleset = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.Ruleset>(www.Response.DataAsText);
+			var ruleset = www.Response.IsSuccess ? JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.Ruleset>(www.Response.DataAsText) : null;
 
 			loadCompleted.Invoke(ruleset);
 			wwwRequests[requestIndex] = null;
@@ -618,7 +647,7 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 
-			var profile = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.PlayerProfile>(www.Response.DataAsText);
+			var profile = www.Response.IsSuccess ? JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.PlayerProfile>(www.Response.DataAsText) : null;
 
 			finishAction(profile);
 			wwwRequests[requestIndex] = null;
@@ -632,7 +661,7 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 
-			lastPlayerProfile = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.PlayerProfile>(www.Response.DataAsText);
+			lastPlayerProfile = www.Response.IsSuccess ? JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.PlayerProfile>(www.Response.DataAsText) : null;
 			wwwRequests[requestIndex] = null;
 		}
 
@@ -668,7 +697,7 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 
-			var battleHeaders = JsonConvert.DeserializeObject<List<Dalvodor.Siege.SharedDataDefinitions.BattleHeader>>(www.Response.DataAsText);
+			var battleHeaders = www.Response.IsSuccess ? JsonConvert.DeserializeObject<List<Dalvodor.Siege.SharedDataDefinitions.BattleHeader>>(www.Response.DataAsText) : null;
 
 			finishAction(battleHeaders);
 			wwwRequests[requestIndex] = null;
@@ -687,7 +716,7 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 
-			var battleLog = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.BattleLog>(www.Response.DataAsText);
+			var battleLog = www.Response.IsSuccess ? JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.BattleLog>(www.Response.DataAsText) : null;
 
 			finishAction(battleLog);
 			wwwRequests[requestIndex] = null;
@@ -706,6 +735,8 @@ namespace Dalvodor.Siege.Game
 		{
 			int requestIndex = GetNextRequestIndex();
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.Deck_SwapSpell], _sessionToken, deckIndex, (int)oldCardId, (int)newCardId), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -730,6 +761,8 @@ namespace Dalvodor.Siege.Game
 		{
 			int requestIndex = GetNextRequestIndex();
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.Deck_SwapTroop], _sessionToken, deckIndex, (int)cardId, troopIndex), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -750,6 +783,8 @@ namespace Dalvodor.Siege.Game
 			// A deck switch does not retry, so a request that gets no answer ends in the restart
 			// alert.
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SwitchDeck], _sessionToken, newDeckIndex), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -791,6 +826,8 @@ namespace Dalvodor.Siege.Game
 			{
 				pmc.mainMenu.cardLevelUpPending = false;
 			}
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var upgradePayload = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.UpgradeCardPayload>(www.Response.DataAsText);
 
@@ -855,6 +892,8 @@ namespace Dalvodor.Siege.Game
 		{
 			int requestIndex = GetNextRequestIndex();
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SetPlayerName], _sessionToken, newName), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 			var pData = www.Response.DataAsText;
@@ -887,6 +926,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.RequestMatchResults], _sessionToken, matchBracket, matchGUID), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -944,6 +985,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.StartOpenChest], _sessionToken, chestSlotIndex), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 			var player = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.Player>(www.Response.DataAsText);
@@ -969,6 +1012,8 @@ namespace Dalvodor.Siege.Game
 
 			// spendGems appears in the path as "True" or "False".
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.OpenChest], _sessionToken, chestSlotIndex, spendGems), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1034,6 +1079,8 @@ namespace Dalvodor.Siege.Game
 		{
 			int requestIndex = GetNextRequestIndex();
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.Ping], _sessionToken), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1140,6 +1187,8 @@ namespace Dalvodor.Siege.Game
 
 			// Sends the enum's integer value, not its name.
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SetKingdom], _sessionToken, Mathf.RoundToInt((float)kingdomID)), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 			var player = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.Player>(www.Response.DataAsText);
@@ -1163,6 +1212,8 @@ namespace Dalvodor.Siege.Game
 			// Purchases pass retry false, so a request that gets no answer is not sent a second
 			// time.
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.PurchaseCard], _sessionToken, Mathf.RoundToInt((float)theCard), quantity, slot, useGems), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1187,6 +1238,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.PurchaseGold], _sessionToken, Mathf.RoundToInt((float)item)), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1227,6 +1280,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.PurchaseChest], _sessionToken, Mathf.RoundToInt((float)item)), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1266,6 +1321,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.OpenFreeChest], _sessionToken), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1303,6 +1360,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.OpenChampionChest], _sessionToken), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1340,6 +1399,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.GenerateDeviceLink], _sessionToken), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1368,8 +1429,8 @@ namespace Dalvodor.Siege.Game
 			var www = wwwRequests[requestIndex];
 
 			// Only the exact body "OK" counts as linked, and the game then restarts to load the
-			// linked player. Any other body reports a link error.
-			if (www.Response.DataAsText == "OK")
+			// linked player. Any other body, or no answer, reports a link error.
+			if (www.Response != null && www.Response.DataAsText == "OK")
 			{
 				GameMaster.instance.TryARestart();
 				yield break;
@@ -1398,7 +1459,7 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 
-			if (www.Response.DataAsText == "OK")
+			if (www.Response != null && www.Response.DataAsText == "OK")
 			{
 				GameMaster.instance.TryARestart();
 				yield break;
@@ -1432,6 +1493,8 @@ namespace Dalvodor.Siege.Game
 					yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.CountryPlayersLB], p.Info.CountryCode), requestIndex, false));
 					break;
 			}
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 			// The body must be a JSON array; JArray.Parse throws on anything else.
@@ -1457,6 +1520,8 @@ namespace Dalvodor.Siege.Game
 
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.FriendLB], _sessionToken), requestIndex, data, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 			var ary = JArray.Parse(www.Response.DataAsText);
@@ -1481,6 +1546,8 @@ namespace Dalvodor.Siege.Game
 
 			// Platform first, then social id, in the order the associatesocialid template expects.
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.AssociateSocialId], _sessionToken, platform, sID), requestIndex, false));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 			var returnCode = www.Response.DataAsText;
@@ -1572,6 +1639,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.UpdateTutorial], _sessionToken, Mathf.RoundToInt((float)currentTutorial), completedActions), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1598,6 +1667,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.AwardTutorialGems], _sessionToken), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1630,6 +1701,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.AwardTutorialOneChest], _sessionToken), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1654,6 +1727,8 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.AwardTutorialTwoChest], _sessionToken), requestIndex, true));
+			if (RequestFailed(requestIndex))
+				yield break;
 
 			var www = wwwRequests[requestIndex];
 
@@ -1701,8 +1776,9 @@ namespace Dalvodor.Siege.Game
 			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.AddAchievementProgress], _sessionToken, id, increment), requestIndex, false));
 
 			var www = wwwRequests[requestIndex];
-			// A request that got no response is dropped without reporting progress.
-			if (www == null || www.Response == null)
+			// A request that got no response or a failure status is dropped without reporting
+			// progress.
+			if (RequestFailed(requestIndex))
 			{
 				yield break;
 			}
