@@ -53,13 +53,13 @@ namespace BestHTTP
 			Callback = callback;
 		}
 
-		// Fields go out as a urlencoded form body.
+		// Fields go out as a urlencoded form body; a GET has no body, so it sends none.
 		public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
 
 		public HTTPRequest Send() {
 			if (sending != null) return this;
 			var message = new HttpRequestMessage(MethodType == HTTPMethods.Post ? HttpMethod.Post : HttpMethod.Get, CurrentUri);
-			if (MethodType == HTTPMethods.Post || fields.Count > 0) message.Content = new FormUrlEncodedContent(fields);
+			if (MethodType == HTTPMethods.Post) message.Content = new FormUrlEncodedContent(fields);
 			message.Options.Set(connectTimeoutKey, ConnectTimeout);
 			sending = Exchange(message, Timeout);
 			HTTPUpdateDelegator.Track(this);

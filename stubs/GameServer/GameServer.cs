@@ -283,7 +283,7 @@ namespace Dalvodor.Siege.Server
 			return call;
 		}
 
-		// Form fields come url-encoded in the body, on GET requests too (draftselection).
+		// Form fields come url-encoded in the body.
 		static Dictionary<string, string> ReadForm(HttpListenerRequest request)
 		{
 			var form = new Dictionary<string, string>();

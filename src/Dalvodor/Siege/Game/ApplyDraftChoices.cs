@@ -21,7 +21,7 @@ namespace Dalvodor.Siege.Game
         {
             errorBehavior = WebRequestErrorHandling.ErrorRestart;
 
-            request = CreateNewRequest(string.Format(serverPaths.APIUrl + "player/{0}/draftselection", GameMaster.instance.pmc.sessionToken), HTTPMethods.Get, onRequestFinished);
+            request = CreateNewRequest(string.Format(serverPaths.APIUrl + "player/{0}/draftselection", GameMaster.instance.pmc.sessionToken), HTTPMethods.Post, onRequestFinished);
                                        
             // Each inner list is one set of picks; the nested list goes as a single JSON string
             // under "draftChoices".
@@ -32,8 +32,9 @@ namespace Dalvodor.Siege.Game
 
         void onRequestFinished(HTTPRequest req, HTTPResponse resp)
         {
-            APIPlayerPayload newPlayerPayload = JsonConvert.DeserializeObject<APIPlayerPayload>(resp.DataAsText);
-            // A reply that deserializes to null leaves the local player untouched.
+            APIPlayerPayload newPlayerPayload = resp.IsSuccess ? JsonConvert.DeserializeObject<APIPlayerPayload>(resp.DataAsText) : null;
+            // A failure status, or a reply that deserializes to null, leaves the local player
+            // untouched.
             if (newPlayerPayload != null)
             {
                 PlayerModelCoordinator pmc = GameMaster.instance.pmc;

@@ -59,7 +59,7 @@ namespace Dalvodor.Siege.Game
 		}
 
 		/// <summary>
-		/// Adds a form field; GET requests carry them too (draftselection).
+		/// Adds a form field, which a POST request carries in its body.
 		/// </summary>
 		protected void AddPostData(HTTPRequest httpRequest, string field, string value)
 		{
