@@ -62,5 +62,28 @@ namespace Siege.Tests.Relay
 			stream.Position = 0;
 			Assert.Equal(JsonConvert.SerializeObject(sent), JsonConvert.SerializeObject(serializer.DeserializeWithLengthPrefix(stream)));
 		}
+
+		/// <summary>
+		/// A stream that hands out at most seven bytes a read, as a network stream does with a body
+		/// that comes in several chunks.
+		/// </summary>
+		class Chunked : MemoryStream
+		{
+			public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 7)); }
+		}
+
+		[Fact]
+		public void JsonSerializerReadsAChunkedMessageAndWaitsForAWholeLengthPrefix()
+		{
+			var serializer = new BattleRelayJSONSerializer<NetworkMessage>();
+			var stream = new Chunked();
+			NetworkMessage sent = Full(NetworkMessage.MessageType.RequestConfirmCommand);
+			serializer.SerializeWithLengthPrefix(stream, sent);
+			// The first two bytes of the next message's prefix.
+			stream.Write(new byte[] { 9, 0 }, 0, 2);
+			stream.Position = 0;
+			Assert.Equal(JsonConvert.SerializeObject(sent), JsonConvert.SerializeObject(serializer.DeserializeWithLengthPrefix(stream)));
+			Assert.False(serializer.TryReadLengthPrefix(stream, out int length));
+		}
 	}
 }

@@ -18,7 +18,7 @@ namespace Dalvodor.Siege.Game
 		
 		public T DeserializeWithLengthPrefix(Stream dataStream)
 		{
-			dataStream.Read(lengthBuffer, 0, 4);
+			dataStream.ReadExactly(lengthBuffer, 0, 4);
 			int length = lengthBuffer[0] + (lengthBuffer[1] << 8) + (lengthBuffer[2] << 16) + (lengthBuffer[3] << 24);
 			
 			if(length < 0 || (dataStream.CanSeek && length > dataStream.Length - dataStream.Position))
@@ -27,7 +27,7 @@ namespace Dalvodor.Siege.Game
 			}
 			
 			byte[] readBuffer = new byte[length];
-			dataStream.Read(readBuffer, 0, length);			
+			dataStream.ReadExactly(readBuffer, 0, length);
 			string jsonString = System.Text.Encoding.UTF8.GetString(readBuffer);
 			
 			T returnObject = JsonConvert.DeserializeObject<T>(jsonString);
@@ -49,13 +49,13 @@ namespace Dalvodor.Siege.Game
 		
 		public bool TryReadLengthPrefix(Stream dataStream, out int messageLength)
 		{
-			if(dataStream.Length < 4)
+			if(dataStream.Length - dataStream.Position < 4)
 			{
 				messageLength = 0;
 				return false;
 			}
 			
-			dataStream.Read(lengthBuffer, 0, 4);
+			dataStream.ReadExactly(lengthBuffer, 0, 4);
 			messageLength = lengthBuffer[0] + (lengthBuffer[1] << 8) + (lengthBuffer[2] << 16) + (lengthBuffer[3] << 24);
 			return true;
 		}
