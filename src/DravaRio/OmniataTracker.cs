@@ -63,7 +63,7 @@ namespace DravaRio
             // first-launch pref.
             _firstTimeLaunch = DravaRioSDK.IsFirstLaunch;
 
-            Omniata.LogLevel omniataLogLevel = DravaRioSDK.Instance.SandboxMode ? Omniata.LogLevel.ERROR : Omniata.LogLevel.VERBOSE;
+            Omniata.LogLevel omniataLogLevel = DravaRioSDK.Instance.SandboxMode ? Omniata.LogLevel.VERBOSE : Omniata.LogLevel.ERROR;
 
             OmniataSDK.Omniata.Instance.appDidLaunch(
                 DravaRioSDK.Instance.AppConfig.OmniataApiKey, 
@@ -297,6 +297,10 @@ namespace DravaRio
                 {"step_number", stepNumber.ToString()},
                 {"ftue_version", ftueVersion.ToString()}
             };
+            if (customData != null && customData.Count > 0)
+            {
+                EnrichDictionary(ref eventData, customData);
+            }
             if (!String.IsNullOrEmpty(ftueStartTimeString))
             {
                 double ftueStartTime = Double.Parse(ftueStartTimeString);
@@ -526,9 +530,12 @@ namespace DravaRio
                 eventData["sc_gained"] = scGain.ToString();
             }
             
-            // Requires playerProfile to be set, which happens only in OnDeviceRegistrationComplete
-            // after launch. Before that this call dereferences a null profile.
-            EnrichDictionaryWithPlayerProfile(ref eventData);
+            // playerProfile is set only in OnDeviceRegistrationComplete after launch; before that
+            // the event goes without the profile.
+            if (playerProfile != null)
+            {
+                EnrichDictionaryWithPlayerProfile(ref eventData);
+            }
                 
             TrackOmniataEventInternal("connect", eventData, enrichWithGlobalProps: true);
 

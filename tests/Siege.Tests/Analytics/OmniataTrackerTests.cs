@@ -26,5 +26,21 @@ namespace Siege.Tests.Analytics
 			}
 		}
 
+		[Fact]
+		public void AnFtueStepKeepsItsCustomDataAndAConnectIsTrackedBeforeRegistration()
+		{
+			using (var run = new GameRun())
+			{
+				run.Login();
+				var tracker = (OmniataTracker)DravaRioSDK.Instance.Tracker;
+				tracker.TrackFtueStep("first_battle", 2, 1, new System.Collections.Generic.Dictionary<string, string>() { { "deck", "1" } });
+				var events = Omniata.Instance.TrackedEvents;
+				Assert.Equal("1", events[events.Count - 1].Value["deck"]);
+				// The stand-in's device registration never completes.
+				tracker.TrackConnect(DravaRioSDK.ConnectedNetworks.Facebook, "gems", "1");
+				Assert.Equal("connect", events[events.Count - 1].Key);
+			}
+		}
+
 	}
 }
