@@ -149,11 +149,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions {
     }
     
     public class SiegeSocialDataPayload : APIPayload {
-        /// <summary>
-        /// This property is private, and Json.NET only maps non-public members when they are marked
-        /// for it, so by default socialInfo is neither written nor read.
-        /// </summary>
-        private List<SiegeSocialInfo> socialInfo { get; set; }
+        public List<SiegeSocialInfo> socialInfo { get; set; }
     }
     
     public class AchievementReportPayload : APIPlayerPayload {
