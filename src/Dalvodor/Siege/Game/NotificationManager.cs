@@ -95,9 +95,8 @@ namespace Dalvodor.Siege.Game
 
 			Debug.Log("Checking champion chests");
 			//Champion Chest Notifications
-			if(player.ChampionChestCount < 1) {
-				// This can be negative if the chest time has already passed; the donation case
-				// below guards against that, and this one does not.
+			// A chest time already passed gives no notification, as in the donation case below.
+			if(player.ChampionChestCount < 1 && player.NextChampionChest > GameMaster.instance.ClientTimeUTC()) {
 				TimeSpan length = player.NextChampionChest - GameMaster.instance.ClientTimeUTC();
 				ScheduleLocalNotification(length,I2.Loc.ScriptLocalization.Get("ChampionChestReady"));
 			}

@@ -68,8 +68,9 @@ namespace Dalvodor.Siege.Game
 
         void onRequestFinished(HTTPRequest req, HTTPResponse resp)
         {
-            // With no response there is nothing to parse and the local player is left unchanged.
-            if (resp == null) {
+            // With no response or a failure status there is nothing to parse and the local
+            // player is left unchanged.
+            if (resp == null || !resp.IsSuccess) {
                 return;
             }
             LeaveChallengePayload leaveChallengeResponse = JsonConvert.DeserializeObject<LeaveChallengePayload>(resp.DataAsText);

@@ -891,7 +891,7 @@ namespace Dalvodor.Siege.Game
 		IEnumerator StartSetPlayerName(PlayerModelCoordinator pmc, string newName)
 		{
 			int requestIndex = GetNextRequestIndex();
-			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SetPlayerName], _sessionToken, newName), requestIndex, true));
+			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SetPlayerName], _sessionToken, System.Uri.EscapeDataString(newName)), requestIndex, true));
 			if (RequestFailed(requestIndex))
 				yield break;
 
