@@ -97,7 +97,7 @@ namespace Dalvodor.Siege.Game {
             // total already paid for the levels below.
             int displayedLevel = playerClan.Season.Runes[i].Level + (playerClan.Season.Runes[i].Unlocked ? 1 : 0);
             // Both indices are capped at the last Cost entry, so past the end of the table the step
-            // cost is the last entry minus the previous total, which can be zero or negative.
+            // cost is zero.
             int costOfLevel = info.Cost[Math.Min(displayedLevel, info.Cost.Length - 1)] - (displayedLevel == 0 ? 0 : info.Cost[Math.Min(displayedLevel, info.Cost.Length) - 1]); 
             float rpSpentOnLevel = playerClan.Season.Runes[i].RunePointsSpent - (displayedLevel == 0 ? 0 : info.Cost[Math.Min(displayedLevel, info.Cost.Length) - 1]);
             // A zero or negative step cost would divide by zero or flip the sign, so the bar is
