@@ -4,7 +4,7 @@ using BestHTTP;
 using BestHTTP.Extensions;
 using Newtonsoft.Json;
 using UnityEngine;
-using NewtonsoftJsonSnakeCaseNamingStrategy;
+using Newtonsoft.Json.Serialization;
 using Dalvodor.Siege.SharedDataDefinitions;
 using I2.Loc;
 
