@@ -844,7 +844,7 @@ namespace Dalvodor.Siege.Game
 					pmc.mainMenu.prevXP = pmc.player.PlayerProgress.Experience;
 				}
 
-				var carRule = GameMaster.instance.MetaRuleset.GetCardRule((int)cardId);
+				var cardRule = GameMaster.instance.MetaRuleset.GetCardRule((int)cardId);
 
 				#region CUSTOM_REWARD_DATA
 
@@ -855,7 +855,7 @@ namespace Dalvodor.Siege.Game
 				{
 					{ "card_name", I2.Loc.ScriptLocalization.Get(cardId.ToString() + "_Name") },
 					{ "card_id", ((int)cardId).ToString() },
-					{ "card_type", (carRule.CardType == Dalvodor.Siege.SharedDataDefinitions.CardType.Troop ? "Warrior" : (carRule.Rarity == Dalvodor.Siege.SharedDataDefinitions.Rarity.Titan ? "Titan" : "Spell")) },
+					{ "card_type", (cardRule.CardType == Dalvodor.Siege.SharedDataDefinitions.CardType.Troop ? "Warrior" : (cardRule.Rarity == Dalvodor.Siege.SharedDataDefinitions.Rarity.Titan ? "Titan" : "Spell")) },
 					{ "card_level", pmc.player.GetCardById((int)cardId, false).DisplayLevel().ToString() },
 					{ "hc_spend", upgradePayload.gemsSpent.ToString() },
 					{ "sc_spend", upgradePayload.goldSpent.ToString() }
@@ -896,9 +896,8 @@ namespace Dalvodor.Siege.Game
 				yield break;
 
 			var www = wwwRequests[requestIndex];
-			var pData = www.Response.DataAsText;
 
-			var payload = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.SetNamePayload>(pData);
+			var payload = JsonConvert.DeserializeObject<Dalvodor.Siege.SharedDataDefinitions.SetNamePayload>(www.Response.DataAsText);
 
 			if (payload.Succeeded)
 			{
@@ -1498,9 +1497,9 @@ namespace Dalvodor.Siege.Game
 
 			var www = wwwRequests[requestIndex];
 			// The body must be a JSON array; JArray.Parse throws on anything else.
-			var ary = JArray.Parse(www.Response.DataAsText);
+			var leaderboard = JArray.Parse(www.Response.DataAsText);
 
-			LeaderboardUI.instance.GotLeaderboardData(ary);
+			LeaderboardUI.instance.GotLeaderboardData(leaderboard);
 
 			wwwRequests[requestIndex] = null;
 		}
@@ -1524,9 +1523,9 @@ namespace Dalvodor.Siege.Game
 				yield break;
 
 			var www = wwwRequests[requestIndex];
-			var ary = JArray.Parse(www.Response.DataAsText);
+			var leaderboard = JArray.Parse(www.Response.DataAsText);
 
-			LeaderboardUI.instance.GotFriendLeaderboardData(ary);
+			LeaderboardUI.instance.GotFriendLeaderboardData(leaderboard);
 
 			wwwRequests[requestIndex] = null;
 		}
