@@ -1185,7 +1185,7 @@ namespace Dalvodor.Siege.Game
 			int requestIndex = GetNextRequestIndex();
 
 			// Sends the enum's integer value, not its name.
-			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SetKingdom], _sessionToken, Mathf.RoundToInt((float)kingdomID)), requestIndex, true));
+			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.SetKingdom], _sessionToken, (int)kingdomID), requestIndex, true));
 			if (RequestFailed(requestIndex))
 				yield break;
 
@@ -1637,7 +1637,7 @@ namespace Dalvodor.Siege.Game
 		{
 			int requestIndex = GetNextRequestIndex();
 
-			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.UpdateTutorial], _sessionToken, Mathf.RoundToInt((float)currentTutorial), completedActions), requestIndex, true));
+			yield return StartCoroutine(DoWebRequest(string.Format(urlDictionary[urlTypes.UpdateTutorial], _sessionToken, (int)currentTutorial, completedActions), requestIndex, true));
 			if (RequestFailed(requestIndex))
 				yield break;
 
