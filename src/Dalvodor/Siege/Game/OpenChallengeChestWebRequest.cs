@@ -38,8 +38,7 @@ namespace Dalvodor.Siege.Game
                 if (payload.Reward != null)
                 {
                     OpenChestTracking("ChallengeChest", payload.ChestId, payload.Tier, payload.Reward);
-                    ChestReward reward = payload.Reward;
-                    GameMaster.instance.pmc.mainMenu.chestPopupUI.ReceiveChestReward(reward, payload.Player);
+                    GameMaster.instance.pmc.mainMenu.chestPopupUI.ReceiveChestReward(payload.Reward, payload.Player);
                     // After the reward is shown, the view goes back to challenge selection.
                     GameMaster.instance.pmc.mainMenu.challengeUI.ShowChallengeSelectionScreen();
                 }
