@@ -266,7 +266,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			}
 
 			// Extra forcing for clans
-			if((int)runeRank == 0)
+			if(runeRank == RuneRank.Clan)
 			{
 				if(string.IsNullOrEmpty(ClanID))
 				{
@@ -447,19 +447,19 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			switch(rarity)
 			{
 				case Rarity.Common:
-				return GetCardById(71, true);
+				return GetCardById((int)CardId.UniversalCommon, true);
 				
 				case Rarity.Uncommon:
-				return GetCardById(72, true);
+				return GetCardById((int)CardId.UniversalUncommon, true);
 				
 				case Rarity.Titan:
-				return GetCardById(73, true);
+				return GetCardById((int)CardId.UniversalTitan, true);
 				
 				case Rarity.Rare:
-				return GetCardById(74, true);
+				return GetCardById((int)CardId.UniversalRare, true);
 				
 				case Rarity.Heroic:
-				return GetCardById(75, true);
+				return GetCardById((int)CardId.UniversalHeroic, true);
 			}
 			return null;
 		}
