@@ -27,34 +27,34 @@ namespace Dalvodor.Siege.SharedDataDefinitions
         {
             Random random = ThreadSafeRandom.GetRandom();
 
-            // Iteration runs in list order over a copy; no sort is applied despite the name.
-            List<DailyDealRule> sorted = new List<DailyDealRule>(this.PossibleDailyDeals);
+            // Iteration runs in list order over a copy.
+            List<DailyDealRule> possibleDeals = new List<DailyDealRule>(this.PossibleDailyDeals);
 
             // Only rules whose inclusive level range contains the player's level add to the total.
-            int sum = sorted.Where(x => player.PlayerProgress.Level >= x.MinLevel).Where(x => player.PlayerProgress.Level <= x.MaxLevel).Sum(x => x.Weight);
+            int sum = possibleDeals.Where(x => player.PlayerProgress.Level >= x.MinLevel).Where(x => player.PlayerProgress.Level <= x.MaxLevel).Sum(x => x.Weight);
 
             // Draws from 0 to sum - 1; sum must be positive, since Next throws when the maximum is
             // below zero.
-            int val = random.Next(0, sum);
+            int roll = random.Next(0, sum);
             DailyDealRule deal = null;
 
-            foreach (DailyDealRule rule in sorted)
+            foreach (DailyDealRule rule in possibleDeals)
             {
                 if (player.PlayerProgress.Level < rule.MinLevel || player.PlayerProgress.Level > rule.MaxLevel)
                 {
                     continue;
                 }
 
-                // Weighted pick: with weights 30 and 70 and val 45, the first is skipped (val
+                // Weighted pick: with weights 30 and 70 and roll 45, the first is skipped (roll
                 // becomes 15) and the second is chosen.
-                if (val < rule.Weight)
+                if (roll < rule.Weight)
                 {
                     deal = rule;
                     break;
                 }
                 else
                 {
-                    val -= rule.Weight;
+                    roll -= rule.Weight;
                 }
             }
             // Null when no rule matched, e.g. when every eligible weight is zero.

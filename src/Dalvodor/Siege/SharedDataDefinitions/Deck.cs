@@ -93,9 +93,9 @@ namespace Dalvodor.Siege.SharedDataDefinitions
             float mana = 0;
             int count = 0;
 
-            foreach(int i in TroopCards)
+            foreach(int cardId in TroopCards)
             {
-                CardRule rule = rules.GetCardRule(i);
+                CardRule rule = rules.GetCardRule(cardId);
                 if (rule != null)
                 {
                     mana += rule.ManaCost;
@@ -103,9 +103,9 @@ namespace Dalvodor.Siege.SharedDataDefinitions
                 }
             }
 
-            foreach(int i in SpellCards)
+            foreach(int cardId in SpellCards)
             {
-                CardRule rule = rules.GetCardRule(i);
+                CardRule rule = rules.GetCardRule(cardId);
                 if (rule != null)
                 {
                     mana += rule.ManaCost;

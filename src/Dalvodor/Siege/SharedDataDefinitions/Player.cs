@@ -835,8 +835,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			var timeRemaining = GetRuneCooldownRemaining(ruleset.GetRuneRule(runeId), runeId, now);
 			// Each gem buys RuneCooldownMinutesPerGem minutes, rounded up. For example, 25 minutes
 			// left at 10 minutes per gem costs 3 gems. A rune that is already ready costs 0.
-			var minutesRemaining = Math.Ceiling(timeRemaining.TotalMinutes / ruleset.RuneCooldownMinutesPerGem);
-			return (int)minutesRemaining;
+			var gemCost = Math.Ceiling(timeRemaining.TotalMinutes / ruleset.RuneCooldownMinutesPerGem);
+			return (int)gemCost;
 		}
 
 		public bool IsRuneUnlocked(int runeId)
