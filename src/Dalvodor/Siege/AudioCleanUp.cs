@@ -55,9 +55,9 @@ namespace Dalvodor.Siege
 			float startOut = fadeOut.volume;
 			for (float t = 0f; t < crossfadeDuration; t += Time.deltaTime)
 			{
-				float k = t / crossfadeDuration;
-				fadeIn.volume = k * crossfadeVolume;
-				fadeOut.volume = (1f - k) * startOut;
+				float progress = t / crossfadeDuration;
+				fadeIn.volume = progress * crossfadeVolume;
+				fadeOut.volume = (1f - progress) * startOut;
 				yield return null;
 			}
 			fadeIn.volume = crossfadeVolume;
