@@ -70,17 +70,17 @@ namespace UnityEngine
 			return child;
 		}
 
-		static object PlainValue(Type type, int level) {
+		static object PlainValue(Type type, int depth) {
 			if (type == typeof(string)) return "";
 			if (type.IsArray) return type.GetArrayRank() == 1 ? Array.CreateInstance(type.GetElementType(), 0) : null;
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) return Activator.CreateInstance(type);
 			// Unity's serializer takes the project's own [Serializable] classes, not the BCL's.
-			if (level > 3 || type.IsValueType || type.Assembly == typeof(object).Assembly || (type.Namespace ?? "").StartsWith("System", StringComparison.Ordinal) || type.IsAbstract || typeof(Delegate).IsAssignableFrom(type)
+			if (depth > 3 || type.IsValueType || type.Assembly == typeof(object).Assembly || (type.Namespace ?? "").StartsWith("System", StringComparison.Ordinal) || type.IsAbstract || typeof(Delegate).IsAssignableFrom(type)
 				|| !type.IsDefined(typeof(SerializableAttribute), false) || type.GetConstructor(Type.EmptyTypes) == null) return null;
 			var instance = Activator.CreateInstance(type);
 			foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				if (Object.IsSerialized(f) && !typeof(Object).IsAssignableFrom(f.FieldType) && f.GetValue(instance) == null) {
-					var value = PlainValue(f.FieldType, level + 1);
+					var value = PlainValue(f.FieldType, depth + 1);
 					if (value != null) f.SetValue(instance, value);
 				}
 			return instance;
