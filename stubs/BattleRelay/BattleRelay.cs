@@ -33,7 +33,7 @@ namespace Dalvodor.Siege.Server
 		}
 
 		// A battle from its first player's arrival to its end. Stage: 0 waiting, 1 paired, 2 gates
-		// opening, 3 battle running.
+		// opening, 3 battle running, 4 ended.
 		class Match
 		{
 			public string Token;
