@@ -86,7 +86,7 @@ namespace UnityEngine.Purchasing
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			var store = new StandInStoreController(listener);
-			StandInStore.Later(() => {
+			StoreAnswerQueue.Later(() => {
 				store.Add(builder.products);
 				if (store.products.list.Any(product => product.availableToPurchase)) listener.OnInitialized(store, store);
 				else listener.OnInitializeFailed(StoreStandIn.Prices.Count == 0 ? InitializationFailureReason.PurchasingUnavailable : InitializationFailureReason.NoProductsAvailable);
@@ -142,7 +142,7 @@ namespace UnityEngine.Purchasing
 
 		public void FetchAdditionalProducts(HashSet<ProductDefinition> additionalProducts, Action successCallback, Action<InitializationFailureReason> failCallback)
 		{
-			StandInStore.Later(() => {
+			StoreAnswerQueue.Later(() => {
 				Add(additionalProducts);
 				successCallback();
 			});
@@ -150,7 +150,7 @@ namespace UnityEngine.Purchasing
 
 		public void InitiatePurchase(string productId)
 		{
-			StandInStore.Later(() => {
+			StoreAnswerQueue.Later(() => {
 				var product = collection.WithID(productId);
 				if (product == null || !product.availableToPurchase) {
 					listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
@@ -175,15 +175,15 @@ namespace UnityEngine.Purchasing
 	}
 
 	// The hidden object whose Update gives the store's answers on the next frame.
-	class StandInStore : MonoBehaviour
+	class StoreAnswerQueue : MonoBehaviour
 	{
-		static StandInStore instance;
+		static StoreAnswerQueue instance;
 		readonly List<Action> answers = new List<Action>();
 
 		internal static void Later(Action answer)
 		{
 			if (instance == null) {
-				instance = new GameObject("[Store]").AddComponent<StandInStore>();
+				instance = new GameObject("[Store]").AddComponent<StoreAnswerQueue>();
 			}
 			instance.answers.Add(answer);
 		}
