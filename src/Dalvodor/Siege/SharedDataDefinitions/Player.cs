@@ -381,8 +381,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 
 		public int CurrentChampionChestRarity(MetaRuleset rules)
 		{
-			var rarity = rules.GetChestIDByName("Champion1") + ChampionChestRarityBump;
-			return rarity;
+			return rules.GetChestIDByName("Champion1") + ChampionChestRarityBump;
 		}
 
 		public bool StartUnlockChest(int chestSlot, MetaRuleset rules)
