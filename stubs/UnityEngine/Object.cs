@@ -121,10 +121,10 @@ namespace UnityEngine
 			if (st is RectTransform sr && ct is RectTransform cr) sr.CopyLayoutTo(cr);
 			foreach (var c in source.components) {
 				if (c is Transform) continue;
-				var cc = (Component)Activator.CreateInstance(c.GetType(), true);
-				copy.Attach(cc);
-				if (c is Behaviour b) ((Behaviour)cc).enabledValue = b.enabledValue;
-				map[c] = cc;
+				var componentCopy = (Component)Activator.CreateInstance(c.GetType(), true);
+				copy.Attach(componentCopy);
+				if (c is Behaviour b) ((Behaviour)componentCopy).enabledValue = b.enabledValue;
+				map[c] = componentCopy;
 			}
 			for (int i = 0; i < st.childCount; i++) {
 				var child = CopyHierarchy(st.GetChild(i).gameObject, map);
