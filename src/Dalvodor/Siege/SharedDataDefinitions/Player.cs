@@ -266,7 +266,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			}
 
 			// Extra forcing for clans
-			if((int)runeRank == 0)
+			if(runeRank == RuneRank.Clan)
 			{
 				if(string.IsNullOrEmpty(ClanID))
 				{
@@ -381,8 +381,7 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 
 		public int CurrentChampionChestRarity(MetaRuleset rules)
 		{
-			var rarity = rules.GetChestIDByName("Champion1") + ChampionChestRarityBump;
-			return rarity;
+			return rules.GetChestIDByName("Champion1") + ChampionChestRarityBump;
 		}
 
 		public bool StartUnlockChest(int chestSlot, MetaRuleset rules)
@@ -447,19 +446,19 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			switch(rarity)
 			{
 				case Rarity.Common:
-				return GetCardById(71, true);
+				return GetCardById((int)CardId.UniversalCommon, true);
 				
 				case Rarity.Uncommon:
-				return GetCardById(72, true);
+				return GetCardById((int)CardId.UniversalUncommon, true);
 				
 				case Rarity.Titan:
-				return GetCardById(73, true);
+				return GetCardById((int)CardId.UniversalTitan, true);
 				
 				case Rarity.Rare:
-				return GetCardById(74, true);
+				return GetCardById((int)CardId.UniversalRare, true);
 				
 				case Rarity.Heroic:
-				return GetCardById(75, true);
+				return GetCardById((int)CardId.UniversalHeroic, true);
 			}
 			return null;
 		}
@@ -835,8 +834,8 @@ namespace Dalvodor.Siege.SharedDataDefinitions
 			var timeRemaining = GetRuneCooldownRemaining(ruleset.GetRuneRule(runeId), runeId, now);
 			// Each gem buys RuneCooldownMinutesPerGem minutes, rounded up. For example, 25 minutes
 			// left at 10 minutes per gem costs 3 gems. A rune that is already ready costs 0.
-			var minutesRemaining = Math.Ceiling(timeRemaining.TotalMinutes / ruleset.RuneCooldownMinutesPerGem);
-			return (int)minutesRemaining;
+			var gemCost = Math.Ceiling(timeRemaining.TotalMinutes / ruleset.RuneCooldownMinutesPerGem);
+			return (int)gemCost;
 		}
 
 		public bool IsRuneUnlocked(int runeId)
