@@ -271,16 +271,16 @@ public class CraftingUI : MonoBehaviour
 				// 0.75 whatever alpha the screen was left with.
 				color.a = 0f;
 				backgroundFade.color = color;
-				Tweener t = backgroundFade.DOFade(0.75f, 0.5f).SetEase(Ease.OutQuint);
-				openSequence.Append(t);
+				Tweener fadeIn = backgroundFade.DOFade(0.75f, 0.5f).SetEase(Ease.OutQuint);
+				openSequence.Append(fadeIn);
 				foregroundContainer.localScale = Vector3.one * 0.7f;
-				Tweener t2 = foregroundContainer.DOScale(1f, 0.25f).SetEase(Ease.OutBack);
-				openSequence.Join(t2);
+				Tweener scaleIn = foregroundContainer.DOScale(1f, 0.25f).SetEase(Ease.OutBack);
+				openSequence.Join(scaleIn);
 				openSequence.Play<Sequence>();
 			}
 			string cardName = Names.CardNames[cardId];
-			string str = ScriptLocalization.Get(cardName + "_Name");
-			craftingTitle.text = string.Format(ScriptLocalization.Get("CardCraftingTitle"), str);
+			string localizedName = ScriptLocalization.Get(cardName + "_Name");
+			craftingTitle.text = string.Format(ScriptLocalization.Get("CardCraftingTitle"), localizedName);
 			universalTabText.text = ScriptLocalization.Get("UniversalRarity");
 			// The crafting rules are indexed by the integer value of the rarity enum, so their
 			// order must match the order of the Rarity values.
@@ -329,8 +329,8 @@ public class CraftingUI : MonoBehaviour
 	{
 		normalCraftBG.SetActive(true);
 		cappedCraftBG.SetActive(false);
-		int num = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust / craftingRule.DustToCraft;
-		int num2 = GameMaster.instance.pmc.player.PlayerProgress.Gold / craftingRule.GoldToCraft;
+		int craftableWithDust = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust / craftingRule.DustToCraft;
+		int craftableWithGold = GameMaster.instance.pmc.player.PlayerProgress.Gold / craftingRule.GoldToCraft;
 		int maximumCraftableCardCount = GameMaster.instance.pmc.player.GetMaximumCraftableCardCount(GameMaster.instance.MetaRuleset, cardId);
 		// A craft cap of 0 switches the craft page to its capped background.
 		if (maximumCraftableCardCount == 0)
@@ -338,7 +338,7 @@ public class CraftingUI : MonoBehaviour
 			normalCraftBG.SetActive(false);
 			cappedCraftBG.SetActive(true);
 		}
-		craftSlider.maxValue = (float)Mathf.Min(Mathf.Min(num2, num), maximumCraftableCardCount);
+		craftSlider.maxValue = (float)Mathf.Min(Mathf.Min(craftableWithGold, craftableWithDust), maximumCraftableCardCount);
 		salvageSlider.maxValue = (float)GameMaster.instance.pmc.player.GetCardById(cardId, false).Quantity;
 		universalSlider.maxValue = (float)GameMaster.instance.pmc.player.GetUniversalCardCount(rarity);
 	}
@@ -371,24 +371,24 @@ public class CraftingUI : MonoBehaviour
 
 	public void UpdateTextWithSliderValues()
 	{
-		float value = craftSlider.value;
+		float craftCount = craftSlider.value;
 		// Costs scale linearly with the count. Example: 3 cards at 100 dust and 50 gold each show
 		// as 300 dust and 150 gold.
-		float num = (float)craftingRule.DustToCraft * value;
-		float num2 = (float)craftingRule.GoldToCraft * value;
-		goldCost.text = num2.ToString("N0");
-		dustCost.text = num.ToString("N0");
-		cardCraftCount.text = value.ToString("N0");
-		float value2 = salvageSlider.value;
+		float dustTotal = (float)craftingRule.DustToCraft * craftCount;
+		float goldTotal = (float)craftingRule.GoldToCraft * craftCount;
+		goldCost.text = goldTotal.ToString("N0");
+		dustCost.text = dustTotal.ToString("N0");
+		cardCraftCount.text = craftCount.ToString("N0");
+		float salvageCount = salvageSlider.value;
 		// Shows the possible salvage range. Example: 4 copies at 5 to 20 dust each show as
 		// "20-80".
-		dustQuantity.text = string.Format("{0}-{1}", (craftingRule.MinDustFromSalvage * value2).ToString("N0"), (craftingRule.MaxDustFromSalvage * value2).ToString("N0"));
-		cardSalvageCount.text = value2.ToString("N0");
-		float value3 = universalSlider.value;
+		dustQuantity.text = string.Format("{0}-{1}", (craftingRule.MinDustFromSalvage * salvageCount).ToString("N0"), (craftingRule.MaxDustFromSalvage * salvageCount).ToString("N0"));
+		cardSalvageCount.text = salvageCount.ToString("N0");
+		float universalCount = universalSlider.value;
 		// Converting uses one universal card per crafted card, so the cost and the count show the
 		// same number.
-		universalCardCost.text = value3.ToString("N0");
-		universalCardCraftCount.text = value3.ToString("N0");
+		universalCardCost.text = universalCount.ToString("N0");
+		universalCardCraftCount.text = universalCount.ToString("N0");
 	}
 
 	public void RefreshUI()
@@ -443,20 +443,20 @@ public class CraftingUI : MonoBehaviour
 		craftingSequence = DOTween.Sequence();
 		craftingProcessEffects.SetActive(true);
 		craftWithDustEffect.Play();
-		float a = craftingProcessBGColor.a;
+		float bgAlpha = craftingProcessBGColor.a;
 		craftingProcessBG.color = new Color(craftingProcessBGColor.r, craftingProcessBGColor.g, craftingProcessBGColor.b, 0f);
-		Tweener t = craftingProcessBG.DOFade(a, 0.5f);
-		craftingSequence.Append(t);
+		Tweener bgFadeIn = craftingProcessBG.DOFade(bgAlpha, 0.5f);
+		craftingSequence.Append(bgFadeIn);
 		// The dust counter counts down on screen from the current total to the total after the
 		// spend. The server result is not applied until FinishCraftingProcess runs.
-		int num = craftingRule.DustToCraft * (int)craftSlider.value;
+		int dustSpent = craftingRule.DustToCraft * (int)craftSlider.value;
 		currentDustQty = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust;
-		int num2 = currentDustQty - num;
+		int dustLeft = currentDustQty - dustSpent;
 		previousBounceNumber = currentDustQty;
-		Tweener t2 = DOTween.To(() => currentDustQty, delegate(int x)
+		Tweener dustCountdown = DOTween.To(() => currentDustQty, delegate(int x)
 		{
 			currentDustQty = x;
-		}, num2, dustCraftDuration).SetEase(dustCountdownEase).OnUpdate(delegate
+		}, dustLeft, dustCraftDuration).SetEase(dustCountdownEase).OnUpdate(delegate
 		{
 			totalDust.text = currentDustQty.ToString("N0");
 			// Only one punch scale runs at a time; a new punch starts once the count has moved
@@ -475,7 +475,7 @@ public class CraftingUI : MonoBehaviour
 				AudioManager.instance.PlayUISound(dustDecreaseSound, true);
 			}
 		});
-		craftingSequence.Join(t2);
+		craftingSequence.Join(dustCountdown);
 		craftingSequence.OnComplete(delegate
 		{
 			craftingInProgress = false;
@@ -512,24 +512,24 @@ public class CraftingUI : MonoBehaviour
 		int levelProgress = cardById.Quantity - (int)salvageSlider.value;
 		topCornerCard.progresSlider.value = cardById.ProgressBarValue(metaRuleset, levelProgress);
 		topCornerCard.levelProgressText.text = cardById.ProgressBarDisplayText(metaRuleset, levelProgress);
-		float a = craftingProcessBGColor.a;
+		float bgAlpha = craftingProcessBGColor.a;
 		craftingProcessBG.color = new Color(craftingProcessBGColor.r, craftingProcessBGColor.g, craftingProcessBGColor.b, 0f);
-		Tweener t = craftingProcessBG.DOFade(a, 0.5f);
-		craftingSequence.Append(t);
+		Tweener bgFadeIn = craftingProcessBG.DOFade(bgAlpha, 0.5f);
+		craftingSequence.Append(bgFadeIn);
 		salvageCard.gameObject.SetActive(true);
 		salvageCardRect.anchoredPosition = salvageCardStartPos;
-		Tweener t2 = salvageCardRect.DOAnchorPosX(salvageCardFinalXPos, salvageCardMoveDuration).SetEase(salvageXAnimCurve);
-		craftingSequence.Join(t2);
-		Tweener t3 = salvageCardRect.DOAnchorPosY(salvageCardFinalYPos, salvageCardMoveDuration).SetEase(salvageYAnimCurve);
-		craftingSequence.Join(t3);
+		Tweener cardMoveX = salvageCardRect.DOAnchorPosX(salvageCardFinalXPos, salvageCardMoveDuration).SetEase(salvageXAnimCurve);
+		craftingSequence.Join(cardMoveX);
+		Tweener cardMoveY = salvageCardRect.DOAnchorPosY(salvageCardFinalYPos, salvageCardMoveDuration).SetEase(salvageYAnimCurve);
+		craftingSequence.Join(cardMoveY);
 		// The card starts tilted and scaled down and settles to upright at full size over the same
 		// duration as its move.
 		salvageCardRect.localRotation = Quaternion.Euler(0f, 0f, 7.12f);
-		Tweener t4 = salvageCardRect.DOLocalRotate(Vector3.zero, salvageCardMoveDuration).SetEase(Ease.InBack);
-		craftingSequence.Join(t4);
+		Tweener cardRotate = salvageCardRect.DOLocalRotate(Vector3.zero, salvageCardMoveDuration).SetEase(Ease.InBack);
+		craftingSequence.Join(cardRotate);
 		salvageCardRect.localScale = Vector3.one * 0.8f;
-		Tweener t5 = salvageCardRect.DOScale(1f, salvageCardMoveDuration).SetEase(Ease.InOutCubic);
-		craftingSequence.Join(t5);
+		Tweener cardScale = salvageCardRect.DOScale(1f, salvageCardMoveDuration).SetEase(Ease.InOutCubic);
+		craftingSequence.Join(cardScale);
 		// The callback is appended, so the dust effect starts only after the fly-in has finished.
 		craftingSequence.AppendCallback(delegate
 		{
@@ -538,7 +538,7 @@ public class CraftingUI : MonoBehaviour
 		currentSalvageCardQty = (int)salvageSlider.value;
 		salvageCard.levelProgressText.text = currentSalvageCardQty.ToString("N0");
 		salvageCard.progresSlider.value = 1f;
-		Tweener t6 = DOTween.To(() => currentSalvageCardQty, delegate(int x)
+		Tweener countDrain = DOTween.To(() => currentSalvageCardQty, delegate(int x)
 		{
 			currentSalvageCardQty = x;
 		}, 0, salvageDrainDuration).OnUpdate(delegate
@@ -547,15 +547,15 @@ public class CraftingUI : MonoBehaviour
 		});
 		// The count drain is appended after the fly-in. The slider drain and the two dissolve
 		// fades are joined to it, so all four run together for salvageDrainDuration.
-		craftingSequence.Append(t6);
-		Tweener t7 = salvageCard.progresSlider.DOValue(0f, salvageDrainDuration);
-		craftingSequence.Join(t7);
+		craftingSequence.Append(countDrain);
+		Tweener sliderDrain = salvageCard.progresSlider.DOValue(0f, salvageDrainDuration);
+		craftingSequence.Join(sliderDrain);
 		salvageCardDissolveMask.color = new Color(0f, 0f, 0f, 1f);
 		salvageCardDissolveColor.color = new Color(0f, 0f, 0f, 1f);
-		Tweener t8 = salvageCardDissolveMask.DOColor(new Color(0f, 0f, 0f, 0f), salvageDrainDuration).SetEase(Ease.InCubic);
-		Tweener t9 = salvageCardDissolveColor.DOColor(new Color(0f, 0f, 0f, 0f), salvageDrainDuration).SetEase(Ease.InSine);
-		craftingSequence.Join(t8);
-		craftingSequence.Join(t9);
+		Tweener dissolveMaskFade = salvageCardDissolveMask.DOColor(new Color(0f, 0f, 0f, 0f), salvageDrainDuration).SetEase(Ease.InCubic);
+		Tweener dissolveColorFade = salvageCardDissolveColor.DOColor(new Color(0f, 0f, 0f, 0f), salvageDrainDuration).SetEase(Ease.InSine);
+		craftingSequence.Join(dissolveMaskFade);
+		craftingSequence.Join(dissolveColorFade);
 		craftingSequence.OnComplete(delegate
 		{
 			salvageCard.gameObject.SetActive(false);
@@ -591,86 +591,86 @@ public class CraftingUI : MonoBehaviour
 		// Shows the universal total after the spend straight away; RefreshUI replaces it with the
 		// server value later.
 		totalUniversal.text = (universalCardCount - universalSlider.value).ToString("N0");
-		float a = craftingProcessBGColor.a;
+		float bgAlpha = craftingProcessBGColor.a;
 		craftingProcessBG.color = new Color(craftingProcessBGColor.r, craftingProcessBGColor.g, craftingProcessBGColor.b, 0f);
-		Tweener t = craftingProcessBG.DOFade(a, universalFadeInDuration);
-		craftingSequence.Append(t);
+		Tweener bgFadeIn = craftingProcessBG.DOFade(bgAlpha, universalFadeInDuration);
+		craftingSequence.Append(bgFadeIn);
 		universalAnimCard.gameObject.SetActive(true);
 		universalAnimCardBorder.enabled = true;
 		universalAnimCardBorderInner.enabled = true;
 		universalAnimCardBack.enabled = false;
-		RectTransform component = universalAnimCard.GetComponent<RectTransform>();
-		component.anchoredPosition = universalStartPos;
-		Tweener t2 = component.DOAnchorPos(Vector2.zero, universalMoveDuration).SetEase(Ease.InOutCubic);
-		craftingSequence.Join(t2);
-		component.localScale = Vector3.one * universalStartScale;
-		Tweener t3 = component.DOScale(1f, universalMoveDuration).SetEase(Ease.InOutSine);
-		craftingSequence.Join(t3);
+		RectTransform cardRect = universalAnimCard.GetComponent<RectTransform>();
+		cardRect.anchoredPosition = universalStartPos;
+		Tweener cardMove = cardRect.DOAnchorPos(Vector2.zero, universalMoveDuration).SetEase(Ease.InOutCubic);
+		craftingSequence.Join(cardMove);
+		cardRect.localScale = Vector3.one * universalStartScale;
+		Tweener cardScale = cardRect.DOScale(1f, universalMoveDuration).SetEase(Ease.InOutSine);
+		craftingSequence.Join(cardScale);
 		craftingSequence.AppendInterval(universalPauseDuration);
 		craftingSequence.AppendCallback(delegate
 		{
-			ParticleSystem.MainModule main = universalChargeEffect.main;
-			main.startColor = universalAnimCardBorderInner.color;
-			ParticleSystem.MainModule main2 = universalSubEffect.main;
-			main2.startColor = universalAnimCardBorderInner.color;
-			ParticleSystem.MainModule main3 = universalClouds.main;
-			main3.startColor = universalAnimCardBorderInner.color;
+			ParticleSystem.MainModule chargeMain = universalChargeEffect.main;
+			chargeMain.startColor = universalAnimCardBorderInner.color;
+			ParticleSystem.MainModule subEffectMain = universalSubEffect.main;
+			subEffectMain.startColor = universalAnimCardBorderInner.color;
+			ParticleSystem.MainModule cloudsMain = universalClouds.main;
+			cloudsMain.startColor = universalAnimCardBorderInner.color;
 			universalChargeEffect.Play();
 		});
 		// Absolute start time of the flips and of the count drain: after the fade-in and move,
 		// which run together, plus the pause.
-		float num = universalMoveDuration + universalPauseDuration;
-		float num2 = num;
-		float num3 = 0f;
+		float flipStartTime = universalMoveDuration + universalPauseDuration;
+		float insertTime = flipStartTime;
+		float totalFlipDuration = 0f;
 		for (int i = 0; i < flipCount; i++)
 		{
 			// Each flip slows less as it goes: a full flip lasts from flipDuration down to a
 			// quarter of that, and is split into four quarter-turns. Example: with flipDuration
 			// 0.4 and flipCount 3, the quarters last 0.2, 0.125 and 0.05. A flipCount of 1 divides
 			// 0 by 0, giving NaN.
-			float num4 = Mathf.Lerp(flipDuration, flipDuration * 0.25f, (float)i / (float)(flipCount - 1)) / 2f;
-			Tweener t4 = universalAnimCardFlipRect.DOScale(new Vector2(0f, 1f), num4);
-			craftingSequence.Insert(num2, t4);
-			num2 += num4;
-			Tweener t5 = universalAnimCardFlipRect.DOScale(new Vector2(1.2f, 1.2f), num4);
-			craftingSequence.Insert(num2, t5);
+			float quarterTurnDuration = Mathf.Lerp(flipDuration, flipDuration * 0.25f, (float)i / (float)(flipCount - 1)) / 2f;
+			Tweener turnToEdge = universalAnimCardFlipRect.DOScale(new Vector2(0f, 1f), quarterTurnDuration);
+			craftingSequence.Insert(insertTime, turnToEdge);
+			insertTime += quarterTurnDuration;
+			Tweener turnToBack = universalAnimCardFlipRect.DOScale(new Vector2(1.2f, 1.2f), quarterTurnDuration);
+			craftingSequence.Insert(insertTime, turnToBack);
 			// At the middle of each flip the card shows its back, and at the end of each flip it
 			// shows its face again.
-			craftingSequence.InsertCallback(num2, delegate
+			craftingSequence.InsertCallback(insertTime, delegate
 			{
 				universalAnimCardBorder.enabled = false;
 				universalAnimCardBorderInner.enabled = false;
 				universalAnimCardBack.enabled = true;
 			});
-			num2 += num4;
-			Tweener t6 = universalAnimCardFlipRect.DOScale(new Vector2(0f, 1f), num4);
-			craftingSequence.Insert(num2, t6);
-			num2 += num4;
-			Tweener t7 = universalAnimCardFlipRect.DOScale(new Vector2(1.2f, 1.2f), num4);
-			craftingSequence.Insert(num2, t7);
-			craftingSequence.InsertCallback(num2, delegate
+			insertTime += quarterTurnDuration;
+			Tweener turnBackToEdge = universalAnimCardFlipRect.DOScale(new Vector2(0f, 1f), quarterTurnDuration);
+			craftingSequence.Insert(insertTime, turnBackToEdge);
+			insertTime += quarterTurnDuration;
+			Tweener turnToFace = universalAnimCardFlipRect.DOScale(new Vector2(1.2f, 1.2f), quarterTurnDuration);
+			craftingSequence.Insert(insertTime, turnToFace);
+			craftingSequence.InsertCallback(insertTime, delegate
 			{
 				universalAnimCardBorder.enabled = true;
 				universalAnimCardBorderInner.enabled = true;
 				universalAnimCardBack.enabled = false;
 			});
-			num2 += num4;
+			insertTime += quarterTurnDuration;
 			// Sums the total flip time so the count drain below ends together with the last flip.
-			num3 += num4 * 4f;
+			totalFlipDuration += quarterTurnDuration * 4f;
 		}
 		currentUniversalCardQty = (int)universalSlider.value;
 		universalAnimCard.levelProgressText.text = currentUniversalCardQty.ToString("N0");
 		universalAnimCard.progresSlider.value = 1f;
-		Tweener t8 = DOTween.To(() => currentUniversalCardQty, delegate(int x)
+		Tweener countDrain = DOTween.To(() => currentUniversalCardQty, delegate(int x)
 		{
 			currentUniversalCardQty = x;
-		}, 0, num3).OnUpdate(delegate
+		}, 0, totalFlipDuration).OnUpdate(delegate
 		{
 			universalAnimCard.levelProgressText.text = currentUniversalCardQty.ToString("N0");
 		});
-		craftingSequence.Insert(num, t8);
-		Tweener t9 = universalAnimCard.progresSlider.DOValue(0f, num3);
-		craftingSequence.Insert(num, t9);
+		craftingSequence.Insert(flipStartTime, countDrain);
+		Tweener sliderDrain = universalAnimCard.progresSlider.DOValue(0f, totalFlipDuration);
+		craftingSequence.Insert(flipStartTime, sliderDrain);
 		craftingSequence.OnComplete(delegate
 		{
 			universalAnimCard.gameObject.SetActive(false);
@@ -830,27 +830,27 @@ public class CraftingUI : MonoBehaviour
 		salvageDustIcon.rectTransform.anchoredPosition = Vector2.zero;
 		salvageDustCount.text = craftingPayload.DustGained.ToString("N0");
 		salvageDustRewardEffect.Play();
-		Tweener t = salvageDustIcon.rectTransform.DOPunchScale(Vector3.one * salvageDustPunchScale, salvageDustPunchDuration);
-		salvageRewardSequence.Append(t);
+		Tweener dustPunch = salvageDustIcon.rectTransform.DOPunchScale(Vector3.one * salvageDustPunchScale, salvageDustPunchDuration);
+		salvageRewardSequence.Append(dustPunch);
 		salvageRewardSequence.AppendInterval(salvageDustShowDuration);
-		Tweener t2 = salvageDustIcon.rectTransform.DOAnchorPos(salvageDustMovePos, salvageDustMoveDuration).SetEase(salvageDustMoveEase).OnComplete(delegate
+		Tweener dustMove = salvageDustIcon.rectTransform.DOAnchorPos(salvageDustMovePos, salvageDustMoveDuration).SetEase(salvageDustMoveEase).OnComplete(delegate
 		{
 			salvageDustIcon.gameObject.SetActive(false);
 			salvageDustCollectEffect.Play();
 		});
-		salvageRewardSequence.Append(t2);
-		Tweener t3 = salvageDustIcon.rectTransform.DOScale(0.35f, salvageDustMoveDuration).SetEase(salvageDustMoveEase);
-		salvageRewardSequence.Join(t3);
+		salvageRewardSequence.Append(dustMove);
+		Tweener dustShrink = salvageDustIcon.rectTransform.DOScale(0.35f, salvageDustMoveDuration).SetEase(salvageDustMoveEase);
+		salvageRewardSequence.Join(dustShrink);
 		int num = craftingRule.DustToCraft * (int)craftSlider.value;
 		// Assumes the player data already includes the dust gained, so the count animates from the
 		// old total up to the new one.
 		currentDustQty = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust - craftingPayload.DustGained;
-		int num2 = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust;
+		int newDustTotal = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust;
 		previousBounceNumber = currentDustQty;
-		Tweener t4 = DOTween.To(() => currentDustQty, delegate(int x)
+		Tweener dustCountUp = DOTween.To(() => currentDustQty, delegate(int x)
 		{
 			currentDustQty = x;
-		}, num2, 1f).OnUpdate(delegate
+		}, newDustTotal, 1f).OnUpdate(delegate
 		{
 			totalDust.text = currentDustQty.ToString("N0");
 			if (!dustQtyBouncing && previousBounceNumber != currentDustQty)
@@ -865,9 +865,9 @@ public class CraftingUI : MonoBehaviour
 				AudioManager.instance.PlayUISound(dustIncreaseSound, true);
 			}
 		});
-		salvageRewardSequence.Append(t4);
-		Tweener t5 = craftingProcessBG.DOFade(0f, 0.5f);
-		salvageRewardSequence.Join(t5);
+		salvageRewardSequence.Append(dustCountUp);
+		Tweener bgFadeOut = craftingProcessBG.DOFade(0f, 0.5f);
+		salvageRewardSequence.Join(bgFadeOut);
 		salvageRewardSequence.OnComplete(delegate
 		{
 			FinishSalvageRewardProcess();
