@@ -252,7 +252,6 @@ public class CraftingUI : MonoBehaviour
 		MetaRuleset metaRuleset = GameMaster.instance.MetaRuleset;
 		metaCardRule = metaRuleset.GetCardRule(cardId);
 		battleCardRule = GameMaster.instance.BattleRuleset.GetCardRule(cardId);
-		Dalvodor.Siege.SharedDataDefinitions.Card cardById = GameMaster.instance.pmc.player.GetCardById(cardId, false);
 		rarity = metaCardRule.Rarity;
 		if (metaCardRule != null)
 		{
@@ -338,9 +337,9 @@ public class CraftingUI : MonoBehaviour
 			normalCraftBG.SetActive(false);
 			cappedCraftBG.SetActive(true);
 		}
-		craftSlider.maxValue = (float)Mathf.Min(Mathf.Min(craftableWithGold, craftableWithDust), maximumCraftableCardCount);
-		salvageSlider.maxValue = (float)GameMaster.instance.pmc.player.GetCardById(cardId, false).Quantity;
-		universalSlider.maxValue = (float)GameMaster.instance.pmc.player.GetUniversalCardCount(rarity);
+		craftSlider.maxValue = Mathf.Min(Mathf.Min(craftableWithGold, craftableWithDust), maximumCraftableCardCount);
+		salvageSlider.maxValue = GameMaster.instance.pmc.player.GetCardById(cardId, false).Quantity;
+		universalSlider.maxValue = GameMaster.instance.pmc.player.GetUniversalCardCount(rarity);
 	}
 
 	public void UpdateCraftSlider()
@@ -374,8 +373,8 @@ public class CraftingUI : MonoBehaviour
 		float craftCount = craftSlider.value;
 		// Costs scale linearly with the count. Example: 3 cards at 100 dust and 50 gold each show
 		// as 300 dust and 150 gold.
-		float dustTotal = (float)craftingRule.DustToCraft * craftCount;
-		float goldTotal = (float)craftingRule.GoldToCraft * craftCount;
+		float dustTotal = craftingRule.DustToCraft * craftCount;
+		float goldTotal = craftingRule.GoldToCraft * craftCount;
 		goldCost.text = goldTotal.ToString("N0");
 		dustCost.text = dustTotal.ToString("N0");
 		cardCraftCount.text = craftCount.ToString("N0");
@@ -397,8 +396,7 @@ public class CraftingUI : MonoBehaviour
 		totalDust.text = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust.ToString("N0");
 		totalUniversal.text = GameMaster.instance.pmc.player.GetUniversalCardCount(rarity).ToString("N0");
 		Dalvodor.Siege.SharedDataDefinitions.Card cardById = GameMaster.instance.pmc.player.GetCardById(cardId, false);
-		DeckBuildingCardUI[] universalCardArr = craftedCard;
-		foreach (DeckBuildingCardUI deckBuildingCardUI in universalCardArr)
+		foreach (DeckBuildingCardUI deckBuildingCardUI in craftedCard)
 		{
 			SpriteManager.instance.SetCardArt(cardId, deckBuildingCardUI.icon, deckBuildingCardUI.border, deckBuildingCardUI.titanBorder);
 			if (deckBuildingCardUI.costText != null)
@@ -427,7 +425,7 @@ public class CraftingUI : MonoBehaviour
 		AttemptCraftWebRequest attemptCraftWebRequest = new AttemptCraftWebRequest();
 		attemptCraftWebRequest.Send(cardId, CraftingType.Dust, (int)craftSlider.value);
 		showCraftCapMessage = false;
-		if ((UnityEngine.Object)AudioManager.instance != (UnityEngine.Object)null)
+		if (AudioManager.instance != null)
 		{
 			AudioManager.instance.PlayUISound("UI_Salvage");
 		}
@@ -492,7 +490,7 @@ public class CraftingUI : MonoBehaviour
 		}
 		AttemptCraftWebRequest attemptCraftWebRequest = new AttemptCraftWebRequest();
 		attemptCraftWebRequest.Send(cardId, CraftingType.Salvage, (int)salvageSlider.value);
-		if ((UnityEngine.Object)AudioManager.instance != (UnityEngine.Object)null)
+		if (AudioManager.instance != null)
 		{
 			AudioManager.instance.PlayUISound("UI_Salvage");
 		}
@@ -574,7 +572,7 @@ public class CraftingUI : MonoBehaviour
 		AttemptCraftWebRequest attemptCraftWebRequest = new AttemptCraftWebRequest();
 		attemptCraftWebRequest.Send(cardId, CraftingType.UniversalCard, (int)universalSlider.value);
 		showCraftCapMessage = false;
-		if ((UnityEngine.Object)AudioManager.instance != (UnityEngine.Object)null)
+		if (AudioManager.instance != null)
 		{
 			AudioManager.instance.PlayUISound("UI_CraftUniversal");
 		}
@@ -714,8 +712,7 @@ public class CraftingUI : MonoBehaviour
 
 	public void TintUniversalCards()
 	{
-		DeckBuildingCardUI[] universalCardArr = universalCard;
-		foreach (DeckBuildingCardUI deckBuildingCardUI in universalCardArr)
+		foreach (DeckBuildingCardUI deckBuildingCardUI in universalCard)
 		{
 			deckBuildingCardUI.innerBorder.color = SpriteManager.instance.cardRarityColor[(int)rarity];
 			deckBuildingCardUI.innerBorder.material = ((rarity != Rarity.Heroic) ? null : SpriteManager.instance.heroicTitanBorderMaterial);
@@ -841,7 +838,6 @@ public class CraftingUI : MonoBehaviour
 		salvageRewardSequence.Append(dustMove);
 		Tweener dustShrink = salvageDustIcon.rectTransform.DOScale(0.35f, salvageDustMoveDuration).SetEase(salvageDustMoveEase);
 		salvageRewardSequence.Join(dustShrink);
-		int num = craftingRule.DustToCraft * (int)craftSlider.value;
 		// Assumes the player data already includes the dust gained, so the count animates from the
 		// old total up to the new one.
 		currentDustQty = GameMaster.instance.pmc.player.PlayerProgress.CraftingDust - craftingPayload.DustGained;
