@@ -275,7 +275,7 @@ public class CraftingUI : MonoBehaviour
 				foregroundContainer.localScale = Vector3.one * 0.7f;
 				Tweener scaleIn = foregroundContainer.DOScale(1f, 0.25f).SetEase(Ease.OutBack);
 				openSequence.Join(scaleIn);
-				openSequence.Play<Sequence>();
+				openSequence.Play();
 			}
 			string cardName = Names.CardNames[cardId];
 			string localizedName = ScriptLocalization.Get(cardName + "_Name");
@@ -479,7 +479,7 @@ public class CraftingUI : MonoBehaviour
 			craftingInProgress = false;
 			FinishCraftingProcess();
 		});
-		craftingSequence.Play<Sequence>();
+		craftingSequence.Play();
 	}
 
 	public void OnSalvagePress()
@@ -560,7 +560,7 @@ public class CraftingUI : MonoBehaviour
 			salvageInProgress = false;
 			FinishSalvageProcess();
 		});
-		craftingSequence.Play<Sequence>();
+		craftingSequence.Play();
 	}
 
 	public void OnUniversalCraftPress()
@@ -676,7 +676,7 @@ public class CraftingUI : MonoBehaviour
 			craftingInProgress = false;
 			FinishCraftingProcess();
 		});
-		craftingSequence.Play<Sequence>();
+		craftingSequence.Play();
 	}
 
 	public void DisableUI()
@@ -868,7 +868,7 @@ public class CraftingUI : MonoBehaviour
 		{
 			FinishSalvageRewardProcess();
 		});
-		salvageRewardSequence.Play<Sequence>();
+		salvageRewardSequence.Play();
 		craftingPayload = null;
 	}
 

@@ -285,11 +285,11 @@ namespace Dalvodor.Siege.Game
                 case "percentextra":
                     // Integer percent of the key over the denominator, truncated, so 1 / 3 shows
                     // 33%. Each level divides by its own denominator.
-                    int pe = (int)statRules[key][level] * 100 / statRules[denominator][level];
+                    int pe = statRules[key][level] * 100 / statRules[denominator][level];
                     stat.value = $"{pe:0.##}%";
                     if (statRules[key].Count > (level + 1))
                     {
-                        int peNext = (int)statRules[key][level + 1] * 100 / statRules[denominator][level + 1];
+                        int peNext = statRules[key][level + 1] * 100 / statRules[denominator][level + 1];
                         if (peNext != pe && showUpgrade)
                             stat.upgrade = (peNext - pe).ToString();
                     }

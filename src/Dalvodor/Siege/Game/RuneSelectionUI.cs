@@ -292,7 +292,7 @@ public class RuneSelectionUI : MonoBehaviour
 					break;
 				}
 
-				RuneProgressEntryUI entry = (RuneProgressEntryUI)UnityEngine.Object.Instantiate(progressPrefab, parent);
+				RuneProgressEntryUI entry = UnityEngine.Object.Instantiate(progressPrefab, parent);
 				runeEntryUIs.Add(seasonRune.RuneId, entry);
 			}
 		}
