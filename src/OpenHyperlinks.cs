@@ -26,11 +26,11 @@ public class OpenHyperlinks : MonoBehaviour, IPointerClickHandler
         // Canvases in Screen Space - Overlay mode have no world camera; the hit test takes the
         // null camera as screen space.
         TextMeshProUGUI pTextMeshPro = GetComponent<TextMeshProUGUI>();
-        int pOverlappingWord = TMP_TextUtilities.FindIntersectingLink(pTextMeshPro, Input.mousePosition, pCamera);
-        if (pOverlappingWord != -1)
+        int linkIndex = TMP_TextUtilities.FindIntersectingLink(pTextMeshPro, Input.mousePosition, pCamera);
+        if (linkIndex != -1)
         {
             // The link ID is opened as the web address.
-            var linkInfo = pTextMeshPro.textInfo.linkInfo[pOverlappingWord];
+            var linkInfo = pTextMeshPro.textInfo.linkInfo[linkIndex];
             Application.OpenURL(linkInfo.GetLinkID());
         }
     }

@@ -118,16 +118,16 @@ namespace Dalvodor.Siege.Game {
 
                 // MaxLosses of zero means the row shows no loss boxes at all.
                 if (challenge.MaxLosses != 0) {
-                    int l = 0;
+                    int lossesShown = 0;
                     // Fills one box per recorded loss, capped at lossBoxes.Length, so extra losses
                     // beyond the prefab's boxes are not drawn.
                     for (var i = 0; i < player.ChallengeState.Losses && i < lossBoxes.Length; i++) {
                         lossBoxes[i].SetActive(true);
                         lossBoxes[i].transform.parent.gameObject.SetActive(true);
-                        l++;
+                        lossesShown++;
                     }
 
-                    for (var i = l; i < lossBoxes.Length; i++) {
+                    for (var i = lossesShown; i < lossBoxes.Length; i++) {
                         lossBoxes[i].SetActive(false);
                         // Remaining boxes are emptied. Their slots stay visible only up to
                         // MaxLosses, for example with 3 max, 1 loss and 5 boxes, slots 0–2 show

@@ -131,10 +131,10 @@ namespace Dalvodor.Siege.Game {
                         cardId = kvp.Key;
                         break;
                     }
-                    MetaCardRule cError = GameMaster.instance.MetaRuleset.GetCardRule(cardId);
+                    MetaCardRule cardRule = GameMaster.instance.MetaRuleset.GetCardRule(cardId);
                     oneTimeRewardIcons[count].sprite = SpriteManager.instance.cardIcon;
                     oneTimeRewardAmountLabels[count].text = string.Format("x{0}", rReward.CardAward[cardId]);
-                    oneTimeRewardIcons[count].color = SpriteManager.instance.cardRarityColor[(int) cError.Rarity];
+                    oneTimeRewardIcons[count].color = SpriteManager.instance.cardRarityColor[(int) cardRule.Rarity];
                 }
                 else if (rReward.ChestAwards != null && rReward.ChestAwards.Count > 0) {
                     oneTimeRewardIcons[count].sprite = SpriteManager.instance.chestIcon;

@@ -295,7 +295,7 @@ namespace Dalvodor.Siege.Game
             // Cooldown only counts for unlocked runes. A locked rune never shows the countdown.
             bool runeInCooldown = !player.IsRuneReady(runeRule, runeInfo.RuneId, clientTime) && runeUnlocked;
 
-            ClanRuneStat clanRune1 = pmc.playerClan == null ? null : pmc.playerClan.Season.Runes.Find(r => r.RuneId == runeInfo.RuneId);
+            ClanRuneStat clanRuneStat = pmc.playerClan == null ? null : pmc.playerClan.Season.Runes.Find(r => r.RuneId == runeInfo.RuneId);
 
             int cooldownMinuteBoost = player.GetGemCostToBoostRuneCooldown(mRules, runeInfo.RuneId, clientTime);
 
@@ -311,11 +311,11 @@ namespace Dalvodor.Siege.Game
             // A clan rune's progress is the clan's level plus one when this player has it
             // unlocked. A player rune's progress is its level plus one, because level 0 means one
             // level is completed.
-            if (clanRune1 != null)
+            if (clanRuneStat != null)
             {
                 // Math.Max keeps a negative clan level from lowering the count. With clan level 2
                 // and the rune unlocked, the count is 3.
-                fullCompletedLevelCount = Math.Max(0, clanRune1.Level) + (runeUnlocked ? 1 : 0);
+                fullCompletedLevelCount = Math.Max(0, clanRuneStat.Level) + (runeUnlocked ? 1 : 0);
             }
             else if (playerRune != null)
             {
@@ -420,7 +420,7 @@ namespace Dalvodor.Siege.Game
                     // current level. With Cost {100, 250}, count 1 and 180 points spent, the
                     // slider shows 80/150.
                     upgradeCost -= fullCompletedLevelCount == 0 ? 0 : runeInfo.Cost[fullCompletedLevelCount - 1];
-                    int totalSpent = clanRune1 == null ? 0 : clanRune1.RunePointsSpent - (fullCompletedLevelCount == 0 ? 0 : runeInfo.Cost[fullCompletedLevelCount - 1]);
+                    int totalSpent = clanRuneStat == null ? 0 : clanRuneStat.RunePointsSpent - (fullCompletedLevelCount == 0 ? 0 : runeInfo.Cost[fullCompletedLevelCount - 1]);
                     sliderLabel.text = string.Format(ScriptLocalization.Get("Upgrade") + " {0}", string.Format("{0}/{1}", totalSpent.ToString("N0"), upgradeCost.ToString("N0")));
                     slider.maxValue = upgradeCost;
                     slider.value = totalSpent;
@@ -552,10 +552,10 @@ namespace Dalvodor.Siege.Game
                 if (isClanRune)
                 {
                     ClanRuneStat clanRune = pmc.playerClan == null ? null : pmc.playerClan.Season.Runes.Find(r => r.RuneId == runeInfo.RuneId);
-                    bool uuRuneUnlocked = p.IsRuneUnlocked(runeInfo.RuneId);
+                    bool runeUnlocked = p.IsRuneUnlocked(runeInfo.RuneId);
                     // Same progress count as in Initialize. This copy is not clamped for a
                     // negative clan level.
-                    int fullCompletedLevelCount = (clanRune == null ? 0 : clanRune.Level) + (uuRuneUnlocked ? 1 : 0);
+                    int fullCompletedLevelCount = (clanRune == null ? 0 : clanRune.Level) + (runeUnlocked ? 1 : 0);
                     int upgradeCost = runeInfo.Cost[Mathf.Min(fullCompletedLevelCount, runeInfo.Cost.Length - 1)];
                     boostCooldownButton.gameObject.SetActive(false);
                     upgradeButton.gameObject.SetActive(false);
