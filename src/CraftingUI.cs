@@ -422,8 +422,7 @@ public class CraftingUI : MonoBehaviour
 		{
 			return;
 		}
-		AttemptCraftWebRequest attemptCraftWebRequest = new AttemptCraftWebRequest();
-		attemptCraftWebRequest.Send(cardId, CraftingType.Dust, (int)craftSlider.value);
+		new AttemptCraftWebRequest().Send(cardId, CraftingType.Dust, (int)craftSlider.value);
 		showCraftCapMessage = false;
 		if (AudioManager.instance != null)
 		{
@@ -488,8 +487,7 @@ public class CraftingUI : MonoBehaviour
 		{
 			return;
 		}
-		AttemptCraftWebRequest attemptCraftWebRequest = new AttemptCraftWebRequest();
-		attemptCraftWebRequest.Send(cardId, CraftingType.Salvage, (int)salvageSlider.value);
+		new AttemptCraftWebRequest().Send(cardId, CraftingType.Salvage, (int)salvageSlider.value);
 		if (AudioManager.instance != null)
 		{
 			AudioManager.instance.PlayUISound("UI_Salvage");
@@ -569,8 +567,7 @@ public class CraftingUI : MonoBehaviour
 		{
 			return;
 		}
-		AttemptCraftWebRequest attemptCraftWebRequest = new AttemptCraftWebRequest();
-		attemptCraftWebRequest.Send(cardId, CraftingType.UniversalCard, (int)universalSlider.value);
+		new AttemptCraftWebRequest().Send(cardId, CraftingType.UniversalCard, (int)universalSlider.value);
 		showCraftCapMessage = false;
 		if (AudioManager.instance != null)
 		{
