@@ -80,7 +80,7 @@ namespace Dalvodor.Siege.Game
 
 			// Reading .material gives an instance for this renderer, so the SetFloat and SetColor
 			// calls below change only this obelisk's beam.
-			lightBeamMesh.material = lightBeamMaterials[(int) TeamSide];
+			lightBeamMesh.material = lightBeamMaterials[TeamSide];
 			lightBeamMaterial = lightBeamMesh.material;
 			shaderColor = Shader.PropertyToID("_Color");
 			shaderFill = Shader.PropertyToID("_FillAmount");
@@ -103,14 +103,14 @@ namespace Dalvodor.Siege.Game
 			for (var i = 0; i < baseShineEffects.Length; i++)
 			{
 				var shineMain = baseShineEffects[i].main;
-				shineMain.startColor = baseShineColors[(int) TeamSide];
+				shineMain.startColor = baseShineColors[TeamSide];
 				
 				var lightMain = baseLightRaysEffects[i].main;
-				lightMain.startColor = baseLightRaysColors[(int) TeamSide];
+				lightMain.startColor = baseLightRaysColors[TeamSide];
 			}
 
 			var tendrilMain = baseTendrils.main;
-			tendrilMain.startColor = new ParticleSystem.MinMaxGradient(Color.black, tendrilColors[(int) TeamSide]);
+			tendrilMain.startColor = new ParticleSystem.MinMaxGradient(Color.black, tendrilColors[TeamSide]);
 		}
 
 		protected override void Update()

@@ -14,7 +14,7 @@ namespace Dalvodor.Siege.Game
 	
 		public IUnitVisualizer CreateVisualizer(int unitIdentifier, Unit unit, int playerIndex)
 		{
-			MockUnitVisualizer visualizer = Instantiate(mockVisualizers[(int)unitIdentifier], unit.Position.ToVector3(), Quaternion.identity, transform) as MockUnitVisualizer;
+			MockUnitVisualizer visualizer = Instantiate(mockVisualizers[unitIdentifier], unit.Position.ToVector3(), Quaternion.identity, transform) as MockUnitVisualizer;
 			visualizer.Init(unit);
 			return visualizer;
 		}
