@@ -38,10 +38,9 @@ public class MockHealthBarUI : MonoBehaviour
 		{
 			if (Camera.main == null)
 			{
-				Vector3 hbOffset = offset;
 				if (unit.Rotation == 180000)
 				{
-					projectPos -= hbOffset;
+					projectPos -= offset;
 				}
 				else
 				{

@@ -13,8 +13,7 @@ namespace Dalvodor.Siege.Game
 		
 		void Awake()
 		{
-			string data = mockRulesJson.text;
-			ruleset = JsonConvert.DeserializeObject<Ruleset>(data);
+			ruleset = JsonConvert.DeserializeObject<Ruleset>(mockRulesJson.text);
 		}
 		
 		void Start()
