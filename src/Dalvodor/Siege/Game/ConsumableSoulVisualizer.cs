@@ -34,7 +34,7 @@ namespace Dalvodor.Siege.Game
         
 
         
-        private int _playerIndex;
+        private int _teamIndex;
         private ConsumableSoul _soul;
         private float localStartZ;
         private float startY;
@@ -62,9 +62,9 @@ namespace Dalvodor.Siege.Game
         private float startingTrailWidth;
         private float startingTrailTime;
         
-        public void Init(int playerIndex, ConsumableSoul soul, Transform targetTransform)
+        public void Init(int teamIndex, ConsumableSoul soul, Transform targetTransform)
         {
-            _playerIndex = playerIndex;
+            _teamIndex = teamIndex;
             _soul = soul;
             positionTarget = targetTransform;
             
@@ -100,9 +100,9 @@ namespace Dalvodor.Siege.Game
             maxSpinSpeed = UnityEngine.Random.Range(minSpinSpeedCap, maxSpinSpeedCap);
 
             var main = soulShine.main;
-            main.startColor = shineColors[_playerIndex];
+            main.startColor = shineColors[_teamIndex];
 
-            trail.colorGradient = trailColors[_playerIndex];
+            trail.colorGradient = trailColors[_teamIndex];
 
             startingManaValue = _soul.currentManaValue;
             // Souls above 2000 mana start from the z sizes instead of y; x is always the fully
@@ -206,7 +206,7 @@ namespace Dalvodor.Siege.Game
             
             // Parented to soulTransformV so the burst spawns where the soul is seen, at its
             // current height.
-            var killEffect = Instantiate(killEffects[_playerIndex], soulTransformV);
+            var killEffect = Instantiate(killEffects[_teamIndex], soulTransformV);
             killEffect.transform.localPosition = Vector3.zero;
             killEffect.transform.localRotation = Quaternion.identity;
             killEffect.Play();
