@@ -27,19 +27,19 @@ namespace Dalvodor.Siege.Game
 
             // Colours come from whichever factory component is present; built-in defaults apply if
             // neither is.
-            UnitVisualizerFactory uvf = GameCoordinator.instance.unitVisualizerFactory.GetComponent<UnitVisualizerFactory>();
-            if (uvf != null)
+            UnitVisualizerFactory factory = GameCoordinator.instance.unitVisualizerFactory.GetComponent<UnitVisualizerFactory>();
+            if (factory != null)
             {
-                unitV.damageColor = uvf.damageColor[teamSide];
-                unitV.deathColor = uvf.deathColor;
+                unitV.damageColor = factory.damageColor[teamSide];
+                unitV.deathColor = factory.deathColor;
             }
             else
             {
-                ResourceLoadingUnitVisualizerFactory urlvf = GameCoordinator.instance.unitVisualizerFactory.GetComponent<ResourceLoadingUnitVisualizerFactory>();
-                if(urlvf != null)
+                ResourceLoadingUnitVisualizerFactory resourceLoadingFactory = GameCoordinator.instance.unitVisualizerFactory.GetComponent<ResourceLoadingUnitVisualizerFactory>();
+                if(resourceLoadingFactory != null)
                 {
-                    unitV.damageColor = urlvf.damageColor[teamSide];
-                    unitV.deathColor = urlvf.deathColor;
+                    unitV.damageColor = resourceLoadingFactory.damageColor[teamSide];
+                    unitV.deathColor = resourceLoadingFactory.deathColor;
                 }
                 else
                 {
