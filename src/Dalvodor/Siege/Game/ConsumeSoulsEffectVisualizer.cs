@@ -116,7 +116,7 @@ namespace Dalvodor.Siege.Game
                 }
             }
 
-            // move target up with the HarbingerObeliskVisualizer
+            // move target up with the HarbingerObeliskUnitVisualizer
             if (spawnEffect != null)
             {
                 // Assumes unitVis is a HarbingerObeliskUnitVisualizer whenever the spawn effect is

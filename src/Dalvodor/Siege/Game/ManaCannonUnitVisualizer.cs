@@ -61,7 +61,7 @@ public class ManaCannonUnitVisualizer : UnitVisualizer
         // Casts assume the unit uses BaseAttack, SingleAttackStatModifier and
         // ScalingDamageStatModifier; any other type throws here.
         var currentTick = ((BaseAttack)unit.unitAttack).currentAttackElapsedMilliseconds - ((SingleAttackStatModifier)unit.unitStatsModifier.attackStat).durationUntilDamage;
-        // If these are integer types, division truncates, so the multiplier rises in whole ticks.
+        // Long division truncates, so the multiplier rises in whole ticks.
         var currentTickInterval = currentTick / ((SingleAttackStatModifier)unit.unitStatsModifier.attackStat).attackDuration;
         // Multiplier in thousandths: with 3 ticks at 200 per tick, it is 1600, so damage 50
         // becomes 80, capped at maxDamage.
