@@ -30,12 +30,12 @@ namespace Dalvodor.Siege.Game
 			gorgonStat = (GorgonStat)unit.unitStatsModifier.unitStats.titanStat;
 			activeAttackType = ActiveAttackType.Melee;
 			stoneTargetVerificationPredicate = IsTargetFlagStateValid;
-			// Selects the opposing side's flag from the player index, plus flag 4. Flag 8 is added
-			// only for units that can target air.
-			stoneTargetSearchFlags = (unit.unitStatsModifier.unitStats.playerIndex == 0 ? 2 : 1) | 4;
+			// Selects the opposing side's flag from the player index, plus the ground flag. The air
+			// flag is added only for units that can target air.
+			stoneTargetSearchFlags = (unit.unitStatsModifier.unitStats.playerIndex == 0 ? GameConstants.Player1Flag : GameConstants.Player0Flag) | GameConstants.GroundFlag;
 			if (gorgonStat.canTargetAir)
 			{
-				stoneTargetSearchFlags = stoneTargetSearchFlags | 8;
+				stoneTargetSearchFlags = stoneTargetSearchFlags | GameConstants.AirFlag;
 			}
 			
 			coneSearch = new ConeSearch();

@@ -1,6 +1,7 @@
 using System;
 using Dalvodor.Siege.Game;
 using Dalvodor.Siege.SharedDataDefinitions;
+using Dalvodor.Lockstep.Simulation;
 
     namespace Dalvodor.Siege.Game
     {
@@ -47,7 +48,7 @@ using Dalvodor.Siege.SharedDataDefinitions;
 
                 // Elapsed match time is the frame count times 50, e.g. frame 200 gives 10000,
                 // compared against the window bounds.
-                long matchDuration = gameSimulationContext.lockstepSimulation.SimulationFrame * 50L;
+                long matchDuration = gameSimulationContext.lockstepSimulation.SimulationFrame * LockstepSimulation.FrameMilliseconds;
 
                 // Both bounds are inclusive; times outside them return before any mana is spent.
                 if (matchDuration < gameSimulationContext.ruleset.MatchRuleset.StartRunePlayableTime
@@ -74,7 +75,7 @@ using Dalvodor.Siege.SharedDataDefinitions;
                 // Converts the display duration into frames with truncating division and adds it
                 // to the current frame, e.g. frame 200 with a duration of 3000 gives expiration
                 // frame 260.
-                long expirationFrame = gameSimulationContext.lockstepSimulation.SimulationFrame + runeRule.Stats["displayDuration"][runeLevel] / 50;
+                long expirationFrame = gameSimulationContext.lockstepSimulation.SimulationFrame + runeRule.Stats["displayDuration"][runeLevel] / LockstepSimulation.FrameMilliseconds;
 
                 if (RuneActivated != null)
                 {

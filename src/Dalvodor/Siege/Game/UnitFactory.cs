@@ -288,12 +288,12 @@ namespace Dalvodor.Siege.Game {
 			if (playerIndex == 0) {
 				//has valid questions as different walls are broken.
 				spawnPosition.Y = System.Math.Min( spawnPosition.Y, gameSimulationContext.ruleset.MatchRuleset.FieldSpawnMaximumZByTowerCount[ gameSimulationContext.blueTowerCount ] );
-				spawnPosition.Y = System.Math.Max( spawnPosition.Y, -58000L );
+				spawnPosition.Y = System.Math.Max( spawnPosition.Y, -GameConstants.FieldHalfLength );
 			} else {
 				// For player 1, the bound is mirrored: Y is at least minus the limit for
 				// redTowerCount and at most 58000.
 				spawnPosition.Y = System.Math.Max( spawnPosition.Y, -gameSimulationContext.ruleset.MatchRuleset.FieldSpawnMaximumZByTowerCount[ gameSimulationContext.redTowerCount ] );
-				spawnPosition.Y = System.Math.Min( spawnPosition.Y, 58000L );
+				spawnPosition.Y = System.Math.Min( spawnPosition.Y, GameConstants.FieldHalfLength );
 			}
 			
 			spawnPosition = MovePositionOutOfTowers( playerIndex, spawnPosition, spawnRadius );
@@ -311,8 +311,8 @@ namespace Dalvodor.Siege.Game {
 				spawnPosition.X = -gameSimulationContext.ruleset.MatchRuleset.FieldSpawnMaximumX;
 			}
 
-            spawnPosition.Y = System.Math.Min( spawnPosition.Y, 58000L );
-			spawnPosition.Y = System.Math.Max( spawnPosition.Y, -58000L );
+            spawnPosition.Y = System.Math.Min( spawnPosition.Y, GameConstants.FieldHalfLength );
+			spawnPosition.Y = System.Math.Max( spawnPosition.Y, -GameConstants.FieldHalfLength );
 			
 			spawnPosition = MovePositionOutOfTowers( playerIndex, spawnPosition );
 			
@@ -350,7 +350,7 @@ namespace Dalvodor.Siege.Game {
 				OverlapCircle overlapCircle = new OverlapCircle();
 				overlapCircle.shapeRadius = spawnRadius;
 				overlapCircle.centerPoint = spawnPosition;
-				int targetSearchFlags = 7;
+				int targetSearchFlags = GameConstants.Player0Flag | GameConstants.Player1Flag | GameConstants.GroundFlag;
 
 				bool foundConflict = false;
 				// This is the step count needed to reach the origin. For length 10000 and radius
@@ -453,7 +453,7 @@ namespace Dalvodor.Siege.Game {
 			//we also keep track of how long it's been since we last used this cycle series.  We should reset back to index 0 if more than a second has passed; this prevents us
 			//from picking an unwalkable point if the opponent has blocked off an area we use for spawning since the last spawn cycle (a spawn offset point outside a wall cast on top of the castle
 			//would cause units to stop moving, etc)
-			long currentTimestamp = gameSimulationContext.lockstepSimulation.SimulationFrame * 50L;
+			long currentTimestamp = gameSimulationContext.lockstepSimulation.SimulationFrame * LockstepSimulation.FrameMilliseconds;
 			long lastCycleTimestamp = lastSpawnCycleUseTimestamps[spawnPattern];
 			// A gap of 20 or more frames restarts the cycle at offset 0. Since the array starts at
 			// 0, the very first use also restarts it.
