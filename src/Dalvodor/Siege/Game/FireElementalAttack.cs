@@ -257,12 +257,12 @@ namespace Dalvodor.Siege.Game
 			// giving each candidate an equal chance in a single pass. With no candidates the
 			// current target is kept. The shared random system keeps the result deterministic
 			// across clients.
-			foreach (Unit unit1 in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
+			foreach (Unit candidate in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(overlapCirle, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
 			{
 				count++;
 				if (unit.gameSimulationContext.randomSystem.genrand_intToN(count) + 1 == count)
 				{
-					currentTarget = unit1;
+					currentTarget = candidate;
 				}
 			}
 		}

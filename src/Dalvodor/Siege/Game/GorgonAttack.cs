@@ -159,29 +159,29 @@ namespace Dalvodor.Siege.Game
 			
 			StoneExplosionDeathStatModifier stoneStat = (StoneExplosionDeathStatModifier)unit.unitStatsModifier.deathStat;
 			
-			foreach (Unit unit1 in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(coneSearch, stoneTargetVerificationPredicate))
+			foreach (Unit victim in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(coneSearch, stoneTargetVerificationPredicate))
 			{
 				long damage = stoneStat.explosionDamage;
 				
 				// Apply explosion damage to the targets hit
-				if (unit1.unitStatsModifier.lifeStat.isBuilding)
+				if (victim.unitStatsModifier.lifeStat.isBuilding)
 				{
 					// Buildings and titans take the larger of the base damage and their special
 					// damage, never less than the base.
 					damage = Math.Max(damage, stoneStat.explosionDamageVsBuilding);
 				}
 				
-				if (unit1.unitStatsModifier.lifeStat.isTitan)
+				if (victim.unitStatsModifier.lifeStat.isTitan)
 				{
 					damage = Math.Max(damage, stoneStat.explosionTitanDamage);
 				}
 				
-				unit1.unitLife.TakeDamage(unit1, unit.AdjustDamageDealt(damage));
+				victim.unitLife.TakeDamage(victim, unit.AdjustDamageDealt(damage));
 				// Every unit in the cone takes damage, but only units that pass the stone rules
 				// are petrified.
-				if (TargetIsValidForStoneEffect(unit1))
+				if (TargetIsValidForStoneEffect(victim))
 				{
-					ApplyPetrifyEffect(unit, unit1);
+					ApplyPetrifyEffect(unit, victim);
 				}
 			}
 		}
