@@ -234,7 +234,7 @@ namespace Dalvodor.Siege.Game {
 					// A boosted card of the matching spell id raises the spawned units two levels
 					// above the player level. Runes 10, 12 and 16 apply the same +2 rule for their
 					// own card ids.
-					int cardLevelOffSet = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 51 ? 2 : 0 );
+					int unitLevel = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 51 ? 2 : 0 );
 					SpawnMultiUnitsCardStat cardStat = new SpawnMultiUnitsCardStat() {
 						playerIndex = playerIndex,
 						cardLevel = context.playerProfiles[playerIndex].Level,
@@ -247,7 +247,7 @@ namespace Dalvodor.Siege.Game {
 						spellRadius = 10000,
 						spawnPattern = 7,
 						spawnPositionOffset = 750,
-						spawnedUnitLevel = cardLevelOffSet,
+						spawnedUnitLevel = unitLevel,
 						effectDisplayDuration = 3000,
 						spawnRandomRotation = true
 					};
@@ -277,9 +277,9 @@ namespace Dalvodor.Siege.Game {
 					break;
 				}
 				case 10 : {
-					int cardLevelOffSet = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 25 ? 2 : 0 );
+					int unitLevel = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 25 ? 2 : 0 );
 					int healthMultiplier = runeRule.Stats["currentHealthMultiplier"][runeLevel];
-					UnitStats unitStats = context.unitFactory.GetUnitStatForSpawn( 28, playerIndex, cardLevelOffSet, 0 );
+					UnitStats unitStats = context.unitFactory.GetUnitStatForSpawn( 28, playerIndex, unitLevel, 0 );
 					long originalMaxHealth = unitStats.lifeStat.maxHealth;
 					// unitStats is changed only for these two spawns, so each unit starts at the
 					// scaled health. With multiplier 500 and max 2000, each starts at 1000.
@@ -310,8 +310,8 @@ namespace Dalvodor.Siege.Game {
 					break;
 				}
 				case 12 : {
-					int cardLevelOffSet = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 58 ? 2 : 0 );
-					UnitStats unitStats = context.unitFactory.GetUnitStatForSpawn( 42, playerIndex, cardLevelOffSet, 0 );
+					int unitLevel = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 58 ? 2 : 0 );
+					UnitStats unitStats = context.unitFactory.GetUnitStatForSpawn( 42, playerIndex, unitLevel, 0 );
 					int duration = runeRule.Stats["duration"][runeLevel];
 					// The y spawn range is 58000 minus the field's maximum x.
 					int yRange = 58000 - context.ruleset.MatchRuleset.FieldSpawnMaximumX;
@@ -371,14 +371,14 @@ namespace Dalvodor.Siege.Game {
 					break;
 				}
 				case 16 : {
-					int cardLevelOffSet = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 69 ? 2 : 0 );
+					int cardLevel = context.playerProfiles[playerIndex].Level + ( context.boostedCard == 69 ? 2 : 0 );
 					int duration = runeRule.Stats["duration"][runeLevel];
 					int xRange = context.ruleset.MatchRuleset.FieldSpawnMaximumX;
 					int axisFlipper = playerIndex == 0 ? -1 : 1;
 					int summonCount = runeRule.Stats["boulderCount"][runeLevel];
 					CardRule boulderCardRule = context.ruleset.GetCardRule( 69 );
 					BoulderCardStat boulderCardStat = new BoulderCardStat();
-					boulderCardStat.Initialize( boulderCardRule, playerIndex, cardLevelOffSet );
+					boulderCardStat.Initialize( boulderCardRule, playerIndex, cardLevel );
 					Action createBoulder = () => {
 						long xPos = ( context.randomSystem.genrand_intToN( xRange * 2 ) ) - xRange;
 						BoulderCard boulderCard = new BoulderCard();
@@ -457,7 +457,7 @@ namespace Dalvodor.Siege.Game {
 					// damage stats and knockback stats. All three originals are saved here and
 					// restored below, after the attack, so the castle's normal attack is
 					// unchanged.
-					IUnitDamage oldDamageCheck = castle.unitDamage;
+					IUnitDamage oldUnitDamage = castle.unitDamage;
 					KnockbackStat oldKnockbackStat = castle.unitStatsModifier.unitStats.knockbackStat;
 					DamageStatModifier oldDamageStat = castle.unitStatsModifier.damageStat;
 					castle.unitStatsModifier.unitStats.knockbackStat = new KnockbackStat( knockbackVelocity, knockbackDuration );
@@ -487,7 +487,7 @@ namespace Dalvodor.Siege.Game {
 					castle.unitLife.RemoveDamageImmune();
 					castle.unitStatsModifier.unitStats.knockbackStat = oldKnockbackStat;
 					castle.unitStatsModifier.damageStat = oldDamageStat;
-					castle.unitDamage = oldDamageCheck;
+					castle.unitDamage = oldUnitDamage;
 					break;
 				}
 				default : {
@@ -503,11 +503,11 @@ namespace Dalvodor.Siege.Game {
 		/// levels return 1000.
 		/// </summary>
 		public static long CalculateLevelDamageMultiplier( int level ) {
-			long multipleDamage = 1000;
+			long multiplier = 1000;
 			for ( int i = 0 ; i < level ; i++ ) {
-				multipleDamage = multipleDamage * 1100 / 1000;	// %10 increase per level
+				multiplier = multiplier * 1100 / 1000;	// %10 increase per level
 			}
-			return multipleDamage;
+			return multiplier;
 		}
 
 		public string GetRuneDescription( int playerDisplayLevel, int runeLevel, int runeId ) {
