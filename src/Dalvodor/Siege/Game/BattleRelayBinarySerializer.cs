@@ -460,10 +460,10 @@ namespace Dalvodor.Siege.Game
 		}
 		private static void WriteUInt32(Stream stream, UInt32 value)
 		{
-			stream.WriteByte((byte)((UInt32)value & (UInt32)255));
-			stream.WriteByte((byte)((UInt32)((UInt32)value & (UInt32)65280) >> 8));
-			stream.WriteByte((byte)((UInt32)((UInt32)value & (UInt32)16711680) >> 16));
-			stream.WriteByte((byte)((UInt32)((UInt32)value & (UInt32)4278190080) >> 24));
+			stream.WriteByte((byte)(value & (UInt32)255));
+			stream.WriteByte((byte)((value & (UInt32)65280) >> 8));
+			stream.WriteByte((byte)((value & (UInt32)16711680) >> 16));
+			stream.WriteByte((byte)((value & (UInt32)4278190080) >> 24));
 		}
 		private static void WriteInt64(Stream stream, Int64 value)
 		{
@@ -473,16 +473,16 @@ namespace Dalvodor.Siege.Game
 		private static void WriteUInt64(Stream stream, UInt64 value)
 		{
 			// little endian
-			stream.WriteByte((byte)((UInt64)value & (UInt64)255));
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)65280) >> 8));
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)16711680) >> 16));
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)4278190080) >> 24));
+			stream.WriteByte((byte)(value & (UInt64)255));
+			stream.WriteByte((byte)((value & (UInt64)65280) >> 8));
+			stream.WriteByte((byte)((value & (UInt64)16711680) >> 16));
+			stream.WriteByte((byte)((value & (UInt64)4278190080) >> 24));
 			// Masks are decimal forms of one-byte masks at each shift, e.g. 1095216660480 is
 			// 0xFF00000000 for byte 4.
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)1095216660480) >> 32));
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)280375465082880) >> 40));
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)71776119061217280) >> 48));
-			stream.WriteByte((byte)((UInt64)((UInt64)value & (UInt64)18374686479671623680) >> 56));
+			stream.WriteByte((byte)((value & (UInt64)1095216660480) >> 32));
+			stream.WriteByte((byte)((value & (UInt64)280375465082880) >> 40));
+			stream.WriteByte((byte)((value & (UInt64)71776119061217280) >> 48));
+			stream.WriteByte((byte)((value & (UInt64)18374686479671623680) >> 56));
 		}
 		private static int ReadInt32(Stream stream)
 		{
@@ -513,7 +513,7 @@ namespace Dalvodor.Siege.Game
 			readData += (UInt32)(stream.ReadByte() << 8);
 			readData += (UInt32)(stream.ReadByte() << 16);
 			readData += (UInt32)(stream.ReadByte() << 24);
-			return (UInt32)readData;
+			return readData;
 		}
 		private static Int64 ReadInt64(Stream stream)
 		{
@@ -532,7 +532,7 @@ namespace Dalvodor.Siege.Game
 			readData += (UInt64)(stream.ReadByte()) << 40;
 			readData += (UInt64)(stream.ReadByte()) << 48;
 			readData += (UInt64)(stream.ReadByte()) << 56;
-			return (UInt64)readData;
+			return readData;
 		}
 
 		private static void WriteString(Stream stream, string value)

@@ -29,7 +29,7 @@ namespace Dalvodor.Siege.Game
             // Castle-spawned cards, field-spawned cards and everything else (spells) go to three
             // builders. A card id in neither unit list falls to AddSpellCardStat, whose own
             // default can still build a unit stat when SpawnsUnit is nonzero.
-            switch ((CardId)cardRule.CardId)
+            switch (cardRule.CardId)
             {
                 case CardId.Swordsman:
                 case CardId.Dragonling:
@@ -129,7 +129,7 @@ namespace Dalvodor.Siege.Game
         /// </summary>
         private void AddSpellCardStat(GameSimulationContext context, CardRule cardRule, int playerIndex, int cardLevel)
         {
-            switch ((CardId)cardRule.CardId)
+            switch (cardRule.CardId)
             {
                 case CardId.Fireball:
                 {

@@ -264,7 +264,7 @@ namespace Dalvodor.Siege.Game {
 						int oldTroopCount = cardStat.spawnCount;
 						// spawnCountMultiplier is a per-mille bonus added to 1000. A value of 500
 						// turns 3 troops into 3 * 1500 / 1000 = 4, with the fraction dropped.
-						cardStat.spawnCount = (int)( oldTroopCount * ( 1000 + runeRule.Stats["spawnCountMultiplier"][runeLevel] ) / 1000 );
+						cardStat.spawnCount = oldTroopCount * ( 1000 + runeRule.Stats["spawnCountMultiplier"][runeLevel] ) / 1000;
 						// Each scheduled restore captures its own card stat and original count, so
 						// every card gets back its exact pre-rune spawnCount.
 						ApplyActionAfterDuration.ScheduleAction( context, runeRule.Stats["duration"][runeLevel], () => {
