@@ -88,7 +88,7 @@ namespace Dalvodor.Siege.Game
 						currentAttackPhase = AttackPhase.WaitingForTarget;
 						break;
 					}
-					if (SpatialPartition.ValidObjectInRadius(unit.Position, (long)attackStat.attackRange, currentTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate)) {
+					if (SpatialPartition.ValidObjectInRadius(unit.Position, attackStat.attackRange, currentTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate)) {
 						if (unit.unitMovement.Stop(unit)) {
 							AttackStarted(unit);
 							currentAttackElapsedMilliseconds = elapsedMilliseconds;
@@ -107,14 +107,14 @@ namespace Dalvodor.Siege.Game
 					break;
 				case AttackPhase.StartingAttack:
 					currentAttackElapsedMilliseconds += elapsedMilliseconds;
-					if (currentAttackElapsedMilliseconds >= (long)attackStat.durationUntilDamage) {
+					if (currentAttackElapsedMilliseconds >= attackStat.durationUntilDamage) {
 						AttackLaunched(unit);
 						currentAttackPhase = AttackPhase.FinishingAttack;
 					}
 					break;
 				case AttackPhase.FinishingAttack:
 					currentAttackElapsedMilliseconds += elapsedMilliseconds;
-					if (currentAttackElapsedMilliseconds >= (long)attackStat.attackDuration) {
+					if (currentAttackElapsedMilliseconds >= attackStat.attackDuration) {
 						AttackFinished(unit);
 						currentAttackElapsedMilliseconds = 0;
 						currentAttackPhase = AttackPhase.ApproachingTarget;
@@ -286,7 +286,7 @@ namespace Dalvodor.Siege.Game
 						if (status.currentAttackTarget == null || !status.currentAttackTarget.Alive) {
 							status.currentAttackTarget = null;
 							status.currentAttackPhase = AttackPhase.StartTargetSearch;
-						} else if (SpatialPartition.ValidObjectInRadius(unit.Position, (long)attackStat.attackRange, status.currentAttackTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate)) {
+						} else if (SpatialPartition.ValidObjectInRadius(unit.Position, attackStat.attackRange, status.currentAttackTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate)) {
 							if (i != 0 || unit.unitMovement.Stop(unit)) {
 								var visualizer = unit.unitVisualizer as IUnitAttackVisualizer;
 								if (visualizer != null) visualizer.AttackStarted(i, status.currentAttackTarget.unitVisualizer);
@@ -302,9 +302,9 @@ namespace Dalvodor.Siege.Game
 						break;
 					case AttackPhase.StartingAttack:
 						status.currentAttackElapsedMilliseconds += elapsedMilliseconds;
-						if (status.currentAttackElapsedMilliseconds >= (long)attackStat.durationUntilDamage) {
+						if (status.currentAttackElapsedMilliseconds >= attackStat.durationUntilDamage) {
 							if (status.currentAttackTarget != null && status.currentAttackTarget.Alive) {
-								unit.gameSimulationContext.projectileFactory.SpawnProjectile(i, unit, status.currentAttackTarget, (long)unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
+								unit.gameSimulationContext.projectileFactory.SpawnProjectile(i, unit, status.currentAttackTarget, unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
 								var visualizer = unit.unitVisualizer as IUnitAttackVisualizer;
 								if (visualizer != null) visualizer.AttackHitTarget(i, status.currentAttackTarget.unitVisualizer);
 							}
@@ -313,7 +313,7 @@ namespace Dalvodor.Siege.Game
 						break;
 					case AttackPhase.FinishingAttack:
 						status.currentAttackElapsedMilliseconds += elapsedMilliseconds;
-						if (status.currentAttackElapsedMilliseconds >= (long)attackStat.attackDuration) {
+						if (status.currentAttackElapsedMilliseconds >= attackStat.attackDuration) {
 							status.currentAttackElapsedMilliseconds = 0;
 							status.currentAttackPhase = AttackPhase.ApproachingTarget;
 						}

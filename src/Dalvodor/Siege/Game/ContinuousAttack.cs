@@ -138,7 +138,7 @@ namespace Dalvodor.Siege.Game
 						// Damage continues while the target stays inside attackBreakRange rather
 						// than attackRange, so a target can drift out a little without ending the
 						// attack.
-						if (SpatialPartition.ValidObjectInRadius(unit.Position, (long)((ContinuousAttackStatModifier)unit.unitStatsModifier.attackStat).attackBreakRange, currentTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
+						if (SpatialPartition.ValidObjectInRadius(unit.Position, ((ContinuousAttackStatModifier)unit.unitStatsModifier.attackStat).attackBreakRange, currentTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
 						{
 							if (unit.unitMovement.Stop(unit))
 							{

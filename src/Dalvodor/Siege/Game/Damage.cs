@@ -102,7 +102,7 @@ namespace Dalvodor.Siege.Game
 				multiplier = 1000;
 			}
 			long maximum = victim.unitStatsModifier.lifeStat.isBuilding ? scaling.maxDamageVsBuilding
-				: victim.unitStatsModifier.lifeStat.isTitan ? (long)scaling.maxDamageVsTitan : scaling.maxDamage;
+				: victim.unitStatsModifier.lifeStat.isTitan ? scaling.maxDamageVsTitan : scaling.maxDamage;
 			return System.Math.Min(maximum, base.DamageAgainst(unit, victim, damageStat) * multiplier / 1000);
 		}
 	}
@@ -194,7 +194,7 @@ namespace Dalvodor.Siege.Game
 					continue;
 				}
 				long damage = victim.unitStatsModifier.lifeStat.isBuilding ? deathStat.explosionDamageVsBuilding
-					: victim.unitStatsModifier.lifeStat.isTitan ? (long)deathStat.explosionTitanDamage : deathStat.explosionDamage;
+					: victim.unitStatsModifier.lifeStat.isTitan ? deathStat.explosionTitanDamage : deathStat.explosionDamage;
 				victim.unitLife.TakeDamage(victim, unit.AdjustDamageDealt(damage));
 			}
 		}
@@ -225,7 +225,7 @@ namespace Dalvodor.Siege.Game
 			}
 			var randomSpawn = spawnStat as RandomSpawnUnitStatModifier;
 			if (nextSpawn < 0) {
-				nextSpawn = spawnStat.spawnInterval + (randomSpawn == null ? 0 : unit.gameSimulationContext.randomSystem.genrand_intToN((int)(long)randomSpawn.maxDurationOffsetPerSpawn + 1));
+				nextSpawn = spawnStat.spawnInterval + (randomSpawn == null ? 0 : unit.gameSimulationContext.randomSystem.genrand_intToN((int)randomSpawn.maxDurationOffsetPerSpawn + 1));
 			}
 			elapsed += elapsedMilliseconds;
 			if (elapsed >= nextSpawn) {

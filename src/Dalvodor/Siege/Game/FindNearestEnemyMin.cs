@@ -25,9 +25,9 @@ namespace Dalvodor.Siege.Game
 		{
 			return unit.gameSimulationContext.spatialPartition.GetNearestObjectInRadius(
 				unit.Position,
-				(long)unit.unitStatsModifier.targetSearchStat.targetSearchRadius,
+				unit.unitStatsModifier.targetSearchStat.targetSearchRadius,
 				unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate,
-				(long)(unit.unitStatsModifier.targetSearchStat as MinRangeSearchStatModifier).minimumSearchRadius
+				(unit.unitStatsModifier.targetSearchStat as MinRangeSearchStatModifier).minimumSearchRadius
 			) as Unit;
 		}
 	}

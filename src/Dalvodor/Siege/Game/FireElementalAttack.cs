@@ -153,9 +153,9 @@ namespace Dalvodor.Siege.Game
 								//check if lava has spawned
 								if (currentAttackElapsedMilliseconds >= (int)((SingleAttackStatModifier)unit.unitStatsModifier.attackStat).durationUntilDamage)
 								{
-									Projectile projectile = unit.gameSimulationContext.projectileFactory.SpawnProjectile(currentAttackIndex, unit, currentTarget, (long)unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
+									Projectile projectile = unit.gameSimulationContext.projectileFactory.SpawnProjectile(currentAttackIndex, unit, currentTarget, unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
 									//set lifetime for lava enablement
-									projectile.placedParticleSystemDuration = (long)fireElementalStat.lavaSplashLifetime;
+									projectile.placedParticleSystemDuration = fireElementalStat.lavaSplashLifetime;
 									AttackLaunched(unit);
 									currentAttackPhase = AttackPhase.FinishingAttack;
 								}

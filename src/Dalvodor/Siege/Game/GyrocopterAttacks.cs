@@ -118,7 +118,7 @@ namespace Dalvodor.Siege.Game
 									// Rotation is divided by 1000 to get whole degrees for Trig,
 									// and each offset product is scaled back down by 1000.
 									int angle = (int)(unit.Rotation / 1000);
-									unit.gameSimulationContext.projectileFactory.SpawnProjectile(i, unit, attackerStatuses[i].currentAttackTarget, (long)unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position + new Vector2Fixed(Trig.Sin(angle) * gyrocopterAttackStat.attackPositionOffsets[i].X / 1000, Trig.Cos(angle) * gyrocopterAttackStat.attackPositionOffsets[i].Y / 1000));
+									unit.gameSimulationContext.projectileFactory.SpawnProjectile(i, unit, attackerStatuses[i].currentAttackTarget, unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position + new Vector2Fixed(Trig.Sin(angle) * gyrocopterAttackStat.attackPositionOffsets[i].X / 1000, Trig.Cos(angle) * gyrocopterAttackStat.attackPositionOffsets[i].Y / 1000));
 								}
 								
 								// A slot whose target has gone or left range still moves to

@@ -155,7 +155,7 @@ namespace Dalvodor.Siege.Game
 				base.AttackLaunched(unit);
 				return;
 			}
-			unit.gameSimulationContext.projectileFactory.SpawnProjectile(2, unit, currentTarget, (long)unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
+			unit.gameSimulationContext.projectileFactory.SpawnProjectile(2, unit, currentTarget, unit.unitStatsModifier.projectileStat.projectileVelocity, unit.Position);
 			hasAxe = false;
 			axeReturnRemaining = stat.weaponRegenDuration + stat.weaponAppearDuration;
 			cooldownRemaining = stat.weaponCooldownDuration;

@@ -27,7 +27,7 @@ namespace Dalvodor.Siege.Game
 			var verification = unit.unitAttack as ITargetVerification;
 			return unit.gameSimulationContext.spatialPartition.GetNearestObjectInRadius(
 				unit.Position,
-				(long)unit.unitStatsModifier.targetSearchStat.targetSearchRadius,
+				unit.unitStatsModifier.targetSearchStat.targetSearchRadius,
 				unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate,
 				0,
 				verification == null ? (System.Predicate<ISpatialObject>)null : verification.VerifyTargetObject) as Unit;
@@ -93,7 +93,7 @@ namespace Dalvodor.Siege.Game
 				var gyrocopter = unit.unitAttack as GyrocopterAttacks;
 				if (target == null && gyrocopter != null) {
 					target = unit.gameSimulationContext.spatialPartition.GetNearestObjectInRadius(unit.Position,
-						(long)unit.unitStatsModifier.targetSearchStat.targetSearchRadius,
+						unit.unitStatsModifier.targetSearchStat.targetSearchRadius,
 						unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate, 0, gyrocopter.VerifyTargetObjectSecondPass) as Unit;
 				}
 				if (request.optional) {

@@ -94,7 +94,7 @@ namespace Dalvodor.Siege.Game
 
 		private long Speed(Unit unit)
 		{
-			return speedOverride >= 0 ? speedOverride : (long)unit.unitStatsModifier.moveStat.moveSpeed;
+			return speedOverride >= 0 ? speedOverride : unit.unitStatsModifier.moveStat.moveSpeed;
 		}
 
 		private void Separate(Unit unit, long elapsedMilliseconds)
