@@ -427,7 +427,7 @@ namespace Dalvodor.Siege.Game
 			} else if (currentTarget != null && currentTarget.Alive) {
 				Vector2Fixed offset = currentTarget.Position - unit.Position;
 				long turn = ((Trig.Heading(offset.X, offset.Y) - heading) % 360000 + 540000) % 360000 - 180000;
-				long maximumTurn = (long)sapperStat.flyingBaseTurnSpeed * elapsedMilliseconds / 1000;
+				long maximumTurn = sapperStat.flyingBaseTurnSpeed * elapsedMilliseconds / 1000;
 				heading += System.Math.Max(-maximumTurn, System.Math.Min(maximumTurn, turn));
 			}
 			heading = (heading % 360000 + 360000) % 360000;

@@ -108,12 +108,12 @@ namespace Dalvodor.Siege.Game
 							// 400 ms, slot 1 at 500 and slot 0 at 600.
 							if (attackerStatuses[i].currentAttackPhase == AttackPhase.StartingAttack 
 							    && attackerStatuses[i].currentAttackElapsedMilliseconds >= 
-							    (int)((GyrocopterAttackStatModifier)unit.unitStatsModifier.attackStat).durationUntilDamage 
-							    + (gyrocopterAttackStat.numberOfAttacks - 1 - i) * (int)((GyrocopterAttackStatModifier)unit.unitStatsModifier.attackStat).missileLaunchDelay)
+							    (int)gyrocopterAttackStat.durationUntilDamage 
+							    + (gyrocopterAttackStat.numberOfAttacks - 1 - i) * (int)gyrocopterAttackStat.missileLaunchDelay)
 							{
 								// Fire off the projectile from the unit's location and send it to the target
 								if(attackerStatuses[i].currentAttackTarget != null && 
-								   SpatialPartition.ValidObjectInRadius(unit.Position, (int)((GyrocopterAttackStatModifier)unit.unitStatsModifier.attackStat).attackRange, attackerStatuses[i].currentAttackTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
+								   SpatialPartition.ValidObjectInRadius(unit.Position, (int)gyrocopterAttackStat.attackRange, attackerStatuses[i].currentAttackTarget, unit.unitStatsModifier.targetSearchStat.targetVerificationPredicate))
 								{
 									// Rotation is divided by 1000 to get whole degrees for Trig,
 									// and each offset product is scaled back down by 1000.
@@ -134,7 +134,7 @@ namespace Dalvodor.Siege.Game
 						attackerStatuses[0].currentAttackElapsedMilliseconds += elapsedMilliseconds;
 						// Only slot 0's timer decides when the volley ends. Slot 0 fires last, so
 						// the other slots have already launched by then.
-						if (attackerStatuses[0].currentAttackElapsedMilliseconds >= (int)((GyrocopterAttackStatModifier)unit.unitStatsModifier.attackStat).attackDuration)
+						if (attackerStatuses[0].currentAttackElapsedMilliseconds >= (int)gyrocopterAttackStat.attackDuration)
 						{
 							for(int i = 0; i < gyrocopterAttackStat.numberOfAttacks; i++)
 							{
