@@ -467,8 +467,7 @@ namespace Dalvodor.Siege.Game
 		}
 		private static void WriteInt64(Stream stream, Int64 value)
 		{
-			UInt64 unsigned = (UInt64)value;
-			WriteUInt64(stream, unsigned);
+			WriteUInt64(stream, (UInt64)value);
 		}
 		private static void WriteUInt64(Stream stream, UInt64 value)
 		{

@@ -30,8 +30,7 @@ namespace Dalvodor.Siege.Game
 			dataStream.ReadExactly(readBuffer, 0, length);
 			string jsonString = System.Text.Encoding.UTF8.GetString(readBuffer);
 			
-			T returnObject = JsonConvert.DeserializeObject<T>(jsonString);
-			return returnObject;
+			return JsonConvert.DeserializeObject<T>(jsonString);
 		}
 		
 		public void SerializeWithLengthPrefix(Stream dataStream, T message)
