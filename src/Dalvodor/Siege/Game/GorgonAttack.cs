@@ -30,12 +30,12 @@ namespace Dalvodor.Siege.Game
 			gorgonStat = (GorgonStat)unit.unitStatsModifier.unitStats.titanStat;
 			activeAttackType = ActiveAttackType.Melee;
 			stoneTargetVerificationPredicate = IsTargetFlagStateValid;
-			// Selects the opposing side's flag from the player index, plus flag 4. Flag 8 is added
-			// only for units that can target air.
-			stoneTargetSearchFlags = (unit.unitStatsModifier.unitStats.playerIndex == 0 ? 2 : 1) | 4;
+			// Selects the opposing side's flag from the player index, plus the ground flag. The air
+			// flag is added only for units that can target air.
+			stoneTargetSearchFlags = (unit.unitStatsModifier.unitStats.playerIndex == 0 ? GameConstants.Player1Flag : GameConstants.Player0Flag) | GameConstants.GroundFlag;
 			if (gorgonStat.canTargetAir)
 			{
-				stoneTargetSearchFlags = stoneTargetSearchFlags | 8;
+				stoneTargetSearchFlags = stoneTargetSearchFlags | GameConstants.AirFlag;
 			}
 			
 			coneSearch = new ConeSearch();
@@ -159,29 +159,29 @@ namespace Dalvodor.Siege.Game
 			
 			StoneExplosionDeathStatModifier stoneStat = (StoneExplosionDeathStatModifier)unit.unitStatsModifier.deathStat;
 			
-			foreach (Unit unit1 in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(coneSearch, stoneTargetVerificationPredicate))
+			foreach (Unit victim in unit.gameSimulationContext.spatialPartition.ListOverlappedObjects(coneSearch, stoneTargetVerificationPredicate))
 			{
 				long damage = stoneStat.explosionDamage;
 				
 				// Apply explosion damage to the targets hit
-				if (unit1.unitStatsModifier.lifeStat.isBuilding)
+				if (victim.unitStatsModifier.lifeStat.isBuilding)
 				{
 					// Buildings and titans take the larger of the base damage and their special
 					// damage, never less than the base.
 					damage = Math.Max(damage, stoneStat.explosionDamageVsBuilding);
 				}
 				
-				if (unit1.unitStatsModifier.lifeStat.isTitan)
+				if (victim.unitStatsModifier.lifeStat.isTitan)
 				{
 					damage = Math.Max(damage, stoneStat.explosionTitanDamage);
 				}
 				
-				unit1.unitLife.TakeDamage(unit1, unit.AdjustDamageDealt(damage));
+				victim.unitLife.TakeDamage(victim, unit.AdjustDamageDealt(damage));
 				// Every unit in the cone takes damage, but only units that pass the stone rules
 				// are petrified.
-				if (TargetIsValidForStoneEffect(unit1))
+				if (TargetIsValidForStoneEffect(victim))
 				{
-					ApplyPetrifyEffect(unit, unit1);
+					ApplyPetrifyEffect(unit, victim);
 				}
 			}
 		}
