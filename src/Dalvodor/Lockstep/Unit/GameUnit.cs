@@ -60,7 +60,7 @@ namespace Dalvodor.Lockstep.Unit
 			if (overlap <= 0 || share <= 0) {
 				return;
 			}
-			// Bodies on the same spot part along X, to the side of the lower id.
+			// Bodies on the same spot part along X, even ids one way, odd ids the other.
 			Vector2Fixed direction = distance == 0 ? new Vector2Fixed(id % 2 == 0 ? 1000 : -1000, 0) : offset.Normalized;
 			long push = overlap * share / 1000;
 			if (!unlimited) {
